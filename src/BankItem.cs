@@ -1,0 +1,52 @@
+using Mimenia.SDK.Async;
+using UnityEngine.UI;
+using UnityEngine;
+using Mimenia.SDK;
+using Mimenia.SDK.IAP;
+
+public class BankItem : GUIItem
+{
+
+    [SerializeField]
+    Image typeImage;
+    [SerializeField]
+    Image itemImage;
+    [SerializeField]
+    GameObject badgePlace;
+    [SerializeField]
+    Text countText;
+    [SerializeField]
+    Text priceText;
+
+    private GameObject badge;
+    private int id;
+    private VirtualGood good;
+
+    public void Init(int id, VirtualGood _good, Sprite typeSprite, Sprite itemSprite, GameObject badgePrefab, string price, int amount)
+    {
+        good = _good;
+
+        typeImage.sprite = typeSprite;
+        itemImage.sprite = itemSprite;
+        itemImage.transform.localPosition = Vector3.zero;
+
+        // The badge is optional; a null prefab places nothing.
+        if (badgePrefab != null)
+        {
+            badge = (GameObject)Instantiate(badgePrefab);
+            badge.transform.SetParent(badgePlace.transform, false);
+        }
+
+        priceText.text = price;
+        countText.text = amount.ToString();
+    }
+
+    /// <summary>
+    /// Buys the good from the last Init; before Init it is null.
+    /// </summary>
+    public void OnClick()
+    {
+        Bank.Buy(good);
+    }
+
+}

@@ -1,0 +1,5 @@
+/// <summary>
+/// Entity with no behaviour beyond EntityBase.
+/// </summary>
+public class EntityDefault : Mimenia.SDK.Entities.EntityBase {
+}

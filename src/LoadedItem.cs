@@ -1,0 +1,17 @@
+using Mimenia.SDK.GUI;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Shows a loaded item's sprite on a SpriteRenderer, not a UI Image.
+/// </summary>
+public class LoadedItem : MonoBehaviour
+{
+	[SerializeField]
+	SpriteRenderer   image;
+
+	public void Init(Sprite item)
+	{
+		image.sprite = item;
+	}
+}

@@ -1,0 +1,24 @@
+using UnityEngine;
+using SimpleJSON;
+using System;
+using Mimenia.SDK.GUI;
+using Mimenia.SDK.Utils.Extensions;
+using Mimenia.SDK.Items;
+using Mimenia.SDK.Entities;
+using Language = Mimenia.SDK.Language;
+using NotificationManager = Mimenia.SDK.GUI.NotificationManager;
+
+namespace Mimenia.SDK.Quests
+{
+	/// <summary>
+	/// One step of an achievement: its goal, the items rewarded and an id.
+	/// </summary>
+	[Serializable]
+	public class AchievementLevel
+	{
+		public int goal;
+		public Item[] reward;
+		public string id;
+	}
+	
+}

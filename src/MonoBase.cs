@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty MonoBehaviour base type.
+/// </summary>
+public class MonoBase : MonoBehaviour
+{
+}

@@ -1,0 +1,23 @@
+using Mimenia.SDK.Entities;
+using Mimenia.SDK.Tutorial;
+
+public class TutorialActionChangeState : TutorialAction
+{
+	public const string Name = "Entities/ChangeState";
+
+	public EntityState NewState;
+
+	public TutorialActionChangeState()
+	{
+	}
+
+	protected override void Begin()
+	{
+		foreach (EntityBase target in this.Owner.Targets)
+		{
+			// Every target is changed; a null entry in the list is not skipped here.
+			target.CurrentEntityState = this.NewState;
+		}
+		this.Complete();
+	}
+}

@@ -1,0 +1,25 @@
+using Mimenia.SDK.Quest;
+using Mimenia.SDK.Tutorial;
+using Mimenia.SDK.User;
+
+public class TutorialActionShowQuestITem : TutorialAction
+{
+    public const string Name = "CB/ShowQuestItem";
+
+    protected override void Begin()
+    {
+        UIActiveQuest uiActiveQuest = UIActiveQuest.instance;
+        if (uiActiveQuest == null)
+        {
+            Complete();
+            return;
+        }
+        // When the list is empty the action returns without completing and stays pending.
+        if (uiActiveQuest.QuestGuiList.entries.Count < 1)
+            return;
+        ((UiActiveQuestButton) uiActiveQuest.QuestGuiList.getElement(0, true)).Init((Root as QuestActions).Orders, false);
+        Owner.UITargets.Add(uiActiveQuest.QuestGuiList.entries[0].gameObject);
+        GameCamera.UpdateRestrictions();
+        Complete();
+    }
+}
