@@ -1,0 +1,159 @@
+// The host's part of the game: it starts the Unity stand-in, registers the scene builders, loads the boot scene
+// and runs frames. Standard input takes one command a line, the stand-in for the screen and the finger.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+
+namespace Start {
+    public static class Program {
+        public const string BootScene = "boot";
+
+        /// <summary>The prefabs under Assets/Resources that each scene holds, in the order they are made.</summary>
+        public static readonly Dictionary<string, string[]> Scenes = new Dictionary<string, string[]> {
+            { BootScene, new string[0] },
+        };
+
+        public static int Main(string[] args) {
+            Boot();
+            string line;
+            while ((line = Console.ReadLine()) != null) {
+                if (!Run(line, Console.Out))
+                    return 0;
+            }
+            Engine.Quit();
+            return 0;
+        }
+
+        /// <summary>Starts the engine on the repository's assets, registers the scenes and loads the boot scene.</summary>
+        public static void Boot() {
+            Engine.Start(FindAssets());
+            foreach (var scene in Scenes) {
+                var prefabs = scene.Value;
+                Engine.RegisterScene(scene.Key, () => {
+                    foreach (var path in prefabs)
+                        Build(path);
+                });
+            }
+            SceneManager.LoadScene(BootScene);
+            Engine.Frame();
+        }
+
+        /// <summary>Makes one root object of a scene from its prefab; the copy keeps the prefab's name.</summary>
+        static void Build(string path) {
+            var prefab = Resources.Load<GameObject>(path);
+            if (prefab == null) {
+                Console.Error.WriteLine("no prefab " + path);
+                return;
+            }
+            var go = UnityEngine.Object.Instantiate(prefab);
+            go.name = prefab.name;
+        }
+
+        static string FindAssets() {
+            foreach (var start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory }) {
+                for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent) {
+                    var assets = Path.Combine(dir.FullName, "Assets", "Resources");
+                    if (Directory.Exists(assets))
+                        return assets;
+                }
+            }
+            throw new DirectoryNotFoundException("Assets/Resources not found above " + Directory.GetCurrentDirectory());
+        }
+
+        /// <summary>Runs one command line; false once the game has quit.</summary>
+        public static bool Run(string line, TextWriter output) {
+            var words = line.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0)
+                return true;
+            var arg = words.Length > 1 ? words[1].Trim() : "";
+            switch (words[0]) {
+                case "frames":
+                    Engine.Frames(int.Parse(arg, CultureInfo.InvariantCulture));
+                    break;
+                case "wait":
+                    Engine.Wait(float.Parse(arg, CultureInfo.InvariantCulture));
+                    break;
+                case "click":
+                    Click(arg, output);
+                    break;
+                case "tap":
+                    var xz = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    Tap(new Vector3(float.Parse(xz[0], CultureInfo.InvariantCulture), 0,
+                        float.Parse(xz[1], CultureInfo.InvariantCulture)), output);
+                    break;
+                case "show":
+                    Show(arg, output);
+                    break;
+                case "quit":
+                    Engine.Quit();
+                    return false;
+                default:
+                    output.WriteLine("unknown command: " + words[0]);
+                    break;
+            }
+            return true;
+        }
+
+        /// <summary>A UI object gets pointer down, up and click, then a frame runs.</summary>
+        static void Click(string path, TextWriter output) {
+            var go = Engine.Find(path);
+            if (go == null || !go.activeInHierarchy) {
+                output.WriteLine("no active object " + path);
+                return;
+            }
+            var data = new PointerEventData(EventSystem.current);
+            ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler);
+            ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
+            ExecuteEvents.Execute(go, data, ExecuteEvents.pointerClickHandler);
+            Engine.Frame();
+        }
+
+        /// <summary>A tap on the map: the finger goes down on the screen point of the world point and up again,
+        /// so the game's own input code reads it through Input and the camera.</summary>
+        static void Tap(Vector3 world, TextWriter output) {
+            if (Camera.main == null) {
+                output.WriteLine("no camera");
+                return;
+            }
+            var screen = Camera.main.WorldToScreenPoint(world);
+            Input.SetMouse(screen, true);
+            Engine.Frame();
+            Input.SetMouse(screen, false);
+            Engine.Frame();
+        }
+
+        /// <summary>Prints the active objects under a path, one a line, indented by depth, with their texts.</summary>
+        public static void Show(string path, TextWriter output) {
+            if (string.IsNullOrEmpty(path)) {
+                foreach (var root in Engine.Roots)
+                    Show(root, 0, output);
+                return;
+            }
+            var go = Engine.Find(path);
+            if (go == null)
+                output.WriteLine("no object " + path);
+            else
+                Show(go, 0, output);
+        }
+
+        static void Show(GameObject go, int depth, TextWriter output) {
+            if (!go.activeInHierarchy)
+                return;
+            var line = new StringBuilder().Append(' ', depth * 2).Append(go.name);
+            var text = go.GetComponent<UnityEngine.UI.Text>();
+            if (text != null && text.enabled)
+                line.Append(": ").Append(text.text);
+            var mesh = go.GetComponent<TextMesh>();
+            if (mesh != null)
+                line.Append(": ").Append(mesh.text);
+            output.WriteLine(line.ToString());
+            foreach (Transform child in go.transform)
+                Show(child.gameObject, depth + 1, output);
+        }
+    }
+}
