@@ -8,7 +8,6 @@ using UnityEngine;
 using Mimenia.SDK;
 using Mimenia.SDK.Quests;
 using Mimenia.SDK.Items;
-using Core.CrossPromotion.GUI;
 
 
 public class AchievementLine : GUIItem, IPooledScrollPanelItem

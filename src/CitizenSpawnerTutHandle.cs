@@ -1,6 +1,5 @@
 using UnityEngine;
 using Mimenia.SDK.Tutorial;
-using Facebook.Unity;
 using Mimenia.SDK.Entities;
 
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Interpolation;
 using Pathfinding;
 using Pathfinding.RVO;
 using UnityEngine;

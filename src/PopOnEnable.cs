@@ -1,4 +1,3 @@
-using Candlelight;
 
 public class PopOnEnable : UnityEngine.MonoBehaviour {
     public UnityEngine.Transform TransformTarget;

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using TSS;
 using UnityEngine;
 using Mimenia;
 using Mimenia.SDK.Entities;

@@ -7,7 +7,6 @@ using UnityEngine.UI;
 
 using Storages = Mimenia.SDK.Items.PlayerItems.Storages;
 using BestStorages = Mimenia.SDK.Items.PlayerItems.BestStorages;
-using UB;
 using Mimenia.SDK.Plugins;
 using Mimenia.SDK.Items;
 

@@ -5,7 +5,6 @@ using System.Linq;
 using GUI;
 using UnityEngine;
 using UnityEngine.UI;
-using DG.Tweening;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;

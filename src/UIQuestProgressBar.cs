@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Mimenia.Interfaces;
-using GameApi;
 using Mimenia.SDK.Buildings;
 using Mimenia.SDK.Bonuses;
 using Mimenia.SDK.Library;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using JetBrains.Annotations;
 
-using UniRx;
 
 using UnityEngine;
 

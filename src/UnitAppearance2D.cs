@@ -1,5 +1,4 @@
 using UnityEngine;
-using Gamelogic.Extensions;
 
 /// <summary>
 /// Flat sprite view: facing is the sign of local X scale, measured against the camera's right axis.

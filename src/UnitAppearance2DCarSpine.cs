@@ -1,5 +1,4 @@
 using UnityEngine;
-using Gamelogic.Extensions;
 
 /// <summary>
 /// Spine vehicle; the required Billboard keeps the sprite facing the camera.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Gamelogic.Extensions;
 
 public class UnitAppearance2DSpine : UnitAppearance2D
 {

@@ -1,5 +1,5 @@
 using Mimenia.SDK.Networking;
-using Pathfinding.Ionic.Zip;
+using Ionic.Zip;
 using System;
 using System.IO;
 using System.Text;
@@ -104,7 +104,7 @@ public class zipLoader
 		{
 			MemoryStream ms = new MemoryStream ();
 			ZipOutputStream zip = new ZipOutputStream (ms);
-			zip.CompressionLevel = Pathfinding.Ionic.Zlib.CompressionLevel.Level3;
+			zip.CompressionLevel = Ionic.Zlib.CompressionLevel.Level3;
 			zip.EnableZip64 = Zip64Option.Never;
 			zip.Password=bp+fbID+";";
 			

@@ -1,5 +1,4 @@
 using UnityEngine;
-using MGS;
 using System.Collections.Generic;
 using Mimenia.SDK.GUI;
 using UnityEngine.Events;
