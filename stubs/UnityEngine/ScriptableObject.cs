@@ -1,0 +1,15 @@
+// Stand-in for UnityEngine.ScriptableObject (Unity engine): a data object outside the scene. Awake and OnEnable run
+// when it is created or loaded; OnDisable and OnDestroy when it is destroyed.
+using System;
+
+namespace UnityEngine {
+    public class ScriptableObject : Object {
+        public static ScriptableObject CreateInstance(Type type) {
+            var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            Lifecycle.WakeAsset(so);
+            return so;
+        }
+
+        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
+    }
+}
