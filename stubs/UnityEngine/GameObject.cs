@@ -81,6 +81,7 @@ namespace UnityEngine {
                 foreach (var r in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
                     if (r != null && typeof(Component).IsAssignableFrom(r) && GetComponent(r) == null) AddComponentRaw(r);
             var c = (Component)Activator.CreateInstance(type, true);
+            Serialized.FillNulls(c);
             c.gameObjectRef = this;
             components.Add(c);
             return c;

@@ -6,6 +6,7 @@ namespace UnityEngine {
     public class ScriptableObject : Object {
         public static ScriptableObject CreateInstance(Type type) {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            Serialized.FillNulls(so);
             Lifecycle.WakeAsset(so);
             return so;
         }

@@ -2,10 +2,10 @@
 namespace UnityEngine {
     public static class Time {
         internal static int frameCountValue;
-        internal static double realtime, levelLoadTime;
+        internal static double realtime, levelLoadTime, scaled;
         static float scale = 1f;
 
-        public static float time { get; internal set; }
+        public static float time => (float)scaled;
 
         public static float deltaTime { get; internal set; }
 
@@ -16,21 +16,21 @@ namespace UnityEngine {
             set { scale = value < 0 ? 0 : value; }
         }
 
-        public static float timeSinceLevelLoad => (float)(time - levelLoadTime);
+        public static float timeSinceLevelLoad => (float)(scaled - levelLoadTime);
 
         internal static void Reset() {
             frameCountValue = 0;
             realtime = 0;
             levelLoadTime = 0;
             scale = 1f;
-            time = 0;
+            scaled = 0;
             deltaTime = 0;
         }
 
         internal static void Advance(float step) {
             frameCountValue++;
             deltaTime = step * scale;
-            time += deltaTime;
+            scaled += (double)step * scale;
             realtime += step;
         }
     }

@@ -74,7 +74,7 @@ namespace UnityEngine.SceneManagement {
             var old = active;
             if (mode == LoadSceneMode.Single) {
                 active = scene;
-                Time.levelLoadTime = Time.time;
+                Time.levelLoadTime = Time.scaled;
             }
             Engine.BuildScene(scene, build);
             if (mode == LoadSceneMode.Single) activeSceneChanged?.Invoke(old, scene);
