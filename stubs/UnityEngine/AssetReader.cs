@@ -8,7 +8,8 @@
 // For an engine-object field: a string is the Resources path of another asset ("./a/b" is the object at that path in
 // the same prefab, "." its root); a JSON object makes a child object carrying the component (prefab-object form, or
 // {"type":"Text","name":..., fields...}) or, for other object types, an inline asset {"type":..., fields...}.
-// A key matches the field of that name, its [FormerlySerializedAs] name, or "m_Key" / "_key".
+// A key matches the field of that name, its [FormerlySerializedAs] name, or "m_Key" / "_key" (for engine structs
+// and a {"type":"RectTransform"} entry: a settable property, e.g. "sizeDelta", "anchoredPosition").
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -135,7 +136,7 @@ namespace UnityEngine {
                     f.SetValue(target, Value(p.Value, f.FieldType, f.GetValue(target), ctx, p.Name));
                     continue;
                 }
-                if (type.IsValueType && Serialized.IsEngine(type)) {
+                if ((type.IsValueType && Serialized.IsEngine(type)) || target is Transform) {
                     var prop = type.GetProperty(p.Name, BindingFlags.Instance | BindingFlags.Public);
                     if (prop != null && prop.CanWrite) {
                         prop.SetValue(target, Value(p.Value, prop.PropertyType, null, ctx, p.Name));

@@ -10,12 +10,12 @@ namespace UnityEngine {
                 if (enabledFlag == value) return;
                 enabledFlag = value;
                 if (this is MonoBehaviour mb && !destroyed) {
-                    if (value) { if (gameObjectRef.activeInHierarchy) Lifecycle.Enable(mb); }
+                    if (value) { if (gameObjectRef.live) Lifecycle.Enable(mb); }
                     else Lifecycle.Disable(mb);
                 }
             }
         }
 
-        public bool isActiveAndEnabled => enabledFlag && !destroyed && gameObjectRef != null && gameObjectRef.activeInHierarchy;
+        public bool isActiveAndEnabled => enabledFlag && !destroyed && gameObjectRef != null && gameObjectRef.live;
     }
 }

@@ -41,7 +41,7 @@ namespace UnityEngine {
                 root.transform.localRotation = src.transform.rotation;
                 Engine.AddRoot(root);
             }
-            if (root.activeInHierarchy) Lifecycle.Activate(root);
+            if (root.live) Lifecycle.Activate(root);
             return root;
         }
 

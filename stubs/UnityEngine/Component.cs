@@ -15,11 +15,6 @@ namespace UnityEngine {
             set { if (gameObjectRef != null) gameObjectRef.name = value; else base.name = value; }
         }
 
-        public string tag {
-            get { return gameObjectRef.tag; }
-            set { gameObjectRef.tag = value; }
-        }
-
         public T GetComponent<T>() => gameObjectRef.GetComponent<T>();
         public Component GetComponent(Type type) => gameObjectRef.GetComponent(type);
         public T[] GetComponents<T>() => gameObjectRef.GetComponents<T>();

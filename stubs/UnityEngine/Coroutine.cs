@@ -117,7 +117,7 @@ namespace UnityEngine {
                 Debug.LogError("StartCoroutine: routine is null");
                 return null;
             }
-            if (owner.destroyed || !owner.gameObjectRef.activeInHierarchy) {
+            if (owner.destroyed || !owner.gameObjectRef.live) {
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
                 return null;
             }

@@ -114,7 +114,7 @@ namespace UnityEngine {
         public static void Quit() {
             if (quit) return;
             foreach (var mb in behaviours.ToArray())
-                if (!mb.destroyed && mb.gameObjectRef.activeInHierarchy) Lifecycle.Call(mb, "OnApplicationQuit");
+                if (!mb.destroyed && mb.gameObjectRef.live) Lifecycle.Call(mb, "OnApplicationQuit");
             foreach (var go in RootsAlive()) DestroyNow(go);
             PlayerPrefs.Save();
             quit = true;
@@ -185,7 +185,7 @@ namespace UnityEngine {
             var wake = deferred;
             (building, deferred) = outer;
             foreach (var go in wake)
-                if (!go.destroyed && go.activeInHierarchy) Lifecycle.Activate(go);
+                if (!go.destroyed && go.live) Lifecycle.Activate(go);
         }
 
         internal static bool DeferActivation(GameObject go) {

@@ -18,10 +18,6 @@ namespace UnityEngine {
 
         public GameObject(string name) : this(name, false) { }
 
-        public GameObject(string name, params Type[] components) : this(name, false) {
-            foreach (var t in components) AddComponent(t);
-        }
-
         internal GameObject(string name, bool asTemplate) {
             this.name = name;
             template = asTemplate;
@@ -35,28 +31,32 @@ namespace UnityEngine {
 
         public int layer { get; set; }
 
-        public string tag {
+        /// <summary>Set from a prefab's "tag"; no script reads it.</summary>
+        internal string tag {
             get { return objectTag; }
             set { objectTag = string.IsNullOrEmpty(value) ? "Untagged" : value; }
         }
 
         public bool activeSelf => self;
 
-        public bool activeInHierarchy {
-            get {
-                for (var t = transform; t != null; t = t.parentRef) {
-                    var go = t.gameObjectRef;
-                    if (!go.self || go.template || go.destroyed) return false;
-                }
-                return true;
+        public bool activeInHierarchy => Chain(false);
+
+        /// <summary>Active in a scene (not in a loaded prefab): only such objects run scripts.</summary>
+        internal bool live => Chain(true);
+
+        bool Chain(bool inScene) {
+            for (var t = transform; t != null; t = t.parentRef) {
+                var go = t.gameObjectRef;
+                if (!go.self || go.destroyed || (inScene && go.template)) return false;
             }
+            return true;
         }
 
         public void SetActive(bool value) {
             if (self == value) return;
-            bool was = activeInHierarchy;
+            bool was = live;
             self = value;
-            bool now = activeInHierarchy;
+            bool now = live;
             if (was == now) return;
             if (now) Lifecycle.Activate(this);
             else Lifecycle.Deactivate(this);
@@ -67,7 +67,7 @@ namespace UnityEngine {
         public Component AddComponent(Type componentType) {
             var c = AddComponentRaw(componentType);
             if (c is Transform) return c;
-            if (activeInHierarchy && !Engine.DeferActivation(this)) Lifecycle.Wake(c);
+            if (live && !Engine.DeferActivation(this)) Lifecycle.Wake(c);
             return c;
         }
 

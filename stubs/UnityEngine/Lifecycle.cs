@@ -42,7 +42,7 @@ namespace UnityEngine {
                 Engine.Register(mb);
                 Call(mb, "Awake");
             }
-            if (mb.enabledFlag && !mb.onEnableCalled && !mb.destroyed && mb.gameObjectRef.activeInHierarchy) {
+            if (mb.enabledFlag && !mb.onEnableCalled && !mb.destroyed && mb.gameObjectRef.live) {
                 mb.onEnableCalled = true;
                 Call(mb, "OnEnable");
             }
@@ -69,9 +69,9 @@ namespace UnityEngine {
         }
 
         static void ActivateTree(GameObject go) {
-            if (!go.activeInHierarchy) return;
+            if (!go.live) return;
             foreach (var c in go.components.ToArray()) {
-                if (!go.activeInHierarchy) return;
+                if (!go.live) return;
                 Wake(c);
             }
             foreach (var child in go.transform.children.ToArray())
@@ -90,7 +90,7 @@ namespace UnityEngine {
         }
 
         internal static void ChildrenChanged(Transform t) {
-            if (t.destroyed || !t.gameObjectRef.activeInHierarchy) return;
+            if (t.destroyed || !t.gameObjectRef.live) return;
             foreach (var c in t.gameObjectRef.components.ToArray())
                 if (c is MonoBehaviour mb && mb.enabledFlag && mb.awoken && !mb.destroyed)
                     Call(mb, "OnTransformChildrenChanged");

@@ -49,7 +49,7 @@ namespace UnityEngine {
             if (e != null) return collections && IsSaved(e, false);
             if (t.IsAbstract || t.IsInterface || t.IsPointer || typeof(Delegate).IsAssignableFrom(t) || IsSystem(t)) return false;
             if (t.IsValueType && IsEngine(t)) return true;
-            return (t.Attributes & TypeAttributes.Serializable) != 0;
+            return t.IsDefined(typeof(SerializableAttribute), false);
         }
 
         /// <summary>A saved class or struct whose fields are saved one by one.</summary>

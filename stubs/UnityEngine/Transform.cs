@@ -32,7 +32,7 @@ namespace UnityEngine {
             for (var t = p; t != null; t = t.parentRef)
                 if (t == this) { Debug.LogError("SetParent: a transform cannot become its own child"); return; }
             var go = gameObjectRef;
-            bool wasActive = go.activeInHierarchy;
+            bool wasActive = go.live;
             Vector3 wp = position, ws = lossyScale;
             Quaternion wr = rotation;
             var old = parentRef;
@@ -49,7 +49,7 @@ namespace UnityEngine {
             }
             if (old != null) Lifecycle.ChildrenChanged(old);
             if (p != null) Lifecycle.ChildrenChanged(p);
-            bool nowActive = go.activeInHierarchy;
+            bool nowActive = go.live;
             if (wasActive != nowActive) {
                 if (nowActive) Lifecycle.Activate(go);
                 else Lifecycle.Deactivate(go);
@@ -169,8 +169,6 @@ namespace UnityEngine {
                 return m;
             }
         }
-
-        public void Translate(Vector3 translation) => Translate(translation, Space.Self);
 
         public void Translate(Vector3 translation, Space relativeTo) {
             var d = relativeTo == Space.World ? translation : Rot(rotation, translation);
