@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Application (Unity engine): always playing, on Linux; the data folder is env GAME_DATA_DIR
-// (default ~/.local/share/game). Opening a URL only logs it.
+// (default ~/.local/share/game), made if missing. Opening a URL only logs it.
 using System;
 using System.IO;
 
@@ -16,6 +16,7 @@ namespace UnityEngine {
                 var dir = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
                 if (string.IsNullOrEmpty(dir))
                     dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share", "game");
+                Directory.CreateDirectory(dir);
                 return dir;
             }
         }

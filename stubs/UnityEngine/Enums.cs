@@ -1,4 +1,4 @@
-// Stand-in for small Unity engine enums and interfaces (Unity engine): HideFlags, Space,
+// Stand-in for small Unity engine enums and interfaces (Unity engine): HideFlags, Space, SendMessageOptions,
 // ISerializationCallbackReceiver (called around Instantiate, asset loading and JsonUtility).
 using System;
 
@@ -7,6 +7,8 @@ namespace UnityEngine {
     public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2 }
 
     public enum Space { World, Self }
+
+    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
     public interface ISerializationCallbackReceiver {
         void OnBeforeSerialize();

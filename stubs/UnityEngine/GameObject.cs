@@ -153,11 +153,19 @@ namespace UnityEngine {
             return list.ToArray();
         }
 
-        /// <summary>Calls the method of that name on every MonoBehaviour of this object.</summary>
-        public void SendMessage(string methodName) {
+        /// <summary>Calls the method of that name (no arguments) on every MonoBehaviour of this object; with
+        /// RequireReceiver, no such method is an error.</summary>
+        public void SendMessage(string methodName) => SendMessage(methodName, SendMessageOptions.RequireReceiver);
+
+        public void SendMessage(string methodName, SendMessageOptions options) {
+            bool received = false;
             foreach (var c in components.ToArray())
-                if (c is MonoBehaviour mb && !mb.destroyed)
+                if (c is MonoBehaviour mb && !mb.destroyed && Lifecycle.Find(mb.GetType(), methodName) != null) {
+                    received = true;
                     Lifecycle.Call(mb, methodName);
+                }
+            if (!received && options == SendMessageOptions.RequireReceiver)
+                Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
 
         /// <summary>The first active object of that name (a name with '/' is a path from a root).</summary>
