@@ -42,8 +42,8 @@ namespace UnityEngine {
         }
 
         static void Forget(GameObject go) {
-            go.destroyed = true;
-            foreach (var c in go.components) c.destroyed = true;
+            go.MarkDestroyed();
+            foreach (var c in go.components) c.MarkDestroyed();
             foreach (var child in go.transform.children) Forget(child.gameObjectRef);
         }
 

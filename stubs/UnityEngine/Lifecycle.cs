@@ -114,9 +114,9 @@ namespace UnityEngine {
                     if (p != null) p.children.Remove(go.transform);
                     else Engine.RemoveRoot(go);
                     foreach (var g in all) {
-                        g.destroyed = true;
+                        g.MarkDestroyed();
                         foreach (var c in g.components) {
-                            c.destroyed = true;
+                            c.MarkDestroyed();
                             if (c is MonoBehaviour mb) Engine.Unregister(mb);
                         }
                     }
@@ -133,17 +133,17 @@ namespace UnityEngine {
                         if (mb.awoken && !mb.destroyed) Call(mb, "OnDestroy");
                         Engine.Unregister(mb);
                     }
-                    c.destroyed = true;
+                    c.MarkDestroyed();
                     c.gameObjectRef.components.Remove(c);
                     break;
                 }
                 case ScriptableObject so:
                     Call(so, "OnDisable");
                     Call(so, "OnDestroy");
-                    so.destroyed = true;
+                    so.MarkDestroyed();
                     break;
                 default:
-                    obj.destroyed = true;
+                    obj.MarkDestroyed();
                     break;
             }
         }

@@ -24,7 +24,10 @@ namespace UnityEngine {
 
         public HideFlags hideFlags { get; set; }
 
-        internal bool Alive => !destroyed;
+        internal void MarkDestroyed() {
+            destroyed = true;
+            byId.Remove(instanceId);
+        }
 
         static bool IsNull(Object o) => ReferenceEquals(o, null) || o.destroyed;
 

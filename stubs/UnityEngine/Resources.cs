@@ -11,7 +11,7 @@ namespace UnityEngine {
 
         internal static void Reset(string assetsRoot) {
             root = assetsRoot ?? "";
-            foreach (var o in cache.Values) o.destroyed = true;
+            foreach (var o in cache.Values) o.MarkDestroyed();
             cache.Clear();
         }
 

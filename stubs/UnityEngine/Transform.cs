@@ -198,7 +198,7 @@ namespace UnityEngine {
             foreach (var c in children) c.parentRef = r;
             if (parentRef != null) parentRef.children[parentRef.children.IndexOf(this)] = r;
             gameObjectRef.components[0] = r;
-            destroyed = true;
+            MarkDestroyed();
             return r;
         }
 
