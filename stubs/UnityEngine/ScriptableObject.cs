@@ -10,7 +10,5 @@ namespace UnityEngine {
             Lifecycle.WakeAsset(so);
             return so;
         }
-
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
     }
 }
