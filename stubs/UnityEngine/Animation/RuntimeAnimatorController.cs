@@ -1,0 +1,14 @@
+// Stand-in for UnityEngine.RuntimeAnimatorController (Unity engine): an animator controller asset; here its clips,
+// which the stand-in Animator takes as its states (by clip name).
+namespace UnityEngine
+{
+    public class RuntimeAnimatorController : Object
+    {
+        [SerializeField] private AnimationClip[] clips = new AnimationClip[0];
+
+        public AnimationClip[] animationClips
+        {
+            get { return clips ?? new AnimationClip[0]; }
+        }
+    }
+}

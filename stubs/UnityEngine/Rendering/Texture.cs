@@ -1,0 +1,7 @@
+// Stand-in for UnityEngine.Texture (Unity engine): the base of image assets.
+namespace UnityEngine
+{
+    public class Texture : Object
+    {
+    }
+}
