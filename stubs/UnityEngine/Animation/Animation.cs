@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public class Animation : Behaviour
     {
-        [SerializeField] private AnimationClip m_Animation;                          // the default clip
+        [SerializeField] private AnimationClip m_Clip;                                // the default clip
         [SerializeField] private AnimationClip[] m_Animations = new AnimationClip[0];
         [SerializeField] private bool m_PlayAutomatically = true;
 
@@ -29,8 +29,8 @@ namespace UnityEngine
                         foreach (var clip in m_Animations)
                             if (clip != null)
                                 states[clip.name] = new AnimationState(clip);
-                    if (m_Animation != null && !states.ContainsKey(m_Animation.name))
-                        states[m_Animation.name] = new AnimationState(m_Animation);
+                    if (m_Clip != null && !states.ContainsKey(m_Clip.name))
+                        states[m_Clip.name] = new AnimationState(m_Clip);
                 }
                 return states;
             }
@@ -63,7 +63,7 @@ namespace UnityEngine
         /// <summary>Plays the default clip.</summary>
         public bool Play()
         {
-            return m_Animation != null && Play(m_Animation.name);
+            return m_Clip != null && Play(m_Clip.name);
         }
 
         /// <summary>Stops the other states and plays this one from the start; false if there is no such clip.</summary>

@@ -28,19 +28,19 @@ namespace UnityEngine
         readonly List<int> parameterOrder = new List<int>();
         readonly List<LayerState> layers = new List<LayerState>();
 
-        private RuntimeAnimatorController controller;
+        [SerializeField] private RuntimeAnimatorController m_RuntimeAnimatorController;
         private float m_Speed = 1f;
 
         public RuntimeAnimatorController runtimeAnimatorController
         {
-            get { return controller; }
-            set { controller = value; layers.Clear(); }
+            get { return m_RuntimeAnimatorController; }
+            set { m_RuntimeAnimatorController = value; layers.Clear(); }
         }
 
         /// <summary>Initialized once it has a controller and its object is active.</summary>
         public bool isInitialized
         {
-            get { return controller != null && gameObject.activeInHierarchy; }
+            get { return m_RuntimeAnimatorController != null && gameObject.activeInHierarchy; }
         }
 
         public float speed
@@ -60,7 +60,7 @@ namespace UnityEngine
 
         public int layerCount
         {
-            get { return controller == null ? 0 : System.Math.Max(1, layers.Count); }
+            get { return m_RuntimeAnimatorController == null ? 0 : System.Math.Max(1, layers.Count); }
         }
 
         /// <summary>The parameters this animator has been given so far, in order of first use.</summary>
@@ -134,8 +134,8 @@ namespace UnityEngine
             {
                 var l = new LayerState { startTime = Time.time };
                 // Layer 0 starts in the controller's first clip, the stand-in's default state.
-                if (layers.Count == 0 && controller != null && controller.animationClips.Length > 0)
-                    Enter(l, StringToHash(controller.animationClips[0].name), 0f);
+                if (layers.Count == 0 && m_RuntimeAnimatorController != null && m_RuntimeAnimatorController.animationClips.Length > 0)
+                    Enter(l, StringToHash(m_RuntimeAnimatorController.animationClips[0].name), 0f);
                 layers.Add(l);
             }
             return layers[layer];
@@ -150,8 +150,8 @@ namespace UnityEngine
         {
             l.hash = hash;
             l.length = DefaultLength;
-            if (controller != null)
-                foreach (var clip in controller.animationClips)
+            if (m_RuntimeAnimatorController != null)
+                foreach (var clip in m_RuntimeAnimatorController.animationClips)
                     if (clip != null && StringToHash(clip.name) == hash && clip.Length > 0f)
                     {
                         l.length = clip.Length;
@@ -161,11 +161,11 @@ namespace UnityEngine
             l.startTime = Time.time;
         }
 
-        /// <summary>True when the controller has a clip named like the state.</summary>
+        /// <summary>True when the m_RuntimeAnimatorController has a clip named like the state.</summary>
         public bool HasState(int layerIndex, int stateID)
         {
-            if (controller == null) return false;
-            foreach (var clip in controller.animationClips)
+            if (m_RuntimeAnimatorController == null) return false;
+            foreach (var clip in m_RuntimeAnimatorController.animationClips)
                 if (clip != null && StringToHash(clip.name) == stateID)
                     return true;
             return false;

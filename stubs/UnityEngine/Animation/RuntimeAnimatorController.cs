@@ -4,11 +4,11 @@ namespace UnityEngine
 {
     public class RuntimeAnimatorController : Object
     {
-        [SerializeField] private AnimationClip[] clips = new AnimationClip[0];
+        [SerializeField] private AnimationClip[] m_AnimationClips = new AnimationClip[0];
 
         public AnimationClip[] animationClips
         {
-            get { return clips ?? new AnimationClip[0]; }
+            get { return m_AnimationClips ?? new AnimationClip[0]; }
         }
     }
 }

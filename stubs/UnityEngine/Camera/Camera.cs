@@ -34,7 +34,7 @@ namespace UnityEngine
         /// <summary>Half the view's height at the given distance in front of the camera.</summary>
         float HalfHeight(float depth)
         {
-            return orthographic ? orthographicSize : depth * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+            return orthographic ? orthographicSize : depth * (float)System.Math.Tan(fieldOfView * 0.5 * System.Math.PI / 180.0);
         }
 
         public Vector3 WorldToViewportPoint(Vector3 position)

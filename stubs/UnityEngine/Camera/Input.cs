@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Input (Unity engine): the mouse, driven by the host through the host-only SetMouse
-// (not Unity's). GetMouseButtonDown is true in the first frame (Time.frameCount) after the press was set,
-// GetMouseButtonUp in the first frame after the release; only button 0 exists. No touches, no keys.
+// (not Unity's). GetMouseButtonDown is true in the first frame (Time.frameCountValue) after the press was set,
+// GetMouseButtonUp in the first frame after the release (frames as counted by Time); only button 0 exists.
+// No touches, no keys.
 namespace UnityEngine
 {
     public static class Input
@@ -16,10 +17,18 @@ namespace UnityEngine
         {
             mousePosition = screenPosition;
             if (pressed && !held)
-                downFrame = Time.frameCount + 1;
+                downFrame = Time.frameCountValue + 1;
             else if (!pressed && held)
-                upFrame = Time.frameCount + 1;
+                upFrame = Time.frameCountValue + 1;
             held = pressed;
+        }
+
+        /// <summary>Host-only: no button held, no press or release pending (for an engine restart).</summary>
+        internal static void Reset()
+        {
+            held = false;
+            downFrame = upFrame = -1;
+            mousePosition = Vector3.zero;
         }
 
         public static bool GetMouseButton(int button)
@@ -29,12 +38,12 @@ namespace UnityEngine
 
         public static bool GetMouseButtonDown(int button)
         {
-            return button == 0 && Time.frameCount == downFrame;
+            return button == 0 && Time.frameCountValue == downFrame;
         }
 
         public static bool GetMouseButtonUp(int button)
         {
-            return button == 0 && Time.frameCount == upFrame;
+            return button == 0 && Time.frameCountValue == upFrame;
         }
     }
 }

@@ -34,7 +34,7 @@ namespace UnityEngine
         }
 
         [SerializeField] private float m_Duration = 5f;
-        [SerializeField] private bool m_Looping = true;
+        [SerializeField] private bool m_Loop = true;
 
         public float startSize = 1f;
         public float startLifetime = 5f;
@@ -73,7 +73,7 @@ namespace UnityEngine
                 p.position += p.velocity * dt;
                 particles[i] = p;
             }
-            if (playing && !m_Looping && now - playStart >= m_Duration)
+            if (playing && !m_Loop && now - playStart >= m_Duration)
                 playing = false;
         }
 

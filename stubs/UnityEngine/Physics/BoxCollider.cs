@@ -21,8 +21,8 @@ namespace UnityEngine
                         (i & 2) == 0 ? -half.y : half.y,
                         (i & 4) == 0 ? -half.z : half.z);
                     Vector3 w = transform.TransformPoint(corner);
-                    min = Vector3.Min(min, w);
-                    max = Vector3.Max(max, w);
+                    min = new Vector3(System.Math.Min(min.x, w.x), System.Math.Min(min.y, w.y), System.Math.Min(min.z, w.z));
+                    max = new Vector3(System.Math.Max(max.x, w.x), System.Math.Max(max.y, w.y), System.Math.Max(max.z, w.z));
                 }
                 return new Bounds((min + max) * 0.5f, max - min);
             }

@@ -3,14 +3,14 @@ namespace UnityEngine
 {
     public class LineRenderer : Renderer
     {
-        private Vector3[] positions = new Vector3[0];
+        [SerializeField] private Vector3[] m_Positions = new Vector3[0];
 
         public bool useWorldSpace = true;
 
         public int positionCount
         {
-            get { return positions.Length; }
-            set { System.Array.Resize(ref positions, value < 0 ? 0 : value); }
+            get { return m_Positions.Length; }
+            set { System.Array.Resize(ref m_Positions, value < 0 ? 0 : value); }
         }
 
         /// <summary>The legacy form of setting positionCount.</summary>
@@ -21,7 +21,7 @@ namespace UnityEngine
 
         public void SetPosition(int index, Vector3 position)
         {
-            positions[index] = position;
+            m_Positions[index] = position;
         }
     }
 }

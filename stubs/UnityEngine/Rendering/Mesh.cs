@@ -49,8 +49,8 @@ namespace UnityEngine
             Vector3 min = m_Vertices[0], max = m_Vertices[0];
             foreach (var v in m_Vertices)
             {
-                min = Vector3.Min(min, v);
-                max = Vector3.Max(max, v);
+                min = new Vector3(System.Math.Min(min.x, v.x), System.Math.Min(min.y, v.y), System.Math.Min(min.z, v.z));
+                max = new Vector3(System.Math.Max(max.x, v.x), System.Math.Max(max.y, v.y), System.Math.Max(max.z, v.z));
             }
             bounds = new Bounds((min + max) * 0.5f, max - min);
         }
