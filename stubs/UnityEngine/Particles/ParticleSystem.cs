@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.ParticleSystem (Unity engine): a particle system as plain state, simulated lazily on
 // scaled time whenever it is read. Particles live in the system's local space (Unity's default): Emit puts them
 // at the system's origin with zero velocity, they fall with gravityModifier and die after startLifetime.
-// Play/Stop set the playing flag; a non-looping system stops playing after its duration. Emission over time
+// Play/Stop set the playing flag; a non-looping system stops playing after its duration, once its particles
+// are gone. Emission over time
 // (emissionRate) is kept as state only: particles come from Emit. Nothing is drawn.
 using System.Collections.Generic;
 
@@ -73,7 +74,8 @@ namespace UnityEngine
                 p.position += p.velocity * dt;
                 particles[i] = p;
             }
-            if (playing && !m_Loop && now - playStart >= m_Duration)
+            // A non-looping system plays for its duration and until its last particle has died.
+            if (playing && !m_Loop && now - playStart >= m_Duration && particles.Count == 0)
                 playing = false;
         }
 
