@@ -2,8 +2,7 @@
 // scaled time whenever it is read. Particles live in the system's local space (Unity's default): Emit puts them
 // at the system's origin with zero velocity, they fall with gravityModifier and die after startLifetime.
 // Play/Stop set the playing flag; a non-looping system stops playing after its duration, once its particles
-// are gone. Emission over time
-// (emissionRate) is kept as state only: particles come from Emit. Nothing is drawn.
+// are gone. Emission over time (emissionRate) is kept as state only: particles come from Emit. Nothing is drawn.
 using System.Collections.Generic;
 
 namespace UnityEngine
