@@ -38,6 +38,7 @@ namespace UnityEngine {
             Time.Reset();
             SceneManager.Reset();
             PlayerPrefs.Reset();
+            Input.Reset();
             Resources.Reset(assetsRoot);
         }
 
