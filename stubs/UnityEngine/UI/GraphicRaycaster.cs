@@ -23,7 +23,8 @@ namespace UnityEngine.UI
                     continue;
                 if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(rect, eventData.position, cam, out Vector2 local))
                     continue;
-                if (!rect.rect.Contains(local))
+                Rect area = rect.rect;
+                if (local.x < area.xMin || local.x > area.xMax || local.y < area.yMin || local.y > area.yMax)
                     continue;
                 resultAppendList.Add(new RaycastResult { gameObject = graphic.gameObject, module = this });
             }
