@@ -19,7 +19,7 @@ public abstract class UITweener : MonoBehaviour {
 
     float factor;
     bool forward = true;
-    bool started;
+    bool playStarted;
     float delayLeft;
 
     /// <summary>Forward while playing (or last played) towards 1, Reverse towards 0.</summary>
@@ -39,14 +39,14 @@ public abstract class UITweener : MonoBehaviour {
     public void Play(bool forward) {
         this.forward = forward;
         if (!enabled)
-            started = false;
+            playStarted = false;
         enabled = true;
     }
 
     /// <summary>Puts the tween back at the start of its current direction and applies that value; the delay
     /// counts again on the next play.</summary>
     public void ResetToBeginning() {
-        started = false;
+        playStarted = false;
         factor = forward ? 0f : 1f;
         Sample(factor, false);
     }
@@ -61,8 +61,8 @@ public abstract class UITweener : MonoBehaviour {
 
     void Update() {
         var dt = Time.deltaTime;
-        if (!started) {
-            started = true;
+        if (!playStarted) {
+            playStarted = true;
             delayLeft = delay;
         }
         if (delayLeft > 0f) {

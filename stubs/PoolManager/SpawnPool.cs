@@ -1,6 +1,6 @@
 // Stand-in for Path-o-logical's SpawnPool (PathologicalGames pooling library): a pool of instances per prefab. Spawn
 // reuses a despawned instance (else instantiates one), places and activates it; Despawn deactivates it and keeps it
-// for reuse. The pool registers under poolName (default: its object's name without a trailing "Pool") when it
+// for reuse. The pool registers under poolName (default: its object's name without "(Clone)" and a trailing "Pool") when it
 // wakes; perPrefabPoolOptions are the prefab pools a pool set up in an asset starts with.
 using System;
 using System.Collections;
@@ -19,7 +19,7 @@ public class SpawnPool : MonoBehaviour {
 
     void Awake() {
         if (string.IsNullOrEmpty(poolName)) {
-            poolName = gameObject.name;
+            poolName = gameObject.name.Replace("(Clone)", "");
             if (poolName.EndsWith("Pool"))
                 poolName = poolName.Substring(0, poolName.Length - "Pool".Length);
         }
