@@ -4,7 +4,6 @@ using Mimenia.SDK;
 using Mimenia.SDK.Resources;
 using UnityEngine;
 using Mimenia.SDK.Entities;
-using Pathfinding.ClipperLib;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Fences;
 using System;

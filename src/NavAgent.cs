@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Interpolation;
 using Pathfinding;
-using Pathfinding.RVO;
 using UnityEngine;
 
 public class NavAgent : MonoBehaviour

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Pathfinding.Serialization.JsonFx;
 
 [ExecuteInEditMode]
 [RequireComponent(typeof(LineRenderer))]

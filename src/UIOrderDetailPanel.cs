@@ -5,7 +5,6 @@ using Mimenia.SDK.Data.Events;
 using Mimenia.SDK.Quests;
 using Mimenia.SDK.Quests.Events;
 using Mimenia.SDK.Data;
-using Pathfinding.Serialization.JsonFx;
 using Mimenia.SDK.Quests.DTO;
 
 /// <summary>
