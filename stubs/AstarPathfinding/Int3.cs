@@ -12,7 +12,7 @@ namespace Pathfinding
 		public int y;
 		public int z;
 
-		public Int3(int _x, int _y, int _z)
+		internal Int3(int _x, int _y, int _z)
 		{
 			x = _x;
 			y = _y;

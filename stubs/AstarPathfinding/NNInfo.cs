@@ -5,7 +5,7 @@ namespace Pathfinding
 	{
 		public GraphNode node;
 
-		public NNInfo(GraphNode _node)
+		internal NNInfo(GraphNode _node)
 		{
 			node = _node;
 		}
