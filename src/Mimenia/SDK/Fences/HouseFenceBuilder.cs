@@ -412,7 +412,7 @@ namespace Mimenia.SDK.Fences
                 // west of the house gets RIGHT, and one east of the house gets LEFT.
                 if (fenceNodes.Contains(node.GetNeighboor(Direction.DOWN)) || fenceNodes.Contains(node.GetNeighboor(Direction.UP)))
                 {
-                    if (node.position.x < mapObject.transform.position.x)
+                    if (((Vector3)node.position).x < mapObject.transform.position.x)
                     {
                         var fenceTile = new FenceTile();
                         fenceTile.Node = node;
@@ -422,7 +422,7 @@ namespace Mimenia.SDK.Fences
                 }
                 if (fenceNodes.Contains(node.GetNeighboor(Direction.DOWN)) || fenceNodes.Contains(node.GetNeighboor(Direction.UP)))
                 {
-                    if (node.position.x > mapObject.transform.position.x)
+                    if (((Vector3)node.position).x > mapObject.transform.position.x)
                     {
                         var fenceTile = new FenceTile();
                         fenceTile.Node = node;
@@ -434,7 +434,7 @@ namespace Mimenia.SDK.Fences
                 // names the way the side would move if it were pulled toward the house.
                 if (fenceNodes.Contains(node.GetNeighboor(Direction.LEFT)) || fenceNodes.Contains(node.GetNeighboor(Direction.RIGHT)))
                 {
-                    if (node.position.z < mapObject.transform.position.z)
+                    if (((Vector3)node.position).z < mapObject.transform.position.z)
                     {
                         var fenceTile = new FenceTile();
                         fenceTile.Node = node;
@@ -444,7 +444,7 @@ namespace Mimenia.SDK.Fences
                 }
                 if (fenceNodes.Contains(node.GetNeighboor(Direction.LEFT)) || fenceNodes.Contains(node.GetNeighboor(Direction.RIGHT)))
                 {
-                    if (node.position.z > mapObject.transform.position.z)
+                    if (((Vector3)node.position).z > mapObject.transform.position.z)
                     {
                         var fenceTile = new FenceTile();
                         fenceTile.Node = node;
