@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Pathfinding;
-using Pathfinding.RVO;
 using UnityEngine;
 
 public class NavAgent : MonoBehaviour
