@@ -123,7 +123,7 @@ public class BubbleDialog : Bubble, IPointerClickHandler
         Text.text = _text;
         SetPosition(GetDesiredPos());
 
-        Mimenia.SDK.Extensions.Execute( onNext );
+        Extensions.Execute( onNext );
         onNext = _onNext;
     }
 
@@ -181,7 +181,7 @@ public class BubbleDialog : Bubble, IPointerClickHandler
         if( GameCamera.CurrentZoomTargets.Contains( CameraTarget ) )
             GameCamera.instance.StopFollow( );
 
-        Mimenia.SDK.Extensions.Execute( onNext );
+        Extensions.Execute( onNext );
         onNext = null;
         isClosing = true;
         Anims.Play( "Hide" );
@@ -210,7 +210,7 @@ public class BubbleDialog : Bubble, IPointerClickHandler
             OwnerTutorial.OnStopEvent -= Close;
         OwnerTutorial = null;
 
-        Mimenia.SDK.Extensions.Execute( onNext );
+        Extensions.Execute( onNext );
         onNext = null;
         Opened.Remove( this );
 

@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
-using Extensions = Mimenia.SDK.Extensions;
 
 public class EntitiesController: PlayerStored {
     [SerializeField, HideInInspector] private ushort maxId = 10;

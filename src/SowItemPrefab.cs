@@ -3,7 +3,6 @@ using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using Mimenia.SDK.Extensions;
 using Mimenia.SDK.Items;
 
 /// <summary>

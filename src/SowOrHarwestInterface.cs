@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Mimenia.SDK;
 using Mimenia.SDK.Effects;
 using Mimenia.SDK.Entities;
-using Mimenia.SDK.Extensions;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;

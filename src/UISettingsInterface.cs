@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Tools;
-using Mimenia.SDK.Localization;
 
 public class UISettingsInterface : WindowBase
 	{
@@ -121,89 +120,89 @@ public class UISettingsInterface : WindowBase
 			// game language. The twelve handlers differ only in the code they pass.
 			engButton.GetComponent<Button>().onClick.AddListener(() =>
 				{
-					SwitchLanguage(Mimenia.SDK.Localization.LanguageCode.EN);
-					Language.SwitchLanguage(Mimenia.SDK.Localization.LanguageCode.EN);
+					SwitchLanguage(LanguageCode.EN);
+					Language.SwitchLanguage(LanguageCode.EN);
 				});
 
 			rusButton.GetComponent<Button>().onClick.AddListener(() =>
 				{
-					SwitchLanguage(Mimenia.SDK.Localization.LanguageCode.RU);
-					Language.SwitchLanguage(Mimenia.SDK.Localization.LanguageCode.RU);
+					SwitchLanguage(LanguageCode.RU);
+					Language.SwitchLanguage(LanguageCode.RU);
 				});
 
 			esButton.GetComponent<Button>().onClick.AddListener(() =>
 				{
-					SwitchLanguage(Mimenia.SDK.Localization.LanguageCode.ES);
-					Language.SwitchLanguage(Mimenia.SDK.Localization.LanguageCode.ES);
+					SwitchLanguage(LanguageCode.ES);
+					Language.SwitchLanguage(LanguageCode.ES);
 				});
 
 			deButton.GetComponent<Button>().onClick.AddListener(() =>
 				{
-					SwitchLanguage(Mimenia.SDK.Localization.LanguageCode.DE);
-					Language.SwitchLanguage(Mimenia.SDK.Localization.LanguageCode.DE);
+					SwitchLanguage(LanguageCode.DE);
+					Language.SwitchLanguage(LanguageCode.DE);
 				});
 
 			korButton.GetComponent<Button>().onClick.AddListener(() =>
 				{
-					SwitchLanguage(Mimenia.SDK.Localization.LanguageCode.KO);
-					Language.SwitchLanguage(Mimenia.SDK.Localization.LanguageCode.KO);
+					SwitchLanguage(LanguageCode.KO);
+					Language.SwitchLanguage(LanguageCode.KO);
 				});
 
 			frButton.GetComponent<Button>().onClick.AddListener(() =>
 				{
-					SwitchLanguage(Mimenia.SDK.Localization.LanguageCode.FR);
-					Language.SwitchLanguage(Mimenia.SDK.Localization.LanguageCode.FR);
+					SwitchLanguage(LanguageCode.FR);
+					Language.SwitchLanguage(LanguageCode.FR);
 				});
 
 			jaButton.GetComponent<Button>().onClick.AddListener(() =>
 				{
-					SwitchLanguage(Mimenia.SDK.Localization.LanguageCode.JA);
-					Language.SwitchLanguage(Mimenia.SDK.Localization.LanguageCode.JA);
+					SwitchLanguage(LanguageCode.JA);
+					Language.SwitchLanguage(LanguageCode.JA);
 				});
 
 			ptButton.GetComponent<Button>().onClick.AddListener(() =>
 				{
-					SwitchLanguage(Mimenia.SDK.Localization.LanguageCode.PT);
-					Language.SwitchLanguage(Mimenia.SDK.Localization.LanguageCode.PT);
+					SwitchLanguage(LanguageCode.PT);
+					Language.SwitchLanguage(LanguageCode.PT);
 				});
 
 			chButton.GetComponent<Button>().onClick.AddListener(() =>
 				{
-					SwitchLanguage(Mimenia.SDK.Localization.LanguageCode.ZH);
-					Language.SwitchLanguage(Mimenia.SDK.Localization.LanguageCode.ZH);
+					SwitchLanguage(LanguageCode.ZH);
+					Language.SwitchLanguage(LanguageCode.ZH);
 				});
 
 			itButton.GetComponent<Button>().onClick.AddListener(() =>
 				{
-					SwitchLanguage(Mimenia.SDK.Localization.LanguageCode.IT);
-					Language.SwitchLanguage(Mimenia.SDK.Localization.LanguageCode.IT);
+					SwitchLanguage(LanguageCode.IT);
+					Language.SwitchLanguage(LanguageCode.IT);
 				});
 
 			thButton.GetComponent<Button>().onClick.AddListener(() =>
 				{
-					SwitchLanguage(Mimenia.SDK.Localization.LanguageCode.TH);
-					Language.SwitchLanguage(Mimenia.SDK.Localization.LanguageCode.TH);
+					SwitchLanguage(LanguageCode.TH);
+					Language.SwitchLanguage(LanguageCode.TH);
 				});
 
 			nlButton.GetComponent<Button>().onClick.AddListener(() =>
 				{
-					SwitchLanguage(Mimenia.SDK.Localization.LanguageCode.NL);
-					Language.SwitchLanguage(Mimenia.SDK.Localization.LanguageCode.NL);
+					SwitchLanguage(LanguageCode.NL);
+					Language.SwitchLanguage(LanguageCode.NL);
 				});
 
 			// Each toggle gets its enum name, for example "EN" or "ZH", as its key.
-			engButton.Init(Mimenia.SDK.Localization.LanguageCode.EN.ToString());
-			rusButton.Init(Mimenia.SDK.Localization.LanguageCode.RU.ToString());
-			esButton.Init(Mimenia.SDK.Localization.LanguageCode.ES.ToString());
-			deButton.Init(Mimenia.SDK.Localization.LanguageCode.DE.ToString());
-			korButton.Init(Mimenia.SDK.Localization.LanguageCode.KO.ToString());
-			frButton.Init(Mimenia.SDK.Localization.LanguageCode.FR.ToString());
-			jaButton.Init(Mimenia.SDK.Localization.LanguageCode.JA.ToString());
-			ptButton.Init(Mimenia.SDK.Localization.LanguageCode.PT.ToString());
-			chButton.Init(Mimenia.SDK.Localization.LanguageCode.ZH.ToString());
-			itButton.Init(Mimenia.SDK.Localization.LanguageCode.IT.ToString());
-			thButton.Init(Mimenia.SDK.Localization.LanguageCode.TH.ToString());
-			nlButton.Init(Mimenia.SDK.Localization.LanguageCode.NL.ToString());
+			engButton.Init(LanguageCode.EN.ToString());
+			rusButton.Init(LanguageCode.RU.ToString());
+			esButton.Init(LanguageCode.ES.ToString());
+			deButton.Init(LanguageCode.DE.ToString());
+			korButton.Init(LanguageCode.KO.ToString());
+			frButton.Init(LanguageCode.FR.ToString());
+			jaButton.Init(LanguageCode.JA.ToString());
+			ptButton.Init(LanguageCode.PT.ToString());
+			chButton.Init(LanguageCode.ZH.ToString());
+			itButton.Init(LanguageCode.IT.ToString());
+			thButton.Init(LanguageCode.TH.ToString());
+			nlButton.Init(LanguageCode.NL.ToString());
 
 			// The toggle reads the state back from SoundManager after the change, rather than the
 			// value it requested, so the sprite always shows the actual state.

@@ -1,7 +1,6 @@
 using Mimenia.SDK.GUI;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using Language = Mimenia.SDK.Localization.Language;
 using UnityEngine;
 
 public class UISpeedUpPortInterface : WindowBase

@@ -1,6 +1,5 @@
 using System;
 using Mimenia.SDK;
-using Mimenia.SDK.Extensions;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Player;
 using Mimenia.SDK.Plugins;

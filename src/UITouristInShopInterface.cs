@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Mimenia.SDK.GUI;
-using Language = Mimenia.SDK.Localization.Language;
 using Mimenia.SDK.Quests;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Tools;

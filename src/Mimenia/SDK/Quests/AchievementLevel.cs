@@ -2,7 +2,6 @@ using UnityEngine;
 using SimpleJSON;
 using System;
 using Mimenia.SDK.GUI;
-using Mimenia.SDK.Utils.Extensions;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Entities;
 using Language = Mimenia.SDK.Language;

@@ -8,7 +8,6 @@ using Mimenia.SDK.Worlding;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK;
 using Mimenia.SDK.Items;
-using Mimenia.SDK.Utils.Extensions;
 using Mimenia.SDK.Plugins;
 using System.Collections.Generic;
 

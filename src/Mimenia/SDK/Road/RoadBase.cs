@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Pathfinding;
-using Mimenia.SDK.Extensions;
 using Mimenia.SDK.Fences;
 using Mimenia.SDK.GUI;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Pathfinding;
-using Mimenia.SDK.Extensions;
 using UnityEngine;
 
 namespace Mimenia.SDK.Road
