@@ -105,9 +105,9 @@ public class EntitiesController: PlayerStored {
     }
 
 
-    public void SaleEntity (EntityBase entity, Items.Item priceItem, bool isClearing =  false) {
+    public void SaleEntity (EntityBase entity, Mimenia.SDK.Items.Item priceItem, bool isClearing =  false) {
         entity.Destroy(isClearing, true);
-        Player.Items.AddItem(priceItem, entity.ViewGameObject, StatisticTag.ItemSale);
+        Player.Items.AddItem(priceItem, entity.ViewGameObject, Mimenia.SDK.Plugins.StatisticTag.ItemSale);
     }
 
     public void AddEntity (EntityBase _entity) {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Mimenia.SDK;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
-using ServerCore;
 using UnityEngine;
 
 namespace Mimenia.SDK

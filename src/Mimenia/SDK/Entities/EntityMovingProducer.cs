@@ -161,7 +161,7 @@ namespace Mimenia.SDK.Entities
             StartJob(_recipe);
             // The feeding job ends 3 seconds from now, matching the 3 s wait before focus is
             // refreshed.
-            jobs.GetCurrentJob().endingTime = Clocks.time + 3;
+            jobs.GetCurrentJob().endingTime = Tools.Clocks.time + 3;
             if (Unit != null)
             {
                 Unit.StopWalking();
@@ -189,8 +189,8 @@ namespace Mimenia.SDK.Entities
             // No charges means feeding: items are taken from stock, or paid for, and the job only
             // starts in the payment callback, so false is returned then.
             if(Charges == 0){
-                if(!Player.Items.RemoveItems(_recipe.Components, ViewGameObject, StatisticTag.RECIPE))
-                    Payment.Pay(_recipe.Components, StatisticTag.RECIPE, ()=>{
+                if(!Player.Items.RemoveItems(_recipe.Components, ViewGameObject, Plugins.StatisticTag.RECIPE))
+                    Payment.Pay(_recipe.Components, Plugins.StatisticTag.RECIPE, ()=>{
                         DoStartJob(_recipe);
                         AudioController.Play("exp");
                     }, null, ViewGameObject);

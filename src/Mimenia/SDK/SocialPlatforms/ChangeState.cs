@@ -1,0 +1,13 @@
+namespace Mimenia.SDK.SocialPlatforms
+{
+    /// <summary>
+    /// What happened to a friend's shared data.
+    /// </summary>
+    public enum ChangeState
+    {
+        Add,
+        Remove,
+        Change,
+        Loaded,
+    }
+}
