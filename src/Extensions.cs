@@ -511,6 +511,90 @@ public static class Extensions
 
     #endregion
 
+    #region Producers
+
+    /// <summary>
+    /// Kinds of things on the map that give an item.
+    /// </summary>
+    [Flags]
+    public enum ProducerType
+    {
+        Entity = 1,
+        Clicker = 2,
+        NPC = 4,
+        Achievement = 8,
+        Port = 16,
+        Everything = Entity | Clicker | NPC | Achievement | Port,
+    }
+
+    /// <summary>
+    /// A thing on the map that gives an item.
+    /// </summary>
+    public class Producer
+    {
+        public GameObject Object;
+    }
+
+    public static List<Producer> GetProducers(this Item _item, ProducerType _types)
+    {
+        return _item.Data.GetProducers(_types);
+    }
+
+    /// <summary>
+    /// The current player's things on the map that give the item. Buildings (Entity) that make it
+    /// by a recipe are found; the other kinds give nothing found here.
+    /// </summary>
+    public static List<Producer> GetProducers(this ItemData _item, ProducerType _types)
+    {
+        var result = new List<Producer>();
+        if (_item == null || (_types & ProducerType.Entity) == 0 || Mimenia.SDK.Player.Current == null)
+            return result;
+        List<EntityData> producers = EntityDatabase.instance.GetProducers(_item.id);
+        if (producers == null)
+            return result;
+        foreach (EntityData producer in producers)
+        {
+            foreach (Mimenia.SDK.Entities.EntityBase entity in Mimenia.SDK.Player.Current.Entities.GetEntities(producer))
+            {
+                if (entity.ViewGameObject != null)
+                    result.Add(new Producer { Object = entity.ViewGameObject });
+            }
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// The kinds of building that make the item (empty when none does).
+    /// </summary>
+    public static List<EntityData> GetProducerTypes(this Item _item)
+    {
+        return EntityDatabase.instance.GetProducers(_item.id) ?? new List<EntityData>();
+    }
+
+    /// <summary>
+    /// Shows the player where to get the item: the camera goes to the nearest producer on the map,
+    /// or, with none, the shop opens at a building that makes it.
+    /// </summary>
+    public static void ShowProducerDefault(this ItemData _item, ProducerType _types)
+    {
+        List<Producer> producers = _item.GetProducers(_types);
+        if (producers.Count > 0)
+        {
+            var objects = new List<GameObject>(producers.Count);
+            foreach (Producer producer in producers)
+            {
+                objects.Add(producer.Object);
+            }
+            GameCamera.instance.ShowObject(GameCamera.instance.FindNearest(objects).transform);
+            return;
+        }
+        List<EntityData> types = EntityDatabase.instance.GetProducers(_item.id);
+        if (types != null && types.Count > 0)
+            ShopWindow.Show(types[0]);
+    }
+
+    #endregion
+
     #region Localization and time
 
     public static string Localize(this string _tag)
