@@ -291,34 +291,7 @@ public static class Extensions
     /// </summary>
     public static T Cast<T>(this object _value, T _default = default(T))
     {
-        if (_value is T)
-            return (T) _value;
-        if (_value == null)
-            return _default;
-        Type type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
-        try
-        {
-            if (type.IsEnum)
-            {
-                var text = _value as string;
-                return (T) (text != null ? Enum.Parse(type, text, true) : Enum.ToObject(type, Convert.ToInt64(_value, CultureInfo.InvariantCulture)));
-            }
-            if (_value is IConvertible && typeof(IConvertible).IsAssignableFrom(type))
-                return (T) Convert.ChangeType(_value, type, CultureInfo.InvariantCulture);
-        }
-        catch (FormatException)
-        {
-        }
-        catch (InvalidCastException)
-        {
-        }
-        catch (OverflowException)
-        {
-        }
-        catch (ArgumentException)
-        {
-        }
-        return _default;
+        return JSONHelper.Convert(_value, _default);
     }
 
     /// <summary>

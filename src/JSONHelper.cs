@@ -18,7 +18,44 @@ public static class JSONHelper
         object value;
         if (_json == null || _key == null || !_json.TryGetValue(_key, out value))
             return _default;
-        return value.Cast(_default);
+        return Convert(value, _default);
+    }
+
+    /// <summary>
+    /// A value of any kind (as read from JSON or text) as T: numbers between number types, strings
+    /// parsed (invariant culture), numbers or names to enums. Null, or a value that does not
+    /// convert, gives _default. Extensions.Cast is this.
+    /// </summary>
+    internal static T Convert<T>(object _value, T _default)
+    {
+        if (_value is T)
+            return (T) _value;
+        if (_value == null)
+            return _default;
+        Type type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
+        try
+        {
+            if (type.IsEnum)
+            {
+                var text = _value as string;
+                return (T) (text != null ? Enum.Parse(type, text, true) : Enum.ToObject(type, System.Convert.ToInt64(_value, CultureInfo.InvariantCulture)));
+            }
+            if (_value is IConvertible && typeof(IConvertible).IsAssignableFrom(type))
+                return (T) System.Convert.ChangeType(_value, type, CultureInfo.InvariantCulture);
+        }
+        catch (FormatException)
+        {
+        }
+        catch (InvalidCastException)
+        {
+        }
+        catch (OverflowException)
+        {
+        }
+        catch (ArgumentException)
+        {
+        }
+        return _default;
     }
 
     /// <summary>
@@ -73,7 +110,7 @@ public static class JSONHelper
                 return;
             case Enum e:
                 // Enums are written as their number; Cast turns the number back into the enum.
-                _builder.Append(Convert.ToString(Convert.ChangeType(e, Enum.GetUnderlyingType(e.GetType())), CultureInfo.InvariantCulture));
+                _builder.Append(System.Convert.ToString(System.Convert.ChangeType(e, Enum.GetUnderlyingType(e.GetType())), CultureInfo.InvariantCulture));
                 return;
             case float f:
                 WriteReal(_builder, f, f.ToString("R", CultureInfo.InvariantCulture));
@@ -82,7 +119,7 @@ public static class JSONHelper
                 WriteReal(_builder, d, d.ToString("R", CultureInfo.InvariantCulture));
                 return;
             case sbyte _: case byte _: case short _: case ushort _: case int _: case uint _: case long _: case ulong _: case decimal _:
-                _builder.Append(Convert.ToString(_value, CultureInfo.InvariantCulture));
+                _builder.Append(System.Convert.ToString(_value, CultureInfo.InvariantCulture));
                 return;
             case ISerializable<JsonObject> serializable:
                 Write(_builder, serializable.Serialize());
@@ -95,7 +132,7 @@ public static class JSONHelper
                     if (!first)
                         _builder.Append(',');
                     first = false;
-                    WriteString(_builder, Convert.ToString(entry.Key, CultureInfo.InvariantCulture));
+                    WriteString(_builder, System.Convert.ToString(entry.Key, CultureInfo.InvariantCulture));
                     _builder.Append(':');
                     Write(_builder, entry.Value);
                 }
@@ -114,7 +151,7 @@ public static class JSONHelper
                 _builder.Append(']');
                 return;
             default:
-                WriteString(_builder, Convert.ToString(_value, CultureInfo.InvariantCulture));
+                WriteString(_builder, System.Convert.ToString(_value, CultureInfo.InvariantCulture));
                 return;
         }
     }

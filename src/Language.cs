@@ -74,7 +74,8 @@ public static class Language
         if (loaded)
             return;
         loaded = true;
-        current = PlayerPrefs.GetString(PrefKey, LanguageCode.EN.ToString()).Cast(LanguageCode.EN);
+        if (!Enum.TryParse(PlayerPrefs.GetString(PrefKey, LanguageCode.EN.ToString()), out current))
+            current = LanguageCode.EN;
         table = LoadTable(current);
     }
 

@@ -1,8 +1,6 @@
 using Mimenia.SDK;
 using Mimenia.SDK.Items;
-using Mimenia.SDK.Items.PlayerItems;
 using UnityEngine;
-using Filter = Mimenia.SDK.Items.PlayerItems.BestStorages.Filter;
 
 [System.Serializable]
 public class StorageCategories

@@ -1,12 +1,10 @@
 using Mimenia.SDK.GUI;
-using Mimenia.SDK.Items.PlayerItems;
+using static Mimenia.SDK.Items.PlayerItems;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
-using Storages = Mimenia.SDK.Items.PlayerItems.Storages;
-using BestStorages = Mimenia.SDK.Items.PlayerItems.BestStorages;
 using UB;
 using Mimenia.SDK.Plugins;
 using Mimenia.SDK.Items;

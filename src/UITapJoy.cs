@@ -1,7 +1,6 @@
 using System;
 using Mimenia.SDK;
 using Mimenia.SDK.GUI;
-using Mimenia.SDK.Player;
 using Mimenia.SDK.Plugins;
 using UnityEngine;
 

@@ -4,7 +4,6 @@ using System;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Entities;
-using Language = Mimenia.SDK.Language;
 using NotificationManager = Mimenia.SDK.GUI.NotificationManager;
 
 namespace Mimenia.SDK.Quests
