@@ -48,7 +48,7 @@ namespace Mimenia.SDK
 		{
 			// Adds only what is missing to reach the threshold; a negative or zero shortfall is
 			// passed through as is.
-			_player.Items.AddItem(_player.Items.Experience.id, _player.ExpNeedToLevel());
+			_player.Items.AddItem(_player.Items.Experience.id, _player.ExpNeedToLevel(), null, Plugins.StatisticTag.LEVELUP);
 		}
 
 		public static int LevelQuater(this Player _player)
