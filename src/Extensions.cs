@@ -347,6 +347,12 @@ public static class Extensions
         return new Vector3(Mathf.Ceil(_vector.x), _vector.y, Mathf.Ceil(_vector.z));
     }
 
+    public static Vector3 SetX(this Vector3 _vector, float _x)
+    {
+        _vector.x = _x;
+        return _vector;
+    }
+
     public static Vector3 SetY(this Vector3 _vector, float _y)
     {
         _vector.y = _y;
@@ -470,6 +476,17 @@ public static class Extensions
         if (_owner == null || _routine == null || !_owner.gameObject.activeInHierarchy)
             return null;
         return _owner.StartCoroutine(_routine);
+    }
+
+    /// <summary>
+    /// Starts the routine in place of the one held in _routine (which is stopped) and keeps it
+    /// there.
+    /// </summary>
+    public static Coroutine StartCoroutine(this MonoBehaviour _owner, IEnumerator _routine, ref Coroutine _holder)
+    {
+        _owner.StopCoroutine(ref _holder);
+        _holder = _owner.StartCoroutine(_routine);
+        return _holder;
     }
 
     /// <summary>

@@ -75,6 +75,11 @@ namespace Mimenia.SDK.Items
             get { return Data == null ? null : Data.name; }
         }
 
+        public ItemCategory Category
+        {
+            get { return Data.Category; }
+        }
+
         /// <summary>
         /// Weightless items take no room in a storage.
         /// </summary>
