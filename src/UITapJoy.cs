@@ -1,8 +1,6 @@
 using System;
 using Mimenia.SDK;
-using Mimenia.SDK.Extensions;
 using Mimenia.SDK.GUI;
-using Mimenia.SDK.Player;
 using Mimenia.SDK.Plugins;
 using UnityEngine;
 
