@@ -1,0 +1,104 @@
+using System;
+using System.Collections;
+using Mimenia.SDK.Tools;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The main screen's interface: the canvas the dragged icons live on, the house button that
+/// takes a dragged building into storage, the special offer button and the Facebook button.
+/// </summary>
+public class UIMainInterface : MonoBehaviour
+{
+    public static UIMainInterface MainInterface;
+
+    public Canvas myCanvas;
+    public Button SpecialOfferButton;
+    [SerializeField] private Text offerTimeText;
+    /// <summary>
+    /// The drop target (an InStorageButton) shown while a storeable building is dragged.
+    /// </summary>
+    [SerializeField] private GameObject houseButton;
+    [SerializeField] private GameObject fbButton;
+
+    /// <summary>
+    /// False while a level-up is waiting to be shown.
+    /// </summary>
+    [NonSerialized] public bool LvlUpWindowCompleted = true;
+
+    private Transform lastDragged;
+
+    /// <summary>
+    /// The building being dragged on the map, or null.
+    /// </summary>
+    public Transform draggedObject
+    {
+        get
+        {
+            if (Map.instance == null) return null;
+            MapObject dragged = Map.instance.CurrenltyDragged;
+            return dragged != null ? dragged.transform : null;
+        }
+    }
+
+    private void Awake()
+    {
+        MainInterface = this;
+        if (houseButton != null) houseButton.SetActive(false);
+    }
+
+    private void OnDestroy()
+    {
+        if (MainInterface == this) MainInterface = null;
+    }
+
+    /// <summary>
+    /// The house button comes up when a storeable building starts being dragged and goes when the
+    /// drag ends.
+    /// </summary>
+    private void Update()
+    {
+        Transform dragged = draggedObject;
+        if (dragged == lastDragged) return;
+        lastDragged = dragged;
+        if (dragged == null)
+        {
+            ShowHouseButton(false);
+            return;
+        }
+        MapObject mapObject = dragged.GetComponent<MapObject>();
+        ShowHouseButton(mapObject != null && mapObject.data != null && mapObject.data.Storeable);
+    }
+
+    public void ShowHouseButton(bool _show)
+    {
+        if (houseButton != null) houseButton.SetActive(_show);
+    }
+
+    /// <summary>
+    /// Ends the drop of a building on the house button a frame later: a declined move puts the
+    /// dragged building back, a confirmed one only hides the button.
+    /// </summary>
+    public IEnumerator ResetObject(bool _cancel)
+    {
+        yield return null;
+        if (_cancel && Map.instance != null && Map.instance.CurrenltyDragged != null)
+            Map.instance.DragCancel();
+        ShowHouseButton(false);
+    }
+
+    public void UpdateOfferTime(long _seconds)
+    {
+        if (offerTimeText != null) offerTimeText.text = Clocks.SecToTime(_seconds);
+    }
+
+    public void RefreshOfferButton(bool _active)
+    {
+        if (SpecialOfferButton != null) SpecialOfferButton.gameObject.SetActive(_active);
+    }
+
+    public void ShowFBButton(bool _show)
+    {
+        if (fbButton != null) fbButton.SetActive(_show);
+    }
+}
