@@ -23,6 +23,7 @@ namespace Mimenia.SDK.GUI
         public static event Action<WindowBase> OnWindowClosed;
 
         private readonly List<WindowBase> windows = new List<WindowBase>();
+        private readonly HashSet<WindowBase> woken = new HashSet<WindowBase>();
         private readonly Queue<Action> queue = new Queue<Action>();
         private bool backgroundShown;
 
@@ -42,7 +43,7 @@ namespace Mimenia.SDK.GUI
             {
                 if (!windows.Contains(window))
                     windows.Add(window);
-                Hide(window);
+                Wake(window);
             }
         }
 
@@ -65,9 +66,13 @@ namespace Mimenia.SDK.GUI
             }
         }
 
-        private static void Hide(WindowBase _window)
+        /// <summary>
+        /// The first time a window is met it is turned on once, so its Awake has run before it is
+        /// used, and then hidden unless it is open.
+        /// </summary>
+        private void Wake(WindowBase _window)
         {
-            if (_window.IsOpened)
+            if (!woken.Add(_window) || _window.IsOpened)
                 return;
             GameObject go = _window.gameObject;
             if (!go.activeSelf)
@@ -85,7 +90,10 @@ namespace Mimenia.SDK.GUI
         {
             WindowBase window = Find(_type);
             if (window != null)
+            {
+                Wake(window);
                 return window;
+            }
 
             // A window added under this object since the last look is picked up here.
             foreach (WindowBase child in GetComponentsInChildren<WindowBase>(true))
@@ -95,7 +103,10 @@ namespace Mimenia.SDK.GUI
             }
             window = Find(_type);
             if (window != null)
+            {
+                Wake(window);
                 return window;
+            }
 
             GameObject prefab = Resources.Load<GameObject>(PrefabFolder + _type.Name);
             if (prefab == null)
@@ -116,7 +127,7 @@ namespace Mimenia.SDK.GUI
                 Debug.LogError("GUIManager: prefab " + PrefabFolder + _type.Name + " holds no " + _type.Name);
                 return null;
             }
-            Hide(window);
+            Wake(window);
             return window;
         }
 
