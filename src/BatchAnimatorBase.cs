@@ -6,9 +6,15 @@ using UnityEngine;
 public abstract class BatchAnimatorBase : MonoBehaviour
 {
     /// <summary>
-    /// The objects the batch animates.
+    /// The objects the batch animates; by default the direct children.
     /// </summary>
-    public abstract GameObject[] GetTargets();
+    public virtual GameObject[] GetTargets()
+    {
+        GameObject[] targets = new GameObject[transform.childCount];
+        for (int i = 0; i < targets.Length; i++)
+            targets[i] = transform.GetChild(i).gameObject;
+        return targets;
+    }
 
     /// <summary>
     /// Starts the animation; the coroutine ends with it.

@@ -39,7 +39,7 @@ public class DropPanel : MonoBehaviour
 					}
 					else
 					{
-						jobData.ClaimDropAll(delayed: true, null, DisplayType.Normal);
+						jobData.ClaimDropAll(true, null, DisplayType.Normal);
 					}
 					// Redraws from the same job data, so items that were collected drop out of the
 					// list.

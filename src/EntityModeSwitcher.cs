@@ -7,6 +7,9 @@ using UnityEngine;
 /// </summary>
 public class EntityModeSwitcher : MonoBehaviour
 {
+	// Mode indices used by the friend icons (FriendsIcon).
+	public enum MODE { NONE, LOADING, IMPORTANT }
+
 	/// <summary>
 	/// The backing field lets inspector edits go through the Mode setter.
 	/// </summary>

@@ -63,7 +63,7 @@ public class FriendsIcon : GUIItem
             {
                 Players.LoadFriend(myFriend);
             }
-            else if (myFriend.Status == SocialManager.SocialData.SaveStatus.Unloaded ||
+            else if (myFriend.Status == SocialManager.SocialData.SaveStatus.Unknown ||
                      myFriend.Status == SocialManager.SocialData.SaveStatus.Unavailable)
             {
                 SoaringText.instance.Init("friendUnavailable"

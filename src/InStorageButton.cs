@@ -1,4 +1,3 @@
-using Mimenia.SDK.UI;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -300,7 +300,7 @@ public class ShopWindow : WindowBase
             var first = entity.GetPack() ?? entity.shopPacks.First();
             // Example: level 3, not buyable, id 250 gives 3 + 100 + 0.25 = 103.25.
             var weight = (float)first.level;
-            if (EntityHelper.Buyable(entity) != EntityData.CanBuyResult.Yes)
+            if (EntityHelper.Buyable(entity) != EntityData.CanBuyResult.Success)
                     weight += 100;
             // The id fraction keeps weights unique only while id stays below 1000; at 1000 or
             // more, it reaches the next level.

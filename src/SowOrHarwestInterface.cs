@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Mimenia.SDK;
-using Mimenia.SDK.Effects;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Extensions;
 using Mimenia.SDK.GUI;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK;
-using Mimenia.SDK.Achievements;
 
 /// <summary>
 /// Empty component with no behaviour of its own; it may act only as a marker on a GameObject.

@@ -1,8 +1,6 @@
-using Mimenia.SDK.Async;
 using UnityEngine.UI;
 using UnityEngine;
 using Mimenia.SDK;
-using Mimenia.SDK.AssetObjects;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
 

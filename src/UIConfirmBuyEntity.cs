@@ -3,7 +3,6 @@ using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
-using Mimenia.SDK.Utils;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using DG.Tweening;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
-using Mimenia.SDK.Helpers;
 
 /// <summary>
 /// Screen for a production building: dragging a recipe starts a job there, and a warning shows

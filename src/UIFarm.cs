@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using GUI;
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
@@ -156,7 +155,7 @@ public class UIFarm : UIProduceInterface
         // The next button appears only when there is more than one page.
         nextPageButton.transform.parent.gameObject.SetActive(recieptList.Count > 1);
 
-        yield return fieldEffectTime;
+        yield return null;
 	}
 
 	protected override void InitReciept(List<ItemCraftData> _reciept)

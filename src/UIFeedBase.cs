@@ -1,7 +1,6 @@
 using System;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
-using Mimenia.SDK.Events;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
 using Pathfinding.Util;

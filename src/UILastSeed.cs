@@ -34,6 +34,19 @@ public partial class UILastSeed : WindowBase
 		noButton.onClick.AddListener(Close);
 	}
 
+	/// <summary>
+	/// Opens the window with the last items; OK closes it and runs ok, No closes it and runs no.
+	/// </summary>
+	private void Set(Action ok, Action no, List<Item> last)
+	{
+		Open();
+		items.Clear();
+		for (int i = 0; i < last.Count; i++)
+			((ItemPrefab)items.getElement(i)).Init(last[i].id, last[i].Count.ToString());
+		okButton.onClick.AddListener(() => { Close(); ok.Execute(); });
+		noButton.onClick.AddListener(() => no.Execute());
+	}
+
 	public static void Show(System.Action ok, System.Action no, List<Item> last)
 	{
 		GUIManager.Instance.GetWindow<UILastSeed>().Set(ok, no, last);

@@ -1,6 +1,4 @@
-using EntityMineSettings;
 using Mimenia.SDK;
-using Mimenia.SDK.Logs;
 using System;
 using System.Collections.Generic;
 using System.Collections;

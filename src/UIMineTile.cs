@@ -1,4 +1,3 @@
-using EntityMineSettings;
 using Mimenia.SDK;
 using System.Collections;
 using UnityEngine;

@@ -30,7 +30,7 @@ public class UINeedQuestItem : UINeedBuyItem
                 .Init(elem, onBuy);
             // A task still in NewOrNeedMoreAmount counts as a zero amount of its item; any other
             // state keeps the task's own item.
-            items.Add(elem.State != OtherQuestTask.TaskStates.NewOrNeedMoreAmount ? elem.Item :
+            items.Add(elem.State != OtherQuestState.active ? elem.Item :
                 new Item( elem.Item.id,0));
         }
         CheckButtonActive(items);

@@ -1,12 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Mimenia.SDK;
-using Mimenia.SDK.Data.Events;
 using Mimenia.SDK.Quests;
-using Mimenia.SDK.Quests.Events;
-using Mimenia.SDK.Data;
 using Pathfinding.Serialization.JsonFx;
-using Mimenia.SDK.Quests.DTO;
 
 /// <summary>
 /// Панель детализации заказа
@@ -86,9 +82,9 @@ public class UIOrderDetailPanel : MonoBehaviour
         {
             // Rewards that are null, have no Data, or are at or past NOT_VISIBLE are skipped; i
             // advances only for shown ones, so list slots stay contiguous.
-            if (item == null || item.visibility >= QuestItemVisibility.NOT_VISIBLE || item.Data == null)
+            if (item == null || item.visibility >= QuestRewardVisibility.Hidden || item.Data == null)
                 continue;
-            rewardList.getElement<ItemPrefab>(i++).Init(item.itemID, $"{item.itemCount}");
+            ((ItemPrefab)rewardList.getElement(i++)).Init(item.itemID, $"{item.itemCount}");
         }
 
         needList.Clear();
@@ -97,7 +93,7 @@ public class UIOrderDetailPanel : MonoBehaviour
         {
             if (item == null || item.Data == null)
                 continue;
-            var element = needList.getElement<UIOrderTaskItem>(i);
+            var element = (UIOrderTaskItem)needList.getElement(i);
             // Each row gets its slot index, the player's held count and the required count.
             element.Set(i++, item.itemID, Player.Current.Items.ItemCount(item.itemID), item.itemCount, item.Data.icon);
         }

@@ -43,7 +43,7 @@ public class UIOrderItem : GUIItem, IPointerClickHandler, IEventSystemHandler
 			{
 				// Rewards marked Hidden or above are skipped. num moves forward only for rewards
 				// that are shown, so the list has no gaps.
-				if (reward.visibility < RewardVisibility.Hidden)
+				if (reward.visibility < QuestRewardVisibility.Hidden)
 				{
 					ItemPrefab itemPrefab = (ItemPrefab)rewardList.getElement(num++, true);
 					itemPrefab.Init(reward.itemID, reward.itemCount.ToString());

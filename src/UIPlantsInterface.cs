@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
+using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Mimenia.SDK.Debug;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Plugins;

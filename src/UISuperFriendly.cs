@@ -88,7 +88,7 @@ public class UISuperFriendly : WindowBase
 						// Gems are added only when the gift window runs the callback, while the
 						// stage is already advanced, so the reward rests on that window calling
 						// it.
-						Player.Current.Items.AddItem(new Item(Player.Current.Items.Gems.id, fbQuests[FBType - 1].gemReward));
+						Player.Current.Items.AddItem(new Item(Player.Current.Items.Gems.id, fbQuests[FBType - 1].gemReward), null, Mimenia.SDK.Plugins.StatisticTag.QUEST);
 					}, Player.Current.Items.Gems.id, fbQuests[FBType - 1].gemReward, GetQuestName(FBType));
 				}
 				else
@@ -105,7 +105,7 @@ public class UISuperFriendly : WindowBase
 				questStage = 2;
 				GUIManager.Instance.GetWindow<UIGemsGift>().Init(delegate ()
 				{
-					Player.Current.Items.AddItem(new Item(Player.Current.Items.Gems.id, fbQuests[FBType - 1].gemReward));
+					Player.Current.Items.AddItem(new Item(Player.Current.Items.Gems.id, fbQuests[FBType - 1].gemReward), null, Mimenia.SDK.Plugins.StatisticTag.QUEST);
 				}, Player.Current.Items.Gems.id, fbQuests[FBType - 1].gemReward, GetQuestName(FBType));
 				Load();
 			}
@@ -119,7 +119,7 @@ public class UISuperFriendly : WindowBase
 					questStage = 3;
 					GUIManager.Instance.GetWindow<UIGemsGift>().Init(delegate ()
 					{
-						Player.Current.Items.AddItem(new Item(Player.Current.Items.Gems.id, fbQuests[FBType - 1].gemReward));
+						Player.Current.Items.AddItem(new Item(Player.Current.Items.Gems.id, fbQuests[FBType - 1].gemReward), null, Mimenia.SDK.Plugins.StatisticTag.QUEST);
 					}, Player.Current.Items.Gems.id, fbQuests[FBType - 1].gemReward, GetQuestName(FBType));
 					Load();
 				}
