@@ -72,7 +72,8 @@ public class FloatLinearTweener : MonoBehaviour
     {
         float target = direction ? to : from;
         float speed = direction ? speedForward : speedReverse;
-        value = Mathf.MoveTowards(current, target, speed * Time.deltaTime);
+        float step = speed * Time.deltaTime;
+        value = Mathf.Abs(target - current) <= step ? target : current + Mathf.Sign(target - current) * step;
         if (current != target)
             return;
         enabled = false;

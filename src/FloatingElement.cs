@@ -74,7 +74,7 @@ public class FloatingElement : MonoBehaviour
         Target next = Targets[i + 1];
         float k = position - i;
         float eased = next.Ease != null ? next.Ease(0f, 1f, k) : k;
-        transform.position = Vector3.LerpUnclamped(from, ScreenPoint(next), eased);
+        transform.position = from + (ScreenPoint(next) - from) * eased;
     }
 
     private Vector3 ScreenPoint(Target _target)

@@ -35,7 +35,7 @@ public static class FloatingGUI
         if (arrow == null)
             return;
         arrow.Targets.Add(new FloatingElement.Target(_target, null, _side));
-        arrow.transform.localEulerAngles = new Vector3(0f, 0f, _rotation);
+        arrow.transform.localRotation = Quaternion.Euler(0f, 0f, _rotation);
     }
 
     /// <summary>

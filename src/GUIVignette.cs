@@ -41,8 +41,9 @@ public class GUIVignette : MonoBehaviour
 
     private void Update()
     {
-        float alpha = Mathf.MoveTowards(image.color.a, target, speed * Time.deltaTime);
-        SetAlpha(alpha);
+        float alpha = image.color.a;
+        float step = speed * Time.deltaTime;
+        SetAlpha(Mathf.Abs(target - alpha) <= step ? target : alpha + Mathf.Sign(target - alpha) * step);
     }
 
     private void SetAlpha(float _alpha)

@@ -1,3 +1,4 @@
+using Mimenia.SDK;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -516,6 +516,14 @@ public class ShopItem : GUIItem, IDragHandler, IEndDragHandler, IBeginDragHandle
         dragger.localPosition = Vector3.zero;
     }
 
+    /// <summary>
+    /// Shows the hint with what the building makes; HideHint closes it and redraws the entry.
+    /// </summary>
+    private void ShowInfo(Action _onHide)
+    {
+        SetDiscriptionInfoList();
+    }
+
     public void HideHint()
     {
         shopHint.gameObject.SetActive(false);

@@ -209,7 +209,7 @@ public class UIMobsInterface : WindowBase {
 
             // If any incomplete premade quest still rewards this item, the player can still earn
             // it, so nothing is spawned.
-            foreach (var entry in TaskDatabase.instance.entries) {
+            foreach (TaskData entry in TaskDatabase.instance.entries) {
                 foreach (var quest in entry.PremadeQuests) {
                     if (Player.Current.Tasks.QuestIsComplete(quest)) continue;
                     Func<QuestReward, bool> predic = t => t.itemID == item.id;

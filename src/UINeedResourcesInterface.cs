@@ -35,7 +35,7 @@ public class UINeedResourcesInterface : WindowBase
     {
         this.closeButton.onClick.AddListener(this.Close);
         // Runs on every close, so the decline callback fires whenever the window shuts without OK.
-        this.onThisClosed += this.OnThisClosedMethod;
+        this.OnThisClosed += this.OnThisClosedMethod;
     }
 
     public virtual void OkButtonClick()

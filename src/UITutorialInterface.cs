@@ -32,7 +32,7 @@ public class UITutorialInterface : WindowBase
     private bool closeOnAnyClick;
     private TutorialPosition position;
     private Transform speakerTransform;
-    private int shownFrame;
+    private float shownTime;
     private int showCount;
 
     private static UITutorialInterface Window
@@ -74,7 +74,7 @@ public class UITutorialInterface : WindowBase
         window.speakerTransform = SpeakerTransform(speaker);
         window.text.text = _text;
         window.nextButton.gameObject.SetActive(onNext != null || doNotWait);
-        window.shownFrame = Time.frameCount;
+        window.shownTime = Time.realtimeSinceStartup;
         window.showCount++;
         if (!window.IsOpened)
             window.Open();
@@ -115,7 +115,8 @@ public class UITutorialInterface : WindowBase
 
     private void Update()
     {
-        if (closeOnAnyClick && IsOpened && Time.frameCount != shownFrame && Input.GetMouseButtonDown(0))
+        // The click that led to the text does not close it in the same frame.
+        if (closeOnAnyClick && IsOpened && Time.realtimeSinceStartup > shownTime && Input.GetMouseButtonDown(0))
             Next();
     }
 
