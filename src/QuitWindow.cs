@@ -1,9 +1,7 @@
 using Mimenia.SDK.GUI;
-using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
-/// Asks whether to leave the game.
+/// Asks whether to leave the game. Others only need to know whether it is up.
 /// </summary>
 public class QuitWindow : WindowBase
 {
@@ -11,16 +9,6 @@ public class QuitWindow : WindowBase
     /// True while the window is open.
     /// </summary>
     public static bool opened;
-
-    [SerializeField] private Button yesButton;
-    [SerializeField] private Button noButton;
-
-    protected override void Awake()
-    {
-        base.Awake();
-        yesButton.onClick.AddListener(Application.Quit);
-        noButton.onClick.AddListener(Close);
-    }
 
     public override void OnOpen()
     {
