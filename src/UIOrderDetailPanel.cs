@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Mimenia.SDK;
 using Mimenia.SDK.Quests;
-using Pathfinding.Serialization.JsonFx;
 
 /// <summary>
 /// Панель детализации заказа
