@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
-using Mimenia.SDK.Helpers;
 
 /// <summary>
 /// Screen for a production building: dragging a recipe starts a job there, and a warning shows
