@@ -2,13 +2,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Mimenia.SDK.Async;
 using UnityEngine.UI;
 using UnityEngine;
 using Mimenia.SDK;
 using Mimenia.SDK.Quests;
 using Mimenia.SDK.Items;
-using Core.CrossPromotion.GUI;
+using Mimenia.SDK.GUI;
 
 
 public class AchievementLine : GUIItem, IPooledScrollPanelItem

@@ -183,6 +183,14 @@ public class CBQuestManager : PlayerStored
 		return true;
 	}
 
+	/// <summary>
+	/// How many quests wait for their reward to be claimed with every objective done.
+	/// </summary>
+	public int AllDone()
+	{
+		return pendingReward.FindAll(t => t != null && t.Active != null && t.Active.IsComplete()).Count;
+	}
+
 	public bool IsPlaying(QuestData _quest)
 	{
 		foreach (var questList in AllQuests)
@@ -387,6 +395,29 @@ public class CBQuestManager : PlayerStored
 		public bool IsComplete(QuestData _quest)
 		{
 			return complete.Contains(_quest);
+		}
+
+		/// <summary>
+		/// Every quest of the list is complete.
+		/// </summary>
+		public bool AllDone()
+		{
+			foreach (var quest in quests)
+				if (quest != null && !complete.Contains(quest))
+					return false;
+			return true;
+		}
+
+		/// <summary>
+		/// The title tag of the list's running quest that is at the given stage (of its first
+		/// running quest when none is); empty when the list runs nothing.
+		/// </summary>
+		public string _GetDescription(int _stage)
+		{
+			var order = active.Find(t => t.Active != null && t.Acts.IndexOf(t.Active) == _stage) ?? active.First();
+			if (order == null || order.OwnerQuest == null || order.OwnerQuest.Title == null)
+				return string.Empty;
+			return order.OwnerQuest.Title.Tag;
 		}
 
 		/// <summary> Consider using with caution </summary>

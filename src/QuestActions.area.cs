@@ -134,6 +134,12 @@ public class QuestActions : TutorialBase, ISerializable<JsonObject> {
 	}
 	public QuestWindowStatus WindowStatus;
 
+	/// <summary>
+	/// The kind of the stage for the quest window. "age": each objective belongs to one age of the
+	/// town (its Index), and only the one for the next age is shown.
+	/// </summary>
+	public string type;
+
 	public class Objective {
 		public QuestLogic Owner;
 
@@ -142,6 +148,11 @@ public class QuestActions : TutorialBase, ISerializable<JsonObject> {
 		[CanBeNull]  public string Hint;
 
 		public int Progress, MaxProgress;
+
+		/// <summary>
+		/// The place of the objective in its stage, counted from 1 (see GetList).
+		/// </summary>
+		public int Index;
 
 		Sprite icon;
 		/// <summary>
@@ -255,6 +266,24 @@ public class QuestActions : TutorialBase, ISerializable<JsonObject> {
 			Objective objective = task.GetObjectivesInfo();
 			if(objective != null)
 				res.Add(objective);
+		}
+
+		return res;
+	}
+
+	/// <summary>
+	/// The objectives as GetObjectives gives them, each numbered by its place among the stage's
+	/// objectives, from 1.
+	/// </summary>
+	public List<Objective> GetList() {
+		List<Objective> res = new List<Objective>(logic.Length);
+
+		for(int i = 0; i < logic.Length; i++) {
+			Objective objective = logic[i].GetObjectivesInfo();
+			if(objective == null)
+				continue;
+			objective.Index = i + 1;
+			res.Add(objective);
 		}
 
 		return res;

@@ -133,7 +133,7 @@ public class QuestLogicGetDrop : QuestLogic<QuestLogicGetDrop_Objective>
 	protected override void OnOwnerEnd() {
 		Player.Current.Items.ItemsUpdatedEvent -= CheckItem;
 		// The collected items are spent when the quest ends.
-		Player.Current.Items.RemoveItem(Obj.Target, pStatisticTag: StatisticTag.QuestSpend);
+		Player.Current.Items.RemoveItem(Obj.Target, null, StatisticTag.QuestSpend);
 	}
 
 	private void CheckItem(int _pId, int _pCount, StatisticTag pStatisticTag) {

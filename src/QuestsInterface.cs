@@ -80,7 +80,8 @@ public partial class QuestsInterface : WindowBase
         for (int i = 0; i < allQuests.Length; i++)
         {
             var list = allQuests[i];
-            // Each pass overwrites the title, so only the last quest list's text stays.
+            if (list.GetActive(data) == null) continue;
+            // Only the list running this quest sets the title.
             titleText.text = Language.GetMod(list._GetDescription(cIndex), list.AllDone(), _GetAfter());
         }
         // Waits one frame before rebuilding goal lines.
@@ -157,6 +158,7 @@ public partial class QuestsInterface : WindowBase
 
         foreach (CBQuestManager.QuestList list in Player.Active.Quests.AllQuests)
         {
+            if (list.GetActive(data) == null) continue;
             titleText.text = Language.GetMod(list._GetDescription(_GetAfter()), (list.AllDone()), _GetAfter());
         }
 

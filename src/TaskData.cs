@@ -4,7 +4,6 @@ using Mimenia.SDK.Quests;
 using Mimenia.SDK.Plugins;
 using UnityEngine;
 using System.Collections.Generic;
-using Mimenia.SDK.ServerAction;
 
 #if UNITY_EDITOR
 using UnityEditor;
@@ -197,7 +196,7 @@ public class TaskData : DatabaseEntry
 		result.Owner = this;
 		result.state = QuestState.Active;
 		
-		TaskDatabase.CategorySettings settings = ((TaskDatabase)Owner).Settings.Find(t=>t.Category == Category);
+		TaskDatabase.CategorySettings settings = TaskDatabase.instance.Settings.Find(t=>t.Category == Category);
 		
 		Expression.Arg randomArgument = new Expression.Arg("R", Random.value);
 
@@ -241,7 +240,7 @@ public class TaskData : DatabaseEntry
 			// calc totalTaskPrice items count
 			while(taskItems.Count < taskPositionsMax)
 			{
-				WeightedList.WeightedItem randomWeightedTaskItem = RequestList.FindRandom(listCached);
+				WeightedItem randomWeightedTaskItem = RequestList.FindRandom(listCached);
 				if (randomWeightedTaskItem == null)
 					break;
 
@@ -258,7 +257,7 @@ public class TaskData : DatabaseEntry
 		else
 		{
 			// Single item target
-			WeightedList.WeightedItem singleItem = listCached.List.Find(t => t.Item == _targetItem);
+			WeightedItem singleItem = listCached.List.Find(t => t.Item == _targetItem);
 			if (singleItem != null)
 			{
 				taskItems.Add(new TempItem(singleItem, settings));
@@ -275,7 +274,7 @@ public class TaskData : DatabaseEntry
 		for (int i = 0; i < taskItems.Count; i++)
 		{
 			var t = taskItems[i];
-			WeightedList.WeightedItem weightedItem = t.Source;
+			WeightedItem weightedItem = t.Source;
 
 			int itemCountNew = Mathf.Max(Mathf.RoundToInt(totalTaskPrice * weightedItem.SourceList.Size / (taskSizeFact * t.CalculatedPriceTask)), 1);
 			int itemCount = Mathf.Max(1, CalculateForItem(settings.TaskItemCount, weightedItem.Item, weightedItem.SourceList,
@@ -383,7 +382,7 @@ public class TaskData : DatabaseEntry
 		listCached = RewardList.ParseList(settings.RewardWeightFormula);
 		while(taskItems.Count < taskPositionsMax)
 		{
-			WeightedList.WeightedItem randomWeightedTaskItem = RewardList.FindRandom(listCached);
+			WeightedItem randomWeightedTaskItem = RewardList.FindRandom(listCached);
 			if (randomWeightedTaskItem == null)
 				break;
 
@@ -486,16 +485,16 @@ public class TaskData : DatabaseEntry
 	private class TempItem
 	{
 		public Item Item;
-		public WeightedList.WeightedItem Source;
+		public WeightedItem Source;
 		public float CalculatedPriceTask;
 		public float CalculatedPriceReward;
 
-		public TempItem(WeightedList.WeightedItem _source)
+		public TempItem(WeightedItem _source)
 		{
 			Source = _source;
 		}
 
-		public TempItem(WeightedList.WeightedItem _source, TaskDatabase.CategorySettings _settings)
+		public TempItem(WeightedItem _source, TaskDatabase.CategorySettings _settings)
 		{
 			Source = _source;
 			CalculatedPriceTask = Source.Item.BasicPrice;

@@ -1,6 +1,4 @@
-using Mimenia.SDK.Quest;
 using Mimenia.SDK.Tutorial;
-using Mimenia.SDK.User;
 
 public class TutorialActionShowQuestITem : TutorialAction
 {

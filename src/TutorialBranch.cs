@@ -191,7 +191,7 @@ public abstract class TutorialBranch<T> : TutorialAction, ITutorialStageControll
       {
         // Ownership is reasserted on every refresh, and nested controllers are refreshed
         // recursively.
-        stage.Owner = (TutorialAction) this;
+        stage.Owner = this;
         (stage as ITutorialStageController)?.RefreshLinks();
       }
     }

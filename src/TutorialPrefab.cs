@@ -25,13 +25,13 @@ public class TutorialPrefab : TutorialBranch<TutorialStage>
       {
         string[] strArray = new string[5];
         int index1 = 0;
-        string str1 = questActions.OwnerQuest.id;
+        string str1 = questActions.OwnerQuest.id.ToString();
         strArray[index1] = str1;
         int index2 = 1;
         string str2 = "_";
         strArray[index2] = str2;
         int index3 = 2;
-        int num = !((UnityEngine.Object) questActions.Orders != (UnityEngine.Object) null) ? -1 : questActions.Orders.Acts.IndexOf((TutorialStage) questActions);
+        int num = !((UnityEngine.Object) questActions.Orders != (UnityEngine.Object) null) ? -1 : questActions.Orders.Acts.IndexOf(questActions);
         string str3 = num.ToString();
         strArray[index3] = str3;
         int index4 = 3;

@@ -260,7 +260,7 @@ public class TutorialPrefabBuyItem : TutorialPrefab {
         EntityBase target = BubbleDialog.GetTarget(Targets.First(), SpeakerObject);
 
         if (_position == UITutorialInterface.TutorialPosition.OverHead && target != null)
-            BubbleDialog.Show(target, Root, _str);
+            BubbleDialog.Show(target, Root, _str, false, false, null);
         else
             UITutorialInterface.Show(_str, null, _position, false, target == null ? (UnityEngine.Object)SpeakerObject : target);
     }

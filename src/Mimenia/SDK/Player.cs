@@ -167,6 +167,18 @@ namespace Mimenia.SDK {
 			}
 		}
 
+		/// <summary>
+		/// How far the town has grown: the areas unlocked beyond those open from the start.
+		/// </summary>
+		public int Age {
+			get {
+				AreaManager areas = AreaManager.instance;
+				if (areas == null || areas.AreasUnlocked == null)
+					return 0;
+				return Mathf.Max(0, areas.AreasUnlocked.Count - areas.UnlockedByDefaultCount);
+			}
+		}
+
 		public static int FBLevel {
 			get { return Current.fbLevel; }
 		}

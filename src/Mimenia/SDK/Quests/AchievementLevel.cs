@@ -1,12 +1,8 @@
 using UnityEngine;
-using SimpleJSON;
 using System;
 using Mimenia.SDK.GUI;
-using Mimenia.SDK.Utils.Extensions;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Entities;
-using Language = Mimenia.SDK.Language;
-using NotificationManager = Mimenia.SDK.GUI.NotificationManager;
 
 namespace Mimenia.SDK.Quests
 {

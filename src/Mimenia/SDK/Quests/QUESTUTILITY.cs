@@ -54,7 +54,7 @@ public class QuestActionPutReward : TutorialAction {
 	public const string Description = "Выкладывает награду за квест в меню где игрок вручную должен её забрать. После действия игрока квест продолжается с этого момента.";
 
 	[Tooltip("Если FALSE, то окно квеста автоматически откроется при выполенни всех условий и заставит игрока забрать награду.")]
-	public QuestActions.AutoCollectMode CollectMode = QuestActions.AutoCollectMode.PlaceOnly;
+	public QuestActions.AutoCollectMode CollectMode = QuestActions.AutoCollectMode.Manual;
 
 	private QuestActions quest;
 	private bool gotExp = false;
@@ -79,7 +79,7 @@ public class QuestActionPutReward : TutorialAction {
 			Mimenia.SDK.GUI.UIItemCountSlider.OnAnimationEnd += CheckAnim;
         }
 
-        if (CollectMode != QuestActions.AutoCollectMode.PlaceOnly) {
+        if (CollectMode != QuestActions.AutoCollectMode.Manual) {
 			if (TryComplete())
 				return;
 

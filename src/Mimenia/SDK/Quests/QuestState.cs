@@ -1,0 +1,9 @@
+namespace Mimenia.SDK.Quests
+{
+    public enum QuestState
+    {
+        None,
+        Active,
+        Complete,
+    }
+}
