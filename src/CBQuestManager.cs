@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Candlelight;
 using Mimenia.SDK;
 using Mimenia.SDK.Items;
-using Mimenia.SDK.Items.Database;
 using Mimenia.SDK.Plugins;
 using Mimenia.SDK.Tools;
 using Mimenia.SDK.Tutorial;

@@ -1,5 +1,4 @@
 using Mimenia.SDK;
-using Mimenia.SDK.Database;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Items;
 using System.Linq;
-using Mimenia.SDK.Sounds;
 
 /// <summary>
 /// Отображает информацию о текущем квесте

@@ -1,6 +1,5 @@
 using Mimenia.SDK.Entities;
 using UnityEngine;
-using Mimenia.SDK.DataDefinitions;
 using Mimenia.SDK.Tutorial;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using Mimenia.SDK.Entities;
-using Mimenia.SDK.DataDefinitions;
 using UnityEngine;
 using Mimenia.SDK.Tutorial;
 

@@ -1,7 +1,6 @@
 using Mimenia.SDK.GUI;
 using System;
 using System.Collections.Generic;
-using Mimenia.SDK.DataDefinitions;
 using Mimenia.SDK.Tutorial;
 
 public class TutorialActionBlockWindow : TutorialAction

@@ -1,5 +1,4 @@
 using Mimenia.SDK.Entities;
-using Mimenia.SDK.Timeouts;
 using Mimenia.SDK.Tutorial;
 using UnityEngine;
 

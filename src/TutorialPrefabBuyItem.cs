@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Mimenia.SDK;
-using Mimenia.SDK.Analytics;
 using Mimenia.SDK.Entities;
 using UnityEngine;
 using UnityEngine.UI;

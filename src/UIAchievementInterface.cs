@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Mimenia.SDK.Async;
 using UnityEngine.UI;
 using UnityEngine;
 using Mimenia.SDK;

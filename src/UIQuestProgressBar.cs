@@ -2,11 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Mimenia.Interfaces;
 using GameApi;
-using Mimenia.SDK.Buildings;
-using Mimenia.SDK.Bonuses;
-using Mimenia.SDK.Library;
 using Mimenia.SDK.Quests;
 
 

@@ -4,11 +4,9 @@ using Mimenia.SDK.GUI;
 using System;
 using Mimenia.SDK.SocialPlatforms;
 using Mimenia.SDK.Quests;
-using Mimenia.SDK.Worlding;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK;
 using Mimenia.SDK.Items;
-using Mimenia.SDK.Utils.Extensions;
 using Mimenia.SDK.Plugins;
 using System.Collections.Generic;
 
