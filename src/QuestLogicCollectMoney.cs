@@ -165,7 +165,7 @@ public class QuestLogicCollectMoney : QuestLogic<ObjectiveMoney>
 		for (int num = list.Count - 1; num >= 0; num--)
 		{
 			EntityProducer entityProducer = (EntityProducer)list[num];
-			if (!entityProducer || !entityProducer.jobs.Settings.GotRecipe(ItemType))
+			if (!entityProducer || !entityProducer.jobs.Settings.GotRecipe(ItemType.id))
 			{
 				list.RemoveAt(num);
 			}

@@ -147,7 +147,7 @@ public class TutorialPrefabBuyItem : TutorialPrefab {
 
         // The cast result decides whether the player must first wait for resources; CheckAvailable
         // moves the step out of WaitForAvailable when items change.
-        state = (EntityData.CanBuyResult)Entity.CanBuy(Player.Current) == EntityData.CanBuyResult.Ok ? State.Shopping : State.WaitForAvailable;
+        state = (EntityData.CanBuyResult)Entity.CanBuy(Player.Current) == EntityData.CanBuyResult.Success ? State.Shopping : State.WaitForAvailable;
 
         path = ShopWindow.instance.GetItemPath(Entity);
 
@@ -226,7 +226,7 @@ public class TutorialPrefabBuyItem : TutorialPrefab {
         
         // With QuitIsUnbuyable, an entity that cannot be bought right now ends the step instead of
         // waiting.
-        if (QuitIsUnbuyable && (EntityData.CanBuyResult)Entity.CanBuy(Player.Current) != EntityData.CanBuyResult.Ok)
+        if (QuitIsUnbuyable && (EntityData.CanBuyResult)Entity.CanBuy(Player.Current) != EntityData.CanBuyResult.Success)
             return false;
 
         return true;
@@ -236,7 +236,7 @@ public class TutorialPrefabBuyItem : TutorialPrefab {
         if (state != State.WaitForAvailable)
             return;
 
-        if ((EntityData.CanBuyResult)Entity.CanBuy(Player.Current) == EntityData.CanBuyResult.Ok) {
+        if ((EntityData.CanBuyResult)Entity.CanBuy(Player.Current) == EntityData.CanBuyResult.Success) {
             state = State.Shopping;
             UpdateStage();
         }
