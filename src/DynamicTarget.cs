@@ -8,7 +8,7 @@ using UnityEngine;
 /// </summary>
 public class DynamicTarget : MonoBehaviour
 {
-    private static readonly List<DynamicTarget> enabled = new List<DynamicTarget>();
+    private static readonly List<DynamicTarget> registered = new List<DynamicTarget>();
 
     public static event Action<DynamicTarget> OnEnabled;
     public static event Action<DynamicTarget> OnDisabled;
@@ -21,18 +21,18 @@ public class DynamicTarget : MonoBehaviour
     public static List<DynamicTarget> Find(StringHashed _name)
     {
         string name = _name == null ? null : _name.Value;
-        return enabled.FindAll(t => t.TargetName != null && t.TargetName.Value == name);
+        return registered.FindAll(t => t.TargetName != null && t.TargetName.Value == name);
     }
 
     private void OnEnable()
     {
-        enabled.Add(this);
+        registered.Add(this);
         OnEnabled.Execute(this);
     }
 
     private void OnDisable()
     {
-        enabled.Remove(this);
+        registered.Remove(this);
         OnDisabled.Execute(this);
     }
 }

@@ -14,6 +14,14 @@ namespace Mimenia.SDK.Quests
 
         public List<CategorySettings> Settings = new List<CategorySettings>();
 
+        /// <summary>
+        /// The generators, as TaskData.
+        /// </summary>
+        public new List<TaskData> entries
+        {
+            get { return base.entries.ConvertAll(t => t as TaskData); }
+        }
+
         public new TaskData this[int _id]
         {
             get { return base[_id] as TaskData; }
