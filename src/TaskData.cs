@@ -767,6 +767,9 @@ public class TaskData : DatabaseEntry
 			
 			while(true)
 			{
+				// A weight at or past the last item's right edge (float drift after Use) picks the last.
+				if(left > right)
+					return _cache.List[right];
 				int middle = (left + right) >> 1;
 				WeightedItem middleItem = _cache.List[middle];
 				
