@@ -81,6 +81,8 @@ public class TutorialConditionEntityBoardReady : TutorialCondition
 
     protected override void End()
     {
+        // Begin completes at once without a board, before anything was subscribed.
+        if (mng == null) return;
         Mimenia.SDK.Player.Current.Items.ItemsUpdatedEvent -= Check;
         mng.OnGenerateTasks -= Check;
         mng.OnAvailable -= Check;
