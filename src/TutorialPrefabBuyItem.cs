@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Mimenia.SDK;
-using Mimenia.SDK.Analytics;
 using Mimenia.SDK.Entities;
 using UnityEngine;
 using UnityEngine.UI;
@@ -148,7 +147,7 @@ public class TutorialPrefabBuyItem : TutorialPrefab {
 
         // The cast result decides whether the player must first wait for resources; CheckAvailable
         // moves the step out of WaitForAvailable when items change.
-        state = (EntityData.CanBuyResult)Entity.CanBuy(Player.Current) == EntityData.CanBuyResult.Ok ? State.Shopping : State.WaitForAvailable;
+        state = (EntityData.CanBuyResult)Entity.CanBuy(Player.Current) == EntityData.CanBuyResult.Success ? State.Shopping : State.WaitForAvailable;
 
         path = ShopWindow.instance.GetItemPath(Entity);
 
@@ -227,7 +226,7 @@ public class TutorialPrefabBuyItem : TutorialPrefab {
         
         // With QuitIsUnbuyable, an entity that cannot be bought right now ends the step instead of
         // waiting.
-        if (QuitIsUnbuyable && (EntityData.CanBuyResult)Entity.CanBuy(Player.Current) != EntityData.CanBuyResult.Ok)
+        if (QuitIsUnbuyable && (EntityData.CanBuyResult)Entity.CanBuy(Player.Current) != EntityData.CanBuyResult.Success)
             return false;
 
         return true;
@@ -237,7 +236,7 @@ public class TutorialPrefabBuyItem : TutorialPrefab {
         if (state != State.WaitForAvailable)
             return;
 
-        if ((EntityData.CanBuyResult)Entity.CanBuy(Player.Current) == EntityData.CanBuyResult.Ok) {
+        if ((EntityData.CanBuyResult)Entity.CanBuy(Player.Current) == EntityData.CanBuyResult.Success) {
             state = State.Shopping;
             UpdateStage();
         }
@@ -260,7 +259,7 @@ public class TutorialPrefabBuyItem : TutorialPrefab {
         EntityBase target = BubbleDialog.GetTarget(Targets.First(), SpeakerObject);
 
         if (_position == UITutorialInterface.TutorialPosition.OverHead && target != null)
-            BubbleDialog.Show(target, Root, _str);
+            BubbleDialog.Show(target, Root, _str, false, false, null);
         else
             UITutorialInterface.Show(_str, null, _position, false, target == null ? (UnityEngine.Object)SpeakerObject : target);
     }

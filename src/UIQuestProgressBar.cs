@@ -2,10 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Mimenia.Interfaces;
-using Mimenia.SDK.Buildings;
-using Mimenia.SDK.Bonuses;
-using Mimenia.SDK.Library;
 using Mimenia.SDK.Quests;
 
 

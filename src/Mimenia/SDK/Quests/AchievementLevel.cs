@@ -3,7 +3,6 @@ using System;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Entities;
-using NotificationManager = Mimenia.SDK.GUI.NotificationManager;
 
 namespace Mimenia.SDK.Quests
 {

@@ -4,7 +4,6 @@ using Mimenia.SDK.GUI;
 using System;
 using Mimenia.SDK.SocialPlatforms;
 using Mimenia.SDK.Quests;
-using Mimenia.SDK.Worlding;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK;
 using Mimenia.SDK.Items;
