@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Resources (Unity engine): Load(path) reads <assetsRoot>/<path>.json through the asset
 // reader (loaded prefabs stay as templates outside the scene); missing art becomes a blank placeholder named by the path.
+// A TextAsset is the file's text as it is (<path>.json or <path>.txt).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,7 +22,11 @@ namespace UnityEngine {
             if (!cache.TryGetValue(path, out var obj) || obj.destroyed) {
                 cache.Remove(path);
                 var file = Path.Combine(root, path + ".json");
-                if (File.Exists(file)) obj = AssetReader.ReadFile(file, path, o => cache[path] = o);
+                if (type == typeof(TextAsset)) {
+                    if (!File.Exists(file)) file = Path.Combine(root, path + ".txt");
+                    if (!File.Exists(file)) return null;
+                    obj = cache[path] = new TextAsset { name = Path.GetFileName(path), content = File.ReadAllText(file) };
+                } else if (File.Exists(file)) obj = AssetReader.ReadFile(file, path, o => cache[path] = o);
                 else if (IsArt(type)) {
                     obj = (Object)Serialized.New(type);
                     obj.name = Path.GetFileName(path);
