@@ -12,10 +12,19 @@ using UnityEngine.SceneManagement;
 namespace Start {
     public static class Program {
         public const string BootScene = "boot";
+        /// <summary>The game scene: the one the Preloader's RoomName names (Assets/Resources/Preloader.json).</summary>
+        public const string GameScene = "main";
 
-        /// <summary>The prefabs under Assets/Resources that each scene holds, in the order they are made.</summary>
+        /// <summary>The prefabs under Assets/Resources that each scene holds, in the order they are made (and wake):
+        /// the databases before the Player, the A* graph before the load, the camera before the map, AreaManager
+        /// before AreaHighlight, the Player (in its Group) before Players.</summary>
         public static readonly Dictionary<string, string[]> Scenes = new Dictionary<string, string[]> {
             { BootScene, new string[0] },
+            { GameScene, new[] {
+                "Game/DataManager", "Game/AstarPath", "Game/GameCamera", "Game/EventSystem", "Game/GUI",
+                "Game/AreaManager", "Game/AreaHighlight", "Game/MapSimple", "Game/Map", "Game/TheRoad", "Game/Path",
+                "Game/RoadHighlight", "Game/SelectionHighlight", "Game/CollisionHighlight", "Game/Group", "Game/Players",
+            } },
         };
 
         public static int Main(string[] args) {
@@ -31,6 +40,8 @@ namespace Start {
 
         /// <summary>Starts the engine on the repository's assets, registers the scenes and loads the boot scene.</summary>
         public static void Boot() {
+            // The assets name the game's classes; the engine finds types among the loaded assemblies.
+            System.Reflection.Assembly.Load("Game");
             Engine.Start(FindAssets());
             foreach (var scene in Scenes) {
                 var prefabs = scene.Value;

@@ -97,7 +97,7 @@ namespace UnityEngine {
         internal static void CopyFields(object src, object dst, IDictionary<Object, Object> map, int depth = 0) {
             if (src is ISerializationCallbackReceiver before) Guard(before.OnBeforeSerialize);
             foreach (var f in Fields(src.GetType()))
-                f.SetValue(dst, Copy(f.GetValue(src), f.FieldType, map, depth));
+                f.SetValue(dst, Copy(f.GetValue(src), f.FieldType, map, depth, f.GetValue(dst)));
             if (dst is ISerializationCallbackReceiver after) Guard(after.OnAfterDeserialize);
         }
 
@@ -105,7 +105,9 @@ namespace UnityEngine {
             try { a(); } catch (Exception e) { Debug.LogException(e); }
         }
 
-        static object Copy(object v, Type declared, IDictionary<Object, Object> map, int depth) {
+        /// <summary>A saved class value is copied into the instance the copy's own field initializer made, if any, so
+        /// its unsaved fields keep their initial values (as when Unity loads an object).</summary>
+        static object Copy(object v, Type declared, IDictionary<Object, Object> map, int depth, object existing = null) {
             if (v == null) return Empty(declared, depth);
             if (v is Object o) return map.TryGetValue(o, out var c) ? c : o;
             var t = v.GetType();
@@ -123,7 +125,7 @@ namespace UnityEngine {
                 return list;
             }
             if (depth > MaxDepth || !IsSaved(t, false)) return null;
-            var copy = New(t);
+            var copy = existing != null && existing.GetType() == t ? existing : New(t);
             CopyFields(v, copy, map, depth + 1);
             return copy;
         }
