@@ -21,6 +21,40 @@ public class HUD : MonoBehaviour
         instance = this;
     }
 
+    private void OnEnable()
+    {
+        Mimenia.SDK.Player.OnAfterLoaded += OnPlayerLoaded;
+        Mimenia.SDK.Items.PlayerItems.ItemsUpdatedEventGlobal += OnItemsUpdated;
+    }
+
+    private void OnDisable()
+    {
+        Mimenia.SDK.Player.OnAfterLoaded -= OnPlayerLoaded;
+        Mimenia.SDK.Items.PlayerItems.ItemsUpdatedEventGlobal -= OnItemsUpdated;
+    }
+
+    /// <summary>
+    /// The experience bar (and the level on it) starts from the loaded player's values.
+    /// </summary>
+    private void OnPlayerLoaded(Mimenia.SDK.Player _player, bool _firstLoad)
+    {
+        if (!_player.IsCurrent())
+            return;
+        foreach (Mimenia.SDK.GUI.UIItemCountSlider slider in GetComponentsInChildren<Mimenia.SDK.GUI.UIItemCountSlider>(true))
+            slider.Init();
+    }
+
+    /// <summary>
+    /// A change of the current player's experience moves the bar; it reads the count itself.
+    /// </summary>
+    private void OnItemsUpdated(Mimenia.SDK.Player _player, int _id, int _count, Mimenia.SDK.Plugins.StatisticTag _tag)
+    {
+        if (_player == null || !_player.IsCurrent() || _id != ItemDatabase.instance.expId)
+            return;
+        foreach (Mimenia.SDK.GUI.UIItemCountSlider slider in GetComponentsInChildren<Mimenia.SDK.GUI.UIItemCountSlider>(true))
+            slider.Value = _count;
+    }
+
     /// <summary>
     /// Sends up to maxParticles icons of item _id from _from (the middle of the HUD for a zero
     /// point) to its counter; when the last lands the counter shows _value and pulses.

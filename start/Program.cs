@@ -29,6 +29,7 @@ namespace Start {
 
         public static int Main(string[] args) {
             Boot();
+            Watch(Console.Out);
             string line;
             while ((line = Console.ReadLine()) != null) {
                 if (!Run(line, Console.Out))
@@ -84,10 +85,15 @@ namespace Start {
             var arg = words.Length > 1 ? words[1].Trim() : "";
             switch (words[0]) {
                 case "frames":
-                    Engine.Frames(int.Parse(arg, CultureInfo.InvariantCulture));
+                    for (int n = int.Parse(arg, CultureInfo.InvariantCulture); n > 0; n--)
+                        if (!Frame(output))
+                            break;
                     break;
                 case "wait":
-                    Engine.Wait(float.Parse(arg, CultureInfo.InvariantCulture));
+                    var end = Time.realtimeSinceStartup + float.Parse(arg, CultureInfo.InvariantCulture) - 1e-4f;
+                    while (Time.realtimeSinceStartup < end)
+                        if (!Frame(output))
+                            break;
                     break;
                 case "click":
                     Click(arg, output);
@@ -121,7 +127,7 @@ namespace Start {
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler);
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerClickHandler);
-            Engine.Frame();
+            Frame(output);
         }
 
         /// <summary>A tap on the map: the finger goes down on the screen point of the world point and up again,
@@ -133,9 +139,81 @@ namespace Start {
             }
             var screen = Camera.main.WorldToScreenPoint(world);
             Input.SetMouse(screen, true);
-            Engine.Frame();
+            Frame(output);
             Input.SetMouse(screen, false);
+            Frame(output);
+        }
+
+        /// <summary>Runs one frame and tells what changed on the screen; false once the game has quit (time stands).</summary>
+        static bool Frame(TextWriter output) {
+            var before = Time.realtimeSinceStartup;
             Engine.Frame();
+            Watch(output);
+            return Time.realtimeSinceStartup > before;
+        }
+
+        /// <summary>What the screen showed after the last frame: each active object's text and bar, by object.</summary>
+        static readonly Dictionary<GameObject, (string name, bool root, string text, float bar)> screen =
+            new Dictionary<GameObject, (string, bool, string, float)>();
+
+        /// <summary>Prints what the screen shows anew since the last look: root objects that came or went
+        /// ("scene: +A -B"), then one line an object: a text that appeared or changed ("PATH: text"), and a bar that
+        /// moved ("PATH: bar N%": a UI object's width within its parent's times its image's fill, as a loading bar
+        /// grows).</summary>
+        public static void Watch(TextWriter output) {
+            var now = new List<GameObject>(Engine.Roots).FindAll(r => r.activeInHierarchy);
+            var roots = new StringBuilder();
+            foreach (var root in now)
+                if (!screen.ContainsKey(root))
+                    roots.Append(" +").Append(root.name);
+            foreach (var seen in screen)
+                if (seen.Value.root && !now.Contains(seen.Key))
+                    roots.Append(" -").Append(seen.Value.name);
+            if (roots.Length > 0)
+                output.WriteLine("scene:" + roots);
+            var alive = new HashSet<GameObject>();
+            foreach (var root in now)
+                Watch(root, root.name, alive, output);
+            foreach (var gone in new List<GameObject>(screen.Keys))
+                if (!alive.Contains(gone))
+                    screen.Remove(gone);
+        }
+
+        static void Watch(GameObject go, string path, HashSet<GameObject> alive, TextWriter output) {
+            if (!go.activeInHierarchy)
+                return;
+            alive.Add(go);
+            var text = ShownText(go);
+            var bar = Bar(go);
+            if (screen.TryGetValue(go, out var was)) {
+                if (text != was.text && text != null)
+                    output.WriteLine(path + ": " + text);
+                if (bar >= 0 && was.bar >= 0 && Math.Abs(bar - was.bar) >= 0.005f)
+                    output.WriteLine(path + ": bar " + Math.Round(bar * 100) + "%");
+            } else if (!string.IsNullOrEmpty(text)) {
+                output.WriteLine(path + ": " + text);
+            }
+            screen[go] = (go.name, go.transform.parent == null, text, bar);
+            foreach (Transform child in go.transform)
+                Watch(child.gameObject, path + "/" + child.gameObject.name, alive, output);
+        }
+
+        static string ShownText(GameObject go) {
+            var text = go.GetComponent<UnityEngine.UI.Text>();
+            if (text != null && text.enabled)
+                return text.text;
+            var mesh = go.GetComponent<TextMesh>();
+            return mesh != null ? mesh.text : null;
+        }
+
+        /// <summary>How much of its parent's width a UI object fills (times its image's fill), or -1 outside a UI parent.</summary>
+        static float Bar(GameObject go) {
+            var rect = go.transform as RectTransform;
+            var parent = go.transform.parent as RectTransform;
+            if (rect == null || parent == null || parent.sizeDelta.x <= 0f)
+                return -1f;
+            var image = go.GetComponent<UnityEngine.UI.Image>();
+            return rect.sizeDelta.x / parent.sizeDelta.x * (image != null ? image.fillAmount : 1f);
         }
 
         /// <summary>Prints the active objects under a path, one a line, indented by depth, with their texts.</summary>
