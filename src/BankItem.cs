@@ -1,4 +1,3 @@
-using Mimenia.SDK.Async;
 using UnityEngine.UI;
 using UnityEngine;
 using Mimenia.SDK;

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Mimenia.SDK;
-using Mimenia.SDK.MobileN;
 using Mimenia.SDK.Plugins;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -22,6 +22,12 @@ namespace UnityEngine
         public static int Min(int a, int b) => a < b ? a : b;
         public static float Max(float a, float b) => a > b ? a : b;
         public static int Max(int a, int b) => a > b ? a : b;
+        public static float Max(params float[] values)
+        {
+            var max = values.Length == 0 ? 0f : values[0];
+            foreach (var v in values) if (v > max) max = v;
+            return max;
+        }
 
         public static float Sign(float f) => f >= 0f ? 1f : -1f;
 

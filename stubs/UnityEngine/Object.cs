@@ -51,6 +51,7 @@ namespace UnityEngine {
             return byId.TryGetValue(id, out var r) && r.TryGetTarget(out var o) && !o.destroyed ? o : null;
         }
 
+        public static void DestroyObject(Object obj) => Destroy(obj, 0f);
         public static void Destroy(Object obj) => Destroy(obj, 0f);
 
         /// <summary>Destroyed at the end of the frame in which `t` scaled seconds have passed.</summary>

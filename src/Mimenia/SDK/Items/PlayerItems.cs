@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Mimenia.SDK.Plugins;
 using Mimenia.SDK.IAP;
-using Mimenia.SDK.UI;
 using Mimenia.SDK.GUI;
 using JetBrains.Annotations;
 using UnityEngine;
