@@ -1,0 +1,57 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Mimenia.SDK.Entities {
+    /// <summary>
+    /// Production queue block: each entity gets a ComponentJobQueueData, and all of them are
+    /// ticked once a second so finished jobs turn into drops.
+    /// </summary>
+    public class ComponentJobQueue : ScriptableObject, iComponent {
+        private readonly List<ComponentJobQueueData> datas = new List<ComponentJobQueueData>();
+        private float lastTick = -1f;
+
+        public iComponentData MakeData(EntityBase _entity) {
+            var data = new ComponentJobQueueData();
+            datas.Add(data);
+            data.Init(this, _entity);
+            return data;
+        }
+
+        public void Init() {
+            lastTick = Time.realtimeSinceStartup;
+        }
+
+        /// <summary>
+        /// Every controller calls this each frame, so the tick is driven by the clock: the queues
+        /// advance once per elapsed second however many controllers are awake.
+        /// </summary>
+        public void Update() {
+            float now = Time.realtimeSinceStartup;
+            if (lastTick < 0f) {
+                lastTick = now;
+            }
+            if (now - lastTick < 1f) {
+                return;
+            }
+            float delta = now - lastTick;
+            lastTick = now;
+            Tick(delta);
+        }
+
+        public void ForceUpdate() {
+            Tick(0f);
+        }
+
+        private void Tick(float _delta) {
+            // A copy, because a finished job may create or destroy entities.
+            var current = datas.ToArray();
+            foreach (var data in current) {
+                if (!data.IsAlive) {
+                    datas.Remove(data);
+                    continue;
+                }
+                data.UpdateSecond(_delta);
+            }
+        }
+    }
+}
