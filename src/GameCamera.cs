@@ -92,7 +92,7 @@ public class GameCamera : MonoBehaviour {
 
     #region Settings
 
-    public new Camera camera;
+    public Camera camera;
     /// <summary>
     /// Orthographic size at zoom 1.
     /// </summary>
