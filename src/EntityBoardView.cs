@@ -5,7 +5,7 @@ using Mimenia.SDK.Quests;
 using UnityEngine;
 
 // ReSharper disable once CheckNamespace
-public class EntityBoardView : MonoBehaviour, IEntityView
+public class EntityBoardView : MonoBehaviour, Mimenia.SDK.Entities.IEntityView
 {
     public Sprite IconActive;
     public Sprite IconReady;

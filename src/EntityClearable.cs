@@ -125,7 +125,7 @@ public class EntityClearable : EntityBase
 			EntityData readyEntity = EntityDatabase.instance[EntityOnClear];
 			if (readyEntity != null)
 			{
-				Create(readyEntity, ViewObjectPosition, controlID: Controller).ViewObjectCreate();
+				Create(readyEntity, ViewObjectPosition, _controller: Controller).ViewObjectCreate();
 			}
 
 			// The view object lingers for 3 seconds, presumably for its end animation, while the

@@ -373,7 +373,7 @@ public class EntityBuildData
             // result stays null if that category is empty.
             if (_itemType == null)
             {
-                List<DatabaseEntry> pList = ItemDatabase.instance.GetByCategory(ItemCategory.Currency);
+                List<DatabaseEntry> pList = ItemDatabase.instance.getByCategory(ItemCategory.Currency);
                 if (pList.Count > 0)
                     _itemType = (ItemData)pList[0];
             }

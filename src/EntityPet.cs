@@ -88,7 +88,7 @@ public class EntityPet : EntityRepairable
 				if(Player.level < lv)
 					SoaringText.instance.Init(lv, 1);
 				else
-					WindowBase.Open<UITamePets>().Init(pet.Image, pet.Name, RepairInfo.Components, () => TryRepair(true));
+					WindowBase.Open<UITamePets>().Init(pet.Image, pet.Name, RepairInfo.Components, () => TryRepair(true), null);
 
 				return true;
 			};

@@ -110,7 +110,7 @@ public class Grifon : Vehicle, IClickable
 		// item ends the routine, so later tasks are left as they are.
 		foreach (var t in tasks)
 		{
-			if (t.IsComplete)
+			if (t.progress >= t.itemCount)
 				continue;
 
 			LoadedItem loadedItem = null;
@@ -126,12 +126,13 @@ public class Grifon : Vehicle, IClickable
 
 			if (loadedItem != null)
 			{
-				if (loadedItem.ItemAnimator.Anim)
+				var itemAnimation = loadedItem.GetComponent<Animation>();
+				if (itemAnimation)
 				{
-					loadedItem.ItemAnimator.Anim.Play("use_" + loadedItem.ItemAnimator.Config.Type.ToDescriptionString().ToLower());
+					itemAnimation.Play("use_" + t.Data.name.ToLower());
 					// Waits until the item's legacy Animation stops; an item without one waits a
 					// fixed 0.5 s instead.
-					yield return new WaitWhile(() => loadedItem.ItemAnimator.Anim.isPlaying);
+					yield return new WaitWhile(() => itemAnimation.isPlaying);
 				}
 				else
 				{

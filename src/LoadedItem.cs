@@ -10,6 +10,8 @@ public class LoadedItem : MonoBehaviour
 	[SerializeField]
 	SpriteRenderer   image;
 
+	[System.NonSerialized] public Mimenia.SDK.Quests.QuestTask questTask;
+
 	public void Init(Sprite item)
 	{
 		image.sprite = item;

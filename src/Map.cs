@@ -893,7 +893,7 @@ public partial class Map : MonoBehaviour
 					}
 					// The first 20% of the long press shows nothing. The rest maps to 0 to 1:
 					// progress 0.6 gives (0.4) * 1.25 = 0.5.
-					pb.Set((progress - 0.2f) * (1 / 0.8f));
+					pb.Set((progress - 0.2f) * (1 / 0.8f), null);
 				}
 			};
 			GameCamera.instance.onLongPressBreak = () => {
@@ -924,7 +924,7 @@ public partial class Map : MonoBehaviour
 			Bubbles.ShowConfirm(currentMapObject.BubbleNode, null, () => 
 			{
 				DragCancel();
-			});
+			}, DoFlip);
 		}
 
 		DragModeTimer = -1;
@@ -939,7 +939,7 @@ public partial class Map : MonoBehaviour
 	{
 		Area _nodeArea = AreaManager.GetArea(node.area);
 		// Cells in locked, missing or non-normal areas are never available, whatever the category.
-		if (_nodeArea == null || !_nodeArea.Unlocked || _nodeArea.Mode != AreaMode.Normal) return false;
+		if (_nodeArea == null || !_nodeArea.Unlocked || _nodeArea.Mode != Area.AreaMode.Normal) return false;
 
 		var _builder = mo.data.Entity as EntityBuilder;
 		var _category = _builder == null ? mo.data.Entity.EntityData.Category : _builder.Entity.Category;

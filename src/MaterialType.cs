@@ -28,4 +28,9 @@ public enum MaterialType : byte
     Loading,
     Placeholder,
     Diff_TransparentSprite_Unlit,
+    Grayscale,
+    GrayscalePost,
+    UIPostDraw,
+    UINormal,
+    Sprite,
 }

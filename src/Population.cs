@@ -192,7 +192,7 @@ public class Population : PlayerStored
 		if (infos == null)
 		{
 			infos = new Dictionary<EntityData, PopulationInfo>(EntityDatabase.instance.maxID + 1);
-			EntityData[] entries = EntityDatabase.instance.entries;
+			var entries = EntityDatabase.instance.entries;
 			foreach (EntityData entityData in entries)
 			{
 				infos.Add(entityData, new PopulationInfo(entityData));

@@ -73,7 +73,7 @@ namespace Mimenia.SDK.Entities {
 
             // A forced collect neither checks nor consumes the required item.
             bool takingNecessaryItem = !_forced && ItemRequired != null;
-            if (takingNecessaryItem && !Player.Items.CanRemoveItem(ItemRequired.id)) {
+            if (takingNecessaryItem && !Player.Items.CanRemoveItem(ItemRequired.id, 1)) {
                 return false;
             }
 

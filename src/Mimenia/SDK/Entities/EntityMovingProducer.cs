@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Assertions;
-using Unit = Mimenia.SDK.Entities.Unit;
+using Unit = global::Unit;
 
 namespace Mimenia.SDK.Entities
 {
