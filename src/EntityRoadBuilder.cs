@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using Mimenia.SDK;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
@@ -69,7 +68,7 @@ public class EntityRoadBuilder {
         if (items.RemoveItem(price, null, StatisticTag.BUY)) {
             return true;
         }
-        Payment.Pay(new List<Item> { price }, StatisticTag.BUY, _onPaid, _onFail, null);
+        Payment.Pay(price, StatisticTag.BUY, () => _onPaid.Execute(), () => _onFail.Execute(), null);
         return false;
     }
 
