@@ -1,4 +1,5 @@
 using System;
+using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 
 /// <summary>

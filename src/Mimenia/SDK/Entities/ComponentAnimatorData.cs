@@ -9,7 +9,7 @@ namespace Mimenia.SDK.Entities {
     public class ComponentAnimatorData : iComponentData {
         private Animator animator;
         private string state;
-        private readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
+        private readonly Dictionary<int, bool> bools = new Dictionary<int, bool>();
 
         public ComponentAnimatorData(EntityBase _entity) {
             Entity = _entity;
@@ -51,15 +51,23 @@ namespace Mimenia.SDK.Entities {
         }
 
         public void SetBool(string _name, bool _value) {
-            bools[_name] = _value;
+            SetBool(Animator.StringToHash(_name), _value);
+        }
+
+        public void SetBool(int _id, bool _value) {
+            bools[_id] = _value;
             if (IsReady()) {
-                animator.SetBool(_name, _value);
+                animator.SetBool(_id, _value);
             }
         }
 
         public void SetTrigger(string _name) {
+            SetTrigger(Animator.StringToHash(_name));
+        }
+
+        public void SetTrigger(int _id) {
             if (IsReady()) {
-                animator.SetTrigger(_name);
+                animator.SetTrigger(_id);
             }
         }
 
