@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Pathfinding;
 using Mimenia.SDK;
-using Mimenia.SDK.Resources;
 using UnityEngine;
 using Mimenia.SDK.Entities;
 using Pathfinding.ClipperLib;

@@ -5,7 +5,6 @@ using Mimenia.SDK;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
 using UnityEngine;
-using Mimenia.SDK.Patterns;
 using JetBrains.Annotations;
 
 /// <summary>

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Assertions;
-using Unit = global::Unit;
 
 namespace Mimenia.SDK.Entities
 {

@@ -1,13 +1,8 @@
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
-using Mimenia.SDK.Filters;
 using Mimenia.SDK.Fences;
 using Mimenia.SDK.GUI;
-using Mimenia.SDK.Building;
-using Mimenia.SDK.Blueprints;
 using Mimenia.SDK.Items;
-using Mimenia.SDK.Models;
-using Mimenia.SDK.States;
 using Pathfinding;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Mimenia.SDK.GUI;
-using Mimenia.SDK.Data;
 using Pathfinding;
 
 namespace Mimenia.SDK.Road
