@@ -76,7 +76,7 @@ public class EntityRoadBuilder {
     /// The road cell nearest to the point, out to 10 cells, that a road may take.
     /// </summary>
     private static RoadPoint FindFreeCell(RoadBase _road, Vector3 _point) {
-        float step = Mathf.Max(_road.CellWidth, _road.CellHeight, 1f);
+        float step = Mathf.Max(Mathf.Max(_road.CellWidth, _road.CellHeight), 1f);
         for (int r = 0; r <= 10; r++) {
             for (int dx = -r; dx <= r; dx++) {
                 for (int dz = -r; dz <= r; dz++) {

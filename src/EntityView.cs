@@ -96,7 +96,7 @@ public class EntityView : MonoBehaviour, IEntityView {
             }
         }
 
-        editModeBubble = Bubbles.ShowIcon(BubbleNode, _moSettings.EditModeIcon ?? Icons.coinIcon.GetSprite());
+        editModeBubble = Bubbles.ShowIcon(BubbleNode, _moSettings.EditModeIcon ?? Icons.coinIcon.GetSprite(), null);
 
         var _nodes = _moData.mapObject.Nodes;
         foreach (var _node in _nodes) {

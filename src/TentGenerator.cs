@@ -168,7 +168,7 @@ public class TentGenerator : MonoBehaviour {
 
             switch (i) {
                 case 0: {
-                    Vector3 cur = Trans3D.localPosition;
+                    Vector3 start = Trans3D.localPosition;
                     float f = 0f;
 
                     TweenScaleMulti.Begin(Trans3D.gameObject, 1f, Vector3.one,
@@ -180,7 +180,7 @@ public class TentGenerator : MonoBehaviour {
                     Vector3 p = pos + Vector3.one.RandomXZ(-0.1f, 0.1f);
 
                     while (f <= 1) {
-                        Trans3D.localPosition = Vector3.Lerp(cur, p, f);
+                        Trans3D.localPosition = Vector3.Lerp(start, p, f);
                         f += Time.deltaTime;
                         yield return null;
                     }

@@ -138,7 +138,7 @@ public class Vehicle : ClickerObjectBase {
                 travelled = Mathf.Min(length, travelled + Mathf.Max(0.01f, speed) * Time.deltaTime);
                 Vector3 previous = trans.position;
                 Vector3 current = Vector3.Lerp(from, to, length <= 0f ? 1f : travelled / length);
-                Quaternion rotation = Quaternion.Slerp(nodes[i - 1].rotation, nodes[i].rotation, length <= 0f ? 1f : travelled / length);
+                Quaternion rotation = travelled < length ? nodes[i - 1].rotation : nodes[i].rotation;
                 trans.position = current;
                 OnMove(trans, previous, current, rotation);
                 yield return null;

@@ -602,6 +602,34 @@ namespace Mimenia.SDK.Entities {
 
             return ViewObject.GetComponentInChildren<T>(true);
         }
+
+        /// <summary>
+        /// The next entity of the same category after this one (by ID, wrapping round), or null.
+        /// With _producing only entities whose current job makes the item _itemId count.
+        /// </summary>
+        public EntityBase GetNextByCategory(bool _producing, int _itemId) {
+            EntityBase first = null;
+            EntityBase next = null;
+            foreach (var _entity in Controller.GetEntities(EntityData.Category)) {
+                if (_entity == this) {
+                    continue;
+                }
+                if (_producing) {
+                    var _jobs = _entity.GetData<ComponentJobQueueData>();
+                    var _job = _jobs == null ? null : _jobs.GetCurrentJob();
+                    if (_job == null || _job.ID != _itemId) {
+                        continue;
+                    }
+                }
+                if (first == null || _entity.ID < first.ID) {
+                    first = _entity;
+                }
+                if (_entity.ID > ID && (next == null || _entity.ID < next.ID)) {
+                    next = _entity;
+                }
+            }
+            return next ?? first;
+        }
         
         private List<iComponentData> componentData;
         private List<ScriptableObject> components;
