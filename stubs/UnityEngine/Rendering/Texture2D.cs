@@ -10,8 +10,8 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         private byte[] png;
-        private int width;
-        private int height;
+        public int width;
+        public int height;
 
         /// <summary>For the asset reader's placeholders.</summary>
         internal Texture2D() : this(2, 2)
