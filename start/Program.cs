@@ -19,7 +19,7 @@ namespace Start {
         /// the databases before the Player, the A* graph before the load, the camera before the map, AreaManager
         /// before AreaHighlight, the Player (in its Group) before Players.</summary>
         public static readonly Dictionary<string, string[]> Scenes = new Dictionary<string, string[]> {
-            { BootScene, new string[0] },
+            { BootScene, new[] { "Preloader" } },
             { GameScene, new[] {
                 "Game/DataManager", "Game/AstarPath", "Game/GameCamera", "Game/EventSystem", "Game/GUI",
                 "Game/AreaManager", "Game/AreaHighlight", "Game/MapSimple", "Game/Map", "Game/TheRoad", "Game/Path",
