@@ -61,7 +61,7 @@ public class UIDialog : WindowBase
         {
             ButtonInfo info = _buttons[i];
             LayoutElement element = buttons.getElement(i);
-            element.GetComponentInChildren<Text>().text = info.Localize ? Language.Get(info.Text) : info.Text;
+            element.GetComponentInChildren<Text>(true).text = info.Localize ? Language.Get(info.Text) : info.Text;
             Image image = element.GetComponent<Image>();
             if (image != null && (int)info.Type < buttonSprites.Length)
                 image.sprite = buttonSprites[(int)info.Type];
