@@ -28,9 +28,7 @@ public class TiledGrid : MonoBehaviour
     public GameObject HighlightPrefab;
 
     private MeshFilter filter;
-    private Vector2 origin;
     private int width;
-    private int depth;
 
     protected MeshFilter Filter
     {
@@ -55,9 +53,7 @@ public class TiledGrid : MonoBehaviour
     /// </summary>
     public void Init(Vector2 _origin, int _width, int _depth)
     {
-        origin = _origin;
         width = _width;
-        depth = _depth;
         transform.position = new Vector3(_origin.x, transform.position.y, _origin.y);
     }
 
@@ -99,19 +95,6 @@ public class TiledGrid : MonoBehaviour
         Filter.sharedMesh = _meshNew;
         if (_meshPrevious != null && _meshPrevious != _meshNew)
             DestroyObject(_meshPrevious);
-    }
-
-    /// <summary>
-    /// Destroys at the end of the frame while playing, at once in the editor.
-    /// </summary>
-    public static void DestroyObject(Object _object)
-    {
-        if (_object == null)
-            return;
-        if (Application.isPlaying)
-            Destroy(_object);
-        else
-            DestroyImmediate(_object);
     }
 
     /// <summary>

@@ -25,18 +25,26 @@ namespace Mimenia.SDK.Entities {
         /// </summary>
         internal bool IsAlive { get; private set; }
 
-        private TSet settings;
+        /// <summary>
+        /// What an entry without settings of this type gets: the settings' defaults.
+        /// </summary>
+        private static TSet defaults;
 
         /// <summary>
-        /// Read through the entity's EntityData, so an entity that stands in for another (a
-        /// builder) gets the settings of the entry it stands in for. Looked up again while missing.
+        /// The settings of the entity's EntityData, read on each use, so an entity that stands in
+        /// for another (a builder) gets the settings of the entry it stands in for, also once that
+        /// entry is known only after loading. An entry without them gets the defaults.
         /// </summary>
         public TSet Settings {
             get {
-                if (settings == null && Entity != null && Entity.EntityData != null) {
-                    settings = Entity.EntityData.GetSettings<TSet>();
+                TSet settings = Entity != null && Entity.EntityData != null ? Entity.EntityData.GetSettings<TSet>() : null;
+                if (settings != null) {
+                    return settings;
                 }
-                return settings;
+                if (defaults == null) {
+                    defaults = (TSet)ScriptableObject.CreateInstance(typeof(TSet));
+                }
+                return defaults;
             }
         }
 
