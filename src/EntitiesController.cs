@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
-using Extensions = Mimenia.SDK.Extensions;
 
 public class EntitiesController: PlayerStored {
     [SerializeField, HideInInspector] private ushort maxId = 10;
@@ -106,9 +105,9 @@ public class EntitiesController: PlayerStored {
     }
 
 
-    public void SaleEntity (EntityBase entity, Items.Item priceItem, bool isClearing =  false) {
+    public void SaleEntity (EntityBase entity, Mimenia.SDK.Items.Item priceItem, bool isClearing =  false) {
         entity.Destroy(isClearing, true);
-        Player.Items.AddItem(priceItem, entity.ViewGameObject, StatisticTag.ItemSale);
+        Player.Items.AddItem(priceItem, entity.ViewGameObject, Mimenia.SDK.Plugins.StatisticTag.ItemSale);
     }
 
     public void AddEntity (EntityBase _entity) {

@@ -3,7 +3,6 @@ using Pathfinding;
 using Mimenia.SDK;
 using UnityEngine;
 using Mimenia.SDK.Entities;
-using Pathfinding.ClipperLib;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Fences;
 using System;

@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Interpolation;
 using Pathfinding;
-using Pathfinding.RVO;
 using UnityEngine;
 
 public class NavAgent : MonoBehaviour

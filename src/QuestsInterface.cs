@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Items;
 using System.Linq;
-using Mimenia.SDK.Sounds;
 
 /// <summary>
 /// Отображает информацию о текущем квесте
@@ -80,7 +79,8 @@ public partial class QuestsInterface : WindowBase
         for (int i = 0; i < allQuests.Length; i++)
         {
             var list = allQuests[i];
-            // Each pass overwrites the title, so only the last quest list's text stays.
+            if (list.GetActive(data) == null) continue;
+            // Only the list running this quest sets the title.
             titleText.text = Language.GetMod(list._GetDescription(cIndex), list.AllDone(), _GetAfter());
         }
         // Waits one frame before rebuilding goal lines.
@@ -157,6 +157,7 @@ public partial class QuestsInterface : WindowBase
 
         foreach (CBQuestManager.QuestList list in Player.Active.Quests.AllQuests)
         {
+            if (list.GetActive(data) == null) continue;
             titleText.text = Language.GetMod(list._GetDescription(_GetAfter()), (list.AllDone()), _GetAfter());
         }
 

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Mimenia.SDK;
-using Mimenia.SDK.Effects;
 using Mimenia.SDK.Entities;
-using Mimenia.SDK.Extensions;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;

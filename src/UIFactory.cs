@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using DG.Tweening;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
-using Mimenia.SDK.Helpers;
 
 /// <summary>
 /// Screen for a production building: dragging a recipe starts a job there, and a warning shows

@@ -2,10 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using GUI;
 using UnityEngine;
 using UnityEngine.UI;
-using DG.Tweening;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
@@ -156,7 +154,7 @@ public class UIFarm : UIProduceInterface
         // The next button appears only when there is more than one page.
         nextPageButton.transform.parent.gameObject.SetActive(recieptList.Count > 1);
 
-        yield return fieldEffectTime;
+        yield return null;
 	}
 
 	protected override void InitReciept(List<ItemCraftData> _reciept)
