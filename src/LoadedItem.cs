@@ -10,7 +10,10 @@ public class LoadedItem : MonoBehaviour
 	[SerializeField]
 	SpriteRenderer   image;
 
-	[System.NonSerialized] public Mimenia.SDK.Quests.QuestTask questTask;
+	/// <summary>
+	/// The quest task (a Mimenia.SDK.Quests.QuestTask) the item was loaded for.
+	/// </summary>
+	[System.NonSerialized] public object questTask;
 
 	public void Init(Sprite item)
 	{
