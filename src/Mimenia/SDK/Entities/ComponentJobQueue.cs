@@ -7,8 +7,12 @@ namespace Mimenia.SDK.Entities {
     /// ticked once a second so finished jobs turn into drops.
     /// </summary>
     public class ComponentJobQueue : ScriptableObject, iComponent {
-        private readonly List<ComponentJobQueueData> datas = new List<ComponentJobQueueData>();
-        private float lastTick = -1f;
+        /// <summary>
+        /// Shared by every instance of the block, so the queues tick whichever instance the
+        /// controller updates.
+        /// </summary>
+        private static readonly List<ComponentJobQueueData> datas = new List<ComponentJobQueueData>();
+        private static float lastTick = -1f;
 
         public iComponentData MakeData(EntityBase _entity) {
             var data = new ComponentJobQueueData();
@@ -18,7 +22,6 @@ namespace Mimenia.SDK.Entities {
         }
 
         public void Init() {
-            lastTick = Time.realtimeSinceStartup;
         }
 
         /// <summary>
@@ -27,7 +30,8 @@ namespace Mimenia.SDK.Entities {
         /// </summary>
         public void Update() {
             float now = Time.realtimeSinceStartup;
-            if (lastTick < 0f) {
+            if (lastTick < 0f || now < lastTick) {
+                // First tick, or the engine was restarted.
                 lastTick = now;
             }
             if (now - lastTick < 1f) {
@@ -42,11 +46,11 @@ namespace Mimenia.SDK.Entities {
             Tick(0f);
         }
 
-        private void Tick(float _delta) {
+        private static void Tick(float _delta) {
             // A copy, because a finished job may create or destroy entities.
             var current = datas.ToArray();
             foreach (var data in current) {
-                if (!data.IsAlive) {
+                if (!data.IsAlive || data.Entity == null) {
                     datas.Remove(data);
                     continue;
                 }
