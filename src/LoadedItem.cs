@@ -11,9 +11,9 @@ public class LoadedItem : MonoBehaviour
 	SpriteRenderer   image;
 
 	/// <summary>
-	/// The quest task (a Mimenia.SDK.Quests.QuestTask) the item was loaded for.
+	/// The quest task the item was loaded for.
 	/// </summary>
-	[System.NonSerialized] public object questTask;
+	[System.NonSerialized] public Mimenia.SDK.Quests.QuestTask questTask;
 
 	public void Init(Sprite item)
 	{
