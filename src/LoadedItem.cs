@@ -10,6 +10,9 @@ public class LoadedItem : MonoBehaviour
 	[SerializeField]
 	SpriteRenderer   image;
 
+	/// <summary>
+	/// The quest task the item was loaded for.
+	/// </summary>
 	[System.NonSerialized] public Mimenia.SDK.Quests.QuestTask questTask;
 
 	public void Init(Sprite item)
