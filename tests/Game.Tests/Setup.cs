@@ -15,8 +15,21 @@ namespace Game.Tests {
             var data = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
+            ClearGameCaches();
             UnityEngine.Engine.Start(Assets);
             return data;
+        }
+
+        /// <summary>One test process runs many games: the game's static caches of its data, which live as long as a
+        /// real game's process, are emptied so that each test's game builds them anew from its own data.</summary>
+        static void ClearGameCaches() {
+            const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Static |
+                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public;
+            typeof(Population).GetField("infos", flags).SetValue(null, null);
+            typeof(EntitiesController).GetField("defaultsSearch", flags).SetValue(null, null);
+            // The profile last read or written, and the values the next save starts from.
+            ((System.Collections.IDictionary)typeof(Mimenia.SDK.Networking.ServerDataTransfer).GetField("cache", flags).GetValue(null)).Clear();
+            ((System.Collections.IDictionary)typeof(Mimenia.SDK.Player).GetField("param", flags).GetValue(null)).Clear();
         }
 
         static string FindAssets() {
