@@ -17,7 +17,7 @@ namespace Game.Tests {
             foreach (var root in new List<GameObject>(Engine.Roots)) Object.DestroyImmediate(root);
         }
 
-        const int Coins = 0, Gems = 1, Exp = 2, Wood = 3, Stone = 4;
+        const int Coins = 0, Gems = 1, Exp = 2, Wood = 3, Stone = 4, Plank = 5;
 
         static void Set(object target, string field, object value) {
             target.GetType().GetField(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
@@ -29,8 +29,8 @@ namespace Game.Tests {
             return asset;
         }
 
-        /// <summary>A fresh engine with the game scene's data (currencies and wood, three levels) and a player built
-        /// as its prefab is (the Player over its stored parts), loaded.</summary>
+        /// <summary>A fresh engine with the game scene's data (the currencies; wood, plank, and stone from level 3; three
+        /// levels), its GUI manager and a player built as its prefab is (the Player over its stored parts), loaded.</summary>
         static Player World(System.Action<Player> beforeWake = null) {
             Setup.Engine();
             TutorialBase.Active.Clear();
@@ -38,7 +38,8 @@ namespace Game.Tests {
             data.SetActive(false);
             var items = data.AddComponent<ItemDatabase>();
             foreach (var (name, category) in new[] { ("coins", ItemCategory.Currency), ("gems", ItemCategory.Currency),
-                         ("experience", ItemCategory.Currency), ("wood", ItemCategory.Resource), ("stone", ItemCategory.Resource) }) {
+                         ("experience", ItemCategory.Currency), ("wood", ItemCategory.Resource), ("stone", ItemCategory.Resource),
+                         ("plank", ItemCategory.Resource) }) {
                 var item = Asset<ItemData>(name);
                 item.id = items.entries.Count; item.Category = category; item.BasicPrice = name == "stone" ? 8 : 5;
                 item.Level = name == "stone" ? 3 : 0;
@@ -290,7 +291,7 @@ namespace Game.Tests {
             tasks.Settings.Add(new TaskDatabase.CategorySettings {
                 Category = QuestType.Citizen,
                 TaskPrice = new Expression("100 * L"),
-                TaskSize = new Expression("2"),
+                TaskSize = new Expression("min(L, 2)"),
                 TaskPositionsMax = new Expression("3"),
                 TaskPositionPrice = new Expression("P * 2"),
                 TaskItemCount = new Expression("PF * S / (SF * P)"),
@@ -302,27 +303,35 @@ namespace Game.Tests {
             });
             var generator = Asset<TaskData>("citizen");
             generator.Category = QuestType.Citizen;
-            foreach (var item in new[] { Wood, Stone })
+            foreach (var item in new[] { Wood, Plank, Stone })
                 generator.RequestList.SourceList.Add(new TaskData.WeightedItems {
+                    Weight = item == Stone ? 100 : 1,
                     Items = new List<TaskData.TagItem> { new TaskData.TagItem { Item = ItemDatabase.instance[item] } } });
             tasks.entries.Add(generator);
 
-            // Level 1: stone (level 3) is not asked yet; the whole price 100 goes to wood at 2 * 5 a piece.
-            var task = player.Tasks.AddQuest(generator);
-            Assert.Contains(task, player.Tasks.ActiveQuests);
-            Assert.Equal(QuestState.Active, task.state);
-            var asked = Assert.Single(task.tasks);
-            Assert.Equal((Wood, 10), (asked.itemID, asked.itemCount));
-            Assert.Equal(2, task.rewards.Count);                            // no item reward at probability -1
-            Assert.Equal((Coins, 50), (task.rewards[0].itemID, task.rewards[0].itemCount));
-            Assert.Equal((Exp, 10), (task.rewards[1].itemID, task.rewards[1].itemCount));
+            // Level 1: size 1 gives one position; stone (level 3), however heavy, is not asked yet. The price 100
+            // goes to that one item at 2 * 5 a piece, and the coins are the asked items' worth.
+            for (int i = 0; i < 3; i++) {
+                var first = player.Tasks.AddQuest(generator);
+                Assert.Contains(first, player.Tasks.ActiveQuests);
+                var asked = Assert.Single(first.tasks);
+                Assert.NotEqual(Stone, asked.itemID);
+                Assert.Equal(10, asked.itemCount);
+                Assert.Equal(new[] { (Coins, 50), (Exp, 10) }, first.rewards.ConvertAll(r => (r.itemID, r.itemCount)).ToArray());
+            }
 
-            // Level 3: price 300 is split over both items by size; stone costs 2 * 8.
+            // Level 3: size 2 takes two of the three items, and the price 300 is split between them.
             player.level = 3;
-            task = player.Tasks.AddQuest(generator);
-            task.tasks.Sort((a, b) => a.itemID.CompareTo(b.itemID));
-            Assert.Equal(new[] { (Wood, 15), (Stone, 9) }, task.tasks.ConvertAll(t => (t.itemID, t.itemCount)).ToArray());
-            Assert.Equal(15 * 5 + 9 * 8, task.rewards.Find(r => r.itemID == Coins).itemCount);
+            var task = player.Tasks.AddQuest(generator);
+            Assert.Equal(2, task.tasks.Count);
+            Assert.NotEqual(task.tasks[0].itemID, task.tasks[1].itemID);
+            var worth = 0;
+            foreach (var asked in task.tasks) {
+                var price = ItemDatabase.instance[asked.itemID].BasicPrice;
+                Assert.Equal(Mathf.RoundToInt(300f / (2 * price * 2)), asked.itemCount);
+                worth += asked.itemCount * price;
+            }
+            Assert.Equal(worth, task.rewards.Find(r => r.itemID == Coins).itemCount);
         }
     }
 }
