@@ -22,13 +22,8 @@ namespace Game.Tests {
             info.SetValue(target, value);
         }
 
-        /// <summary>A new start as a new process would make it: the engine, and the game's profile cache
-        /// (ServerDataTransfer's and the Player's static copies of the last profile read or saved).</summary>
         static void Restart(string assets = null) {
-            if (assets == null) Setup.Engine(); else Engine.Start(assets);
-            var flags = BindingFlags.NonPublic | BindingFlags.Static;
-            ((System.Collections.IDictionary)typeof(Mimenia.SDK.Networking.ServerDataTransfer).GetField("cache", flags).GetValue(null)).Clear();
-            ((System.Collections.IDictionary)typeof(Player).GetField("param", flags).GetValue(null)).Clear();
+            if (assets == null) Setup.Engine(); else Setup.NewRun(assets);
         }
 
         static T Child<T>(GameObject parent, string name) where T : Component {

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using Mimenia.SDK;
 using UnityEngine;
 using Xunit;
 
@@ -15,9 +17,29 @@ namespace Game.Tests {
             var data = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
-            UnityEngine.Engine.Start(Assets);
+            NewRun(Assets);
             return data;
         }
+
+        /// <summary>A new start as a new process would make it, on the same data folder: the engine, and what
+        /// the game keeps in static memory for the whole run (the profile last saved or read, caches built once
+        /// from its one database and presets, the live map objects).</summary>
+        public static void NewRun(string assets) {
+            UnityEngine.Engine.Start(assets);
+            MapObject.objectList.Clear();
+            Forget(typeof(MapObject), "routine");
+            GameCamera.Block(GameCamera.Restrictions.None);
+            Forget(typeof(Population), "infos");
+            Forget(typeof(EntitiesController), "defaultsSearch");
+            ((System.Collections.IDictionary)Static(typeof(Mimenia.SDK.Networking.ServerDataTransfer), "cache")).Clear();
+            ((System.Collections.IDictionary)Static(typeof(Player), "param")).Clear();
+        }
+
+        static object Static(Type type, string field) =>
+            type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+
+        static void Forget(Type type, string field) =>
+            type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 
         static string FindAssets() {
             for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent) {
