@@ -10,10 +10,7 @@ namespace UnityEngine {
         static string root = "";
         static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
 
-        /// <summary>A restart on the same folder keeps the loaded assets, as assets live as long as the process in
-        /// Unity: the game's static caches keyed by its assets (Population's, EntitiesController's) stay valid.</summary>
         internal static void Reset(string assetsRoot) {
-            if ((assetsRoot ?? "") == root && root != "") return;
             root = assetsRoot ?? "";
             foreach (var o in cache.Values) o.MarkDestroyed();
             cache.Clear();

@@ -28,6 +28,8 @@ namespace Game.Tests {
             Engine.Quit();
             Assert.Contains("data_0", File.ReadAllText(Path.Combine(data, "prefs.json")));
 
+            // The next start, as a new process makes it on the same data folder.
+            Setup.NewRun(Setup.Assets);
             Start.Program.Boot();
             Engine.Wait(30);
 
