@@ -104,6 +104,11 @@ namespace Start {
                     Tap(new Vector3(float.Parse(xz[0], CultureInfo.InvariantCulture), 0,
                         float.Parse(xz[1], CultureInfo.InvariantCulture)), output);
                     break;
+                case "drag":
+                    var target = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    Drag(target[0], new Vector3(float.Parse(target[1], CultureInfo.InvariantCulture), 0,
+                        float.Parse(target[2], CultureInfo.InvariantCulture)), output);
+                    break;
                 case "show":
                     Show(arg, output);
                     break;
@@ -142,6 +147,37 @@ namespace Start {
             Input.SetMouse(screen, true);
             Frame(output);
             Input.SetMouse(screen, false);
+            Frame(output);
+        }
+
+        /// <summary>A drag of a UI object onto the map: the finger goes down on the object, the drag begins, moves to the
+        /// screen point of the world point X,Z over a few frames, and ends there.</summary>
+        static void Drag(string path, Vector3 world, TextWriter output) {
+            var go = Engine.Find(path);
+            if (go == null || !go.activeInHierarchy) {
+                output.WriteLine("no active object " + path);
+                return;
+            }
+            if (Camera.main == null) {
+                output.WriteLine("no camera");
+                return;
+            }
+            Vector2 from = go.transform.position;
+            Vector2 to = Camera.main.WorldToScreenPoint(world);
+            var data = new PointerEventData(EventSystem.current) { position = from, pressPosition = from };
+            Input.SetMouse(from, true);
+            ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler);
+            ExecuteEvents.Execute(go, data, ExecuteEvents.beginDragHandler);
+            Frame(output);
+            for (int step = 1; step <= 3; step++) {
+                data.position = Vector2.Lerp(from, to, step / 3f);
+                Input.SetMouse(data.position, true);
+                ExecuteEvents.Execute(go, data, ExecuteEvents.dragHandler);
+                Frame(output);
+            }
+            ExecuteEvents.Execute(go, data, ExecuteEvents.endDragHandler);
+            Input.SetMouse(to, false);
+            ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
             Frame(output);
         }
 

@@ -12,6 +12,8 @@ namespace Game.Tests {
 
         static void Boot() {
             Setup.Engine();
+            // Tutorials and quest stages that earlier tests' engines left running are gone with them.
+            Mimenia.SDK.Tutorial.TutorialBase.Active.Clear();
             Start.Program.Boot();
             Engine.Wait(20);
             Assert.True(Player.Current.Loaded);
@@ -45,6 +47,22 @@ namespace Game.Tests {
             Assert.False(Shown("GUI/UIDailyBonus/Take/TakeButton"));
             Run("click GUI/UIDailyBonus/closeButton", "wait 3");
             Assert.Equal(560, (int)Player.Current.Items.Coins.Count);
+            Engine.Quit();
+        }
+
+        [Fact]
+        public void TheGrotEatsWhatItAskedForAndPays() {
+            Boot();
+            Assert.True(Player.Current.Quests.IsPlaying(QuestDatabase.Instance[500]));
+            Run("tap 5 13", "frames 3");
+            Assert.Equal("6/2", Text("GUI/UIFeedGrot/Item/Count"));
+
+            Run("drag GUI/UIFeedGrot/Item 5 13", "wait 10");
+            Assert.False(Shown("GUI/UIFeedGrot"));
+            Assert.Equal(4, Player.Current.Items.ItemCount(5));
+            Assert.Equal(600, (int)Player.Current.Items.Coins.Count);
+            Assert.Equal("600", Text("GUI/HUD/Coins/Count"));
+            Assert.Null(Player.Current.Entities.GetEntity<EntityGrot>().Quest);
             Engine.Quit();
         }
     }
