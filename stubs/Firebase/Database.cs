@@ -74,20 +74,10 @@ namespace Firebase.Database {
 
     /// <summary>A change to a child of a watched node.</summary>
     public class ChildChangedEventArgs : EventArgs {
-        public ChildChangedEventArgs(DataSnapshot snapshot, DatabaseError error) {
-            Snapshot = snapshot;
-            DatabaseError = error;
-        }
-
         public DataSnapshot Snapshot { get; private set; }
         public DatabaseError DatabaseError { get; private set; }
     }
 
     public class DatabaseError {
-        public DatabaseError(string message) {
-            Message = message;
-        }
-
-        public string Message { get; private set; }
     }
 }

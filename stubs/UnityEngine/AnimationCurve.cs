@@ -10,16 +10,6 @@ namespace UnityEngine
         public float value;
         public float inTangent;
         public float outTangent;
-
-        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
-
-        public Keyframe(float time, float value, float inTangent, float outTangent)
-        {
-            this.time = time;
-            this.value = value;
-            this.inTangent = inTangent;
-            this.outTangent = outTangent;
-        }
     }
 
     [Serializable]
@@ -29,11 +19,6 @@ namespace UnityEngine
         public Keyframe[] keys = new Keyframe[0];
 
         public AnimationCurve() { }
-
-        public AnimationCurve(params Keyframe[] keys)
-        {
-            this.keys = keys ?? new Keyframe[0];
-        }
 
         // Cubic Hermite interpolation between the two keys around time; clamped outside the keys.
         public float Evaluate(float time)

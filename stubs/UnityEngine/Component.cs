@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.Component (Unity engine): a part attached to a GameObject; forwards lookups to it.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine {
@@ -16,7 +15,6 @@ namespace UnityEngine {
         }
 
         public T GetComponent<T>() => gameObjectRef.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObjectRef.GetComponent(type);
         public T[] GetComponents<T>() => gameObjectRef.GetComponents<T>();
         public T GetComponentInChildren<T>() => gameObjectRef.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => gameObjectRef.GetComponentInChildren<T>(includeInactive);

@@ -125,11 +125,6 @@ namespace UnityEngine
             return v + t * q.w + Vector3.Cross(qv, t);
         }
 
-        // Unity treats rotations as equal when their dot product is (nearly) 1.
-        public static bool operator ==(Quaternion a, Quaternion b) =>
-            a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w > 0.999999f;
-        public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
-
         public bool Equals(Quaternion other) => x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
         public override bool Equals(object other) => other is Quaternion q && Equals(q);
         public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);

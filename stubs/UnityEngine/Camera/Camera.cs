@@ -68,11 +68,6 @@ namespace UnityEngine
             return ViewportToScreen(WorldToViewportPoint(position));
         }
 
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            return ViewportToWorldPoint(ScreenToViewportPoint(position));
-        }
-
         /// <summary>A ray from the near plane through the viewport point: along forward when orthographic, away
         /// from the camera's position when perspective.</summary>
         public Ray ViewportPointToRay(Vector3 position)
