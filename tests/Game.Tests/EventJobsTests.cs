@@ -65,5 +65,29 @@ namespace Game.Tests {
             Assert.Null(Player.Current.Entities.GetEntity<EntityGrot>().Quest);
             Engine.Quit();
         }
+
+        [Fact]
+        public void APetIsTamedForItsFoodAndGivesItsDropWhenTamed() {
+            Boot();
+            var pet = Player.Current.Entities.GetEntity<EntityPet>();
+            Run("tap 8 13", "frames 3");
+            Assert.Equal("Fox", Text("GUI/UITamePets/PetName"));
+            Assert.Equal("6/2", Text("GUI/UITamePets/Items/Item(Clone)/Count"));
+
+            Run("click GUI/UITamePets/okButton", "frames 3");
+            Assert.False(Shown("GUI/UITamePets"));
+            Assert.Equal(4, Player.Current.Items.ItemCount(5));
+            Assert.True(pet.IsRepairing);
+            Assert.False(pet.IsRepaired);
+
+            Run("wait 25");
+            Assert.True(pet.IsRepaired);
+            Assert.Equal(0, (int)Player.Current.Items.Experience.Count);
+            Run("tap 8 13", "wait 3");
+            Assert.False(pet.IsRepairing);
+            Assert.Equal(10, (int)Player.Current.Items.Experience.Count);
+            Assert.Equal("10", Text("GUI/HUD/Experience/Count"));
+            Engine.Quit();
+        }
     }
 }
