@@ -12,8 +12,6 @@ namespace Game.Tests {
 
         static void Boot() {
             Setup.Engine();
-            // Tutorials and quest stages that earlier tests' engines left running are gone with them.
-            Mimenia.SDK.Tutorial.TutorialBase.Active.Clear();
             Start.Program.Boot();
             Engine.Wait(20);
             Assert.True(Player.Current.Loaded);
@@ -87,6 +85,31 @@ namespace Game.Tests {
             Assert.False(pet.IsRepairing);
             Assert.Equal(10, (int)Player.Current.Items.Experience.Count);
             Assert.Equal("10", Text("GUI/HUD/Experience/Count"));
+            Engine.Quit();
+        }
+
+        [Fact]
+        public void RuinsAreRepairedForTheirMaterialsAndTheRepairIsCollected() {
+            Boot();
+            var ruins = (EntityRepairable)Player.Current.Entities.GetEntityByID(503);
+            Run("tap 11 13", "frames 3");
+            Assert.Equal("Repair it with these materials?", Text("GUI/UIRepairBoatInterface/Question"));
+
+            Run("click GUI/UIRepairBoatInterface/upgradeButton", "frames 3");
+            Assert.False(Shown("GUI/UIRepairBoatInterface"));
+            Assert.Equal(6, Player.Current.Items.ItemCount(3));
+            Assert.Equal(7, Player.Current.Items.ItemCount(4));
+            Assert.True(ruins.IsRepairing);
+
+            Run("wait 20");
+            Assert.True(ruins.IsRepaired);
+            Run("tap 11 13", "wait 3");
+            Assert.False(ruins.IsRepairing);
+            Assert.Equal("8", Text("GUI/HUD/Experience/Count"));
+
+            // A repaired building takes taps as any other: no repair window again.
+            Run("tap 11 13", "frames 3");
+            Assert.False(Shown("GUI/UIRepairBoatInterface"));
             Engine.Quit();
         }
     }

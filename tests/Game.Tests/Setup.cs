@@ -31,6 +31,8 @@ namespace Game.Tests {
             GameCamera.Block(GameCamera.Restrictions.None);
             Forget(typeof(Population), "infos");
             Forget(typeof(EntitiesController), "defaultsSearch");
+            Forget(typeof(QuestDatabase), "instance");
+            Mimenia.SDK.Tutorial.TutorialBase.Active.Clear();
             ((System.Collections.IDictionary)Static(typeof(Mimenia.SDK.Networking.ServerDataTransfer), "cache")).Clear();
             ((System.Collections.IDictionary)Static(typeof(Player), "param")).Clear();
         }
