@@ -646,6 +646,8 @@ public class GameCamera : MonoBehaviour {
         }
 
         if (longPressDone) {
+            // A long press starts a drag (Map's drag mode), which the lifted finger ends.
+            onDragEnd.Execute();
             return;
         }
         BreakLongPress();

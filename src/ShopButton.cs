@@ -12,6 +12,7 @@ public class ShopButton : MonoBehaviour
     {
         // The last ShopButton to wake becomes Instance. It is never cleared on destroy.
         Instance = this;
+        Button.onClick.AddListener(ShopWindow.Show);
     }
 
     private void Reset()

@@ -21,7 +21,7 @@ namespace Start {
         public static readonly Dictionary<string, string[]> Scenes = new Dictionary<string, string[]> {
             { BootScene, new[] { "Preloader" } },
             { GameScene, new[] {
-                "Game/DataManager", "Game/AstarPath", "Game/GameCamera", "Game/EventSystem", "Game/GUI",
+                "Game/DataManager", "Game/AstarPath", "Game/GameCamera", "Game/EventSystem", "Game/GUI", "Game/Bubbles",
                 "Game/AreaManager", "Game/AreaHighlight", "Game/MapSimple", "Game/Map", "Game/TheRoad", "Game/Path",
                 "Game/RoadHighlight", "Game/SelectionHighlight", "Game/CollisionHighlight", "Game/Group", "Game/Players",
             } },
@@ -103,6 +103,19 @@ namespace Start {
                     Tap(new Vector3(float.Parse(xz[0], CultureInfo.InvariantCulture), 0,
                         float.Parse(xz[1], CultureInfo.InvariantCulture)), output);
                     break;
+                case "drag":
+                    var d = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    if (d.Length == 4 && float.TryParse(d[0], NumberStyles.Float, CultureInfo.InvariantCulture, out _))
+                        DragMap(Point(d[0], d[1]), Point(d[2], d[3]), output);
+                    else if (d.Length >= 3)
+                        DragUI(string.Join(" ", d, 0, d.Length - 2), new Vector2(Number(d[d.Length - 2]), Number(d[d.Length - 1])), output);
+                    else
+                        output.WriteLine("drag PATH X Y | drag X1 Z1 X2 Z2");
+                    break;
+                case "longpress":
+                    var lp = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    LongPress(Point(lp[0], lp[1]), lp.Length > 2 ? Number(lp[2]) : 1.5f, output);
+                    break;
                 case "show":
                     Show(arg, output);
                     break;
@@ -140,6 +153,82 @@ namespace Start {
             var screen = Camera.main.WorldToScreenPoint(world);
             Input.SetMouse(screen, true);
             Frame(output);
+            Input.SetMouse(screen, false);
+            Frame(output);
+        }
+
+        static float Number(string s) {
+            return float.Parse(s, CultureInfo.InvariantCulture);
+        }
+
+        static Vector3 Point(string x, string z) {
+            return new Vector3(Number(x), 0, Number(z));
+        }
+
+        /// <summary>A UI object's point on the screen: its anchored positions up the UI tree, from the screen's
+        /// centre.</summary>
+        static Vector2 ScreenPoint(GameObject go) {
+            var p = new Vector2(Screen.width / 2f, Screen.height / 2f);
+            for (var t = go.transform; t != null; t = t.parent)
+                if (t is RectTransform r && t.parent != null)
+                    p += r.anchoredPosition;
+            return p;
+        }
+
+        /// <summary>A UI object is dragged by the finger from its own point to the screen point: pointer down,
+        /// begin drag, a drag event a frame over ten frames, end drag, pointer up.</summary>
+        static void DragUI(string path, Vector2 to, TextWriter output) {
+            var go = Engine.Find(path);
+            if (go == null || !go.activeInHierarchy) {
+                output.WriteLine("no active object " + path);
+                return;
+            }
+            var from = ScreenPoint(go);
+            var data = new PointerEventData(EventSystem.current) { position = from, pressPosition = from };
+            ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler);
+            ExecuteEvents.Execute(go, data, ExecuteEvents.beginDragHandler);
+            for (int i = 1; i <= 10; i++) {
+                data.position = Vector2.Lerp(from, to, i / 10f);
+                ExecuteEvents.Execute(go, data, ExecuteEvents.dragHandler);
+                Frame(output);
+            }
+            ExecuteEvents.Execute(go, data, ExecuteEvents.endDragHandler);
+            ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
+            Frame(output);
+        }
+
+        /// <summary>The finger goes down on the map at one world point, moves to the other over ten frames and
+        /// is lifted there.</summary>
+        static void DragMap(Vector3 from, Vector3 to, TextWriter output) {
+            if (Camera.main == null) {
+                output.WriteLine("no camera");
+                return;
+            }
+            var a = Camera.main.WorldToScreenPoint(from);
+            var b = Camera.main.WorldToScreenPoint(to);
+            Input.SetMouse(a, true);
+            Frame(output);
+            for (int i = 1; i <= 10; i++) {
+                Input.SetMouse(Vector3.Lerp(a, b, i / 10f), true);
+                Frame(output);
+            }
+            Input.SetMouse(b, false);
+            Frame(output);
+        }
+
+        /// <summary>The finger rests on the map at a world point for that many seconds, then is lifted.</summary>
+        static void LongPress(Vector3 world, float seconds, TextWriter output) {
+            if (Camera.main == null) {
+                output.WriteLine("no camera");
+                return;
+            }
+            var screen = Camera.main.WorldToScreenPoint(world);
+            Input.SetMouse(screen, true);
+            var end = Time.realtimeSinceStartup + seconds;
+            do {
+                if (!Frame(output))
+                    return;
+            } while (Time.realtimeSinceStartup < end);
             Input.SetMouse(screen, false);
             Frame(output);
         }
