@@ -1,0 +1,109 @@
+using System.IO;
+using System.Linq;
+using Mimenia.SDK;
+using Mimenia.SDK.Entities;
+using Pathfinding;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests {
+    /// <summary>The map and building jobs run from the start as a player runs them: clicks on the GUI, taps, drags
+    /// and long presses on the map, waits.</summary>
+    public class MapJobsTests {
+        /// <summary>A new game from the start, loaded.</summary>
+        static Player Boot() {
+            Setup.Engine();
+            Start.Program.Boot();
+            Run("wait 5");
+            return Player.Current;
+        }
+
+        static void Run(params string[] lines) {
+            foreach (var line in lines)
+                Start.Program.Run(line, TextWriter.Null);
+        }
+
+        static string Text(string path) {
+            var go = Engine.Find(path);
+            return go != null && go.activeInHierarchy ? go.GetComponent<Text>().text : null;
+        }
+
+        static bool Active(string path) {
+            var go = Engine.Find(path);
+            return go != null && go.activeInHierarchy;
+        }
+
+        static EntityBase At(Player player, float x, float z) =>
+            player.Entities.GetEntities().FirstOrDefault(e => e.ViewObject != null
+                && e.ViewObject.transform.position == new Vector3(x, 0, z));
+
+        static GraphNode Node(float x, float z) =>
+            AstarPath.active.astarData.gridGraph.GetNearest(new Vector3(x, 0, z)).node;
+
+        const string ShopItem = "GUI/ShopWindow/Scroll/Content/Item(Clone)";
+
+        [Fact]
+        public void ShopBuysAFountainAndPlacesIt() {
+            var player = Boot();
+            Run("click GUI/HUD/ShopButton");
+            Assert.Equal("House", Text("GUI/ShopWindow/Title"));
+            Assert.Equal("100", Text(ShopItem + "/Dragger/Price/Text"));
+
+            Run("click GUI/ShopWindow/Tabs/Tab 3");
+            Assert.Equal("Fountain", Text(ShopItem + "/Dragger/Name"));
+            Run("drag " + ShopItem + " 800 300");
+            Assert.False(Active("GUI/ShopWindow"));
+            Assert.Equal("50", Text("GUI/UIConfirmBuyEntity/PricePanel/Text"));
+
+            Run("click GUI/UIConfirmBuyEntity/Ok");
+            Assert.False(Active("GUI/UIConfirmBuyEntity"));
+            Assert.Equal(450, player.Items.ItemCount(0));
+            Assert.Equal("450", Text("GUI/HUD/Coins/Count"));
+            var fountain = player.Entities.GetEntities(EntityCategory.Decoration).Single();
+            var spot = fountain.ViewObject.transform.position;
+            Run("wait 1");
+            Assert.Same(fountain.GetData<ComponentMapObjectData>().mapObject, Node(spot.x, spot.z).mapObject);
+            // The shop opens again on the bought building's tab.
+            Assert.Equal("Decoration", Text("GUI/ShopWindow/Title"));
+        }
+
+        [Fact]
+        public void AHouseIsAConstructionUntilItsTimeIsUpAndATap() {
+            var player = Boot();
+            Run("click GUI/HUD/ShopButton", "drag " + ShopItem + " 800 300", "click GUI/UIConfirmBuyEntity/Ok",
+                "click GUI/ShopWindow/CloseButton");
+            Assert.Equal(400, player.Items.ItemCount(0));
+            var site = player.Entities.GetEntities<EntityBuilder>().Single();
+            var spot = site.ViewObject.transform.position;
+
+            Run("wait 10", "tap " + spot.x + " " + spot.z);
+            Assert.Empty(player.Entities.GetEntities<EntityBuilder>());
+            Assert.Equal(2, player.Entities.GetEntities(EntityCategory.House).Count);
+            Assert.IsAssignableFrom<EntityHouse>(At(player, spot.x, spot.z));
+            Assert.Equal(5, player.Items.ItemCount(2));
+        }
+
+        [Fact]
+        public void ALongPressTakesAHouseToBeFlippedAndMoved() {
+            var player = Boot();
+            var house = At(player, 6, 6);
+            var map = house.GetData<ComponentMapObjectData>().mapObject;
+            Run("longpress 6 6 1.1");
+            Assert.Equal(Map.MapControlMode.Drag, Map.instance.currentMode);
+
+            Run("click Group/Player/Entities/House/bubble node/Confirm/ButtonIcon(Clone)");
+            Assert.True(map.IsFlipped);
+
+            Run("drag 6 6 3 12");
+            Assert.Equal(Map.MapControlMode.Normal, Map.instance.currentMode);
+            Assert.Equal(new Vector3(3, 0, 12), map.transform.position);
+            Assert.Same(map, Node(3, 12).mapObject);
+            Assert.Null(Node(6, 6).mapObject);
+
+            // Onto a locked zone the house does not go.
+            Run("longpress 3 12 1.1", "drag 3 12 24 8");
+            Assert.Equal(new Vector3(3, 0, 12), map.transform.position);
+        }
+    }
+}
