@@ -37,6 +37,10 @@ public class EntityBuilder : EntityBase, TentGenerator.ITent {
     private static EntityData creating;
 
     private bool takeMoney;
+    /// <summary>
+    /// Taken out of the player's storage: placed free and at once, and off the storage list then.
+    /// </summary>
+    private bool fromStorage;
     private JsonObject packed;
 
     public EntityBuilder() {
@@ -133,6 +137,7 @@ public class EntityBuilder : EntityBase, TentGenerator.ITent {
             creating = null;
         }
         builder.takeMoney = _takeMoney;
+        builder.fromStorage = !_takeMoney && builder.Player.Entities.GetEntitiesInStorage(_entity.id).Count > 0;
         builder.Pack = _entity.GetPack(builder.Player);
         return builder;
     }
@@ -184,6 +189,10 @@ public class EntityBuilder : EntityBase, TentGenerator.ITent {
         takeMoney = false;
 
         int time = Pack != null ? Pack.time : Entity.GetBuildTime(Player);
+        if (fromStorage) {
+            Player.Entities.RemoveEntityFromStorage(Entity);
+            time = 0;
+        }
         var job = Job;
         if (time > 0 && job != null) {
             job.AddJob(time);
@@ -276,7 +285,7 @@ public class EntityBuilder : EntityBase, TentGenerator.ITent {
         built.ViewObjectCreate();
         built.OnBuilt();
 
-        int reward = entity.GetBuildReward(player);
+        int reward = fromStorage ? 0 : entity.GetBuildReward(player);
         if (reward > 0) {
             player.Items.AddItem(ItemDatabase.instance.expId, reward, built.ViewGameObject, StatisticTag.BUY);
         }

@@ -60,6 +60,8 @@ public class UIMainInterface : MonoBehaviour
     {
         Transform dragged = draggedObject;
         if (dragged == lastDragged) return;
+        // A building dropped on the button: the button ends the drop and hides itself.
+        if (dragged == null && InStorageButton.imWork) return;
         lastDragged = dragged;
         if (dragged == null)
         {

@@ -76,7 +76,7 @@ public class UISaleBuilding : UIMoveBuildingsInStorage
     public override void OkButtonClick(EntityBase entity)
     {
         Close();
-        StartCoroutine(UIMainInterface.MainInterface.ResetObject(false));
+        UIMainInterface.MainInterface.StartCoroutine(UIMainInterface.MainInterface.ResetObject(false));
         if (entity.EntityData.Category == EntityCategory.House)
         {
             // The fence is deleted before the sale so it does not remain on the map.

@@ -105,12 +105,16 @@ namespace Start {
                     break;
                 case "drag":
                     var d = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                    if (d.Length == 4 && float.TryParse(d[0], NumberStyles.Float, CultureInfo.InvariantCulture, out _))
-                        DragMap(Point(d[0], d[1]), Point(d[2], d[3]), output);
+                    if (d.Length >= 3 && float.TryParse(d[0], NumberStyles.Float, CultureInfo.InvariantCulture, out _)) {
+                        if (d.Length == 4 && float.TryParse(d[2], NumberStyles.Float, CultureInfo.InvariantCulture, out _))
+                            DragMap(Point(d[0], d[1]), Point(d[2], d[3]), null, output);
+                        else
+                            DragMap(Point(d[0], d[1]), Vector3.zero, string.Join(" ", d, 2, d.Length - 2), output);
+                    }
                     else if (d.Length >= 3)
                         DragUI(string.Join(" ", d, 0, d.Length - 2), new Vector2(Number(d[d.Length - 2]), Number(d[d.Length - 1])), output);
                     else
-                        output.WriteLine("drag PATH X Y | drag X1 Z1 X2 Z2");
+                        output.WriteLine("drag PATH X Y | drag X1 Z1 X2 Z2 | drag X Z PATH");
                     break;
                 case "longpress":
                     var lp = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -197,19 +201,31 @@ namespace Start {
             Frame(output);
         }
 
-        /// <summary>The finger goes down on the map at one world point, moves to the other over ten frames and
-        /// is lifted there.</summary>
-        static void DragMap(Vector3 from, Vector3 to, TextWriter output) {
+        /// <summary>The finger goes down on the map at one world point, moves over ten frames to the other (or to
+        /// a UI object, which the finger then enters) and is lifted there.</summary>
+        static void DragMap(Vector3 from, Vector3 to, string toPath, TextWriter output) {
             if (Camera.main == null) {
                 output.WriteLine("no camera");
                 return;
             }
+            GameObject target = null;
+            if (toPath != null) {
+                target = Engine.Find(toPath);
+                if (target == null || !target.activeInHierarchy) {
+                    output.WriteLine("no active object " + toPath);
+                    return;
+                }
+            }
             var a = Camera.main.WorldToScreenPoint(from);
-            var b = Camera.main.WorldToScreenPoint(to);
+            var b = target != null ? (Vector3)ScreenPoint(target) : Camera.main.WorldToScreenPoint(to);
             Input.SetMouse(a, true);
             Frame(output);
             for (int i = 1; i <= 10; i++) {
                 Input.SetMouse(Vector3.Lerp(a, b, i / 10f), true);
+                Frame(output);
+            }
+            if (target != null) {
+                ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current) { position = b }, ExecuteEvents.pointerEnterHandler);
                 Frame(output);
             }
             Input.SetMouse(b, false);

@@ -14,6 +14,7 @@ namespace Game.Tests {
         /// <summary>A new game from the start, loaded.</summary>
         static Player Boot() {
             Setup.Engine();
+            TabItem.onClick = null; // the last run's shop window stays subscribed (one process runs every test)
             Start.Program.Boot();
             Run("wait 5");
             return Player.Current;
@@ -104,6 +105,34 @@ namespace Game.Tests {
             // Onto a locked zone the house does not go.
             Run("longpress 3 12 1.1", "drag 3 12 24 8");
             Assert.Equal(new Vector3(3, 0, 12), map.transform.position);
+        }
+
+        [Fact]
+        public void AHouseGoesIntoStorageAndBackOutAndAFieldIsSold() {
+            var player = Boot();
+            Run("longpress 6 6 1.1", "drag 6 6 GUI/HUD/DropTargets/Store");
+            Run("click GUI/UIMoveBuildingsInStorage/NoButton");
+            Assert.Single(player.Entities.GetEntities(EntityCategory.House));
+            Run("longpress 6 6 1.1", "drag 6 6 GUI/HUD/DropTargets/Store", "click GUI/UIMoveBuildingsInStorage/OkButton", "frames 2");
+            Assert.Empty(player.Entities.GetEntities(EntityCategory.House));
+            Assert.Single(player.Entities.GetEntitiesInStorage(EntityCategory.House));
+            Assert.False(Active("GUI/HUD/DropTargets"));
+
+            // Back out through the shop, free and built at once.
+            Run("click GUI/HUD/ShopButton");
+            Assert.False(Engine.Find(ShopItem + "/Dragger/Price/Text").GetComponent<Text>().enabled);
+            Run("drag " + ShopItem + " 800 300", "tap 3 3");
+            Assert.Single(player.Entities.GetEntities(EntityCategory.House));
+            Assert.Empty(player.Entities.GetEntities<EntityBuilder>());
+            Assert.Empty(player.Entities.GetEntitiesInStorage());
+            Assert.Equal(500, player.Items.ItemCount(0));
+            Assert.Equal(0, player.Items.ItemCount(2));
+
+            Run("longpress 11 6 1.1", "drag 11 6 GUI/HUD/DropTargets/Sell");
+            Assert.Equal("15", Text("GUI/UISaleBuilding/Price/Text"));
+            Run("click GUI/UISaleBuilding/OkButton");
+            Assert.Empty(player.Entities.GetEntities(EntityCategory.Farm));
+            Assert.Equal(515, player.Items.ItemCount(0));
         }
     }
 }
