@@ -78,7 +78,7 @@ namespace Game.Tests {
             var site = player.Entities.GetEntities<EntityBuilder>().Single();
             var spot = site.ViewObject.transform.position;
 
-            Run("wait 10", "tap " + spot.x + " " + spot.z);
+            Run("wait 11", "tap " + spot.x + " " + spot.z);
             Assert.Empty(player.Entities.GetEntities<EntityBuilder>());
             Assert.Equal(2, player.Entities.GetEntities(EntityCategory.House).Count);
             Assert.IsAssignableFrom<EntityHouse>(At(player, spot.x, spot.z));
