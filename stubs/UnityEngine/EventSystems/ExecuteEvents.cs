@@ -18,6 +18,18 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } =
             (handler, data) => handler.OnPointerClick(ValidateEventData<PointerEventData>(data));
 
+        public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } =
+            (handler, data) => handler.OnPointerEnter(ValidateEventData<PointerEventData>(data));
+
+        public static EventFunction<IBeginDragHandler> beginDragHandler { get; } =
+            (handler, data) => handler.OnBeginDrag(ValidateEventData<PointerEventData>(data));
+
+        public static EventFunction<IDragHandler> dragHandler { get; } =
+            (handler, data) => handler.OnDrag(ValidateEventData<PointerEventData>(data));
+
+        public static EventFunction<IEndDragHandler> endDragHandler { get; } =
+            (handler, data) => handler.OnEndDrag(ValidateEventData<PointerEventData>(data));
+
         private static T ValidateEventData<T>(BaseEventData data) where T : class
         {
             T result = data as T;
