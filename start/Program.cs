@@ -134,14 +134,23 @@ namespace Start {
             return true;
         }
 
-        /// <summary>A UI object gets pointer down, up and click, then a frame runs.</summary>
+        /// <summary>A UI object gets pointer down, up and click, then a frame runs. "PATH X Z": the click lands
+        /// on the object at the screen point of world point X,Z (a full-screen backdrop over the map).</summary>
         static void Click(string path, TextWriter output) {
+            var position = Vector2.zero;
+            var words = path.Split(' ');
+            if (words.Length > 2 && float.TryParse(words[words.Length - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out var z)
+                && float.TryParse(words[words.Length - 2], NumberStyles.Float, CultureInfo.InvariantCulture, out var x)
+                && Camera.main != null) {
+                position = Camera.main.WorldToScreenPoint(new Vector3(x, 0, z));
+                path = string.Join(" ", words, 0, words.Length - 2);
+            }
             var go = Engine.Find(path);
             if (go == null || !go.activeInHierarchy) {
                 output.WriteLine("no active object " + path);
                 return;
             }
-            var data = new PointerEventData(EventSystem.current);
+            var data = new PointerEventData(EventSystem.current) { position = position, pressPosition = position };
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler);
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerClickHandler);

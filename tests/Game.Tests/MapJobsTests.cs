@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
+using Mimenia.SDK.Road;
 using Pathfinding;
 using UnityEngine;
 using UnityEngine.UI;
@@ -133,6 +134,39 @@ namespace Game.Tests {
             Run("click GUI/UISaleBuilding/OkButton");
             Assert.Empty(player.Entities.GetEntities(EntityCategory.Farm));
             Assert.Equal(515, player.Items.ItemCount(0));
+        }
+
+        [Fact]
+        public void ARoadIsLaidPaidForAndKeptOrCancelled() {
+            var player = Boot();
+            var road = TheRoad.Instance;
+            Run("click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 4", "drag " + ShopItem + " 800 300", "wait 1");
+            Assert.Single(road.Points);
+            Assert.Equal("5", Text("GUI/UIRoadEditInterface/Price/Text"));
+
+            // A tap on the map runs the road from its nearest cell to the tapped one.
+            Run("click GUI/WindowBackground 10 12", "wait 1");
+            int cells = road.Points.Count;
+            Assert.True(cells > 5);
+            Assert.Equal((cells * 5).ToString(), Text("GUI/UIRoadEditInterface/Price/Text"));
+            Assert.Equal(0u, Node(10, 12).Tag);
+            Run("click GUI/UIRoadEditInterface/ConfirmButton");
+            Assert.False(Active("GUI/UIRoadEditInterface"));
+            Assert.Equal(500 - cells * 5, player.Items.ItemCount(0));
+            Assert.Equal(1u, Node(10, 12).Tag);
+
+            Run("click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 4", "drag " + ShopItem + " 800 300",
+                "click GUI/WindowBackground 10 3", "wait 1", "click GUI/UIRoadEditInterface/CancelButton");
+            Assert.Equal(cells, road.Points.Count);
+            Assert.Equal(500 - cells * 5, player.Items.ItemCount(0));
+
+            // The road is saved and comes back with the next start.
+            Engine.Quit();
+            Setup.NewRun(Setup.Assets);
+            Start.Program.Boot();
+            Run("wait 5");
+            Assert.Equal(cells, TheRoad.Instance.Points.Count);
+            Assert.Equal(1u, Node(10, 12).Tag);
         }
     }
 }

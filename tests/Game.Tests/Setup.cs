@@ -33,6 +33,7 @@ namespace Game.Tests {
             Forget(typeof(EntitiesController), "defaultsSearch");
             ((System.Collections.IDictionary)Static(typeof(Mimenia.SDK.Networking.ServerDataTransfer), "cache")).Clear();
             ((System.Collections.IDictionary)Static(typeof(Player), "param")).Clear();
+            ((System.Collections.IDictionary)Static(typeof(PlayerData), "CustomSerializers")).Clear();
         }
 
         static object Static(Type type, string field) =>

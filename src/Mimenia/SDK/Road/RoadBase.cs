@@ -341,7 +341,8 @@ namespace Mimenia.SDK.Road
             neiberhoodRoadPoint = sortedPoints.First(null);
             
             RoadSearcher se = new RoadSearcher(this, neiberhoodRoadPoint);
-            result = se.FindPath(CurrentPoint);
+            if (neiberhoodRoadPoint != null)
+                result = se.FindPath(CurrentPoint);
 
             if (neiberhoodRoadPoint != null && result.Contains(neiberhoodRoadPoint))
             {
