@@ -1,5 +1,8 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using Mimenia.SDK;
+using Mimenia.SDK.Items;
 using Mimenia.SDK.Tools;
 using UnityEngine;
 using UnityEngine.UI;
@@ -45,11 +48,31 @@ public class UIMainInterface : MonoBehaviour
     {
         MainInterface = this;
         if (houseButton != null) houseButton.SetActive(false);
+        Player.OnLevelUpAnimation += ShowLevelUp;
     }
 
     private void OnDestroy()
     {
+        Player.OnLevelUpAnimation -= ShowLevelUp;
         if (MainInterface == this) MainInterface = null;
+    }
+
+    /// <summary>
+    /// Once the experience bar has run up to a new level, the level-up message tells the level and
+    /// its reward; taking it pays the reward and ends the pending level-up.
+    /// </summary>
+    private void ShowLevelUp(Player _player)
+    {
+        if (LvlUpWindowCompleted || !_player.IsCurrent())
+            return;
+        List<Item> reward = PlayerExperience.BasicReward(_player.level);
+        UIDialog.ShowQueued(Language.Get("level_up_title", _player.level),
+            Language.Get("level_up_reward", (int)reward[0].Count, (int)reward[1].Count),
+            new UIDialog.ButtonInfo("level_up_take", () =>
+            {
+                PlayerExperience.TakeReward();
+                LvlUpWindowCompleted = true;
+            }, UIDialog.ButtonType.Blue, true));
     }
 
     /// <summary>

@@ -1,0 +1,50 @@
+using System.IO;
+using Mimenia.SDK;
+using Mimenia.SDK.Plugins;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests {
+    /// <summary>The jobs of progress, settings, storage and money, run from the start as a player runs them:
+    /// clicks on UI paths, taps on the map and waits, checking what the screen shows.</summary>
+    public class MoneyJobsTests {
+        static string Text(string path) => Engine.Find(path).GetComponent<Text>().text;
+
+        static string Click(string path) {
+            var output = new StringWriter();
+            Start.Program.Run("click " + path, output);
+            Assert.DoesNotContain("no active object", output.ToString());
+            return output.ToString();
+        }
+
+        static void Boot() {
+            Setup.Engine();
+            Start.Program.Boot();
+            Engine.Wait(30);
+        }
+
+        [Fact]
+        public void ExperienceRaisesTheLevelPaysItsRewardAndAnnouncesNewBuildings() {
+            Boot();
+            var player = Player.Current;
+            Assert.False(player.IsNewBuilding(2));
+            player.Items.AddItem(ItemDatabase.instance.expId, 25, null, StatisticTag.QUEST);
+            Engine.Wait(3);
+
+            Assert.Equal(2, player.level);
+            Assert.Equal(5, (int)player.Items.Experience.Count);
+            Assert.Equal("2", Text("GUI/HUD/Experience/Level"));
+            Assert.Equal("5/50", Text("GUI/HUD/Experience/Progress"));
+            Assert.True(player.IsNewBuilding(2));
+            Assert.Equal("Level 2!", Text("GUI/UIDialog/Title"));
+            Assert.Equal("Your reward: 100 coins and 1 gems.", Text("GUI/UIDialog/Message"));
+
+            Click("GUI/UIDialog/Buttons/Button 0");
+            Assert.Equal(600, (int)player.Items.Coins.Count);
+            Assert.Equal(21, (int)player.Items.Gems.Count);
+            Assert.False(Engine.Find("GUI/UIDialog").activeSelf);
+            Engine.Quit();
+        }
+    }
+}
