@@ -24,6 +24,7 @@ namespace Start {
                 "Game/DataManager", "Game/AstarPath", "Game/GameCamera", "Game/EventSystem", "Game/GUI",
                 "Game/AreaManager", "Game/AreaHighlight", "Game/MapSimple", "Game/Map", "Game/TheRoad", "Game/Path",
                 "Game/RoadHighlight", "Game/SelectionHighlight", "Game/CollisionHighlight", "Game/Group", "Game/Players",
+                "Game/Store",
             } },
         };
 

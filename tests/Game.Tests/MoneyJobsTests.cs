@@ -46,5 +46,33 @@ namespace Game.Tests {
             Assert.False(Engine.Find("GUI/UIDialog").activeSelf);
             Engine.Quit();
         }
+
+        [Fact]
+        public void SettingsWindowTogglesSoundAndMusicKeepsThemAndShowsTheBuild() {
+            Boot();
+            Click("GUI/SettingsButton");
+            Assert.True(Engine.Find("GUI/UISettingsInterface").activeInHierarchy);
+            Assert.Equal("Settings", Text("GUI/UISettingsInterface/Title"));
+            Assert.StartsWith(CurrentBundle.identifier + " v." + CurrentBundle.version, Text("GUI/UISettingsInterface/InfoText"));
+            Assert.False(Engine.Find("GUI/UISettingsInterface/Languages/engButton").activeSelf);
+
+            Click("GUI/UISettingsInterface/SoundButton");
+            Assert.False(SoundManager.sfx);
+            Assert.True(SoundManager.music);
+            Assert.Equal("sound_off", Engine.Find("GUI/UISettingsInterface/SoundButton").GetComponent<Image>().sprite.name);
+            Click("GUI/UISettingsInterface/MusicButton");
+            Assert.False(SoundManager.music);
+            Click("GUI/UISettingsInterface/CloseButton");
+            Assert.False(Engine.Find("GUI/UISettingsInterface").activeSelf);
+
+            Engine.Quit();
+            Start.Program.Boot();
+            Engine.Wait(30);
+            Click("GUI/SettingsButton");
+            Assert.Equal("music_off", Engine.Find("GUI/UISettingsInterface/MusicButton").GetComponent<Image>().sprite.name);
+            Click("GUI/UISettingsInterface/SoundButton");
+            Assert.True(SoundManager.sfx);
+            Engine.Quit();
+        }
     }
 }
