@@ -74,5 +74,33 @@ namespace Game.Tests {
             Assert.True(SoundManager.sfx);
             Engine.Quit();
         }
+
+        [Fact]
+        public void ALanguageToggleSwitchesTheShownTextsAndKeepsTheChoice() {
+            Boot();
+            Click("GUI/SettingsButton");
+            var title = "GUI/UISettingsInterface/Title";
+            Assert.Equal("Settings", Text(title));
+            var storage = Player.Current.Items.Storages[0];
+            Assert.Equal("Barn", storage.StorageName.Text);
+            try {
+                // The language toggles are hidden in this build; their handler is what a toggle runs.
+                Engine.Find("GUI/UISettingsInterface/Languages/rusButton").GetComponent<Button>().onClick.Invoke();
+                Assert.Equal("Настройки", Text(title));
+                Assert.Equal("Амбар", storage.StorageName.Text);
+                Assert.Equal("level_up_missing", Language.Get("level_up_missing"));
+                Assert.True(Engine.Find("GUI/UISettingsInterface/Languages/rusButton/ActiveText").GetComponent<Text>().enabled);
+                Assert.False(Engine.Find("GUI/UISettingsInterface/Languages/engButton/ActiveText").GetComponent<Text>().enabled);
+                Assert.Equal("RU", PlayerPrefs.GetString("language"));
+
+                Click("GUI/UISettingsInterface/CloseButton");
+                Click("GUI/SettingsButton");
+                Assert.Equal("Настройки", Text(title));
+            } finally {
+                Language.SwitchLanguage(LanguageCode.EN);
+            }
+            Assert.Equal("Settings", Text(title));
+            Engine.Quit();
+        }
     }
 }
