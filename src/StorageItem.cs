@@ -20,7 +20,7 @@ public class StorageItem : ClickableItemPrefab
         this.image.sprite = data.icon;
         // Items already placed in the festival list are subtracted, so 10 owned with 3 listed
         // shows 7.
-        int countInInventory = (int)item.Count - UINewFestivalInterface.Instance.ItemInListCount(item.Data, null);
+        int countInInventory = (int)item.Count - (UINewFestivalInterface.Instance != null ? UINewFestivalInterface.Instance.ItemInListCount(item.Data, null) : 0);
         countText.text = countInInventory.ToString();
     }
 

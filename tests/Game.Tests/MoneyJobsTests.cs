@@ -102,5 +102,39 @@ namespace Game.Tests {
             Assert.Equal("Settings", Text(title));
             Engine.Quit();
         }
+
+        /// <summary>The shown cells of a window's list: icon name and count.</summary>
+        static System.Collections.Generic.List<string> Cells(string list) {
+            var cells = new System.Collections.Generic.List<string>();
+            foreach (Transform cell in Engine.Find(list).transform)
+                if (cell.gameObject.activeSelf)
+                    cells.Add(cell.Find("Icon").GetComponent<Image>().sprite.name + " " + cell.Find("Count").GetComponent<Text>().text);
+            return cells;
+        }
+
+        [Fact]
+        public void TappingTheBarnShowsItsGoodsAndTheBuildingsTabTheStoredBuildings() {
+            Boot();
+            var player = Player.Current;
+            player.Entities.AddEntityInStorage(player.Entities.GetEntity("House"));
+            Start.Program.Run("tap 6 12", TextWriter.Null);
+            Engine.Wait(1);
+
+            Assert.True(Engine.Find("GUI/UINewStorage").activeInHierarchy);
+            Assert.Equal("Barn", Text("GUI/UINewStorage/Store/Name"));
+            Assert.Equal("26/60", Text("GUI/UINewStorage/Progress/Count"));
+            Assert.Equal(new[] { "wood 10", "stone 10", "wheat 6" }, Cells("GUI/UINewStorage/Items"));
+
+            Click("GUI/UINewStorage/Tabs/Tab 1");
+            Engine.Wait(1);
+            Assert.Equal(new[] { "house 1" }, Cells("GUI/UINewStorage/Items"));
+            Click("GUI/UINewStorage/Tabs/Tab 0");
+            Engine.Wait(1);
+            Assert.Equal(3, Cells("GUI/UINewStorage/Items").Count);
+
+            Click("GUI/UINewStorage/CloseButton");
+            Assert.False(Engine.Find("GUI/UINewStorage").activeSelf);
+            Engine.Quit();
+        }
     }
 }
