@@ -136,5 +136,34 @@ namespace Game.Tests {
             Assert.False(Engine.Find("GUI/UINewStorage").activeSelf);
             Engine.Quit();
         }
+
+        static void OpenBarnUpgrade() {
+            Start.Program.Run("tap 6 12", TextWriter.Null);
+            Engine.Wait(1);
+            Click("GUI/UINewStorage/ExtendButton");
+            Engine.Wait(1);
+            Assert.False(Engine.Find("GUI/UINewStorage").activeSelf);
+            Assert.True(Engine.Find("GUI/UIExtendStorageInterface").activeInHierarchy);
+        }
+
+        [Fact]
+        public void TheBarnUpgradeShowsItsPriceTakesItAndEnlargesTheBarn() {
+            Boot();
+            var barn = Player.Current.Items.Storages[0];
+            OpenBarnUpgrade();
+            Assert.Equal("Barn", Text("GUI/UIExtendStorageInterface/Title"));
+            Assert.Equal("Upgrade to hold 80 goods", Text("GUI/UIExtendStorageInterface/Text"));
+            Assert.Equal(new[] { "wood 10/5", "stone 10/5" }, Cells("GUI/UIExtendStorageInterface/Items"));
+
+            Click("GUI/UIExtendStorageInterface/ExtendButton");
+            Engine.Wait(4);
+            Assert.Equal(1, barn.StorageLevel);
+            Assert.Equal(80, barn.Size);
+            Assert.Equal(5, Player.Current.Items.ItemCount(3));
+            Assert.False(Engine.Find("GUI/UIExtendStorageInterface").activeSelf);
+            Assert.True(Engine.Find("GUI/UINewStorage").activeInHierarchy);
+            Assert.Equal("16/80", Text("GUI/UINewStorage/Progress/Count"));
+            Engine.Quit();
+        }
     }
 }
