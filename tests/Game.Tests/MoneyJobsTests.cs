@@ -165,5 +165,48 @@ namespace Game.Tests {
             Assert.Equal("16/80", Text("GUI/UINewStorage/Progress/Count"));
             Engine.Quit();
         }
+
+        [Fact]
+        public void AShortfallIsBoughtWithGemsInTheUpgradeRowsAndWhenAPaymentLacksGoods() {
+            Boot();
+            var items = Player.Current.Items;
+            var barn = items.Storages[0];
+            OpenBarnUpgrade();
+            Click("GUI/UIExtendStorageInterface/ExtendButton");
+            Engine.Wait(4);
+            Click("GUI/UINewStorage/ExtendButton");
+            Assert.Equal(new[] { "wood 5/10", "stone 5/10" }, Cells("GUI/UIExtendStorageInterface/Items"));
+            var row = "GUI/UIExtendStorageInterface/Items/Item(Clone)";
+            Assert.Equal("1", Text(row + "/BuyButton/Price"));
+
+            // One row's buy button buys that row's shortfall; the upgrade button buys the rest.
+            Click(row + "/BuyButton");
+            Assert.Equal(19, (int)items.Gems.Count);
+            Assert.Equal(new[] { "wood 10/10", "stone 5/10" }, Cells("GUI/UIExtendStorageInterface/Items"));
+            Assert.False(Engine.Find(row + "/BuyButton").activeSelf);
+            Click("GUI/UIExtendStorageInterface/ExtendButton");
+            Assert.Equal(2, barn.StorageLevel);
+            Assert.Equal(18, (int)items.Gems.Count);
+            Assert.Equal(0, items.ItemCount(3) + items.ItemCount(4));
+
+            // A payment short of goods offers them for gems: closing declines, accepting buys and pays.
+            var calls = new System.Collections.Generic.List<string>();
+            var wood = new Mimenia.SDK.Items.Item(3, 3);
+            Payment.Pay(wood, StatisticTag.RECIPE, () => calls.Add("paid"), () => calls.Add("declined"));
+            Engine.Frame();
+            Assert.Equal(new[] { "wood 3" }, Cells("GUI/UINeedResourcesInterface/Items"));
+            Assert.Equal("1", Text("GUI/UINeedResourcesInterface/OkButton/Price"));
+            Click("GUI/UINeedResourcesInterface/CloseButton");
+            Assert.Equal(new[] { "declined" }, calls);
+            Assert.Equal(18, (int)items.Gems.Count);
+
+            Payment.Pay(wood, StatisticTag.RECIPE, () => calls.Add("paid"), () => calls.Add("declined"));
+            Click("GUI/UINeedResourcesInterface/OkButton");
+            Assert.Equal(new[] { "declined", "paid" }, calls);
+            Assert.Equal(17, (int)items.Gems.Count);
+            Assert.Equal(0, items.ItemCount(3));
+            Assert.False(Engine.Find("GUI/UINeedResourcesInterface").activeSelf);
+            Engine.Quit();
+        }
     }
 }
