@@ -208,5 +208,63 @@ namespace Game.Tests {
             Assert.False(Engine.Find("GUI/UINeedResourcesInterface").activeSelf);
             Engine.Quit();
         }
+
+        static System.Collections.Generic.List<string> Bundles(string list) {
+            var shown = new System.Collections.Generic.List<string>();
+            foreach (Transform cell in Engine.Find(list).transform)
+                if (cell.gameObject.activeSelf)
+                    shown.Add(cell.Find("Count").GetComponent<Text>().text + " " + cell.Find("BuyButton/Price").GetComponent<Text>().text);
+            return shown;
+        }
+
+        [Fact]
+        public void TheBankListsTheBundlesAndAPurchaseAnswersUnpaid() {
+            Boot();
+            var items = Player.Current.Items;
+            Click("GUI/BankButton");
+            Engine.Wait(1);
+            Assert.Equal("Gems", Text("GUI/UIBank/Title"));
+            Assert.Equal(new[] { "130 $1.99", "275 $3.99", "600 $7.99", "1500 $17.99", "4000 $39.99" }, Bundles("GUI/UIBank/GemsItems"));
+            Click("GUI/UIBank/CoinTabButton");
+            Engine.Wait(1);
+            Assert.Equal("Coins", Text("GUI/UIBank/Title"));
+            Assert.False(Engine.Find("GUI/UIBank/GemsItems").activeSelf);
+            Assert.Equal("1400 $1.99", Bundles("GUI/UIBank/CoinsItems")[0]);
+
+            Click("GUI/UIBank/CoinsItems/Item(Clone)/BuyButton");
+            Engine.Wait(1);
+            Assert.Equal(500, (int)items.Coins.Count);
+            Assert.True(Engine.Find("GUI/UIBank").activeSelf);
+            Assert.Equal("", Mimenia.SDK.IAP.BankBundles.Buyed());
+            Click("GUI/UIBank/CloseButton");
+            Assert.False(Engine.Find("GUI/UIBank").activeSelf);
+
+            // Short of gems for a shortfall: the gem bank opens.
+            Payment.PurchaseShortage(new[] { new Mimenia.SDK.Items.Item(3, 500) }, StatisticTag.RECIPE, () => { });
+            Engine.Wait(1);
+            Assert.True(Engine.Find("GUI/UIBank").activeSelf);
+            Assert.Equal("Gems", Text("GUI/UIBank/Title"));
+            Assert.Equal(20, (int)items.Gems.Count);
+            Engine.Quit();
+        }
+
+        [Fact]
+        public void APaidPurchaseCreditsTheBundleBoughtClosesTheBankAndIsRecorded() {
+            Boot();
+            Click("GUI/BankButton");
+            Engine.Wait(1);
+            GarleTraSDK.Channel.ChannelClient.TestPurchasesPaid = true;
+            try {
+                Click("GUI/UIBank/GemsItems/Item(Clone)/BuyButton");
+                Engine.Wait(1);
+            } finally {
+                GarleTraSDK.Channel.ChannelClient.TestPurchasesPaid = false;
+            }
+            Assert.Equal(150, (int)Player.Current.Items.Gems.Count);
+            Assert.Equal("150", Text("GUI/HUD/Gems/Count"));
+            Assert.False(Engine.Find("GUI/UIBank").activeSelf);
+            Assert.Equal(2, Mimenia.SDK.IAP.BankBundles.BuySum);
+            Engine.Quit();
+        }
     }
 }
