@@ -32,7 +32,7 @@ namespace Game.Tests {
         [Fact]
         public void TheDailyBonusIsTakenOnceADay() {
             Boot();
-            Run("tap 2 13", "frames 3");
+            Run("tap 2 14", "frames 3");
             Assert.True(Shown("GUI/UIDailyBonus/Take/TakeButton"));
             Assert.Equal("Take your daily bonus!", Text("GUI/UIDailyBonus/Description"));
 
@@ -41,7 +41,7 @@ namespace Game.Tests {
             Assert.Equal(560, (int)Player.Current.Items.Coins.Count);
             Assert.Equal("560", Text("GUI/HUD/Coins/Count"));
 
-            Run("tap 2 13", "frames 3");
+            Run("tap 2 14", "frames 3");
             Assert.False(Shown("GUI/UIDailyBonus/Take/TakeButton"));
             Run("click GUI/UIDailyBonus/closeButton", "wait 3");
             Assert.Equal(560, (int)Player.Current.Items.Coins.Count);
@@ -52,10 +52,10 @@ namespace Game.Tests {
         public void TheGrotEatsWhatItAskedForAndPays() {
             Boot();
             Assert.True(Player.Current.Quests.IsPlaying(QuestDatabase.Instance[500]));
-            Run("tap 5 13", "frames 3");
+            Run("tap 5 14", "frames 3");
             Assert.Equal("6/2", Text("GUI/UIFeedGrot/Item/Count"));
 
-            Run("drag GUI/UIFeedGrot/Item 5 13", "wait 10");
+            Run("drag GUI/UIFeedGrot/Item 640 300", "wait 10");
             Assert.False(Shown("GUI/UIFeedGrot"));
             Assert.Equal(4, Player.Current.Items.ItemCount(5));
             Assert.Equal(600, (int)Player.Current.Items.Coins.Count);
@@ -68,7 +68,7 @@ namespace Game.Tests {
         public void APetIsTamedForItsFoodAndGivesItsDropWhenTamed() {
             Boot();
             var pet = Player.Current.Entities.GetEntity<EntityPet>();
-            Run("tap 8 13", "frames 3");
+            Run("tap 8 14", "frames 3");
             Assert.Equal("Fox", Text("GUI/UITamePets/PetName"));
             Assert.Equal("6/2", Text("GUI/UITamePets/Items/Item(Clone)/Count"));
 
@@ -81,7 +81,7 @@ namespace Game.Tests {
             Run("wait 25");
             Assert.True(pet.IsRepaired);
             Assert.Equal(0, (int)Player.Current.Items.Experience.Count);
-            Run("tap 8 13", "wait 3");
+            Run("tap 8 14", "wait 3");
             Assert.False(pet.IsRepairing);
             Assert.Equal(10, (int)Player.Current.Items.Experience.Count);
             Assert.Equal("10", Text("GUI/HUD/Experience/Count"));
@@ -92,7 +92,7 @@ namespace Game.Tests {
         public void RuinsAreRepairedForTheirMaterialsAndTheRepairIsCollected() {
             Boot();
             var ruins = (EntityRepairable)Player.Current.Entities.GetEntityByID(503);
-            Run("tap 11 13", "frames 3");
+            Run("tap 11 14", "frames 3");
             Assert.Equal("Repair it with these materials?", Text("GUI/UIRepairBoatInterface/Question"));
 
             Run("click GUI/UIRepairBoatInterface/upgradeButton", "frames 3");
@@ -103,12 +103,12 @@ namespace Game.Tests {
 
             Run("wait 20");
             Assert.True(ruins.IsRepaired);
-            Run("tap 11 13", "wait 3");
+            Run("tap 11 14", "wait 3");
             Assert.False(ruins.IsRepairing);
             Assert.Equal("8", Text("GUI/HUD/Experience/Count"));
 
             // A repaired building takes taps as any other: no repair window again.
-            Run("tap 11 13", "frames 3");
+            Run("tap 11 14", "frames 3");
             Assert.False(Shown("GUI/UIRepairBoatInterface"));
             Engine.Quit();
         }

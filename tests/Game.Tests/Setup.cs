@@ -14,6 +14,9 @@ namespace Game.Tests {
 
         /// <summary>Restarts the engine with an empty data folder and returns that folder.</summary>
         public static string Engine() {
+            // The previous test's game ends as a process ends (OnDisable and OnDestroy drop its handlers on the
+            // game's static events), on its own data folder.
+            UnityEngine.Engine.Quit();
             var data = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
@@ -35,6 +38,7 @@ namespace Game.Tests {
             Mimenia.SDK.Tutorial.TutorialBase.Active.Clear();
             ((System.Collections.IDictionary)Static(typeof(Mimenia.SDK.Networking.ServerDataTransfer), "cache")).Clear();
             ((System.Collections.IDictionary)Static(typeof(Player), "param")).Clear();
+            ((System.Collections.IDictionary)Static(typeof(PlayerData), "CustomSerializers")).Clear();
         }
 
         static object Static(Type type, string field) =>

@@ -18,6 +18,9 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } =
             (handler, data) => handler.OnPointerClick(ValidateEventData<PointerEventData>(data));
 
+        public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } =
+            (handler, data) => handler.OnPointerEnter(ValidateEventData<PointerEventData>(data));
+
         public static EventFunction<IBeginDragHandler> beginDragHandler { get; } =
             (handler, data) => handler.OnBeginDrag(ValidateEventData<PointerEventData>(data));
 
