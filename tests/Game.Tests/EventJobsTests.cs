@@ -112,5 +112,36 @@ namespace Game.Tests {
             Assert.False(Shown("GUI/UIRepairBoatInterface"));
             Engine.Quit();
         }
+
+        [Fact]
+        public void TheTraderSellsItsStockAndPaysForLoadedGoodsWhenBack() {
+            Boot();
+            Run("tap 2 10", "frames 3");
+            Assert.Equal("Buy goods from the trader", Text("GUI/UINewFestivalInterface/Header"));
+            Assert.Equal("40", Text("GUI/UINewFestivalInterface/Items/Box(Clone)/Price"));
+            Run("click GUI/UINewFestivalInterface/Items/Box(Clone)", "frames 2");
+            Assert.Equal(460, (int)Player.Current.Items.Coins.Count);
+            Assert.Equal(2, Player.Current.Items.ItemCount(7));
+            Assert.True(Shown("GUI/UINewFestivalInterface/Items/Box(Clone)/Sold"));
+            Run("click GUI/UINewFestivalInterface/Items/Box(Clone)", "frames 2");
+            Assert.Equal(460, (int)Player.Current.Items.Coins.Count);   // a sold box sells nothing more
+
+            // Sell: an empty slot is loaded with three wood from the barn, then the trader leaves with them.
+            Run("click GUI/UINewFestivalInterface/Tabs/Tab 1", "frames 2",
+                "click GUI/UINewFestivalInterface/Items/Box(Clone)", "frames 2",
+                "click GUI/UINewStorage/Items/Item(Clone)", "frames 2",
+                "click GUI/UINewStorage/LoadGoods/Up", "click GUI/UINewStorage/LoadGoods/Up");
+            Assert.Equal("3/10", Text("GUI/UINewStorage/LoadGoods/Progress/Count"));
+            Run("click GUI/UINewStorage/LoadGoods/Send", "frames 2");
+            Assert.False(Shown("GUI/UINewStorage"));
+            Assert.Equal("15", Text("GUI/UINewFestivalInterface/Items/Box(Clone)/Price"));
+            Run("click GUI/UINewFestivalInterface/ActionButton", "frames 2");
+            Assert.False(Shown("GUI/UINewFestivalInterface"));
+            Assert.Equal(7, Player.Current.Items.ItemCount(3));
+
+            Run("wait 185", "tap 2 10", "frames 3", "click GUI/UINewFestivalInterface/Items/Box(Clone)", "frames 2");
+            Assert.Equal(475, (int)Player.Current.Items.Coins.Count);
+            Engine.Quit();
+        }
     }
 }
