@@ -266,5 +266,45 @@ namespace Game.Tests {
             Assert.Equal(2, Mimenia.SDK.IAP.BankBundles.BuySum);
             Engine.Quit();
         }
+
+        [Fact]
+        public void ASpecialOfferOpensAtLevelTwoShowsItsDiscountAndEndsAfterItsHour() {
+            Boot();
+            Assert.False(Engine.Find("GUI/OfferButton").activeSelf);
+            Player.Current.Items.AddItem(ItemDatabase.instance.expId, 20, null, StatisticTag.QUEST);
+            Engine.Wait(1);
+            Assert.True(Engine.Find("GUI/OfferButton").activeInHierarchy);
+            Assert.Contains(":", Text("GUI/OfferButton/Time"));
+            Click("GUI/UIDialog/Buttons/Button 0");
+
+            Click("GUI/OfferButton");
+            var window = "GUI/UISuperOfferInterface";
+            Assert.True(Engine.Find(window).activeInHierarchy);
+            Assert.Equal("600", Text(window + "/Amount"));
+            Assert.Equal("$7.99", Text(window + "/OldPrice"));
+            Assert.Equal("$2.99", Text(window + "/BuyButton/Price"));
+            Assert.StartsWith("63%", Text(window + "/Sale"));
+            Assert.True(Engine.Find(window + "/Gems").activeSelf);
+            Assert.False(Engine.Find(window + "/Coins").activeSelf);
+            Engine.Wait(1);
+            Assert.StartsWith("Ends in ", Text(window + "/Time"));
+
+            Click(window + "/BuyButton");
+            Engine.Wait(1);
+            Assert.False(Engine.Find(window).activeSelf);
+            Assert.Equal(20 + 1, (int)Player.Current.Items.Gems.Count);
+            Assert.True(Engine.Find("GUI/OfferButton").activeSelf);
+
+            // At its end the offer goes and its cooldown (shortened here) runs; then the next one opens.
+            foreach (var offer in Engine.Find("Store").GetComponent<Mimenia.SDK.IAP.SpecialOffers>().offers)
+                offer.Cooldown = 60;
+            Engine.Wait(3600);
+            Assert.False(Engine.Find("GUI/OfferButton").activeSelf);
+            Engine.Wait(30);
+            Assert.False(Engine.Find("GUI/OfferButton").activeSelf);
+            Engine.Wait(35);
+            Assert.True(Engine.Find("GUI/OfferButton").activeSelf);
+            Engine.Quit();
+        }
     }
 }

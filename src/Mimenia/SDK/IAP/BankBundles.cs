@@ -23,6 +23,9 @@ namespace Mimenia.SDK.IAP
             new VirtualGood(Tag("coin_9000"), VirtualGood.Type.Coins, 9000, 9.99f, 1),
             new VirtualGood(Tag("coin_20000"), VirtualGood.Type.Coins, 20000, 19.99f),
             new VirtualGood(Tag("coin_70000"), VirtualGood.Type.Coins, 70000, 49.99f, 2),
+            // Special offers: sold only through the offer window, at a discount on the bundle of the same amount.
+            new VirtualGood(Tag("offer_gem_600"), VirtualGood.Type.Gems, 600, 2.99f, 0, "offers"),
+            new VirtualGood(Tag("offer_coin_9000"), VirtualGood.Type.Coins, 9000, 3.99f, 0, "offers"),
         };
 
         /// <summary>

@@ -99,6 +99,7 @@ namespace Mimenia.SDK.IAP
 			Player.OnLevelUp -= LevelUp;
 			Player.OnLoaded -= OnPlayerLoad;
 			PlayerItems.OnGlobalPurchased -= OnGlobalPurchased;
+			PlayerData.SerializationUnsubscribe("offers");
 
 			UIMainInterface.MainInterface.SpecialOfferButton.onClick.RemoveAllListeners();
 		}
@@ -140,7 +141,7 @@ namespace Mimenia.SDK.IAP
 			{
 				_tm -= Time.deltaTime;
 			}
-			else if(active)
+			else if(Offer != null)
 			{
 				_tm = 0.5f;
 
@@ -222,7 +223,7 @@ namespace Mimenia.SDK.IAP
 						{
 							Offer = null;
 						}
-						else if(Offer != null && timeout > 0 && Offer.Cooldown - Clocks.time < timeout)
+						else if(Offer != null && timeout > 0 && Offer.Cooldown < timeout - Clocks.time)
 						{
 							Offer = null;
 						}

@@ -29,9 +29,14 @@ namespace Mimenia.SDK.IAP
         /// Index of the badge the bank shows on the bundle.
         /// </summary>
         public int showBanner;
+        /// <summary>
+        /// The page of a bundle the bank does not list (a special offer's), else null.
+        /// </summary>
+        private string ownPage;
 
-        public VirtualGood(string _tag, Type _type, int _amount, float _numericPrice, int _showBanner = 0)
+        public VirtualGood(string _tag, Type _type, int _amount, float _numericPrice, int _showBanner = 0, string _page = null)
         {
+            ownPage = _page;
             tag = _tag;
             type = _type;
             amount = _amount;
@@ -53,7 +58,7 @@ namespace Mimenia.SDK.IAP
         /// </summary>
         public string page
         {
-            get { return type == Type.Gems ? "gems" : "coins"; }
+            get { return ownPage ?? (type == Type.Gems ? "gems" : "coins"); }
         }
     }
 }
