@@ -1,5 +1,6 @@
 using System.IO;
 using Mimenia.SDK;
+using Mimenia.SDK.Entities;
 using Mimenia.SDK.Plugins;
 using UnityEngine;
 using UnityEngine.UI;
@@ -304,6 +305,41 @@ namespace Game.Tests {
             Assert.False(Engine.Find("GUI/OfferButton").activeSelf);
             Engine.Wait(35);
             Assert.True(Engine.Find("GUI/OfferButton").activeSelf);
+            Engine.Quit();
+        }
+
+        [Fact]
+        public void AConstructionsTimerShowsTheTimeLeftAndItsPriceAndGemsFinishItOrOpenTheBank() {
+            Boot();
+            var player = Player.Current;
+            var house = (EntityData)EntityDatabase.instance[1];
+            house.shopPacks[0].time = 600;
+            EntityBuilder.CreateStatic(house, new Vector3(13, 0, 13), false);
+            Engine.Wait(10);
+            Start.Program.Run("tap 13 13", TextWriter.Null);
+            var window = "GUI/UIProgressInterface";
+            Assert.True(Engine.Find(window).activeInHierarchy);
+            Assert.Equal("House", Text(window + "/Title"));
+            Assert.Equal("09:50", Text(window + "/Time"));
+            Assert.Equal("2", Text(window + "/SpeedUpButton/priceCount"));
+            Engine.Wait(2);
+            Assert.Equal("09:48", Text(window + "/Time"));
+
+            // Short of gems: the bank opens and the timer runs on.
+            player.Items.RemoveItem(ItemDatabase.instance.bankCurrencyId, 19, null, StatisticTag.RECIPE_SPEEDUP);
+            Click(window + "/SpeedUpButton");
+            Assert.True(Engine.Find("GUI/UIBank").activeSelf);
+            Assert.Equal(1, (int)player.Items.Gems.Count);
+            Click("GUI/UIBank/CloseButton");
+
+            player.Items.AddItem(ItemDatabase.instance.bankCurrencyId, 19, null, StatisticTag.BUY);
+            Start.Program.Run("tap 13 13", TextWriter.Null);
+            Click(window + "/SpeedUpButton");
+            Assert.Equal(18, (int)player.Items.Gems.Count);
+            Assert.False(Engine.Find(window).activeSelf);
+            Start.Program.Run("tap 13 13", TextWriter.Null);
+            Engine.Wait(1);
+            Assert.Equal(2, player.Entities.GetEntities(e => e.EntityData == house).Count);
             Engine.Quit();
         }
     }
