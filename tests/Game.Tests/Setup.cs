@@ -25,6 +25,9 @@ namespace Game.Tests {
         /// the game keeps in static memory for the whole run (the profile last saved or read, caches built once
         /// from its one database and presets, the live map objects).</summary>
         public static void NewRun(string assets) {
+            // The last run's objects end as at a process's end: their OnDestroy leaves the game's static events.
+            foreach (var root in new System.Collections.Generic.List<GameObject>(UnityEngine.Engine.Roots))
+                UnityEngine.Object.DestroyImmediate(root);
             UnityEngine.Engine.Start(assets);
             MapObject.objectList.Clear();
             Forget(typeof(MapObject), "routine");
