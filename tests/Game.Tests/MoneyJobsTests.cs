@@ -22,7 +22,7 @@ namespace Game.Tests {
         static void Boot() {
             Setup.Engine();
             Start.Program.Boot();
-            Engine.Wait(30);
+            Engine.Wait(5);
         }
 
         [Fact]
@@ -68,7 +68,7 @@ namespace Game.Tests {
 
             Engine.Quit();
             Start.Program.Boot();
-            Engine.Wait(30);
+            Engine.Wait(5);
             Click("GUI/SettingsButton");
             Assert.Equal("music_off", Engine.Find("GUI/UISettingsInterface/MusicButton").GetComponent<Image>().sprite.name);
             Click("GUI/UISettingsInterface/SoundButton");
