@@ -222,7 +222,8 @@ public class GameCamera : MonoBehaviour {
             return;
         }
         if (Input.GetMouseButtonDown(0)) {
-            PressBegin();
+            // A finger that goes down on the UI (a recipe dragged out of a window) is not on the map.
+            if (EventSystem.current == null || !EventSystem.current.IsPointerOverGameObject()) PressBegin();
         }
         else if (pressed && Input.GetMouseButton(0)) {
             PressHold();

@@ -21,7 +21,7 @@ namespace Start {
         public static readonly Dictionary<string, string[]> Scenes = new Dictionary<string, string[]> {
             { BootScene, new[] { "Preloader" } },
             { GameScene, new[] {
-                "Game/DataManager", "Game/AstarPath", "Game/GameCamera", "Game/EventSystem", "Game/GUI",
+                "Game/DataManager", "Game/AstarPath", "Game/GameCamera", "Game/EventSystem", "Game/IAPUnityWrapper", "Game/GUI",
                 "Game/AreaManager", "Game/AreaHighlight", "Game/MapSimple", "Game/Map", "Game/TheRoad", "Game/Path",
                 "Game/RoadHighlight", "Game/SelectionHighlight", "Game/CollisionHighlight", "Game/Group", "Game/Players",
             } },
@@ -103,6 +103,17 @@ namespace Start {
                     Tap(new Vector3(float.Parse(xz[0], CultureInfo.InvariantCulture), 0,
                         float.Parse(xz[1], CultureInfo.InvariantCulture)), output);
                     break;
+                case "drag":
+                    var parts = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    if (parts.Length < 3) {
+                        output.WriteLine("drag PATH X Z");
+                        break;
+                    }
+                    // The path may hold spaces ("Recipe 1"): X and Z are the last two words.
+                    Drag(string.Join(" ", parts, 0, parts.Length - 2), new Vector3(
+                        float.Parse(parts[parts.Length - 2], CultureInfo.InvariantCulture), 0,
+                        float.Parse(parts[parts.Length - 1], CultureInfo.InvariantCulture)), output);
+                    break;
                 case "show":
                     Show(arg, output);
                     break;
@@ -141,6 +152,39 @@ namespace Start {
             Input.SetMouse(screen, true);
             Frame(output);
             Input.SetMouse(screen, false);
+            Frame(output);
+        }
+
+        /// <summary>A drag out of the UI onto the map: the finger goes down on the UI object (pointer down, begin
+        /// drag), moves in a few frames to the screen point of the world point X,Z (drag events; Input follows, so
+        /// the game's code that looks under the finger sees the map there), and is lifted there (end drag, up).</summary>
+        static void Drag(string path, Vector3 world, TextWriter output) {
+            var go = Engine.Find(path);
+            if (go == null || !go.activeInHierarchy) {
+                output.WriteLine("no active object " + path);
+                return;
+            }
+            if (Camera.main == null) {
+                output.WriteLine("no camera");
+                return;
+            }
+            var data = new PointerEventData(EventSystem.current);
+            var from = go.transform.position;
+            Input.SetMouse(from, true);
+            ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler);
+            ExecuteEvents.Execute(go, data, ExecuteEvents.beginDragHandler);
+            Frame(output);
+            const int steps = 5;
+            for (int i = 1; i <= steps; i++) {
+                // The camera may move while the finger does, so the target's screen point is taken anew.
+                var to = Camera.main.WorldToScreenPoint(world);
+                Input.SetMouse(Vector3.Lerp(from, to, i / (float)steps), true);
+                ExecuteEvents.Execute(go, data, ExecuteEvents.dragHandler);
+                Frame(output);
+            }
+            Input.SetMouse(Camera.main.WorldToScreenPoint(world), false);
+            ExecuteEvents.Execute(go, data, ExecuteEvents.endDragHandler);
+            ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
             Frame(output);
         }
 

@@ -39,6 +39,7 @@ namespace UnityEngine {
             SceneManager.Reset();
             PlayerPrefs.Reset();
             Input.Reset();
+            EventSystems.EventSystem.pressed = null;
             Resources.Reset(assetsRoot);
         }
 

@@ -47,6 +47,10 @@ namespace UnityEngine.EventSystems
         {
             if (target == null || !target.activeInHierarchy)
                 return false;
+            if ((object)functor == pointerDownHandler)
+                EventSystem.pressed = target;
+            else if ((object)functor == pointerUpHandler)
+                EventSystem.pressed = null;
 
             List<T> handlers = new List<T>();
             foreach (Component component in target.GetComponents<Component>())

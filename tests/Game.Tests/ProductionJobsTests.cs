@@ -1,0 +1,78 @@
+using System.IO;
+using Mimenia.SDK;
+using Mimenia.SDK.Entities;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests {
+    /// <summary>The production jobs run from the start as a player runs them: taps on buildings, recipes
+    /// dragged out of the windows, waits, and the items and texts that result. The new game's map holds a
+    /// house (6,6), a field (11,6) and a mill (2,11; 3x3: wheat x2 into flour in 20 s, 2 queue slots, a third
+    /// for 10 gems).</summary>
+    public class ProductionJobsTests {
+        const int Wheat = 5, Flour = 300;
+
+        static void Run(params string[] lines) {
+            foreach (var line in lines)
+                Start.Program.Run(line, TextWriter.Null);
+        }
+
+        static int Count(int id) => Player.Current.Items.ItemCount(id);
+
+        static string Text(string path) {
+            var go = Engine.Find(path);
+            return go != null && go.activeInHierarchy && go.GetComponent<Text>().enabled ? go.GetComponent<Text>().text : null;
+        }
+
+        static void NewGame() {
+            Setup.Engine();
+            Start.Program.Boot();
+            Engine.Wait(30);
+        }
+
+        [Fact]
+        public void FactoryProducesQueuesBuysASlotAndCollects() {
+            NewGame();
+            Run("tap 3.5 12.5", "frames 5");
+            Assert.Equal("Mill", Text("GUI/UIFactory/TaskPanel/Title"));
+            Assert.Equal("10", Text("GUI/UIFactory/TaskPanel/Slots/Slot3/Buy/Price"));
+
+            // Two recipes dragged out: both start (one runs, one waits), each takes 2 wheat.
+            Run("drag GUI/UIFactory/Recipes/Recipe 1 3.5 12.5", "drag GUI/UIFactory/Recipes/Recipe 1 3.5 12.5");
+            Assert.Equal(6 - 4, Count(Wheat));
+            var mill = (EntityBusiness)Player.Current.Entities.GetEntities(EntityCategory.Factory)[0];
+            Assert.Equal(2, mill.jobs.GetJobs().Count);
+            Assert.False(mill.IsIdle());
+
+            // A third slot for 10 gems makes the mill take one more job.
+            Run("click GUI/UIFactory/TaskPanel/Slots/Slot3/Buy");
+            Assert.Equal(10, Count(Player.Current.Items.Gems.id));
+            Assert.Equal(3, mill.jobs.GetQueueSlots());
+            Assert.True(mill.IsIdle());
+
+            // Both jobs done in 40 s: the flour waits in the mill until a tap collects it.
+            Run("wait 41");
+            Assert.Equal(0, Count(Flour));
+            Assert.Equal(2, mill.GetDrop().Length);
+            Run("tap 3.5 12.5", "frames 30");
+            Assert.Equal(2, Count(Flour));
+            Assert.False(mill.IsReady());
+            Engine.Quit();
+        }
+
+        [Fact]
+        public void FactoryWithoutTheIngredientsStartsNoJob() {
+            NewGame();
+            Run("tap 3.5 12.5", "frames 5");
+            var mill = (EntityBusiness)Player.Current.Entities.GetEntities(EntityCategory.Factory)[0];
+            Player.Current.Items.RemoveItem(Wheat, Count(Wheat), null, Mimenia.SDK.Plugins.StatisticTag.RECIPE);
+            // The wheat is asked for (paid in gems only if the player agrees), so no job starts now.
+            Run("drag GUI/UIFactory/Recipes/Recipe 1 3.5 12.5");
+            Assert.False(mill.jobs.GotJob());
+            Assert.Equal(0, Count(Wheat));
+            Assert.Equal(20, Count(Player.Current.Items.Gems.id));
+            Engine.Quit();
+        }
+    }
+}
