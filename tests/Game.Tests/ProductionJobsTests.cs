@@ -34,12 +34,12 @@ namespace Game.Tests {
         [Fact]
         public void FactoryProducesQueuesBuysASlotAndCollects() {
             NewGame();
-            Run("tap 3.5 12.5", "frames 5");
+            Run("tap 2 11", "frames 5");
             Assert.Equal("Mill", Text("GUI/UIFactory/TaskPanel/Title"));
             Assert.Equal("10", Text("GUI/UIFactory/TaskPanel/Slots/Slot3/Buy/Price"));
 
             // Two recipes dragged out: both start (one runs, one waits), each takes 2 wheat.
-            Run("drag GUI/UIFactory/Recipes/Recipe 1 3.5 12.5", "drag GUI/UIFactory/Recipes/Recipe 1 3.5 12.5");
+            Run("drag GUI/UIFactory/Recipes/Recipe 1 2 11", "drag GUI/UIFactory/Recipes/Recipe 1 2 11");
             Assert.Equal(6 - 4, Count(Wheat));
             var mill = (EntityBusiness)Player.Current.Entities.GetEntities(EntityCategory.Factory)[0];
             Assert.Equal(2, mill.jobs.GetJobs().Count);
@@ -55,7 +55,7 @@ namespace Game.Tests {
             Run("wait 41");
             Assert.Equal(0, Count(Flour));
             Assert.Equal(2, mill.GetDrop().Length);
-            Run("tap 3.5 12.5", "frames 30");
+            Run("tap 2 11", "frames 30");
             Assert.Equal(2, Count(Flour));
             Assert.False(mill.IsReady());
             Engine.Quit();
@@ -64,14 +64,42 @@ namespace Game.Tests {
         [Fact]
         public void FactoryWithoutTheIngredientsStartsNoJob() {
             NewGame();
-            Run("tap 3.5 12.5", "frames 5");
+            Run("tap 2 11", "frames 5");
             var mill = (EntityBusiness)Player.Current.Entities.GetEntities(EntityCategory.Factory)[0];
             Player.Current.Items.RemoveItem(Wheat, Count(Wheat), null, Mimenia.SDK.Plugins.StatisticTag.RECIPE);
             // The wheat is asked for (paid in gems only if the player agrees), so no job starts now.
-            Run("drag GUI/UIFactory/Recipes/Recipe 1 3.5 12.5");
+            Run("drag GUI/UIFactory/Recipes/Recipe 1 2 11");
             Assert.False(mill.jobs.GotJob());
             Assert.Equal(0, Count(Wheat));
             Assert.Equal(20, Count(Player.Current.Items.Gems.id));
+            Engine.Quit();
+        }
+
+        [Fact]
+        public void FieldIsSownGrowsAndIsHarvestedWithTheBasket() {
+            NewGame();
+            var field = (EntityFarm)Player.Current.Entities.GetEntities(EntityCategory.Farm)[0];
+            var crop = Engine.Find("Group/Player/Entities/Field/Crop").GetComponent<Animator>();
+            Run("tap 11 6", "frames 5");
+            Assert.Equal("6", Text("GUI/UIFarm/Recipes/Recipe 1/Count"));
+            // The wheat dragged onto the field: one seed sown, the window goes.
+            Run("drag GUI/UIFarm/Recipes/Recipe 1 11 6");
+            Assert.Equal(5, Count(Wheat));
+            Assert.True(field.IsWorking());
+            Assert.False(Engine.Find("GUI/UIFarm").activeInHierarchy);
+
+            // A tap while it grows shows the timer; the crop's frames follow the growth.
+            Run("wait 30", "tap 11 6", "frames 5");
+            Assert.Equal("Wheat", Text("GUI/UIProgressInterface/Title"));
+            Assert.Equal("00:30", Text("GUI/UIProgressInterface/Time"));
+            Assert.True(crop.GetCurrentAnimatorStateInfo(0).shortNameHash == Animator.StringToHash("grow_2"));
+
+            // Ripe after 60 s: the window offers the basket, and the basket dragged over the field harvests 2.
+            Run("wait 31");
+            Assert.True(crop.GetCurrentAnimatorStateInfo(0).shortNameHash == Animator.StringToHash("ready"));
+            Run("tap 11 6", "frames 5", "drag GUI/UIFarm/Recipes/Recipe 0 11 6", "frames 30");
+            Assert.Equal(5 + 2, Count(Wheat));
+            Assert.True(field.IsIdle());
             Engine.Quit();
         }
     }
