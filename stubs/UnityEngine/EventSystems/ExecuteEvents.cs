@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.EventSystems.ExecuteEvents (Unity UI): sends an event to the handlers on a GameObject.
-// The host sends its pointer and drag events through Execute (e.g. `click PATH`: pointerDown, pointerUp, pointerClick).
+// The host sends its pointer and drag events through Execute (e.g. `click PATH`: pointerDown, pointerUp, pointerClick;
+// `drag PATH X Z`: pointerDown, beginDrag, drag, endDrag, pointerUp).
 using System;
 using System.Collections.Generic;
 
@@ -17,6 +18,15 @@ namespace UnityEngine.EventSystems
 
         public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } =
             (handler, data) => handler.OnPointerClick(ValidateEventData<PointerEventData>(data));
+
+        public static EventFunction<IBeginDragHandler> beginDragHandler { get; } =
+            (handler, data) => handler.OnBeginDrag(ValidateEventData<PointerEventData>(data));
+
+        public static EventFunction<IDragHandler> dragHandler { get; } =
+            (handler, data) => handler.OnDrag(ValidateEventData<PointerEventData>(data));
+
+        public static EventFunction<IEndDragHandler> endDragHandler { get; } =
+            (handler, data) => handler.OnEndDrag(ValidateEventData<PointerEventData>(data));
 
         private static T ValidateEventData<T>(BaseEventData data) where T : class
         {
