@@ -102,5 +102,24 @@ namespace Game.Tests {
             Assert.True(field.IsIdle());
             Engine.Quit();
         }
+
+        [Fact]
+        public void HouseEarnsCoinsEveryMinuteCollectedWithATap() {
+            NewGame();
+            var house = (EntityHouse)Player.Current.Entities.GetEntities(EntityCategory.House)[0];
+            Assert.True(house.IsWorking());
+            // Half a minute after the start a tap shows the time left.
+            Run("tap 6 6", "frames 5");
+            Assert.Equal("House", Text("GUI/UIProgressInterface/Title"));
+            Assert.Equal(500, Count(0));
+
+            // Ready: a tap takes the 20 coins and the house starts the next minute.
+            Run("wait 31", "tap 6 6", "frames 30");
+            Assert.Equal(520, Count(0));
+            Assert.Equal("520", Text("GUI/HUD/Coins/Count"));
+            Assert.True(house.IsWorking());
+            Assert.False(house.IsReady());
+            Engine.Quit();
+        }
     }
 }
