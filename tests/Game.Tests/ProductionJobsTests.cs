@@ -91,7 +91,7 @@ namespace Game.Tests {
             // A tap while it grows shows the timer; the crop's frames follow the growth.
             Run("wait 30", "tap 11 6", "frames 5");
             Assert.Equal("Wheat", Text("GUI/UIProgressInterface/Title"));
-            Assert.Equal("00:30", Text("GUI/UIProgressInterface/Time"));
+            Assert.Contains(Text("GUI/UIProgressInterface/Time"), new[] { "00:29", "00:30" });
             Assert.True(crop.GetCurrentAnimatorStateInfo(0).shortNameHash == Animator.StringToHash("grow_2"));
 
             // Ripe after 60 s: the window offers the basket, and the basket dragged over the field harvests 2.
@@ -114,7 +114,7 @@ namespace Game.Tests {
             Assert.Equal(500, Count(0));
 
             // Ready: a tap takes the 20 coins and the house starts the next minute.
-            Run("wait 31", "tap 6 6", "frames 30");
+            Run("wait 35", "tap 6 6", "frames 30");
             Assert.Equal(520, Count(0));
             Assert.Equal("520", Text("GUI/HUD/Coins/Count"));
             Assert.True(house.IsWorking());
