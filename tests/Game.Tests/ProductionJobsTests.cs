@@ -11,7 +11,7 @@ namespace Game.Tests {
     /// house (6,6), a field (11,6) and a mill (2,11; 3x3: wheat x2 into flour in 20 s, 2 queue slots, a third
     /// for 10 gems).</summary>
     public class ProductionJobsTests {
-        const int Wheat = 5, Flour = 300;
+        const int Wood = 3, Wheat = 5, Flour = 300, Cherry = 301;
 
         static void Run(params string[] lines) {
             foreach (var line in lines)
@@ -119,6 +119,30 @@ namespace Game.Tests {
             Assert.Equal("520", Text("GUI/HUD/Coins/Count"));
             Assert.True(house.IsWorking());
             Assert.False(house.IsReady());
+            Engine.Quit();
+        }
+
+        [Fact]
+        public void CherryTreeGivesFruitTwiceThenDiesAndIsClearedForAWood() {
+            NewGame();
+            var tree = (EntityPlant)Player.Current.Entities.GetEntities(EntityCategory.Plant)[0];
+            // Ripe after 30 s: each tap picks one cherry; the last one starts the second (and last) crop.
+            Run("wait 5", "tap 13 12");
+            Assert.Equal(1, Count(Cherry));
+            Run("tap 13 12");
+            Assert.Equal(2, Count(Cherry));
+            Assert.False(tree.IsDead);
+            Run("wait 31", "tap 13 12", "tap 13 12", "frames 5");
+            Assert.Equal(4, Count(Cherry));
+            Assert.True(tree.IsDead);
+
+            // A tap on the dead tree offers the wood it takes to clear it; dragged onto the tree, it goes.
+            Run("tap 13 12", "frames 5");
+            Assert.Equal("10", Text("GUI/UIPlantsInterface/Recipes/Recipe 0/Count"));
+            Run("drag GUI/UIPlantsInterface/Recipes/Recipe 0 13 12", "frames 30");
+            Assert.Equal(9, Count(Wood));
+            Assert.Empty(Player.Current.Entities.GetEntities(EntityCategory.Plant));
+            Assert.Null(Engine.Find("Group/Player/Entities/CherryTree"));
             Engine.Quit();
         }
     }
