@@ -21,7 +21,8 @@ namespace Start {
         public static readonly Dictionary<string, string[]> Scenes = new Dictionary<string, string[]> {
             { BootScene, new[] { "Preloader" } },
             { GameScene, new[] {
-                "Game/DataManager", "Game/AstarPath", "Game/GameCamera", "Game/EventSystem", "Game/GUI", "Game/Bubbles",
+                "Game/DataManager", "Game/AstarPath", "Game/GameCamera", "Game/EventSystem", "Game/IAPUnityWrapper", "Game/GUI",
+                "Game/Bubbles",
                 "Game/AreaManager", "Game/AreaHighlight", "Game/MapSimple", "Game/Map", "Game/TheRoad", "Game/Path",
                 "Game/RoadHighlight", "Game/SelectionHighlight", "Game/CollisionHighlight", "Game/HouseFenceBuilder",
                 "Game/Group", "Game/Players", "Game/Store",
@@ -113,9 +114,10 @@ namespace Start {
                             DragMap(Point(d[0], d[1]), Vector3.zero, string.Join(" ", d, 2, d.Length - 2), output);
                     }
                     else if (d.Length >= 3)
-                        DragUI(string.Join(" ", d, 0, d.Length - 2), new Vector2(Number(d[d.Length - 2]), Number(d[d.Length - 1])), output);
+                        // The path may hold spaces ("Recipe 1"): X and Z are the last two words.
+                        DragUI(string.Join(" ", d, 0, d.Length - 2), Point(d[d.Length - 2], d[d.Length - 1]), output);
                     else
-                        output.WriteLine("drag PATH X Y | drag X1 Z1 X2 Z2 | drag X Z PATH");
+                        output.WriteLine("drag PATH X Z | drag X1 Z1 X2 Z2 | drag X Z PATH");
                     break;
                 case "longpress":
                     var lp = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -189,23 +191,36 @@ namespace Start {
             return p;
         }
 
-        /// <summary>A UI object is dragged by the finger from its own point to the screen point: pointer down,
-        /// begin drag, a drag event a frame over ten frames, end drag, pointer up.</summary>
-        static void DragUI(string path, Vector2 to, TextWriter output) {
+        /// <summary>A drag out of the UI onto the map: the finger goes down on the UI object (pointer down, begin
+        /// drag), moves to the screen point of the world point and stays there ten frames (a drag event a frame; Input
+        /// follows, so the game's code that looks under the finger sees the map there), and is lifted (end drag, up).</summary>
+        static void DragUI(string path, Vector3 world, TextWriter output) {
             var go = Engine.Find(path);
             if (go == null || !go.activeInHierarchy) {
                 output.WriteLine("no active object " + path);
                 return;
             }
+            if (Camera.main == null) {
+                output.WriteLine("no camera");
+                return;
+            }
             var from = ScreenPoint(go);
             var data = new PointerEventData(EventSystem.current) { position = from, pressPosition = from };
+            Input.SetMouse(from, true);
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler);
             ExecuteEvents.Execute(go, data, ExecuteEvents.beginDragHandler);
+            Frame(output);
+            Vector2 to = from;
             for (int i = 1; i <= 10; i++) {
-                data.position = Vector2.Lerp(from, to, i / 10f);
+                // The finger is at the target from the first move on, for ten frames; the camera may move meanwhile,
+                // so the target's screen point is taken anew.
+                to = Camera.main.WorldToScreenPoint(world);
+                data.position = to;
+                Input.SetMouse(to, true);
                 ExecuteEvents.Execute(go, data, ExecuteEvents.dragHandler);
                 Frame(output);
             }
+            Input.SetMouse(to, false);
             ExecuteEvents.Execute(go, data, ExecuteEvents.endDragHandler);
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
             Frame(output);
