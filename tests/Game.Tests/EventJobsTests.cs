@@ -55,7 +55,7 @@ namespace Game.Tests {
             Run("tap 5 14", "frames 3");
             Assert.Equal("6/2", Text("GUI/UIFeedGrot/Item/Count"));
 
-            Run("drag GUI/UIFeedGrot/Item 640 300", "wait 10");
+            Run("drag GUI/UIFeedGrot/Item 5 14", "wait 10");
             Assert.False(Shown("GUI/UIFeedGrot"));
             Assert.Equal(4, Player.Current.Items.ItemCount(5));
             Assert.Equal(600, (int)Player.Current.Items.Coins.Count);
@@ -116,7 +116,7 @@ namespace Game.Tests {
         [Fact]
         public void TheTraderSellsItsStockAndPaysForLoadedGoodsWhenBack() {
             Boot();
-            Run("tap 2 10", "frames 3");
+            Run("tap 14 4", "frames 3");
             Assert.Equal("Buy goods from the trader", Text("GUI/UINewFestivalInterface/Header"));
             Assert.Equal("40", Text("GUI/UINewFestivalInterface/Items/Box(Clone)/Price"));
             Run("click GUI/UINewFestivalInterface/Items/Box(Clone)", "frames 2");
@@ -139,7 +139,7 @@ namespace Game.Tests {
             Assert.False(Shown("GUI/UINewFestivalInterface"));
             Assert.Equal(7, Player.Current.Items.ItemCount(3));
 
-            Run("wait 185", "tap 2 10", "frames 3", "click GUI/UINewFestivalInterface/Items/Box(Clone)", "frames 2");
+            Run("wait 185", "tap 14 4", "frames 3", "click GUI/UINewFestivalInterface/Items/Box(Clone)", "frames 2");
             Assert.Equal(475, (int)Player.Current.Items.Coins.Count);
             Engine.Quit();
         }

@@ -1,5 +1,6 @@
 using System.IO;
 using Mimenia.SDK;
+using Mimenia.SDK.Entities;
 using Mimenia.SDK.Plugins;
 using UnityEngine;
 using UnityEngine.UI;
@@ -21,7 +22,7 @@ namespace Game.Tests {
         static void Boot() {
             Setup.Engine();
             Start.Program.Boot();
-            Engine.Wait(30);
+            Engine.Wait(5);
         }
 
         [Fact]
@@ -67,7 +68,7 @@ namespace Game.Tests {
 
             Engine.Quit();
             Start.Program.Boot();
-            Engine.Wait(30);
+            Engine.Wait(5);
             Click("GUI/SettingsButton");
             Assert.Equal("music_off", Engine.Find("GUI/UISettingsInterface/MusicButton").GetComponent<Image>().sprite.name);
             Click("GUI/UISettingsInterface/SoundButton");
@@ -264,6 +265,81 @@ namespace Game.Tests {
             Assert.Equal("150", Text("GUI/HUD/Gems/Count"));
             Assert.False(Engine.Find("GUI/UIBank").activeSelf);
             Assert.Equal(2, Mimenia.SDK.IAP.BankBundles.BuySum);
+            Engine.Quit();
+        }
+
+        [Fact]
+        public void ASpecialOfferOpensAtLevelTwoShowsItsDiscountAndEndsAfterItsHour() {
+            Boot();
+            Assert.False(Engine.Find("GUI/OfferButton").activeSelf);
+            Player.Current.Items.AddItem(ItemDatabase.instance.expId, 20, null, StatisticTag.QUEST);
+            Engine.Wait(1);
+            Assert.True(Engine.Find("GUI/OfferButton").activeInHierarchy);
+            Assert.Contains(":", Text("GUI/OfferButton/Time"));
+            Click("GUI/UIDialog/Buttons/Button 0");
+
+            Click("GUI/OfferButton");
+            var window = "GUI/UISuperOfferInterface";
+            Assert.True(Engine.Find(window).activeInHierarchy);
+            Assert.Equal("600", Text(window + "/Amount"));
+            Assert.Equal("$7.99", Text(window + "/OldPrice"));
+            Assert.Equal("$2.99", Text(window + "/BuyButton/Price"));
+            Assert.StartsWith("63%", Text(window + "/Sale"));
+            Assert.True(Engine.Find(window + "/Gems").activeSelf);
+            Assert.False(Engine.Find(window + "/Coins").activeSelf);
+            Engine.Wait(1);
+            Assert.StartsWith("Ends in ", Text(window + "/Time"));
+
+            Click(window + "/BuyButton");
+            Engine.Wait(1);
+            Assert.False(Engine.Find(window).activeSelf);
+            Assert.Equal(20 + 1, (int)Player.Current.Items.Gems.Count);
+            Assert.True(Engine.Find("GUI/OfferButton").activeSelf);
+
+            // At its end the offer goes and its cooldown (shortened here) runs; then the next one opens.
+            foreach (var offer in Engine.Find("Store").GetComponent<Mimenia.SDK.IAP.SpecialOffers>().offers)
+                offer.Cooldown = 60;
+            Engine.Wait(3600);
+            Assert.False(Engine.Find("GUI/OfferButton").activeSelf);
+            Engine.Wait(30);
+            Assert.False(Engine.Find("GUI/OfferButton").activeSelf);
+            Engine.Wait(35);
+            Assert.True(Engine.Find("GUI/OfferButton").activeSelf);
+            Engine.Quit();
+        }
+
+        [Fact]
+        public void AConstructionsTimerShowsTheTimeLeftAndItsPriceAndGemsFinishItOrOpenTheBank() {
+            Boot();
+            var player = Player.Current;
+            var house = (EntityData)EntityDatabase.instance[1];
+            house.shopPacks[0].time = 600;
+            EntityBuilder.CreateStatic(house, new Vector3(13, 0, 13), false);
+            Engine.Wait(10);
+            Start.Program.Run("tap 13 13", TextWriter.Null);
+            var window = "GUI/UIProgressInterface";
+            Assert.True(Engine.Find(window).activeInHierarchy);
+            Assert.Equal("House", Text(window + "/Title"));
+            Assert.Equal("09:50", Text(window + "/Time"));
+            Assert.Equal("2", Text(window + "/SpeedUpButton/priceCount"));
+            Engine.Wait(2);
+            Assert.Equal("09:48", Text(window + "/Time"));
+
+            // Short of gems: the bank opens and the timer runs on.
+            player.Items.RemoveItem(ItemDatabase.instance.bankCurrencyId, 19, null, StatisticTag.RECIPE_SPEEDUP);
+            Click(window + "/SpeedUpButton");
+            Assert.True(Engine.Find("GUI/UIBank").activeSelf);
+            Assert.Equal(1, (int)player.Items.Gems.Count);
+            Click("GUI/UIBank/CloseButton");
+
+            player.Items.AddItem(ItemDatabase.instance.bankCurrencyId, 19, null, StatisticTag.BUY);
+            Start.Program.Run("tap 13 13", TextWriter.Null);
+            Click(window + "/SpeedUpButton");
+            Assert.Equal(18, (int)player.Items.Gems.Count);
+            Assert.False(Engine.Find(window).activeSelf);
+            Start.Program.Run("tap 13 13", TextWriter.Null);
+            Engine.Wait(1);
+            Assert.Equal(2, player.Entities.GetEntities(e => e.EntityData == house).Count);
             Engine.Quit();
         }
     }
