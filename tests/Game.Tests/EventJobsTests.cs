@@ -52,10 +52,10 @@ namespace Game.Tests {
         public void TheGrotEatsWhatItAskedForAndPays() {
             Boot();
             Assert.True(Player.Current.Quests.IsPlaying(QuestDatabase.Instance[500]));
-            Run("tap 5 14", "frames 3");
+            Run("tap 4 14", "frames 3");
             Assert.Equal("6/2", Text("GUI/UIFeedGrot/Item/Count"));
 
-            Run("drag GUI/UIFeedGrot/Item 5 14", "wait 10");
+            Run("drag GUI/UIFeedGrot/Item 4 14", "wait 10");
             Assert.False(Shown("GUI/UIFeedGrot"));
             Assert.Equal(4, Player.Current.Items.ItemCount(5));
             Assert.Equal(600, (int)Player.Current.Items.Coins.Count);
@@ -68,7 +68,7 @@ namespace Game.Tests {
         public void APetIsTamedForItsFoodAndGivesItsDropWhenTamed() {
             Boot();
             var pet = Player.Current.Entities.GetEntity<EntityPet>();
-            Run("tap 8 14", "frames 3");
+            Run("tap 9 14", "frames 3");
             Assert.Equal("Fox", Text("GUI/UITamePets/PetName"));
             Assert.Equal("6/2", Text("GUI/UITamePets/Items/Item(Clone)/Count"));
 
@@ -81,7 +81,7 @@ namespace Game.Tests {
             Run("wait 25");
             Assert.True(pet.IsRepaired);
             Assert.Equal(0, (int)Player.Current.Items.Experience.Count);
-            Run("tap 8 14", "wait 3");
+            Run("tap 9 14", "wait 3");
             Assert.False(pet.IsRepairing);
             Assert.Equal(10, (int)Player.Current.Items.Experience.Count);
             Assert.Equal("10", Text("GUI/HUD/Experience/Count"));
@@ -91,7 +91,7 @@ namespace Game.Tests {
         [Fact]
         public void RuinsAreRepairedForTheirMaterialsAndTheRepairIsCollected() {
             Boot();
-            var ruins = (EntityRepairable)Player.Current.Entities.GetEntityByID(503);
+            var ruins = (EntityRepairable)Player.Current.Entities.GetEntityByID(507);
             Run("tap 11 14", "frames 3");
             Assert.Equal("Repair it with these materials?", Text("GUI/UIRepairBoatInterface/Question"));
 
@@ -116,7 +116,7 @@ namespace Game.Tests {
         [Fact]
         public void TheTraderSellsItsStockAndPaysForLoadedGoodsWhenBack() {
             Boot();
-            Run("tap 14 4", "frames 3");
+            Run("tap 9 9", "frames 3");
             Assert.Equal("Buy goods from the trader", Text("GUI/UINewFestivalInterface/Header"));
             Assert.Equal("40", Text("GUI/UINewFestivalInterface/Items/Box(Clone)/Price"));
             Run("click GUI/UINewFestivalInterface/Items/Box(Clone)", "frames 2");
@@ -139,7 +139,7 @@ namespace Game.Tests {
             Assert.False(Shown("GUI/UINewFestivalInterface"));
             Assert.Equal(7, Player.Current.Items.ItemCount(3));
 
-            Run("wait 185", "tap 14 4", "frames 3", "click GUI/UINewFestivalInterface/Items/Box(Clone)", "frames 2");
+            Run("wait 185", "tap 9 9", "frames 3", "click GUI/UINewFestivalInterface/Items/Box(Clone)", "frames 2");
             Assert.Equal(475, (int)Player.Current.Items.Coins.Count);
             Engine.Quit();
         }
