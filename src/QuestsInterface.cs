@@ -70,8 +70,6 @@ public partial class QuestsInterface : WindowBase
         QuestData data = questActionsOrder.OwnerQuest;
         int cIndex = data.GetIndex(); 
         
-        // Stops coroutines started earlier, so two loads never fill the lists together.
-        base.StopAllCoroutines();
         descriptionText.text = data.Descriptions[cIndex].Text;
         SetRewardItems(data.Descriptions[cIndex].Rewards);
 
@@ -136,6 +134,7 @@ public partial class QuestsInterface : WindowBase
         }
         else if (allDone > 0)
         {
+            takeRewardButton.gameObject.SetActive(true);
             takeRewardButton.onClick.RemoveAllListeners();
             takeRewardButton.onClick.AddListener(() =>
             {

@@ -1,0 +1,81 @@
+using System.IO;
+using Mimenia.SDK;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests {
+    /// <summary>The quest, tutorial, achievement, social and service jobs, run from the start as a player runs them:
+    /// clicks on the screen's objects, waits, and what the screen then shows.</summary>
+    public class SocialJobsTests : System.IDisposable {
+        readonly StringWriter screen = new StringWriter();
+
+        public void Dispose() => Engine.Quit();
+
+        /// <summary>A new game from the start, on an empty data folder (plus the files given), run until loaded.</summary>
+        string Boot(params (string file, string text)[] files) {
+            var data = Setup.Engine();
+            foreach (var (file, text) in files)
+                File.WriteAllText(Path.Combine(data, file), text);
+            Start.Program.Boot();
+            Engine.Wait(10);
+            Assert.True(Player.Current.Loaded);
+            return data;
+        }
+
+        void Run(params string[] lines) {
+            foreach (var line in lines)
+                Start.Program.Run(line, screen);
+        }
+
+        static string Text(string path) {
+            var go = Engine.Find(path);
+            Assert.True(go != null && go.activeInHierarchy, path + " is not shown");
+            return go.GetComponent<UnityEngine.UI.Text>().text;
+        }
+
+        static bool Shown(string path) {
+            var go = Engine.Find(path);
+            return go != null && go.activeInHierarchy;
+        }
+
+        static int Count(int id) => Player.Current.Items.ItemCount(id);
+
+        /// <summary>Job 42: the notice offers the quests one after another; each one begun gets a button on the HUD, whose
+        /// window shows the objective's progress and the rewards; the take button pays them, once, and the button goes.</summary>
+        [Fact]
+        public void QuestIsBegunFromTheNoticeTrackedOnTheHudAndItsRewardTakenInTheWindow() {
+            Boot();
+            Assert.Equal("A roof for the first family", Text("GUI/QuestNotice/Panel/Title"));
+            Run("click GUI/QuestNotice/Panel/AcceptButton", "wait 1");
+            Assert.Equal("A woodpile for winter", Text("GUI/QuestNotice/Panel/Title"));
+            Run("click GUI/QuestNotice/Panel/AcceptButton", "wait 1");
+            var quests = Player.Current.Quests;
+            var woodpile = QuestDatabase.Instance[600];
+            Assert.True(quests.IsPlaying(woodpile));
+            Assert.True(quests.IsPlaying(QuestDatabase.Instance[0]));
+            Assert.Equal(2, Engine.Find("GUI/Quests/List").GetComponent<GUIList>().count);
+
+            // The woodpile's objective (10 wood held) is met from the start; its button comes first (Character list).
+            Run("click GUI/Quests/List/Quest(Clone)", "wait 1");
+            Assert.Equal("A woodpile for winter", Text("GUI/QuestsInterface/Title"));
+            Assert.Equal("10 / 10", Text("GUI/QuestsInterface/Goals/Line(Clone)/Progress"));
+            Assert.True(Engine.Find("GUI/QuestsInterface/Goals/Line(Clone)/Done").GetComponent<UnityEngine.UI.Image>().enabled);
+            Assert.Equal("40", Text("GUI/QuestsInterface/Rewards/Reward(Clone)/Count"));
+            var coins = Count(0);
+            Run("click GUI/QuestsInterface/TakeButton", "wait 2");
+            Assert.False(Shown("GUI/QuestsInterface"));
+            Assert.Equal(coins + 40, Count(0));
+            Assert.Equal(5, Count(2));
+            Assert.True(quests.IsComplete(woodpile));
+            Assert.Single(Engine.Find("GUI/Quests/List").GetComponent<GUIList>());
+
+            // The house quest is still open: its window shows the objective undone, with no take button.
+            Run("click GUI/Quests/List/Quest(Clone)", "wait 1");
+            Assert.Equal("A roof for the first family", Text("GUI/QuestsInterface/Title"));
+            Assert.True(Shown("GUI/QuestsInterface/Goals/Line(Clone)/ShowButton"));
+            Assert.False(Shown("GUI/QuestsInterface/TakeButton"));
+            Run("click GUI/QuestsInterface/CloseButton", "wait 1");
+            Assert.Equal(coins + 40, Count(0));
+        }
+    }
+}
