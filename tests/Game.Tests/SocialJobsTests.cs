@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Mimenia.SDK;
 using UnityEngine;
 using Xunit;
@@ -14,6 +15,9 @@ namespace Game.Tests {
         /// <summary>A new game from the start, on an empty data folder (plus the files given), run until loaded.</summary>
         string Boot(params (string file, string text)[] files) {
             var data = Setup.Engine();
+            // What a former run left in static memory: the tutorial roots it ran, the quest database it read first.
+            Mimenia.SDK.Tutorial.TutorialBase.Active.Clear();
+            typeof(QuestDatabase).GetField("instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
             foreach (var (file, text) in files)
                 File.WriteAllText(Path.Combine(data, file), text);
             Start.Program.Boot();
@@ -49,6 +53,7 @@ namespace Game.Tests {
             Run("click GUI/QuestNotice/Panel/AcceptButton", "wait 1");
             Assert.Equal("A woodpile for winter", Text("GUI/QuestNotice/Panel/Title"));
             Run("click GUI/QuestNotice/Panel/AcceptButton", "wait 1");
+            Run("click GUI/UITutorialInterface/Panel/NextButton", "click GUI/UITutorialInterface/Panel/NextButton", "wait 1");
             var quests = Player.Current.Quests;
             var woodpile = QuestDatabase.Instance[600];
             Assert.True(quests.IsPlaying(woodpile));
@@ -76,6 +81,33 @@ namespace Game.Tests {
             Assert.False(Shown("GUI/QuestsInterface/TakeButton"));
             Run("click GUI/QuestsInterface/CloseButton", "wait 1");
             Assert.Equal(coins + 40, Count(0));
+        }
+
+        /// <summary>Job 43: the woodpile quest opens with a tutorial: a text panel waits for Next, a hand points at a HUD
+        /// object, the second text's Next ends the tutorial (hand gone, panel closed) and the quest goes on to its objective.</summary>
+        [Fact]
+        public void TutorialTalksPointsAndHandsOnToTheQuest() {
+            Boot();
+            Run("click GUI/QuestNotice/Panel/AcceptButton", "wait 1", "click GUI/QuestNotice/Panel/AcceptButton", "wait 1");
+            var order = Player.Current.Quests.GetActive(QuestDatabase.Instance[600]);
+            Assert.Equal("Intro", order.Active.name);
+            Assert.Single(Engine.Find("GUI/Quests/List").GetComponent<GUIList>());   // a talk stage gets no quest button
+            Assert.Equal("Hello, mayor! Winter is coming and the town needs wood.", Text("GUI/UITutorialInterface/Panel/Text"));
+            Assert.Null(Engine.Find("GUI/TutorialHand(Clone)"));
+            Run("wait 2");
+            Assert.Equal("Intro", order.Active.name);                                // nothing goes on without Next
+
+            Run("click GUI/UITutorialInterface/Panel/NextButton", "wait 1");
+            Assert.Equal("Your coins pay for wood and buildings. Keep 10 wood in the barn!", Text("GUI/UITutorialInterface/Panel/Text"));
+            var hand = Engine.Find("GUI/TutorialHand(Clone)");
+            Assert.True(hand != null && hand.activeInHierarchy);
+            Assert.Equal(Engine.Find("GUI/HUD/Coins").transform.position, hand.transform.position);
+
+            Run("click GUI/UITutorialInterface/Panel/NextButton", "wait 1");
+            Assert.Null(Engine.Find("GUI/TutorialHand(Clone)"));
+            Assert.False(Shown("GUI/UITutorialInterface"));
+            Assert.Equal("Store", order.Active.name);
+            Assert.Equal(2, Engine.Find("GUI/Quests/List").GetComponent<GUIList>().Count());
         }
     }
 }
