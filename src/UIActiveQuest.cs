@@ -28,6 +28,19 @@ public class UIActiveQuest : MonoBehaviour
         CBQuestManager.OnQuestStage += CBQuestManager_OnQuestStage;
     }
 
+    private void OnDestroy()
+    {
+        Mimenia.SDK.Player.OnBeforeLoad -= PlayerOnOnBeforeLoad;
+        Mimenia.SDK.Player.OnAfterLoaded -= Player_OnAfterLoaded;
+        Mimenia.SDK.Player.OnActiveChanged -= PlayerOnOnAfterLoaded;
+        Mimenia.SDK.GUI.GUIManager.OnWindowOpened -= GUIManager_OnWindowOpened;
+        Mimenia.SDK.GUI.GUIManager.OnWindowClosed -= GUIManager_OnWindowClosed;
+        CBQuestManager.OnQuestPending -= CBQuestManager_OnQuestPending;
+        CBQuestManager.OnQuestBegin -= CbQuestManagerOnOnQuestBegin;
+        CBQuestManager.OnQuestComplete -= CBQuestManager_OnQuestComplete;
+        CBQuestManager.OnQuestStage -= CBQuestManager_OnQuestStage;
+    }
+
     
 
     private void PlayerOnOnBeforeLoad(Mimenia.SDK.Player _player, bool _b)

@@ -15,15 +15,28 @@ namespace Game.Tests {
         /// <summary>A new game from the start, on an empty data folder (plus the files given), run until loaded.</summary>
         string Boot(params (string file, string text)[] files) {
             var data = Setup.Engine();
-            // What a former run left in static memory: the tutorial roots it ran, the quest database it read first.
-            Mimenia.SDK.Tutorial.TutorialBase.Active.Clear();
-            typeof(QuestDatabase).GetField("instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
             foreach (var (file, text) in files)
                 File.WriteAllText(Path.Combine(data, file), text);
+            Forget();
             Start.Program.Boot();
             Engine.Wait(10);
             Assert.True(Player.Current.Loaded);
             return data;
+        }
+
+        /// <summary>The game quits and starts again on the same data folder, as a new process.</summary>
+        static void Restart() {
+            Engine.Quit();
+            Setup.NewRun(Setup.Assets);
+            Forget();
+            Start.Program.Boot();
+            Engine.Wait(10);
+        }
+
+        /// <summary>What a former run left in static memory: the tutorial roots it ran, the quest database it read first.</summary>
+        static void Forget() {
+            Mimenia.SDK.Tutorial.TutorialBase.Active.Clear();
+            typeof(QuestDatabase).GetField("instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
         }
 
         void Run(params string[] lines) {
@@ -43,6 +56,14 @@ namespace Game.Tests {
         }
 
         static int Count(int id) => Player.Current.Items.ItemCount(id);
+
+        /// <summary>Begins the house and the woodpile quests from the notice, goes through the woodpile's tutorial and takes
+        /// its reward (40 coins, 5 experience) in its window.</summary>
+        void TakeWoodpileReward() {
+            Run("click GUI/QuestNotice/Panel/AcceptButton", "wait 1", "click GUI/QuestNotice/Panel/AcceptButton", "wait 1",
+                "click GUI/UITutorialInterface/Panel/NextButton", "click GUI/UITutorialInterface/Panel/NextButton", "wait 1",
+                "click GUI/Quests/List/Quest(Clone)", "wait 1", "click GUI/QuestsInterface/TakeButton", "wait 2");
+        }
 
         /// <summary>Job 42: the notice offers the quests one after another; each one begun gets a button on the HUD, whose
         /// window shows the objective's progress and the rewards; the take button pays them, once, and the button goes.</summary>
@@ -108,6 +129,37 @@ namespace Game.Tests {
             Assert.False(Shown("GUI/UITutorialInterface"));
             Assert.Equal("Store", order.Active.name);
             Assert.Equal(2, Engine.Find("GUI/Quests/List").GetComponent<GUIList>().Count());
+        }
+
+        const string Hall = "Group/Player/Entities/HallOfFame/bubble node/__unnamed/AchievementBubble(Clone)";
+
+        /// <summary>Job 44: coins earned count for the treasurer; its first level reached puts a bubble on the hall of fame,
+        /// whose tap opens the achievements with the reward to take; taking pays it once and moves to the next level.</summary>
+        [Fact]
+        public void AchievementReachedIsShownOnTheHallAndItsRewardTakenInTheWindow() {
+            Boot();
+            Assert.Null(Engine.Find(Hall));
+            TakeWoodpileReward();
+            var treasurer = Player.Current.Achievements.Achivements[0];
+            Assert.Equal(40, treasurer.progress);
+            Run("click " + Hall, "wait 1");
+            Assert.Equal("0/6", Text("GUI/UIAchievementInterface/DoneCount"));
+            Assert.Equal("Treasurer", Text("GUI/UIAchievementInterface/List/Line(Clone)/Title"));
+            Assert.Equal("Earn 30 coins", Text("GUI/UIAchievementInterface/List/Line(Clone)/Description"));
+            Assert.False(Shown("GUI/UIAchievementInterface/List/Line(Clone)/Progress"));
+            var gems = Count(1);
+            Run("click GUI/UIAchievementInterface/List/Line(Clone)/TakeButton", "wait 1");
+            Assert.False(Shown("GUI/UIAchievementInterface"));
+            Assert.Equal(gems + 2, Count(1));
+            Assert.Equal(1, treasurer.level);
+            Assert.False(treasurer.GetReward());            // the next level (300 coins) is not reached
+            Assert.Equal(gems + 2, Count(1));
+
+            // The progress is saved and loaded with the level reached.
+            Restart();
+            treasurer = Player.Current.Achievements.Achivements[0];
+            Assert.Equal((1, 40), (treasurer.level, treasurer.progress));
+            Assert.Null(Engine.Find(Hall));                 // nothing waits to be taken
         }
     }
 }

@@ -474,9 +474,8 @@ namespace Mimenia.SDK.Quests
             }
             else
             {
-                // This hides the bubble on the building's Transform, while the branch above uses
-                // BubbleNode.
-                Bubbles.Hide(AchievementBuilding.Transform);
+                // The bubble is hidden on BubbleNode, where the branch above shows it.
+                Bubbles.Hide(AchievementBuilding.BubbleNode);
                 if (_shine != null)
                     _shine.gameObject.SetActive(false);
 
