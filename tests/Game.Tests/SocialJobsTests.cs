@@ -131,6 +131,27 @@ namespace Game.Tests {
             Assert.Equal(2, Engine.Find("GUI/Quests/List").GetComponent<GUIList>().Count());
         }
 
+        /// <summary>Job 49: the analytics hear the game: a finished load and each quest stage ended go to Firebase (the
+        /// stand-in logs them), with the player's level, coins and gems.</summary>
+        [Fact]
+        public void AnalyticsLogTheLoadAndTheQuestStagesEnded() {
+            var log = new StringWriter();
+            var stderr = System.Console.Error;
+            System.Console.SetError(log);
+            try {
+                Boot();
+                TakeWoodpileReward();
+            } finally {
+                System.Console.SetError(stderr);
+            }
+            var events = log.ToString().Split('\n').Where(l => l.StartsWith("Analytics event: ")).ToList();
+            Assert.Equal(new[] {
+                "Analytics event: load_complete {level=1, Coins=500, Gems=20}",
+                "Analytics event: end_Woodpile_0",       // the tutorial stage
+                "Analytics event: end_Woodpile_1",       // the objective and its reward
+            }, events);
+        }
+
         const string Hall = "Group/Player/Entities/HallOfFame/bubble node/__unnamed/AchievementBubble(Clone)";
 
         /// <summary>Job 44: coins earned count for the treasurer; its first level reached puts a bubble on the hall of fame,

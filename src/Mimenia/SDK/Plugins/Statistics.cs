@@ -128,9 +128,29 @@ namespace Mimenia.SDK.Plugins
 			if (instance == null)
 			{
 				instance = this;
+				Player.OnLevelUp += OnPlayerLevelUp;
+				Player.OnAfterLoaded += OnPlayerLoaded;
+				Items.PlayerItems.OnGlobalItemsUpdate += OnItemChanged;
+				Items.PlayerItems.OnGlobalStorageUp += OnStorageUpgraded;
+				Items.PlayerItems.OnGlobalPurchased += OnPurchase;
+				QuestActions.OnGlobalQuestActionEnd += OnTutorialEnd;
+				EntityBuilder.OnGlobalBuilt += OnEntityComplete;
 			}
 			else
 			    Destroy (gameObject);
+		}
+
+		void OnDestroy ()
+		{
+			if (instance != this)
+				return;
+			Player.OnLevelUp -= OnPlayerLevelUp;
+			Player.OnAfterLoaded -= OnPlayerLoaded;
+			Items.PlayerItems.OnGlobalItemsUpdate -= OnItemChanged;
+			Items.PlayerItems.OnGlobalStorageUp -= OnStorageUpgraded;
+			Items.PlayerItems.OnGlobalPurchased -= OnPurchase;
+			QuestActions.OnGlobalQuestActionEnd -= OnTutorialEnd;
+			EntityBuilder.OnGlobalBuilt -= OnEntityComplete;
 		}
 
 		void OnPlayerLevelUp (Player pPlayer)
