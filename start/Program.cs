@@ -23,7 +23,7 @@ namespace Start {
             { GameScene, new[] {
                 "Game/DataManager", "Game/AstarPath", "Game/GameCamera", "Game/EventSystem", "Game/GUI", "Game/Bubbles", "Game/Statistics",
                 "Game/AreaManager", "Game/AreaHighlight", "Game/MapSimple", "Game/Map", "Game/TheRoad", "Game/Path",
-                "Game/RoadHighlight", "Game/SelectionHighlight", "Game/CollisionHighlight", "Game/HouseFenceBuilder",
+                "Game/RoadHighlight", "Game/SelectionHighlight", "Game/CollisionHighlight", "Game/HouseFenceBuilder", "Game/VersionChanges",
                 "Game/Group", "Game/Players",
             } },
         };

@@ -152,6 +152,35 @@ namespace Game.Tests {
             }, events);
         }
 
+        /// <summary>Job 50: a save made by build 1.0 and loaded by build 1.1 frees the area that 1.1 needs: the field inside
+        /// it goes to storage, the house outside stays, and a notice tells the player. A save of build 1.1 is left alone.</summary>
+        [Fact]
+        public void NewerBuildMovesTheBuildingsInItsAreaToStorageOnce() {
+            Boot();
+            var field = Player.Current.Entities.GetEntities().Find(e => e.EntityData.name == "Field");
+            Assert.NotNull(field);
+            Engine.Quit();                                  // saved by build 1.0
+            var build = GameVersion.Current;
+            try {
+                GameVersion.Current = new GameVersion(1, 1);
+                Restart();
+                var entities = Player.Current.Entities;
+                Assert.Null(entities.GetEntities().Find(e => e.EntityData.name == "Field"));
+                Assert.Single(entities.GetEntitiesInStorage(), d => d.name == "Field");
+                Assert.NotNull(entities.GetEntities().Find(e => e.EntityData.name == "House"));
+                Assert.Equal("The town was rebuilt: buildings in the way were moved to your storage.",
+                    Text("GUI/UITutorialInterface/Panel/Text"));
+                Run("click GUI/UITutorialInterface/Panel/NextButton");
+                Assert.False(Shown("GUI/UITutorialInterface"));
+
+                Restart();                                  // saved by build 1.1: nothing more happens
+                Assert.Single(Player.Current.Entities.GetEntitiesInStorage(), d => d.name == "Field");
+                Assert.False(Shown("GUI/UITutorialInterface"));
+            } finally {
+                GameVersion.Current = build;
+            }
+        }
+
         const string Hall = "Group/Player/Entities/HallOfFame/bubble node/__unnamed/AchievementBubble(Clone)";
 
         /// <summary>Job 44: coins earned count for the treasurer; its first level reached puts a bubble on the hall of fame,
