@@ -19,7 +19,7 @@ namespace Start {
         /// the databases before the Player, the A* graph before the load, the camera before the map, AreaManager
         /// before AreaHighlight, the Player (in its Group) before Players.</summary>
         public static readonly Dictionary<string, string[]> Scenes = new Dictionary<string, string[]> {
-            { BootScene, new[] { "Preloader" } },
+            { BootScene, new[] { "Preloader", "Game/WebGLGateway" } },
             { GameScene, new[] {
                 "Game/DataManager", "Game/AstarPath", "Game/GameCamera", "Game/EventSystem", "Game/GUI", "Game/Bubbles", "Game/Statistics",
                 "Game/AreaManager", "Game/AreaHighlight", "Game/MapSimple", "Game/Map", "Game/TheRoad", "Game/Path",
@@ -107,6 +107,10 @@ namespace Start {
                 case "show":
                     Show(arg, output);
                     break;
+                case "message":
+                    var parts = arg.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+                    Message(parts[0], parts.Length > 1 ? parts[1] : "", parts.Length > 2 ? parts[2] : null, output);
+                    break;
                 case "quit":
                     Engine.Quit();
                     return false;
@@ -128,6 +132,38 @@ namespace Start {
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler);
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerClickHandler);
+            Frame(output);
+        }
+
+        /// <summary>A message from the web page hosting the game (the page's SendMessage(object, method, value)): the
+        /// active object of that name gets the call of that method, with the value as its one string argument if the
+        /// method takes one, on each of its scripts; then a frame runs.</summary>
+        static void Message(string objectName, string method, string value, TextWriter output) {
+            var go = GameObject.Find(objectName);
+            if (go == null) {
+                output.WriteLine("no active object " + objectName);
+                return;
+            }
+            var received = false;
+            foreach (var script in go.GetComponents<MonoBehaviour>()) {
+                const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Instance |
+                    System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+                for (var type = script.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType) {
+                    var call = type.GetMethod(method, flags, null, new[] { typeof(string) }, null);
+                    var args = new object[] { value };
+                    if (call == null) {
+                        call = type.GetMethod(method, flags, null, Type.EmptyTypes, null);
+                        args = null;
+                    }
+                    if (call == null)
+                        continue;
+                    call.Invoke(script, args);
+                    received = true;
+                    break;
+                }
+            }
+            if (!received)
+                output.WriteLine("no receiver " + method + " on " + objectName);
             Frame(output);
         }
 

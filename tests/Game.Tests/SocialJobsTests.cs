@@ -181,6 +181,31 @@ namespace Game.Tests {
             }
         }
 
+        /// <summary>Job 51: the page's messages reach the gateway, which lives through the scene change: "pause" saves the
+        /// game of a player above level 4 (not below, nor while the bank is open), "unpause" lets time run again.</summary>
+        [Fact]
+        public void PageMessagesPauseSaveAndUnpauseResumes() {
+            var data = Boot();
+            var prefs = Path.Combine(data, "prefs.json");
+            Assert.NotNull(GameObject.Find("WebGLGateway"));
+            var bank = new GameObject("UIBank").AddComponent<UIBank>();    // the bank window, closed
+            bank.gameObject.SetActive(false);
+            Run("message WebGLGateway ExtMessage pause");
+            Assert.False(File.Exists(prefs) && File.ReadAllText(prefs).Contains("data_0"));   // level 1: no save
+
+            Player.Current.level = 5;
+            bank.gameObject.SetActive(true);
+            Run("message WebGLGateway ExtMessage pause");
+            Assert.False(File.Exists(prefs) && File.ReadAllText(prefs).Contains("data_0"));   // the bank is open
+            bank.gameObject.SetActive(false);
+            Run("message WebGLGateway ExtMessage pause");
+            Assert.Contains("data_0", File.ReadAllText(prefs));
+
+            Time.timeScale = 0;
+            Run("message WebGLGateway ExtMessage unpause");
+            Assert.Equal(1, Time.timeScale);
+        }
+
         const string Hall = "Group/Player/Entities/HallOfFame/bubble node/__unnamed/AchievementBubble(Clone)";
 
         /// <summary>Job 44: coins earned count for the treasurer; its first level reached puts a bubble on the hall of fame,
