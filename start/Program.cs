@@ -21,7 +21,7 @@ namespace Start {
         public static readonly Dictionary<string, string[]> Scenes = new Dictionary<string, string[]> {
             { BootScene, new[] { "Preloader", "Game/WebGLGateway" } },
             { GameScene, new[] {
-                "Game/DataManager", "Game/AstarPath", "Game/GameCamera", "Game/EventSystem", "Game/GUI", "Game/Bubbles", "Game/Statistics",
+                "Game/DataManager", "Game/AstarPath", "Game/GameCamera", "Game/EventSystem", "Game/GUI", "Game/Bubbles", "Game/Statistics", "Game/Tapjoy",
                 "Game/AreaManager", "Game/AreaHighlight", "Game/MapSimple", "Game/Map", "Game/TheRoad", "Game/Path",
                 "Game/RoadHighlight", "Game/SelectionHighlight", "Game/CollisionHighlight", "Game/HouseFenceBuilder", "Game/VersionChanges",
                 "Game/Group", "Game/Players",

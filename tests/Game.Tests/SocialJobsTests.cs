@@ -206,6 +206,19 @@ namespace Game.Tests {
             Assert.Equal(1, Time.timeScale);
         }
 
+        /// <summary>Job 48: Tapjoy never connects: the offers button tells that there is no connection, and no currency
+        /// comes (no grant window, no gems).</summary>
+        [Fact]
+        public void OffersButtonTellsThatTapjoyIsNotConnected() {
+            Boot();
+            var gems = Count(1);
+            Run("click GUI/OffersButton");
+            Assert.Equal("No connection to the offers. Try again later.", Text("GUI/SoaringText/Label"));
+            Run("wait 5");
+            Assert.Null(Engine.Find("GUI/UITapJoy"));
+            Assert.Equal(gems, Count(1));
+        }
+
         const string Hall = "Group/Player/Entities/HallOfFame/bubble node/__unnamed/AchievementBubble(Clone)";
 
         /// <summary>Job 44: coins earned count for the treasurer; its first level reached puts a bubble on the hall of fame,
