@@ -24,7 +24,7 @@ namespace Start {
                 "Game/DataManager", "Game/AstarPath", "Game/GameCamera", "Game/EventSystem", "Game/GUI", "Game/Bubbles", "Game/Statistics", "Game/Tapjoy",
                 "Game/AreaManager", "Game/AreaHighlight", "Game/MapSimple", "Game/Map", "Game/TheRoad", "Game/Path",
                 "Game/RoadHighlight", "Game/SelectionHighlight", "Game/CollisionHighlight", "Game/HouseFenceBuilder", "Game/VersionChanges",
-                "Game/Group", "Game/Players",
+                "Game/Group", "Game/Players", "Game/BannerRouter",
             } },
         };
 

@@ -219,6 +219,28 @@ namespace Game.Tests {
             Assert.Equal(gems, Count(1));
         }
 
+        /// <summary>Job 47: the banner router asks its server (on this machine, not there) and gets no banners, so none is
+        /// shown; its timed banner slot still comes, once the player is at level 4, and saves the game.</summary>
+        [Fact]
+        public void BannerRouterGetsNoBannersOfflineAndItsTimedSlotSaves() {
+            Boot();
+            Run("wait 301");
+            Assert.NotNull(Mimenia.SDK.BannerRouter.BannerRouter.instance);
+            Assert.Empty(Mimenia.SDK.BannerRouter.BannerRouter.banners);
+            var saves = 0;
+            System.Action<Player> saved = p => saves++;
+            Player.OnSaved += saved;
+            try {
+                Player.Current.level = 4;
+                Run("frames 3");
+                Assert.Equal(1, saves);
+                Run("wait 10");
+                Assert.Empty(Mimenia.SDK.BannerRouter.BannerRouter.banners);
+            } finally {
+                Player.OnSaved -= saved;
+            }
+        }
+
         const string Hall = "Group/Player/Entities/HallOfFame/bubble node/__unnamed/AchievementBubble(Clone)";
 
         /// <summary>Job 44: coins earned count for the treasurer; its first level reached puts a bubble on the hall of fame,
