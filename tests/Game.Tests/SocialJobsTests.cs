@@ -135,20 +135,16 @@ namespace Game.Tests {
         /// stand-in logs them), with the player's level, coins and gems.</summary>
         [Fact]
         public void AnalyticsLogTheLoadAndTheQuestStagesEnded() {
-            var log = new StringWriter();
-            var stderr = System.Console.Error;
-            System.Console.SetError(log);
-            try {
-                Boot();
-                TakeWoodpileReward();
-            } finally {
-                System.Console.SetError(stderr);
-            }
-            var events = log.ToString().Split('\n').Where(l => l.StartsWith("Analytics event: ")).ToList();
+            // What the Firebase stand-in keeps (the game may switch the engine's log off).
+            var events = (System.Collections.Generic.List<string>)typeof(Firebase.Analytics.FirebaseAnalytics)
+                .GetField("events", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+            events.Clear();
+            Boot();
+            TakeWoodpileReward();
             Assert.Equal(new[] {
-                "Analytics event: load_complete {level=1, Coins=500, Gems=20}",
-                "Analytics event: end_Woodpile_0",       // the tutorial stage
-                "Analytics event: end_Woodpile_1",       // the objective and its reward
+                "load_complete {level=1, Coins=500, Gems=20}",
+                "end_Woodpile_0",       // the tutorial stage
+                "end_Woodpile_1",       // the objective and its reward
             }, events);
         }
 
