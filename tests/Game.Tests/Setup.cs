@@ -14,6 +14,9 @@ namespace Game.Tests {
 
         /// <summary>Restarts the engine with an empty data folder and returns that folder.</summary>
         public static string Engine() {
+            // The former test's game ends as the game ends (into its own data folder), so its scripts unhook from the
+            // game's static events and do not hear this test's game.
+            UnityEngine.Engine.Quit();
             var data = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
