@@ -66,12 +66,12 @@ public class FriendsIcon : GUIItem
             else if (myFriend.Status == SocialManager.SocialData.SaveStatus.Unknown ||
                      myFriend.Status == SocialManager.SocialData.SaveStatus.Unavailable)
             {
-                SoaringText.instance.Init("friendUnavailable"
+                SoaringText.instance.Init(Language.Get("friendUnavailable")
                 );
             }
             else if (myFriend.Status == SocialManager.SocialData.SaveStatus.WaitingForResponse)
             {
-                SoaringText.instance.Init("friendLoading");
+                SoaringText.instance.Init(Language.Get("friendLoading"));
             }
             // Runs after every click so the icon reflects any status change the click caused.
             RefreshStatus();

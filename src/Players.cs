@@ -100,6 +100,7 @@ public class Players : MonoBehaviour
         if (!player.Loaded)
         {
             UIDialog.ShowQueued("Error".Localize(), "friendError".Localize(), new UIDialog.ButtonInfo("Home".Localize(), null));
+            playersToUnload.Add(player);
             player = null;
             ReturnHome();
         }

@@ -33,9 +33,13 @@ namespace Game.Tests {
             Engine.Wait(10);
         }
 
-        /// <summary>What a former run left in static memory: the tutorial roots it ran, the quest database it read first.</summary>
+        /// <summary>What a former run left in static memory: the tutorial roots it ran, the friends and Facebook login it
+        /// had, the quest database it read first.</summary>
         static void Forget() {
             Mimenia.SDK.Tutorial.TutorialBase.Active.Clear();
+            Mimenia.SDK.SocialPlatforms.SocialManager.friends.Clear();
+            Mimenia.SDK.SocialPlatforms.SocialManager.player = null;
+            Facebook.Unity.FB.LogOut();
             typeof(QuestDatabase).GetField("instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
         }
 
@@ -235,6 +239,73 @@ namespace Game.Tests {
             } finally {
                 Player.OnSaved -= saved;
             }
+        }
+
+        const string Ann = "{\"id\":\"100\",\"name\":\"Ann Local\",\"friends\":[{\"id\":\"101\",\"name\":\"Bob Local\"}";
+
+        static void ClickObject(GameObject go) =>
+            UnityEngine.EventSystems.ExecuteEvents.Execute(go, new UnityEngine.EventSystems.PointerEventData(
+                UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+
+        /// <summary>Job 45: before logging in the friends bar holds only the bot; the Facebook quest's login signs in as
+        /// the local user and brings their friends; a friend whose town is unknown can't be visited; a visit to the bot's
+        /// town fails offline, tells so, and the Home button leaves the player at home with the friend's town gone.</summary>
+        [Fact]
+        public void FacebookLoginBringsFriendsAndAFailedVisitReturnsHome() {
+            Boot(("facebook.json", Ann + "]}"));
+            Run("click GUI/FriendsButton", "wait 1");
+            var icons = Engine.Find("GUI/UIFriendsInterface/List").GetComponent<GUIList>();
+            Assert.Equal(new[] { "James Salevan" }, icons.Select(i => i.transform.Find("Name").GetComponent<UnityEngine.UI.Text>().text));
+
+            Run("click GUI/FacebookButton", "click GUI/UISuperFriendly/Quest1", "wait 1");
+            Assert.True(Mimenia.SDK.SocialPlatforms.SocialManager.facebookLoggedIn);
+            Assert.Equal("Ann Local", Mimenia.SDK.SocialPlatforms.SocialManager.player.name);
+            Run("click GUI/FriendsButton", "wait 1");
+            Assert.Equal(new[] { "James Salevan", "Bob Local" },
+                icons.Select(i => i.transform.Find("Name").GetComponent<UnityEngine.UI.Text>().text));
+
+            ClickObject(icons[1].transform.Find("VisitButton").gameObject);
+            Run("frames 1");
+            Assert.Equal("This friend's town can't be visited yet.", Text("GUI/SoaringText/Label"));
+
+            var home = Player.Current;
+            Run("click GUI/UIFriendsInterface/List/Friend(Clone)/VisitButton", "wait 5");
+            Assert.Equal("Your friend's town could not be loaded.", Text("GUI/UIDialog/Message"));
+            Run("click GUI/UIDialog/Buttons/Button 0", "wait 2");
+            Assert.False(Shown("GUI/UIDialog"));
+            Assert.Null(Engine.Find("Group/James Salevan"));
+            Assert.Same(home, Player.Active);
+            Assert.True(home.Loaded);
+            Assert.Equal("500", Text("GUI/HUD/Coins/Count"));
+        }
+
+        /// <summary>Job 46: the Facebook quests go in order (login, forum, friends), each one paying its gems through the
+        /// gift window; the friends' quest wants three friends; all done, the Facebook button goes, and the stage is saved.</summary>
+        [Fact]
+        public void FacebookQuestsPayTheirGemsInOrderOnce() {
+            Boot(("facebook.json", Ann + ",{\"id\":\"102\",\"name\":\"Cid\"}]}"));
+            var gems = Count(1);
+            Run("click GUI/FacebookButton", "click GUI/UISuperFriendly/Quest2", "wait 1");
+            Assert.False(Shown("GUI/UIGemsGift"));                  // the forum before the login: nothing
+            Run("click GUI/UISuperFriendly/Quest1", "click GUI/UISuperFriendly/Quest1", "wait 1");
+            Assert.Equal("Log in with Facebook", Text("GUI/UIGemsGift/Title"));
+            Run("click GUI/UIGemsGift/TakeButton", "wait 1");
+            Assert.Equal(gems + 5, Count(1));
+            Assert.True(Shown("GUI/UISuperFriendly/Quest1/Done"));
+            Run("click GUI/UISuperFriendly/Quest1", "wait 1");
+            Assert.False(Shown("GUI/UIGemsGift"));                  // done once
+            Run("click GUI/UISuperFriendly/Quest2", "click GUI/UIGemsGift/TakeButton", "wait 1");
+            Assert.Equal(gems + 8, Count(1));
+
+            Run("click GUI/UISuperFriendly/Quest3", "wait 1");      // James, Bob and Cid: three friends
+            Assert.Equal("Have 3 friends in the game", Text("GUI/UIGemsGift/Title"));
+            Run("click GUI/UIGemsGift/TakeButton", "wait 1");
+            Assert.Equal(gems + 18, Count(1));
+            Assert.False(Shown("GUI/FacebookButton"));
+
+            Restart();
+            Assert.Equal(3, UISuperFriendly.QuestStage);
+            Assert.Equal(gems + 18, Count(1));
         }
 
         const string Hall = "Group/Player/Entities/HallOfFame/bubble node/__unnamed/AchievementBubble(Clone)";
