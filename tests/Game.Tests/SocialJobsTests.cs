@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using Mimenia.SDK;
+using Mimenia.SDK.Entities;
 using UnityEngine;
 using Xunit;
 
@@ -306,6 +307,31 @@ namespace Game.Tests {
             Restart();
             Assert.Equal(3, UISuperFriendly.QuestStage);
             Assert.Equal(gems + 18, Count(1));
+        }
+
+        /// <summary>Job 52: the sawmill's next queue slot costs 6, which the game sells for a rewarded ad; the ad closes
+        /// unrewarded, so no slot is added and nothing is paid; a rewarded view (the test's switch) adds the slot.</summary>
+        [Fact]
+        public void RewardedAdClosesUnrewardedAndBuysNoSlot() {
+            Boot();
+            Run("tap 14 8", "frames 5");
+            Assert.Equal("Sawmill", Text("GUI/UIFactory/TaskPanel/Title"));
+            Assert.Equal("广告", Text("GUI/UIFactory/TaskPanel/Slots/Slot3/Buy/Price"));
+            var sawmill = (EntityBusiness)Player.Current.Entities.GetEntities().Find(e => e.EntityData.id == 601);
+            var slots = sawmill.jobs.GetQueueSlots();
+            var gems = Count(1);
+            Run("click GUI/UIFactory/TaskPanel/Slots/Slot3/Buy", "frames 5");
+            Assert.Equal(slots, sawmill.jobs.GetQueueSlots());
+            Assert.Equal(gems, Count(1));
+
+            GarleTraSDK.ChannelAds.Common.ChannelAdsClient.TestAdsRewarded = true;
+            try {
+                Run("click GUI/UIFactory/TaskPanel/Slots/Slot3/Buy", "frames 5");
+            } finally {
+                GarleTraSDK.ChannelAds.Common.ChannelAdsClient.TestAdsRewarded = false;
+            }
+            Assert.Equal(slots + 1, sawmill.jobs.GetQueueSlots());
+            Assert.Equal(gems, Count(1));
         }
 
         const string Hall = "Group/Player/Entities/HallOfFame/bubble node/__unnamed/AchievementBubble(Clone)";
