@@ -221,8 +221,11 @@ public class GameCamera : MonoBehaviour {
         if (camera == null) {
             return;
         }
+        // A finger that goes down on the UI (a button, an item taken into a drag) is the UI's, not the map's.
         if (Input.GetMouseButtonDown(0)) {
-            PressBegin();
+            if (EventSystem.current == null || !EventSystem.current.IsPointerOverGameObject()) {
+                PressBegin();
+            }
         }
         else if (pressed && Input.GetMouseButton(0)) {
             PressHold();

@@ -24,6 +24,7 @@ namespace Start {
                 "Game/DataManager", "Game/AstarPath", "Game/GameCamera", "Game/EventSystem", "Game/GUI",
                 "Game/AreaManager", "Game/AreaHighlight", "Game/MapSimple", "Game/Map", "Game/TheRoad", "Game/Path",
                 "Game/RoadHighlight", "Game/SelectionHighlight", "Game/CollisionHighlight", "Game/Group", "Game/Players",
+                "Game/SoundManager",
             } },
         };
 
@@ -103,6 +104,9 @@ namespace Start {
                     Tap(new Vector3(float.Parse(xz[0], CultureInfo.InvariantCulture), 0,
                         float.Parse(xz[1], CultureInfo.InvariantCulture)), output);
                     break;
+                case "drag":
+                    Drag(arg, output);
+                    break;
                 case "show":
                     Show(arg, output);
                     break;
@@ -141,6 +145,90 @@ namespace Start {
             Input.SetMouse(screen, true);
             Frame(output);
             Input.SetMouse(screen, false);
+            Frame(output);
+        }
+
+        /// <summary>Frames the finger takes from one point of a drag to the next.</summary>
+        const int DragFrames = 10;
+
+        /// <summary>A drag: "PATH X Z [X Z ...]" takes the UI object at PATH (pointer down, begin drag) and moves it
+        /// over the map points in turn, "PATH TOPATH" drops it on another UI object (which gets pointer enter),
+        /// "X Z X Z ..." drags the finger over the map only; the finger moves through Input, DragFrames frames a leg,
+        /// with a drag event each frame, then lets go (end drag, pointer up).</summary>
+        static void Drag(string arg, TextWriter output) {
+            // Trailing numbers are the map points; what goes before them is the PATH (names may hold spaces). With no
+            // numbers the line is "PATH TOPATH", split where both sides name active objects.
+            var words = new List<string>(arg.Split(' ', StringSplitOptions.RemoveEmptyEntries));
+            int first = words.Count;
+            while (first > 0 && float.TryParse(words[first - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out _))
+                first--;
+            if ((words.Count - first) % 2 == 1)
+                first++;
+            GameObject item = null, onto = null;
+            if (first == words.Count) {
+                for (int split = 1; split < words.Count && onto == null; split++) {
+                    item = Engine.Find(string.Join(" ", words.GetRange(0, split)));
+                    onto = Engine.Find(string.Join(" ", words.GetRange(split, words.Count - split)));
+                    if (item == null || !item.activeInHierarchy || onto == null || !onto.activeInHierarchy)
+                        onto = null;
+                }
+                if (onto == null) {
+                    output.WriteLine("no active objects " + arg);
+                    return;
+                }
+                words.Clear();
+            } else if (first > 0) {
+                var path = string.Join(" ", words.GetRange(0, first));
+                item = Engine.Find(path);
+                if (item == null || !item.activeInHierarchy) {
+                    output.WriteLine("no active object " + path);
+                    return;
+                }
+                words.RemoveRange(0, first);
+            }
+            var points = new List<Vector3>();
+            if (onto == null) {
+                if (Camera.main == null) {
+                    output.WriteLine("no camera");
+                    return;
+                }
+                for (int i = 0; i + 1 < words.Count; i += 2)
+                    points.Add(Camera.main.WorldToScreenPoint(new Vector3(float.Parse(words[i], CultureInfo.InvariantCulture), 0,
+                        float.Parse(words[i + 1], CultureInfo.InvariantCulture))));
+                if (points.Count == 0 || (item == null && points.Count < 2)) {
+                    output.WriteLine("drag: PATH X Z [X Z ...], PATH TOPATH or X Z X Z [...]");
+                    return;
+                }
+            } else {
+                points.Add(onto.transform.position);
+            }
+            var data = new PointerEventData(EventSystem.current);
+            var at = item != null ? (item.transform.position) : points[0];
+            data.position = at;
+            Input.SetMouse(at, true);
+            if (item != null)
+                ExecuteEvents.Execute(item, data, ExecuteEvents.pointerDownHandler);
+            Frame(output);
+            if (item != null)
+                ExecuteEvents.Execute(item, data, ExecuteEvents.beginDragHandler);
+            foreach (var point in points) {
+                var from = at;
+                for (int f = 1; f <= DragFrames; f++) {
+                    at = Vector3.Lerp(from, point, f / (float)DragFrames);
+                    data.position = at;
+                    Input.SetMouse(at, true);
+                    if (onto != null && f == DragFrames)
+                        ExecuteEvents.Execute(onto, data, ExecuteEvents.pointerEnterHandler);
+                    if (item != null)
+                        ExecuteEvents.Execute(item, data, ExecuteEvents.dragHandler);
+                    Frame(output);
+                }
+            }
+            if (item != null) {
+                ExecuteEvents.Execute(item, data, ExecuteEvents.endDragHandler);
+                ExecuteEvents.Execute(item, data, ExecuteEvents.pointerUpHandler);
+            }
+            Input.SetMouse(at, false);
             Frame(output);
         }
 

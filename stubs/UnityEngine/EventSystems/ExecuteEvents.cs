@@ -69,6 +69,11 @@ namespace UnityEngine.EventSystems
                     Debug.LogError(e);
                 }
             }
+            // A pointer held down on a UI object is over it until it goes up (EventSystem.IsPointerOverGameObject).
+            if ((object)functor == (object)pointerDownHandler && handlers.Count > 0)
+                EventSystem.pressed = target;
+            else if ((object)functor == (object)pointerUpHandler)
+                EventSystem.pressed = null;
             return handlers.Count > 0;
         }
     }
