@@ -50,5 +50,36 @@ namespace Game.Tests {
             Assert.Equal(0, Player.Current.Items.ItemCount(axe));
             Engine.Quit();
         }
+
+        /// <summary>Job 28: a tap on the rocks opens the clearing window; the pick swiped over the pieces clears them,
+        /// gives the rocks' items and removes them for good (also after a load); a swipe that misses leaves them.</summary>
+        [Fact]
+        public void ObstaclesAreClearedBySwiping() {
+            Setup.Engine();
+            Start.Program.Boot();
+            Engine.Wait(5);
+            var stone = Player.Current.Items.ItemCount(4);
+            Run("tap 10 12");
+            Assert.True(Engine.Find("GUI/UIClearableObject").activeSelf);
+
+            Run("drag GUI/UIClearableObject/Items/Item 0 7 14", "wait 1");
+            Assert.True(Engine.Find("GUI/UIClearableObject/Items/Item 0").activeInHierarchy);
+            Assert.NotNull(Player.Current.Entities.GetEntities(e => e is EntityClearable).FirstOrDefault());
+            Assert.Equal(stone, Player.Current.Items.ItemCount(4));
+
+            Run("drag GUI/UIClearableObject/Items/Item 0 9 12 10 12 11 12", "wait 1");
+            Assert.Null(Player.Current.Entities.GetEntities(e => e is EntityClearable).FirstOrDefault());
+            Assert.Equal(stone + 5, Player.Current.Items.ItemCount(4));
+            Assert.False(Engine.Find("GUI/UIClearableObject").activeSelf);
+            Engine.Wait(4);
+            Assert.Null(Engine.Find("Group/Player/Entities/Rocks"));
+
+            Engine.Quit();
+            Setup.NewRun(Setup.Assets);
+            Start.Program.Boot();
+            Engine.Wait(5);
+            Assert.Null(Player.Current.Entities.GetEntities(e => e is EntityClearable).FirstOrDefault());
+            Engine.Quit();
+        }
     }
 }

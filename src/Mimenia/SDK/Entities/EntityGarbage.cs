@@ -26,7 +26,7 @@ namespace Mimenia.SDK.Entities
             if (Lives == LivesMax)
                 return null;
             var json = new JsonObject();
-            json.Add("eID", ID);
+            json.Add("eId", ID);
             json.Add("lv", Lives);
             return json;
         }
