@@ -21,9 +21,6 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } =
             (handler, data) => handler.OnPointerEnter(ValidateEventData<PointerEventData>(data));
 
-        public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } =
-            (handler, data) => handler.OnPointerExit(ValidateEventData<PointerEventData>(data));
-
         public static EventFunction<IBeginDragHandler> beginDragHandler { get; } =
             (handler, data) => handler.OnBeginDrag(ValidateEventData<PointerEventData>(data));
 
