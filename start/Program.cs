@@ -123,7 +123,7 @@ namespace Start {
 
         /// <summary>A UI object gets pointer down, up and click, then a frame runs.</summary>
         static void Click(string path, TextWriter output) {
-            var go = Engine.Find(path);
+            var go = Find(path);
             if (go == null || !go.activeInHierarchy) {
                 output.WriteLine("no active object " + path);
                 return;
@@ -168,8 +168,8 @@ namespace Start {
             GameObject item = null, onto = null;
             if (first == words.Count) {
                 for (int split = 1; split < words.Count && onto == null; split++) {
-                    item = Engine.Find(string.Join(" ", words.GetRange(0, split)));
-                    onto = Engine.Find(string.Join(" ", words.GetRange(split, words.Count - split)));
+                    item = Find(string.Join(" ", words.GetRange(0, split)));
+                    onto = Find(string.Join(" ", words.GetRange(split, words.Count - split)));
                     if (item == null || !item.activeInHierarchy || onto == null || !onto.activeInHierarchy)
                         onto = null;
                 }
@@ -180,7 +180,7 @@ namespace Start {
                 words.Clear();
             } else if (first > 0) {
                 var path = string.Join(" ", words.GetRange(0, first));
-                item = Engine.Find(path);
+                item = Find(path);
                 if (item == null || !item.activeInHierarchy) {
                     output.WriteLine("no active object " + path);
                     return;
@@ -305,6 +305,50 @@ namespace Start {
             return rect.sizeDelta.x / parent.sizeDelta.x * (image != null ? image.fillAmount : 1f);
         }
 
+        /// <summary>The object at a path of names from a root, as Engine.Find; a name "NAME#N" is the N-th (from 0) of the
+        /// objects of that name under one parent, as `show` numbers them.</summary>
+        public static GameObject Find(string path) {
+            if (path.IndexOf('#') < 0)
+                return Engine.Find(path);
+            GameObject at = null;
+            foreach (var part in path.Split('/')) {
+                var hash = part.LastIndexOf('#');
+                int n = 0;
+                var name = part;
+                if (hash > 0 && int.TryParse(part.Substring(hash + 1), out n))
+                    name = part.Substring(0, hash);
+                var next = new List<GameObject>();
+                if (at == null) {
+                    foreach (var root in Engine.Roots)
+                        if (root.name == name)
+                            next.Add(root);
+                } else {
+                    foreach (Transform child in at.transform)
+                        if (child.gameObject.name == name)
+                            next.Add(child.gameObject);
+                }
+                if (n >= next.Count)
+                    return null;
+                at = next[n];
+            }
+            return at;
+        }
+
+        /// <summary>How many objects of the same name come before this one under its parent.</summary>
+        static int SameNamed(GameObject go) {
+            int n = 0;
+            var parent = go.transform.parent;
+            if (parent == null)
+                return 0;
+            foreach (Transform child in parent) {
+                if (child.gameObject == go)
+                    return n;
+                if (child.gameObject.name == go.name)
+                    n++;
+            }
+            return n;
+        }
+
         /// <summary>Prints the active objects under a path, one a line, indented by depth, with their texts.</summary>
         public static void Show(string path, TextWriter output) {
             if (string.IsNullOrEmpty(path)) {
@@ -312,7 +356,7 @@ namespace Start {
                     Show(root, 0, output);
                 return;
             }
-            var go = Engine.Find(path);
+            var go = Find(path);
             if (go == null)
                 output.WriteLine("no object " + path);
             else
@@ -323,6 +367,9 @@ namespace Start {
             if (!go.activeInHierarchy)
                 return;
             var line = new StringBuilder().Append(' ', depth * 2).Append(go.name);
+            var twin = SameNamed(go);
+            if (twin > 0)
+                line.Append('#').Append(twin);
             var text = go.GetComponent<UnityEngine.UI.Text>();
             if (text != null && text.enabled)
                 line.Append(": ").Append(text.text);

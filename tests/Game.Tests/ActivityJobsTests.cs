@@ -16,6 +16,11 @@ namespace Game.Tests {
             return output.ToString();
         }
 
+        static bool Shown(string path) {
+            var go = Start.Program.Find(path);
+            return go != null && go.activeInHierarchy;
+        }
+
         static EntityGarbage GarbageAt(float x) =>
             Player.Current.Entities.GetEntities(e => e is EntityGarbage && System.Math.Abs(e.ViewObjectPosition.x - x) < 0.01f)
                 .OfType<EntityGarbage>().FirstOrDefault();
@@ -31,12 +36,12 @@ namespace Game.Tests {
             const int axe = 400;
             Assert.Equal(2, GarbageAt(2).Lives);
             Run("tap 2 12");
-            Assert.True(Engine.Find("GUI/UIGarbageInterface").activeSelf);
+            Assert.True(Shown("GUI/UIGarbageInterface"));
             Assert.Equal("2", Engine.Find("GUI/UIGarbageInterface/Items/Item 0/Count").GetComponent<UnityEngine.UI.Text>().text);
             Run("drag GUI/UIGarbageInterface/Items/Item 0 2 12", "wait 1");
             Assert.Equal(1, GarbageAt(2).Lives);
             Assert.Equal(1, Player.Current.Items.ItemCount(axe));
-            Assert.False(Engine.Find("GUI/UIGarbageInterface").activeSelf);
+            Assert.False(Shown("GUI/UIGarbageInterface"));
 
             Engine.Quit();
             Setup.NewRun(Setup.Assets);
@@ -60,17 +65,17 @@ namespace Game.Tests {
             Engine.Wait(5);
             var stone = Player.Current.Items.ItemCount(4);
             Run("tap 10 12");
-            Assert.True(Engine.Find("GUI/UIClearableObject").activeSelf);
+            Assert.True(Shown("GUI/UIClearableObject"));
 
             Run("drag GUI/UIClearableObject/Items/Item 0 7 14", "wait 1");
-            Assert.True(Engine.Find("GUI/UIClearableObject/Items/Item 0").activeInHierarchy);
+            Assert.True(Shown("GUI/UIClearableObject/Items/Item 0"));
             Assert.NotNull(Player.Current.Entities.GetEntities(e => e is EntityClearable).FirstOrDefault());
             Assert.Equal(stone, Player.Current.Items.ItemCount(4));
 
             Run("drag GUI/UIClearableObject/Items/Item 0 9 12 10 12 11 12", "wait 1");
             Assert.Null(Player.Current.Entities.GetEntities(e => e is EntityClearable).FirstOrDefault());
             Assert.Equal(stone + 5, Player.Current.Items.ItemCount(4));
-            Assert.False(Engine.Find("GUI/UIClearableObject").activeSelf);
+            Assert.False(Shown("GUI/UIClearableObject"));
             Engine.Wait(4);
             Assert.Null(Engine.Find("Group/Player/Entities/Rocks"));
 
@@ -79,6 +84,50 @@ namespace Game.Tests {
             Start.Program.Boot();
             Engine.Wait(5);
             Assert.Null(Player.Current.Entities.GetEntities(e => e is EntityClearable).FirstOrDefault());
+            Engine.Quit();
+        }
+
+        static EntityMine Mine() => Player.Current.Entities.GetEntities(e => e is EntityMine).OfType<EntityMine>().First();
+
+        /// <summary>Job 29: the mine is repaired first (its window takes the wood, the job runs, a tap claims it); then
+        /// a tap opens the mine, the pick dragged onto a visible block breaks it and frees its ore, a click on the
+        /// ore gathers gold and experience. The dug mine, its ore and the repair stay over a save and load.</summary>
+        [Fact]
+        public void MineIsDugWithToolsAndItsOreGathered() {
+            Setup.Engine();
+            Start.Program.Boot();
+            Engine.Wait(5);
+            var items = Player.Current.Items;
+            Run("tap 14 13");
+            Assert.True(Shown("GUI/UIRepairBoatInterface"));
+            Run("click GUI/UIRepairBoatInterface/Upgrade", "wait 12", "tap 14 13");
+            Assert.Equal(5, items.ItemCount(3));
+            Assert.True(Mine().IsRepaired);
+            Assert.False(Shown("GUI/UIMine"));
+
+            Run("tap 14 13");
+            Assert.True(Shown("GUI/UIMine"));
+            Assert.Equal("4", Engine.Find("GUI/UIMine/Depth").GetComponent<UnityEngine.UI.Text>().text);
+            Run("drag GUI/UIMine/Tools/Tool(Clone) GUI/UIMine/Scroller/Layout/Tile(Clone)#2", "wait 2");
+            Assert.Equal(2, items.ItemCount(401));
+            Assert.True(Mine().Get(2, 0).Transparent);
+            Assert.Single(Mine().Ores);
+            Assert.NotNull(Engine.Find("GUI/UIMine/Scroller/Ores/MineOre(Clone)"));
+
+            Engine.Quit();
+            Setup.NewRun(Setup.Assets);
+            Start.Program.Boot();
+            Engine.Wait(5);
+            Assert.True(Mine().IsRepaired);
+            Assert.True(Mine().Get(2, 0).Transparent);
+            Assert.Single(Mine().Ores);
+
+            items = Player.Current.Items;
+            var exp = items.ItemCount(2);
+            Run("tap 14 13", "click GUI/UIMine/Scroller/Layout/Tile(Clone)#2", "wait 2");
+            Assert.Equal(1, items.ItemCount(402));
+            Assert.Equal(exp + 2, items.ItemCount(2));
+            Assert.Empty(Mine().Ores);
             Engine.Quit();
         }
     }
