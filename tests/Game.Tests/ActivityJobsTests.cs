@@ -130,5 +130,40 @@ namespace Game.Tests {
             Assert.Empty(Mine().Ores);
             Engine.Quit();
         }
+
+        /// <summary>Job 30: a tap on the board opens the orders; Send hands over the asked wheat for the rewards and a
+        /// new order takes the slot; Delete puts the order on a cooldown (the timer shows) after which a new one comes.</summary>
+        [Fact]
+        public void OrderBoardTradesAndRejectsOrders() {
+            Setup.Engine();
+            Start.Program.Boot();
+            Engine.Wait(5);
+            var items = Player.Current.Items;
+            var board = Player.Current.Entities.GetEntities(e => e is EntityBoard).OfType<EntityBoard>().First();
+            Assert.Equal(2, board.Tasks.Length);
+            var order = board.Tasks[0];
+            var wheat = items.ItemCount(5);
+            var coins = (int)items.Coins.Count;
+            Run("tap 2 3", "wait 1");
+            Assert.True(Shown("GUI/UIOrdersInterface/Detail"));
+            Assert.Equal($"{wheat}/{order.tasks[0].itemCount}",
+                Engine.Find("GUI/UIOrdersInterface/Detail/Needs/Item(Clone)/Count").GetComponent<UnityEngine.UI.Text>().text);
+            Run("click GUI/UIOrdersInterface/Detail/Send", "wait 1");
+            Assert.Equal(wheat - order.tasks[0].itemCount, items.ItemCount(5));
+            Assert.True((int)items.Coins.Count > coins);
+            Assert.DoesNotContain(order, board.Tasks);
+            Assert.DoesNotContain(null, board.Tasks);
+            Assert.False(Shown("GUI/UIOrdersInterface"));
+
+            order = board.Tasks[0];
+            Run("tap 2 3", "wait 1", "click GUI/UIOrdersInterface/Detail/Delete", "wait 1");
+            Assert.True(order.time > 0);
+            Assert.True(Shown("GUI/UIOrdersInterface/Timer"));
+            Assert.False(Shown("GUI/UIOrdersInterface/Detail"));
+            Engine.Wait(board.RejectTime + 2);
+            Assert.DoesNotContain(order, board.Tasks);
+            Assert.All(board.Tasks, t => Assert.True(t.time <= 0));
+            Engine.Quit();
+        }
     }
 }
