@@ -138,10 +138,10 @@ public class EntityBoard : EntityBase
     public override void Destroy(bool _isClearing = false, bool _removeViewObject = true)
     {
         Player.OnLevelUp -= OnLvlUP;
-        if (Station != null)
+        if (_station != null)
         {
-            Station.OnFinalClick -= OwnerRepaired;
-            Station.GetData<ComponentMapObjectData>().OnSelectSecond -= OnClickOwner;
+            _station.OnFinalClick -= OwnerRepaired;
+            _station.GetData<ComponentMapObjectData>().OnSelectSecond -= OnClickOwner;
         }
 
         base.Destroy(_isClearing, _removeViewObject);

@@ -165,5 +165,42 @@ namespace Game.Tests {
             Assert.All(board.Tasks, t => Assert.True(t.time <= 0));
             Engine.Quit();
         }
+
+        static EntityPort Port() => Player.Current.Entities.GetEntities(e => e is EntityPort).OfType<EntityPort>().First();
+
+        /// <summary>Job 31: the port is repaired (stone, a job, a tap); the ship then comes in with its first load of
+        /// three done requests shown on the desk's boxes; a tap takes their rewards, and new requests come. The new
+        /// requests stay over a save and load.</summary>
+        [Fact]
+        public void PortShipDeliversAndTakesNewRequests() {
+            Setup.Engine();
+            Start.Program.Boot();
+            Engine.Wait(5);
+            var items = Player.Current.Items;
+            Run("tap 12 2", "click GUI/UIRepairBoatInterface/Upgrade", "wait 12", "tap 12 2", "wait 3");
+            Assert.Equal(5, items.ItemCount(4));
+            Assert.True(Port().IsRepaired);
+            Assert.True(Port().Ship.available);
+            Assert.Equal(3, Port().Requests.Length);
+            Assert.True(Port().IsAllCompleted());
+            Assert.True(Shown("Group/Player/Entities/Port/Box2/Done"));
+
+            var coins = (int)items.Coins.Count;
+            Run("tap 12 2", "wait 3");
+            Assert.True((int)items.Coins.Count > coins);
+            Assert.Equal(3, Port().Requests.Length);
+            Assert.False(Port().HaveCompleteQuests());
+            Assert.False(Shown("Group/Player/Entities/Port/Box0/Done"));
+            var asked = Port().Requests.Select(r => r.Item.id).ToArray();
+
+            Engine.Quit();
+            Setup.NewRun(Setup.Assets);
+            Start.Program.Boot();
+            Engine.Wait(5);
+            Assert.True(Port().IsRepaired);
+            Assert.Equal(asked, Port().Requests.Select(r => r.Item.id).ToArray());
+            Assert.False(Port().HaveCompleteQuests());
+            Engine.Quit();
+        }
     }
 }
