@@ -25,7 +25,7 @@ namespace Start {
                 "Game/AreaManager", "Game/AreaHighlight", "Game/MapSimple", "Game/Map", "Game/TheRoad", "Game/Path",
                 "Game/RoadHighlight", "Game/SelectionHighlight", "Game/CollisionHighlight", "Game/HouseFenceBuilder",
                 "Game/Group", "Game/Players",
-                "Game/SoundManager",
+                "Game/SoundManager", "Game/CitizenSpawner",
             } },
         };
 
@@ -102,8 +102,17 @@ namespace Start {
                     break;
                 case "tap":
                     var xz = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                    Tap(new Vector3(float.Parse(xz[0], CultureInfo.InvariantCulture), 0,
-                        float.Parse(xz[1], CultureInfo.InvariantCulture)), output);
+                    if (xz.Length == 2 && float.TryParse(xz[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var x)
+                        && float.TryParse(xz[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var z)) {
+                        Tap(new Vector3(x, 0, z), output);
+                        break;
+                    }
+                    // "tap PATH": a tap on the map where the object at PATH stands (a walker, a vehicle).
+                    var target = Find(arg);
+                    if (target == null || !target.activeInHierarchy)
+                        output.WriteLine("no active object " + arg);
+                    else
+                        Tap(target.transform.position, output);
                     break;
                 case "drag":
                     Drag(arg, output);

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Mimenia.SDK;
@@ -200,6 +201,46 @@ namespace Game.Tests {
             Assert.True(Port().IsRepaired);
             Assert.Equal(asked, Port().Requests.Select(r => r.Item.id).ToArray());
             Assert.False(Port().HaveCompleteQuests());
+            Engine.Quit();
+        }
+
+        static string At(EntityBase e) {
+            var p = e.ViewObjectTransform.position;
+            return FormattableString.Invariant($"{p.x} {p.z}");
+        }
+
+        /// <summary>Job 32: citizens walk in and ask for goods; a tap on one opens its request, the asked goods dragged
+        /// out of the window pay for the rewards and end its request; No turns another citizen's request down.</summary>
+        [Fact]
+        public void CitizensAskForGoodsAndPay() {
+            Setup.Engine();
+            Start.Program.Boot();
+            Engine.Wait(15);
+            var items = Player.Current.Items;
+            var citizens = Player.Current.Entities.GetEntities<EntityCitizen>();
+            Assert.Equal(2, citizens.Count);
+            Assert.All(citizens, c => Assert.NotNull(c.Quest));
+
+            var citizen = citizens[0];
+            var quest = citizen.Quest;
+            var need = quest.tasks[0];
+            items.AddItem(need.itemID, need.itemCount, null, Mimenia.SDK.Plugins.StatisticTag.SYSTEM);
+            var had = items.ItemCount(need.itemID);
+            var coins = (int)items.Coins.Count;
+            Run("tap " + At(citizen));
+            Assert.True(Shown("GUI/UIMobsInterface"));
+            Assert.Equal($"{had}/{need.itemCount}",
+                Engine.Find("GUI/UIMobsInterface/Needs/Items/Item 0/Count").GetComponent<UnityEngine.UI.Text>().text);
+            Run("drag GUI/UIMobsInterface/Needs/Items/Item 0 " + At(citizen), "wait 1");
+            Assert.False(Shown("GUI/UIMobsInterface"));
+            Assert.Equal(had - need.itemCount, items.ItemCount(need.itemID));
+            Assert.True((int)items.Coins.Count > coins);
+            Assert.NotSame(quest, citizen.Quest);
+
+            var other = citizens[1];
+            Run("tap " + At(other), "click GUI/UIMobsInterface/No");
+            Assert.Null(other.Quest);
+            Assert.False(Shown("GUI/UIMobsInterface"));
             Engine.Quit();
         }
     }
