@@ -209,14 +209,18 @@ namespace Game.Tests {
             return FormattableString.Invariant($"{p.x} {p.z}");
         }
 
-        /// <summary>Job 32: citizens walk in and ask for goods; a tap on one opens its request, the asked goods dragged
+        /// <summary>Job 32: from level 2 citizens walk in and ask for goods; a tap on one opens its request, the asked goods dragged
         /// out of the window pay for the rewards and end its request; No turns another citizen's request down.</summary>
         [Fact]
         public void CitizensAskForGoodsAndPay() {
             Setup.Engine();
             Start.Program.Boot();
-            Engine.Wait(15);
+            Engine.Wait(5);
             var items = Player.Current.Items;
+            Assert.Empty(Player.Current.Entities.GetEntities<EntityCitizen>());
+            items.AddItem(2, 20, null, Mimenia.SDK.Plugins.StatisticTag.SYSTEM);
+            Engine.Wait(15);
+            Assert.Equal(2, Player.Current.level);
             var citizens = Player.Current.Entities.GetEntities<EntityCitizen>();
             Assert.Equal(2, citizens.Count);
             Assert.All(citizens, c => Assert.NotNull(c.Quest));
