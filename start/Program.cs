@@ -21,11 +21,10 @@ namespace Start {
         public static readonly Dictionary<string, string[]> Scenes = new Dictionary<string, string[]> {
             { BootScene, new[] { "Preloader" } },
             { GameScene, new[] {
-                "Game/DataManager", "Game/AstarPath", "Game/GameCamera", "Game/EventSystem", "Game/GUI",
+                "Game/DataManager", "Game/AstarPath", "Game/GameCamera", "Game/EventSystem", "Game/GUI", "Game/Bubbles",
                 "Game/AreaManager", "Game/AreaHighlight", "Game/MapSimple", "Game/Map", "Game/TheRoad", "Game/Path",
                 "Game/RoadHighlight", "Game/SelectionHighlight", "Game/CollisionHighlight", "Game/HouseFenceBuilder",
-                "Game/Group", "Game/Players",
-                "Game/SoundManager", "Game/CitizenSpawner",
+                "Game/Group", "Game/Players", "Game/Store", "Game/SoundManager", "Game/CitizenSpawner",
             } },
         };
 
@@ -115,7 +114,19 @@ namespace Start {
                         Tap(target.transform.position, output);
                     break;
                 case "drag":
-                    Drag(arg, output);
+                    var d = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    if (d.Length >= 3 && float.TryParse(d[0], NumberStyles.Float, CultureInfo.InvariantCulture, out _)) {
+                        if (d.Length == 4 && float.TryParse(d[2], NumberStyles.Float, CultureInfo.InvariantCulture, out _))
+                            DragMap(Point(d[0], d[1]), Point(d[2], d[3]), null, output);
+                        else
+                            DragMap(Point(d[0], d[1]), Vector3.zero, string.Join(" ", d, 2, d.Length - 2), output);
+                    }
+                    else
+                        DragUI(d, output);
+                    break;
+                case "longpress":
+                    var lp = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    LongPress(Point(lp[0], lp[1]), lp.Length > 2 ? Number(lp[2]) : 1.5f, output);
                     break;
                 case "show":
                     Show(arg, output);
@@ -130,14 +141,23 @@ namespace Start {
             return true;
         }
 
-        /// <summary>A UI object gets pointer down, up and click, then a frame runs.</summary>
+        /// <summary>A UI object gets pointer down, up and click, then a frame runs. "PATH X Z": the click lands
+        /// on the object at the screen point of world point X,Z (a full-screen backdrop over the map).</summary>
         static void Click(string path, TextWriter output) {
+            var position = Vector2.zero;
+            var words = path.Split(' ');
+            if (words.Length > 2 && float.TryParse(words[words.Length - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out var z)
+                && float.TryParse(words[words.Length - 2], NumberStyles.Float, CultureInfo.InvariantCulture, out var x)
+                && Camera.main != null) {
+                position = Camera.main.WorldToScreenPoint(new Vector3(x, 0, z));
+                path = string.Join(" ", words, 0, words.Length - 2);
+            }
             var go = Find(path);
             if (go == null || !go.activeInHierarchy) {
                 output.WriteLine("no active object " + path);
                 return;
             }
-            var data = new PointerEventData(EventSystem.current);
+            var data = new PointerEventData(EventSystem.current) { position = position, pressPosition = position };
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler);
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerClickHandler);
@@ -158,87 +178,140 @@ namespace Start {
             Frame(output);
         }
 
-        /// <summary>Frames the finger takes from one point of a drag to the next.</summary>
-        const int DragFrames = 10;
+        static float Number(string s) {
+            return float.Parse(s, CultureInfo.InvariantCulture);
+        }
 
-        /// <summary>A drag: "PATH X Z [X Z ...]" takes the UI object at PATH (pointer down, begin drag) and moves it
-        /// over the map points in turn, "PATH TOPATH" drops it on another UI object (which gets pointer enter),
-        /// "X Z X Z ..." drags the finger over the map only; the finger moves through Input, DragFrames frames a leg,
-        /// with a drag event each frame, then lets go (end drag, pointer up).</summary>
-        static void Drag(string arg, TextWriter output) {
-            // Trailing numbers are the map points; what goes before them is the PATH (names may hold spaces). With no
+        static Vector3 Point(string x, string z) {
+            return new Vector3(Number(x), 0, Number(z));
+        }
+
+        /// <summary>A UI object's point on the screen: its anchored positions up the UI tree, from the screen's
+        /// centre.</summary>
+        static Vector2 ScreenPoint(GameObject go) {
+            var p = new Vector2(Screen.width / 2f, Screen.height / 2f);
+            for (var t = go.transform; t != null; t = t.parent)
+                if (t is RectTransform r && t.parent != null)
+                    p += r.anchoredPosition;
+            return p;
+        }
+
+        /// <summary>A UI object is dragged from its own point: "PATH X Y [X Y ...]" through the screen points in turn,
+        /// "PATH map X Z [X Z ...]" carried by the finger over the map points in turn (the finger is pressed and moves
+        /// through Input too, for the game's code that follows it over the map), "PATH TOPATH" onto another UI object
+        /// (which the finger enters before it is lifted); pointer down, begin drag, a drag event a frame over ten
+        /// frames a leg, end drag, pointer up.</summary>
+        static void DragUI(string[] d, TextWriter output) {
+            // Trailing numbers are the points; what goes before them is the PATH (names may hold spaces). With no
             // numbers the line is "PATH TOPATH", split where both sides name active objects.
-            var words = new List<string>(arg.Split(' ', StringSplitOptions.RemoveEmptyEntries));
-            int first = words.Count;
-            while (first > 0 && float.TryParse(words[first - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out _))
+            int first = d.Length;
+            while (first > 0 && float.TryParse(d[first - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out _))
                 first--;
-            if ((words.Count - first) % 2 == 1)
+            if ((d.Length - first) % 2 == 1)
                 first++;
-            GameObject item = null, onto = null;
-            if (first == words.Count) {
-                for (int split = 1; split < words.Count && onto == null; split++) {
-                    item = Find(string.Join(" ", words.GetRange(0, split)));
-                    onto = Find(string.Join(" ", words.GetRange(split, words.Count - split)));
-                    if (item == null || !item.activeInHierarchy || onto == null || !onto.activeInHierarchy)
+            bool map = first > 1 && first < d.Length && d[first - 1] == "map";
+            GameObject go = null, onto = null;
+            var points = new List<Vector2>();
+            if (first == d.Length) {
+                for (int split = 1; split < d.Length && onto == null; split++) {
+                    go = Find(string.Join(" ", d, 0, split));
+                    onto = Find(string.Join(" ", d, split, d.Length - split));
+                    if (go == null || !go.activeInHierarchy || onto == null || !onto.activeInHierarchy)
                         onto = null;
                 }
                 if (onto == null) {
-                    output.WriteLine("no active objects " + arg);
+                    output.WriteLine("drag PATH X Y [X Y ...] | drag PATH map X Z [X Z ...] | drag PATH TOPATH | drag X1 Z1 X2 Z2 | drag X Z PATH");
                     return;
                 }
-                words.Clear();
-            } else if (first > 0) {
-                var path = string.Join(" ", words.GetRange(0, first));
-                item = Find(path);
-                if (item == null || !item.activeInHierarchy) {
+                points.Add(ScreenPoint(onto));
+            } else {
+                var path = string.Join(" ", d, 0, map ? first - 1 : first);
+                go = Find(path);
+                if (go == null || !go.activeInHierarchy) {
                     output.WriteLine("no active object " + path);
                     return;
                 }
-                words.RemoveRange(0, first);
-            }
-            var points = new List<Vector3>();
-            if (onto == null) {
-                if (Camera.main == null) {
+                if (map && Camera.main == null) {
                     output.WriteLine("no camera");
                     return;
                 }
-                for (int i = 0; i + 1 < words.Count; i += 2)
-                    points.Add(Camera.main.WorldToScreenPoint(new Vector3(float.Parse(words[i], CultureInfo.InvariantCulture), 0,
-                        float.Parse(words[i + 1], CultureInfo.InvariantCulture))));
-                if (points.Count == 0 || (item == null && points.Count < 2)) {
-                    output.WriteLine("drag: PATH X Z [X Z ...], PATH TOPATH or X Z X Z [...]");
-                    return;
-                }
-            } else {
-                points.Add(onto.transform.position);
+                for (int i = first; i + 1 < d.Length; i += 2)
+                    points.Add(map ? (Vector2)Camera.main.WorldToScreenPoint(Point(d[i], d[i + 1]))
+                        : new Vector2(Number(d[i]), Number(d[i + 1])));
             }
-            var data = new PointerEventData(EventSystem.current);
-            var at = item != null ? (item.transform.position) : points[0];
-            data.position = at;
-            Input.SetMouse(at, true);
-            if (item != null)
-                ExecuteEvents.Execute(item, data, ExecuteEvents.pointerDownHandler);
-            Frame(output);
-            if (item != null)
-                ExecuteEvents.Execute(item, data, ExecuteEvents.beginDragHandler);
-            foreach (var point in points) {
-                var from = at;
-                for (int f = 1; f <= DragFrames; f++) {
-                    at = Vector3.Lerp(from, point, f / (float)DragFrames);
-                    data.position = at;
-                    Input.SetMouse(at, true);
-                    if (onto != null && f == DragFrames)
+            var from = ScreenPoint(go);
+            var data = new PointerEventData(EventSystem.current) { position = from, pressPosition = from };
+            ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler);
+            if (map) {
+                // The finger goes down on the UI object in a frame of its own, as a press comes before a drag.
+                Input.SetMouse(from, true);
+                Frame(output);
+            }
+            ExecuteEvents.Execute(go, data, ExecuteEvents.beginDragHandler);
+            foreach (var to in points) {
+                var at = data.position;
+                for (int i = 1; i <= 10; i++) {
+                    data.position = Vector2.Lerp(at, to, i / 10f);
+                    if (map)
+                        Input.SetMouse(data.position, true);
+                    if (onto != null && i == 10)
                         ExecuteEvents.Execute(onto, data, ExecuteEvents.pointerEnterHandler);
-                    if (item != null)
-                        ExecuteEvents.Execute(item, data, ExecuteEvents.dragHandler);
+                    ExecuteEvents.Execute(go, data, ExecuteEvents.dragHandler);
                     Frame(output);
                 }
             }
-            if (item != null) {
-                ExecuteEvents.Execute(item, data, ExecuteEvents.endDragHandler);
-                ExecuteEvents.Execute(item, data, ExecuteEvents.pointerUpHandler);
+            ExecuteEvents.Execute(go, data, ExecuteEvents.endDragHandler);
+            ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
+            if (map)
+                Input.SetMouse(data.position, false);
+            Frame(output);
+        }
+
+        /// <summary>The finger goes down on the map at one world point, moves over ten frames to the other (or to
+        /// a UI object, which the finger then enters) and is lifted there.</summary>
+        static void DragMap(Vector3 from, Vector3 to, string toPath, TextWriter output) {
+            if (Camera.main == null) {
+                output.WriteLine("no camera");
+                return;
             }
-            Input.SetMouse(at, false);
+            GameObject target = null;
+            if (toPath != null) {
+                target = Find(toPath);
+                if (target == null || !target.activeInHierarchy) {
+                    output.WriteLine("no active object " + toPath);
+                    return;
+                }
+            }
+            var a = Camera.main.WorldToScreenPoint(from);
+            var b = target != null ? (Vector3)ScreenPoint(target) : Camera.main.WorldToScreenPoint(to);
+            Input.SetMouse(a, true);
+            Frame(output);
+            for (int i = 1; i <= 10; i++) {
+                Input.SetMouse(Vector3.Lerp(a, b, i / 10f), true);
+                Frame(output);
+            }
+            if (target != null) {
+                ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current) { position = b }, ExecuteEvents.pointerEnterHandler);
+                Frame(output);
+            }
+            Input.SetMouse(b, false);
+            Frame(output);
+        }
+
+        /// <summary>The finger rests on the map at a world point for that many seconds, then is lifted.</summary>
+        static void LongPress(Vector3 world, float seconds, TextWriter output) {
+            if (Camera.main == null) {
+                output.WriteLine("no camera");
+                return;
+            }
+            var screen = Camera.main.WorldToScreenPoint(world);
+            Input.SetMouse(screen, true);
+            var end = Time.realtimeSinceStartup + seconds;
+            do {
+                if (!Frame(output))
+                    return;
+            } while (Time.realtimeSinceStartup < end);
+            Input.SetMouse(screen, false);
             Frame(output);
         }
 

@@ -26,7 +26,7 @@ namespace Game.Tests {
             Player.Current.Entities.GetEntities(e => e is EntityGarbage && System.Math.Abs(e.ViewObjectPosition.x - x) < 0.01f)
                 .OfType<EntityGarbage>().FirstOrDefault();
 
-        /// <summary>Job 27: a tap on a bush opens the garbage window; the axe dragged onto the bush takes one axe and
+        /// <summary>Job 27: with two axes, a tap on a bush opens the garbage window; the axe dragged onto the bush takes one axe and
         /// one life and closes the window; the last life removes the bush. A half-cleared bush keeps its lives over a
         /// save and load.</summary>
         [Fact]
@@ -35,12 +35,13 @@ namespace Game.Tests {
             Start.Program.Boot();
             Engine.Wait(5);
             const int axe = 400;
-            Assert.Equal(2, GarbageAt(2).Lives);
-            Run("tap 2 12");
+            Player.Current.Items.AddItem(axe, 2, null, Mimenia.SDK.Plugins.StatisticTag.SYSTEM);
+            Assert.Equal(2, GarbageAt(1).Lives);
+            Run("tap 1 15");
             Assert.True(Shown("GUI/UIGarbageInterface"));
             Assert.Equal("2", Engine.Find("GUI/UIGarbageInterface/Items/Item 0/Count").GetComponent<UnityEngine.UI.Text>().text);
-            Run("drag GUI/UIGarbageInterface/Items/Item 0 2 12", "wait 1");
-            Assert.Equal(1, GarbageAt(2).Lives);
+            Run("drag GUI/UIGarbageInterface/Items/Item 0 map 1 15", "wait 1");
+            Assert.Equal(1, GarbageAt(1).Lives);
             Assert.Equal(1, Player.Current.Items.ItemCount(axe));
             Assert.False(Shown("GUI/UIGarbageInterface"));
 
@@ -48,34 +49,35 @@ namespace Game.Tests {
             Setup.NewRun(Setup.Assets);
             Start.Program.Boot();
             Engine.Wait(5);
-            Assert.Equal(1, GarbageAt(2).Lives);
-            Assert.Equal(2, GarbageAt(4).Lives);
+            Assert.Equal(1, GarbageAt(1).Lives);
+            Assert.Equal(2, GarbageAt(3).Lives);
 
-            Run("tap 2 12", "drag GUI/UIGarbageInterface/Items/Item 0 2 12", "wait 1");
-            Assert.Null(GarbageAt(2));
+            Run("tap 1 15", "drag GUI/UIGarbageInterface/Items/Item 0 map 1 15", "wait 1");
+            Assert.Null(GarbageAt(1));
             Assert.Equal(0, Player.Current.Items.ItemCount(axe));
             Engine.Quit();
         }
 
         /// <summary>Job 28: a tap on the rocks opens the clearing window; the pick swiped over the pieces clears them,
-        /// gives the rocks' items and removes them for good (also after a load); a swipe that misses leaves them.</summary>
+        /// gives the rocks' items (axes and picks) and removes them for good (also after a load); a swipe that misses leaves them.</summary>
         [Fact]
         public void ObstaclesAreClearedBySwiping() {
             Setup.Engine();
             Start.Program.Boot();
             Engine.Wait(5);
-            var stone = Player.Current.Items.ItemCount(4);
-            Run("tap 10 12");
+            var items = Player.Current.Items;
+            Run("tap 7 15");
             Assert.True(Shown("GUI/UIClearableObject"));
 
-            Run("drag GUI/UIClearableObject/Items/Item 0 7 14", "wait 1");
+            Run("drag GUI/UIClearableObject/Items/Item 0 map 4 9", "wait 1");
             Assert.True(Shown("GUI/UIClearableObject/Items/Item 0"));
             Assert.NotNull(Player.Current.Entities.GetEntities(e => e is EntityClearable).FirstOrDefault());
-            Assert.Equal(stone, Player.Current.Items.ItemCount(4));
+            Assert.Equal(0, items.ItemCount(400));
 
-            Run("drag GUI/UIClearableObject/Items/Item 0 9 12 10 12 11 12", "wait 1");
+            Run("drag GUI/UIClearableObject/Items/Item 0 map 6 15 7 15 8 15", "wait 1");
             Assert.Null(Player.Current.Entities.GetEntities(e => e is EntityClearable).FirstOrDefault());
-            Assert.Equal(stone + 5, Player.Current.Items.ItemCount(4));
+            Assert.Equal(2, items.ItemCount(400));
+            Assert.Equal(3, items.ItemCount(401));
             Assert.False(Shown("GUI/UIClearableObject"));
             Engine.Wait(4);
             Assert.Null(Engine.Find("Group/Player/Entities/Rocks"));
@@ -99,14 +101,15 @@ namespace Game.Tests {
             Start.Program.Boot();
             Engine.Wait(5);
             var items = Player.Current.Items;
-            Run("tap 14 13");
+            items.AddItem(401, 3, null, Mimenia.SDK.Plugins.StatisticTag.SYSTEM);
+            Run("tap 1 3");
             Assert.True(Shown("GUI/UIRepairBoatInterface"));
-            Run("click GUI/UIRepairBoatInterface/Upgrade", "wait 12", "tap 14 13");
+            Run("click GUI/UIRepairBoatInterface/Upgrade", "wait 12", "tap 1 3");
             Assert.Equal(5, items.ItemCount(3));
             Assert.True(Mine().IsRepaired);
             Assert.False(Shown("GUI/UIMine"));
 
-            Run("tap 14 13");
+            Run("tap 1 3");
             Assert.True(Shown("GUI/UIMine"));
             Assert.Equal("4", Engine.Find("GUI/UIMine/Depth").GetComponent<UnityEngine.UI.Text>().text);
             Run("drag GUI/UIMine/Tools/Tool(Clone) GUI/UIMine/Scroller/Layout/Tile(Clone)#2", "wait 2");
@@ -125,7 +128,7 @@ namespace Game.Tests {
 
             items = Player.Current.Items;
             var exp = items.ItemCount(2);
-            Run("tap 14 13", "click GUI/UIMine/Scroller/Layout/Tile(Clone)#2", "wait 2");
+            Run("tap 1 3", "click GUI/UIMine/Scroller/Layout/Tile(Clone)#2", "wait 2");
             Assert.Equal(1, items.ItemCount(402));
             Assert.Equal(exp + 2, items.ItemCount(2));
             Assert.Empty(Mine().Ores);
@@ -145,7 +148,7 @@ namespace Game.Tests {
             var order = board.Tasks[0];
             var wheat = items.ItemCount(5);
             var coins = (int)items.Coins.Count;
-            Run("tap 2 3", "wait 1");
+            Run("tap 1 7", "wait 1");
             Assert.True(Shown("GUI/UIOrdersInterface/Detail"));
             Assert.Equal($"{wheat}/{order.tasks[0].itemCount}",
                 Engine.Find("GUI/UIOrdersInterface/Detail/Needs/Item(Clone)/Count").GetComponent<UnityEngine.UI.Text>().text);
@@ -157,7 +160,7 @@ namespace Game.Tests {
             Assert.False(Shown("GUI/UIOrdersInterface"));
 
             order = board.Tasks[0];
-            Run("tap 2 3", "wait 1", "click GUI/UIOrdersInterface/Detail/Delete", "wait 1");
+            Run("tap 1 7", "wait 1", "click GUI/UIOrdersInterface/Detail/Delete", "wait 1");
             Assert.True(order.time > 0);
             Assert.True(Shown("GUI/UIOrdersInterface/Timer"));
             Assert.False(Shown("GUI/UIOrdersInterface/Detail"));
@@ -178,7 +181,7 @@ namespace Game.Tests {
             Start.Program.Boot();
             Engine.Wait(5);
             var items = Player.Current.Items;
-            Run("tap 12 2", "click GUI/UIRepairBoatInterface/Upgrade", "wait 12", "tap 12 2", "wait 3");
+            Run("tap 4 9", "click GUI/UIRepairBoatInterface/Upgrade", "wait 12", "tap 4 9", "wait 3");
             Assert.Equal(5, items.ItemCount(4));
             Assert.True(Port().IsRepaired);
             Assert.True(Port().Ship.available);
@@ -187,7 +190,7 @@ namespace Game.Tests {
             Assert.True(Shown("Group/Player/Entities/Port/Box2/Done"));
 
             var coins = (int)items.Coins.Count;
-            Run("tap 12 2", "wait 3");
+            Run("tap 4 9", "wait 3");
             Assert.True((int)items.Coins.Count > coins);
             Assert.Equal(3, Port().Requests.Length);
             Assert.False(Port().HaveCompleteQuests());
@@ -208,6 +211,7 @@ namespace Game.Tests {
             var p = e.ViewObjectTransform.position;
             return FormattableString.Invariant($"{p.x} {p.z}");
         }
+
 
         /// <summary>Job 32: from level 2 citizens walk in and ask for goods; a tap on one opens its request, the asked goods dragged
         /// out of the window pay for the rewards and end its request; No turns another citizen's request down.</summary>
@@ -235,7 +239,7 @@ namespace Game.Tests {
             Assert.True(Shown("GUI/UIMobsInterface"));
             Assert.Equal($"{had}/{need.itemCount}",
                 Engine.Find("GUI/UIMobsInterface/Needs/Items/Item 0/Count").GetComponent<UnityEngine.UI.Text>().text);
-            Run("drag GUI/UIMobsInterface/Needs/Items/Item 0 " + At(citizen), "wait 1");
+            Run("drag GUI/UIMobsInterface/Needs/Items/Item 0 map " + At(citizen), "wait 1");
             Assert.False(Shown("GUI/UIMobsInterface"));
             Assert.Equal(had - need.itemCount, items.ItemCount(need.itemID));
             Assert.True((int)items.Coins.Count > coins);

@@ -42,8 +42,14 @@ namespace UnityEngine.EventSystems
         // behaviours only when enabled. True when at least one handler was called.
         public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
         {
+            // A pointer held down on a UI object is over it until it goes up (EventSystem.IsPointerOverGameObject),
+            // also when that object was hidden meanwhile.
+            if ((object)functor == (object)pointerUpHandler)
+                EventSystem.pressed = null;
             if (target == null || !target.activeInHierarchy)
                 return false;
+            if ((object)functor == (object)pointerDownHandler)
+                EventSystem.pressed = target;
 
             List<T> handlers = new List<T>();
             foreach (Component component in target.GetComponents<Component>())
@@ -66,11 +72,6 @@ namespace UnityEngine.EventSystems
                     Debug.LogError(e);
                 }
             }
-            // A pointer held down on a UI object is over it until it goes up (EventSystem.IsPointerOverGameObject).
-            if ((object)functor == (object)pointerDownHandler && handlers.Count > 0)
-                EventSystem.pressed = target;
-            else if ((object)functor == (object)pointerUpHandler)
-                EventSystem.pressed = null;
             return handlers.Count > 0;
         }
     }
