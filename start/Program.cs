@@ -21,7 +21,8 @@ namespace Start {
         public static readonly Dictionary<string, string[]> Scenes = new Dictionary<string, string[]> {
             { BootScene, new[] { "Preloader" } },
             { GameScene, new[] {
-                "Game/DataManager", "Game/AstarPath", "Game/GameCamera", "Game/EventSystem", "Game/GUI", "Game/Bubbles",
+                "Game/DataManager", "Game/AstarPath", "Game/GameCamera", "Game/EventSystem", "Game/IAPUnityWrapper", "Game/GUI",
+                "Game/Bubbles",
                 "Game/AreaManager", "Game/AreaHighlight", "Game/MapSimple", "Game/Map", "Game/TheRoad", "Game/Path",
                 "Game/RoadHighlight", "Game/SelectionHighlight", "Game/CollisionHighlight", "Game/HouseFenceBuilder",
                 "Game/Group", "Game/Players", "Game/Store", "Game/SoundManager", "Game/CitizenSpawner",
@@ -196,22 +197,21 @@ namespace Start {
             return p;
         }
 
-        /// <summary>A UI object is dragged from its own point: "PATH X Y [X Y ...]" through the screen points in turn,
-        /// "PATH map X Z [X Z ...]" carried by the finger over the map points in turn (the finger is pressed and moves
-        /// through Input too, for the game's code that follows it over the map), "PATH TOPATH" onto another UI object
-        /// (which the finger enters before it is lifted); pointer down, begin drag, a drag event a frame over ten
-        /// frames a leg, end drag, pointer up.</summary>
+        /// <summary>A drag out of the UI: "PATH X Z [X Z ...]" onto the map: the finger goes down on the UI object
+        /// (pointer down, begin drag), moves to the screen point of the first world point and stays there ten frames (a
+        /// drag event a frame; Input follows, so the game's code that looks under the finger sees the map there), then
+        /// sweeps on to each further point over ten frames, and is lifted (end drag, up). "PATH TOPATH": onto another
+        /// UI object, which the finger enters before it is lifted.</summary>
         static void DragUI(string[] d, TextWriter output) {
-            // Trailing numbers are the points; what goes before them is the PATH (names may hold spaces). With no
-            // numbers the line is "PATH TOPATH", split where both sides name active objects.
+            // Trailing numbers are the world points; what goes before them is the PATH (names may hold spaces, "Recipe
+            // 1"). With no numbers the line is "PATH TOPATH", split where both sides name active objects.
             int first = d.Length;
             while (first > 0 && float.TryParse(d[first - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out _))
                 first--;
             if ((d.Length - first) % 2 == 1)
                 first++;
-            bool map = first > 1 && first < d.Length && d[first - 1] == "map";
             GameObject go = null, onto = null;
-            var points = new List<Vector2>();
+            var points = new List<Vector3>();
             if (first == d.Length) {
                 for (int split = 1; split < d.Length && onto == null; split++) {
                     go = Find(string.Join(" ", d, 0, split));
@@ -220,50 +220,55 @@ namespace Start {
                         onto = null;
                 }
                 if (onto == null) {
-                    output.WriteLine("drag PATH X Y [X Y ...] | drag PATH map X Z [X Z ...] | drag PATH TOPATH | drag X1 Z1 X2 Z2 | drag X Z PATH");
+                    output.WriteLine("drag PATH X Z [X Z ...] | drag PATH TOPATH | drag X1 Z1 X2 Z2 | drag X Z PATH");
                     return;
                 }
-                points.Add(ScreenPoint(onto));
             } else {
-                var path = string.Join(" ", d, 0, map ? first - 1 : first);
+                var path = string.Join(" ", d, 0, first);
                 go = Find(path);
                 if (go == null || !go.activeInHierarchy) {
                     output.WriteLine("no active object " + path);
                     return;
                 }
-                if (map && Camera.main == null) {
+                if (Camera.main == null) {
                     output.WriteLine("no camera");
                     return;
                 }
                 for (int i = first; i + 1 < d.Length; i += 2)
-                    points.Add(map ? (Vector2)Camera.main.WorldToScreenPoint(Point(d[i], d[i + 1]))
-                        : new Vector2(Number(d[i]), Number(d[i + 1])));
+                    points.Add(Point(d[i], d[i + 1]));
             }
             var from = ScreenPoint(go);
             var data = new PointerEventData(EventSystem.current) { position = from, pressPosition = from };
+            Input.SetMouse(from, true);
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler);
-            if (map) {
-                // The finger goes down on the UI object in a frame of its own, as a press comes before a drag.
-                Input.SetMouse(from, true);
-                Frame(output);
-            }
             ExecuteEvents.Execute(go, data, ExecuteEvents.beginDragHandler);
-            foreach (var to in points) {
-                var at = data.position;
+            Frame(output);
+            Vector2 to = from;
+            if (onto != null) {
+                to = ScreenPoint(onto);
                 for (int i = 1; i <= 10; i++) {
-                    data.position = Vector2.Lerp(at, to, i / 10f);
-                    if (map)
-                        Input.SetMouse(data.position, true);
-                    if (onto != null && i == 10)
+                    data.position = Vector2.Lerp(from, to, i / 10f);
+                    Input.SetMouse(data.position, true);
+                    if (i == 10)
                         ExecuteEvents.Execute(onto, data, ExecuteEvents.pointerEnterHandler);
                     ExecuteEvents.Execute(go, data, ExecuteEvents.dragHandler);
                     Frame(output);
                 }
             }
+            for (int p = 0; p < points.Count; p++) {
+                for (int i = 1; i <= 10; i++) {
+                    // The finger is at the first point from the first move on, for ten frames, then sweeps from point
+                    // to point; the camera may move meanwhile, so the points' screen points are taken anew.
+                    to = Camera.main.WorldToScreenPoint(p == 0 ? points[0] : Vector3.Lerp(points[p - 1], points[p], i / 10f));
+                    data.position = to;
+                    Input.SetMouse(to, true);
+                    ExecuteEvents.Execute(go, data, ExecuteEvents.dragHandler);
+                    Frame(output);
+                }
+            }
+            Input.SetMouse(to, false);
             ExecuteEvents.Execute(go, data, ExecuteEvents.endDragHandler);
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
-            if (map)
-                Input.SetMouse(data.position, false);
             Frame(output);
         }
 

@@ -40,7 +40,7 @@ namespace Game.Tests {
             Run("tap 1 15");
             Assert.True(Shown("GUI/UIGarbageInterface"));
             Assert.Equal("2", Engine.Find("GUI/UIGarbageInterface/Items/Item 0/Count").GetComponent<UnityEngine.UI.Text>().text);
-            Run("drag GUI/UIGarbageInterface/Items/Item 0 map 1 15", "wait 1");
+            Run("drag GUI/UIGarbageInterface/Items/Item 0 1 15", "wait 1");
             Assert.Equal(1, GarbageAt(1).Lives);
             Assert.Equal(1, Player.Current.Items.ItemCount(axe));
             Assert.False(Shown("GUI/UIGarbageInterface"));
@@ -52,7 +52,7 @@ namespace Game.Tests {
             Assert.Equal(1, GarbageAt(1).Lives);
             Assert.Equal(2, GarbageAt(3).Lives);
 
-            Run("tap 1 15", "drag GUI/UIGarbageInterface/Items/Item 0 map 1 15", "wait 1");
+            Run("tap 1 15", "drag GUI/UIGarbageInterface/Items/Item 0 1 15", "wait 1");
             Assert.Null(GarbageAt(1));
             Assert.Equal(0, Player.Current.Items.ItemCount(axe));
             Engine.Quit();
@@ -69,12 +69,12 @@ namespace Game.Tests {
             Run("tap 7 15");
             Assert.True(Shown("GUI/UIClearableObject"));
 
-            Run("drag GUI/UIClearableObject/Items/Item 0 map 4 9", "wait 1");
+            Run("drag GUI/UIClearableObject/Items/Item 0 4 9", "wait 1");
             Assert.True(Shown("GUI/UIClearableObject/Items/Item 0"));
             Assert.NotNull(Player.Current.Entities.GetEntities(e => e is EntityClearable).FirstOrDefault());
             Assert.Equal(0, items.ItemCount(400));
 
-            Run("drag GUI/UIClearableObject/Items/Item 0 map 6 15 7 15 8 15", "wait 1");
+            Run("drag GUI/UIClearableObject/Items/Item 0 6 15 7 15 8 15", "wait 1");
             Assert.Null(Player.Current.Entities.GetEntities(e => e is EntityClearable).FirstOrDefault());
             Assert.Equal(2, items.ItemCount(400));
             Assert.Equal(3, items.ItemCount(401));
@@ -102,14 +102,14 @@ namespace Game.Tests {
             Engine.Wait(5);
             var items = Player.Current.Items;
             items.AddItem(401, 3, null, Mimenia.SDK.Plugins.StatisticTag.SYSTEM);
-            Run("tap 1 3");
+            Run("tap 14 8");
             Assert.True(Shown("GUI/UIRepairBoatInterface"));
-            Run("click GUI/UIRepairBoatInterface/Upgrade", "wait 12", "tap 1 3");
+            Run("click GUI/UIRepairBoatInterface/Upgrade", "wait 12", "tap 14 8");
             Assert.Equal(5, items.ItemCount(3));
             Assert.True(Mine().IsRepaired);
             Assert.False(Shown("GUI/UIMine"));
 
-            Run("tap 1 3");
+            Run("tap 14 8");
             Assert.True(Shown("GUI/UIMine"));
             Assert.Equal("4", Engine.Find("GUI/UIMine/Depth").GetComponent<UnityEngine.UI.Text>().text);
             Run("drag GUI/UIMine/Tools/Tool(Clone) GUI/UIMine/Scroller/Layout/Tile(Clone)#2", "wait 2");
@@ -128,7 +128,7 @@ namespace Game.Tests {
 
             items = Player.Current.Items;
             var exp = items.ItemCount(2);
-            Run("tap 1 3", "click GUI/UIMine/Scroller/Layout/Tile(Clone)#2", "wait 2");
+            Run("tap 14 8", "click GUI/UIMine/Scroller/Layout/Tile(Clone)#2", "wait 2");
             Assert.Equal(1, items.ItemCount(402));
             Assert.Equal(exp + 2, items.ItemCount(2));
             Assert.Empty(Mine().Ores);
@@ -181,7 +181,7 @@ namespace Game.Tests {
             Start.Program.Boot();
             Engine.Wait(5);
             var items = Player.Current.Items;
-            Run("tap 4 9", "click GUI/UIRepairBoatInterface/Upgrade", "wait 12", "tap 4 9", "wait 3");
+            Run("tap 14 4", "click GUI/UIRepairBoatInterface/Upgrade", "wait 12", "tap 14 4", "wait 3");
             Assert.Equal(5, items.ItemCount(4));
             Assert.True(Port().IsRepaired);
             Assert.True(Port().Ship.available);
@@ -190,7 +190,7 @@ namespace Game.Tests {
             Assert.True(Shown("Group/Player/Entities/Port/Box2/Done"));
 
             var coins = (int)items.Coins.Count;
-            Run("tap 4 9", "wait 3");
+            Run("tap 14 4", "wait 3");
             Assert.True((int)items.Coins.Count > coins);
             Assert.Equal(3, Port().Requests.Length);
             Assert.False(Port().HaveCompleteQuests());
@@ -239,7 +239,7 @@ namespace Game.Tests {
             Assert.True(Shown("GUI/UIMobsInterface"));
             Assert.Equal($"{had}/{need.itemCount}",
                 Engine.Find("GUI/UIMobsInterface/Needs/Items/Item 0/Count").GetComponent<UnityEngine.UI.Text>().text);
-            Run("drag GUI/UIMobsInterface/Needs/Items/Item 0 map " + At(citizen), "wait 1");
+            Run("drag GUI/UIMobsInterface/Needs/Items/Item 0 " + At(citizen), "wait 1");
             Assert.False(Shown("GUI/UIMobsInterface"));
             Assert.Equal(had - need.itemCount, items.ItemCount(need.itemID));
             Assert.True((int)items.Coins.Count > coins);

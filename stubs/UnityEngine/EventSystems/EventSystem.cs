@@ -1,31 +1,29 @@
-// Stand-in for UnityEngine.EventSystems.EventSystem (Unity UI): the scene's event system that event data belongs to,
-// and whether the pointer is over a UI object.
+// Stand-in for UnityEngine.EventSystems.EventSystem (Unity UI): the scene's event system that event data belongs to.
 namespace UnityEngine.EventSystems
 {
     public class EventSystem : UIBehaviour
     {
-        // The enabled event system; the host creates event data with `new PointerEventData(EventSystem.current)`.
+        // The host creates event data with `new PointerEventData(EventSystem.current)`; null when no event system is set.
         public static EventSystem current { get; set; }
 
-        // The UI object a pointer went down on and is still held on (ExecuteEvents' pointer down and up set it):
-        // the stand-in's answer to what the pointer is over, as no UI is laid out on a screen here.
+        // The UI object the pointer went down on (ExecuteEvents' pointerDown), until the pointer goes up.
         internal static GameObject pressed;
 
-        public bool IsPointerOverGameObject()
-        {
-            return pressed != null && pressed.activeInHierarchy;
-        }
-
-        void OnEnable()
+        protected virtual void OnEnable()
         {
             current = this;
         }
 
-        void OnDisable()
+        protected virtual void OnDisable()
         {
             if (current == this)
                 current = null;
-            pressed = null;
+        }
+
+        // True while the pointer is down on a UI object, so it is not on the game's view behind it.
+        public bool IsPointerOverGameObject()
+        {
+            return pressed != null && pressed.activeInHierarchy;
         }
     }
 }

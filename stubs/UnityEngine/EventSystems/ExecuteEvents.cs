@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.EventSystems.ExecuteEvents (Unity UI): sends an event to the handlers on a GameObject.
-// The host sends its pointer and drag events through Execute (e.g. `click PATH`: pointerDown, pointerUp, pointerClick).
+// The host sends its pointer and drag events through Execute (e.g. `click PATH`: pointerDown, pointerUp, pointerClick;
+// `drag PATH X Z`: pointerDown, beginDrag, drag, endDrag, pointerUp).
 using System;
 using System.Collections.Generic;
 
@@ -42,13 +43,12 @@ namespace UnityEngine.EventSystems
         // behaviours only when enabled. True when at least one handler was called.
         public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
         {
-            // A pointer held down on a UI object is over it until it goes up (EventSystem.IsPointerOverGameObject),
-            // also when that object was hidden meanwhile.
-            if ((object)functor == (object)pointerUpHandler)
+            // A pointer held down on a UI object is over it until it goes up, also when that object was hidden meanwhile.
+            if ((object)functor == pointerUpHandler)
                 EventSystem.pressed = null;
             if (target == null || !target.activeInHierarchy)
                 return false;
-            if ((object)functor == (object)pointerDownHandler)
+            if ((object)functor == pointerDownHandler)
                 EventSystem.pressed = target;
 
             List<T> handlers = new List<T>();
