@@ -35,6 +35,11 @@ namespace Game.Tests {
             MapObject.objectList.Clear();
             Forget(typeof(MapObject), "routine");
             GameCamera.Block(GameCamera.Restrictions.None);
+            // Windows of the last run that were open when it ended stay subscribed to the static drag events.
+            UIEventManager.onReciepeDragStart = null;
+            UIEventManager.onReciepeDragEnd = null;
+            UIEventManager.onAfterReciepeDragEnd = null;
+            UIFeedBase.CurrentFeedWindow = null;
             Forget(typeof(Population), "infos");
             Forget(typeof(EntitiesController), "defaultsSearch");
             ((System.Collections.IDictionary)Static(typeof(Mimenia.SDK.Networking.ServerDataTransfer), "cache")).Clear();
