@@ -19,13 +19,13 @@ namespace Start {
         /// the databases before the Player, the A* graph before the load, the camera before the map, AreaManager
         /// before AreaHighlight, the Player (in its Group) before Players.</summary>
         public static readonly Dictionary<string, string[]> Scenes = new Dictionary<string, string[]> {
-            { BootScene, new[] { "Preloader" } },
+            { BootScene, new[] { "Preloader", "Game/WebGLGateway" } },
             { GameScene, new[] {
                 "Game/DataManager", "Game/AstarPath", "Game/GameCamera", "Game/EventSystem", "Game/IAPUnityWrapper", "Game/GUI",
-                "Game/Bubbles",
+                "Game/Bubbles", "Game/Statistics", "Game/Tapjoy",
                 "Game/AreaManager", "Game/AreaHighlight", "Game/MapSimple", "Game/Map", "Game/TheRoad", "Game/Path",
-                "Game/RoadHighlight", "Game/SelectionHighlight", "Game/CollisionHighlight", "Game/HouseFenceBuilder",
-                "Game/Group", "Game/Players", "Game/Store",
+                "Game/RoadHighlight", "Game/SelectionHighlight", "Game/CollisionHighlight", "Game/HouseFenceBuilder", "Game/VersionChanges",
+                "Game/Group", "Game/Players", "Game/Store", "Game/BannerRouter", "Game/SoundManager", "Game/CitizenSpawner",
             } },
         };
 
@@ -102,8 +102,17 @@ namespace Start {
                     break;
                 case "tap":
                     var xz = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                    Tap(new Vector3(float.Parse(xz[0], CultureInfo.InvariantCulture), 0,
-                        float.Parse(xz[1], CultureInfo.InvariantCulture)), output);
+                    if (xz.Length == 2 && float.TryParse(xz[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var x)
+                        && float.TryParse(xz[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var z)) {
+                        Tap(new Vector3(x, 0, z), output);
+                        break;
+                    }
+                    // "tap PATH": a tap on the map where the object at PATH stands (a walker, a vehicle).
+                    var target = Find(arg);
+                    if (target == null || !target.activeInHierarchy)
+                        output.WriteLine("no active object " + arg);
+                    else
+                        Tap(target.transform.position, output);
                     break;
                 case "drag":
                     var d = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -113,11 +122,8 @@ namespace Start {
                         else
                             DragMap(Point(d[0], d[1]), Vector3.zero, string.Join(" ", d, 2, d.Length - 2), output);
                     }
-                    else if (d.Length >= 3)
-                        // The path may hold spaces ("Recipe 1"): X and Z are the last two words.
-                        DragUI(string.Join(" ", d, 0, d.Length - 2), Point(d[d.Length - 2], d[d.Length - 1]), output);
                     else
-                        output.WriteLine("drag PATH X Z | drag X1 Z1 X2 Z2 | drag X Z PATH");
+                        DragUI(d, output);
                     break;
                 case "longpress":
                     var lp = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -125,6 +131,10 @@ namespace Start {
                     break;
                 case "show":
                     Show(arg, output);
+                    break;
+                case "message":
+                    var parts = arg.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+                    Message(parts[0], parts.Length > 1 ? parts[1] : "", parts.Length > 2 ? parts[2] : null, output);
                     break;
                 case "quit":
                     Engine.Quit();
@@ -147,7 +157,7 @@ namespace Start {
                 position = Camera.main.WorldToScreenPoint(new Vector3(x, 0, z));
                 path = string.Join(" ", words, 0, words.Length - 2);
             }
-            var go = Engine.Find(path);
+            var go = Find(path);
             if (go == null || !go.activeInHierarchy) {
                 output.WriteLine("no active object " + path);
                 return;
@@ -156,6 +166,38 @@ namespace Start {
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler);
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerClickHandler);
+            Frame(output);
+        }
+
+        /// <summary>A message from the web page hosting the game (the page's SendMessage(object, method, value)): the
+        /// active object of that name gets the call of that method, with the value as its one string argument if the
+        /// method takes one, on each of its scripts; then a frame runs.</summary>
+        static void Message(string objectName, string method, string value, TextWriter output) {
+            var go = GameObject.Find(objectName);
+            if (go == null) {
+                output.WriteLine("no active object " + objectName);
+                return;
+            }
+            var received = false;
+            foreach (var script in go.GetComponents<MonoBehaviour>()) {
+                const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Instance |
+                    System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+                for (var type = script.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType) {
+                    var call = type.GetMethod(method, flags, null, new[] { typeof(string) }, null);
+                    var args = new object[] { value };
+                    if (call == null) {
+                        call = type.GetMethod(method, flags, null, Type.EmptyTypes, null);
+                        args = null;
+                    }
+                    if (call == null)
+                        continue;
+                    call.Invoke(script, args);
+                    received = true;
+                    break;
+                }
+            }
+            if (!received)
+                output.WriteLine("no receiver " + method + " on " + objectName);
             Frame(output);
         }
 
@@ -191,18 +233,45 @@ namespace Start {
             return p;
         }
 
-        /// <summary>A drag out of the UI onto the map: the finger goes down on the UI object (pointer down, begin
-        /// drag), moves to the screen point of the world point and stays there ten frames (a drag event a frame; Input
-        /// follows, so the game's code that looks under the finger sees the map there), and is lifted (end drag, up).</summary>
-        static void DragUI(string path, Vector3 world, TextWriter output) {
-            var go = Engine.Find(path);
-            if (go == null || !go.activeInHierarchy) {
-                output.WriteLine("no active object " + path);
-                return;
-            }
-            if (Camera.main == null) {
-                output.WriteLine("no camera");
-                return;
+        /// <summary>A drag out of the UI: "PATH X Z [X Z ...]" onto the map: the finger goes down on the UI object
+        /// (pointer down, begin drag), moves to the screen point of the first world point and stays there ten frames (a
+        /// drag event a frame; Input follows, so the game's code that looks under the finger sees the map there), then
+        /// sweeps on to each further point over ten frames, and is lifted (end drag, up). "PATH TOPATH": onto another
+        /// UI object, which the finger enters before it is lifted.</summary>
+        static void DragUI(string[] d, TextWriter output) {
+            // Trailing numbers are the world points; what goes before them is the PATH (names may hold spaces, "Recipe
+            // 1"). With no numbers the line is "PATH TOPATH", split where both sides name active objects.
+            int first = d.Length;
+            while (first > 0 && float.TryParse(d[first - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out _))
+                first--;
+            if ((d.Length - first) % 2 == 1)
+                first++;
+            GameObject go = null, onto = null;
+            var points = new List<Vector3>();
+            if (first == d.Length) {
+                for (int split = 1; split < d.Length && onto == null; split++) {
+                    go = Find(string.Join(" ", d, 0, split));
+                    onto = Find(string.Join(" ", d, split, d.Length - split));
+                    if (go == null || !go.activeInHierarchy || onto == null || !onto.activeInHierarchy)
+                        onto = null;
+                }
+                if (onto == null) {
+                    output.WriteLine("drag PATH X Z [X Z ...] | drag PATH TOPATH | drag X1 Z1 X2 Z2 | drag X Z PATH");
+                    return;
+                }
+            } else {
+                var path = string.Join(" ", d, 0, first);
+                go = Find(path);
+                if (go == null || !go.activeInHierarchy) {
+                    output.WriteLine("no active object " + path);
+                    return;
+                }
+                if (Camera.main == null) {
+                    output.WriteLine("no camera");
+                    return;
+                }
+                for (int i = first; i + 1 < d.Length; i += 2)
+                    points.Add(Point(d[i], d[i + 1]));
             }
             var from = ScreenPoint(go);
             var data = new PointerEventData(EventSystem.current) { position = from, pressPosition = from };
@@ -211,14 +280,27 @@ namespace Start {
             ExecuteEvents.Execute(go, data, ExecuteEvents.beginDragHandler);
             Frame(output);
             Vector2 to = from;
-            for (int i = 1; i <= 10; i++) {
-                // The finger is at the target from the first move on, for ten frames; the camera may move meanwhile,
-                // so the target's screen point is taken anew.
-                to = Camera.main.WorldToScreenPoint(world);
-                data.position = to;
-                Input.SetMouse(to, true);
-                ExecuteEvents.Execute(go, data, ExecuteEvents.dragHandler);
-                Frame(output);
+            if (onto != null) {
+                to = ScreenPoint(onto);
+                for (int i = 1; i <= 10; i++) {
+                    data.position = Vector2.Lerp(from, to, i / 10f);
+                    Input.SetMouse(data.position, true);
+                    if (i == 10)
+                        ExecuteEvents.Execute(onto, data, ExecuteEvents.pointerEnterHandler);
+                    ExecuteEvents.Execute(go, data, ExecuteEvents.dragHandler);
+                    Frame(output);
+                }
+            }
+            for (int p = 0; p < points.Count; p++) {
+                for (int i = 1; i <= 10; i++) {
+                    // The finger is at the first point from the first move on, for ten frames, then sweeps from point
+                    // to point; the camera may move meanwhile, so the points' screen points are taken anew.
+                    to = Camera.main.WorldToScreenPoint(p == 0 ? points[0] : Vector3.Lerp(points[p - 1], points[p], i / 10f));
+                    data.position = to;
+                    Input.SetMouse(to, true);
+                    ExecuteEvents.Execute(go, data, ExecuteEvents.dragHandler);
+                    Frame(output);
+                }
             }
             Input.SetMouse(to, false);
             ExecuteEvents.Execute(go, data, ExecuteEvents.endDragHandler);
@@ -235,7 +317,7 @@ namespace Start {
             }
             GameObject target = null;
             if (toPath != null) {
-                target = Engine.Find(toPath);
+                target = Find(toPath);
                 if (target == null || !target.activeInHierarchy) {
                     output.WriteLine("no active object " + toPath);
                     return;
@@ -346,6 +428,50 @@ namespace Start {
             return rect.sizeDelta.x / parent.sizeDelta.x * (image != null ? image.fillAmount : 1f);
         }
 
+        /// <summary>The object at a path of names from a root, as Engine.Find; a name "NAME#N" is the N-th (from 0) of the
+        /// objects of that name under one parent, as `show` numbers them.</summary>
+        public static GameObject Find(string path) {
+            if (path.IndexOf('#') < 0)
+                return Engine.Find(path);
+            GameObject at = null;
+            foreach (var part in path.Split('/')) {
+                var hash = part.LastIndexOf('#');
+                int n = 0;
+                var name = part;
+                if (hash > 0 && int.TryParse(part.Substring(hash + 1), out n))
+                    name = part.Substring(0, hash);
+                var next = new List<GameObject>();
+                if (at == null) {
+                    foreach (var root in Engine.Roots)
+                        if (root.name == name)
+                            next.Add(root);
+                } else {
+                    foreach (Transform child in at.transform)
+                        if (child.gameObject.name == name)
+                            next.Add(child.gameObject);
+                }
+                if (n >= next.Count)
+                    return null;
+                at = next[n];
+            }
+            return at;
+        }
+
+        /// <summary>How many objects of the same name come before this one under its parent.</summary>
+        static int SameNamed(GameObject go) {
+            int n = 0;
+            var parent = go.transform.parent;
+            if (parent == null)
+                return 0;
+            foreach (Transform child in parent) {
+                if (child.gameObject == go)
+                    return n;
+                if (child.gameObject.name == go.name)
+                    n++;
+            }
+            return n;
+        }
+
         /// <summary>Prints the active objects under a path, one a line, indented by depth, with their texts.</summary>
         public static void Show(string path, TextWriter output) {
             if (string.IsNullOrEmpty(path)) {
@@ -353,7 +479,7 @@ namespace Start {
                     Show(root, 0, output);
                 return;
             }
-            var go = Engine.Find(path);
+            var go = Find(path);
             if (go == null)
                 output.WriteLine("no object " + path);
             else
@@ -364,6 +490,9 @@ namespace Start {
             if (!go.activeInHierarchy)
                 return;
             var line = new StringBuilder().Append(' ', depth * 2).Append(go.name);
+            var twin = SameNamed(go);
+            if (twin > 0)
+                line.Append('#').Append(twin);
             var text = go.GetComponent<UnityEngine.UI.Text>();
             if (text != null && text.enabled)
                 line.Append(": ").Append(text.text);

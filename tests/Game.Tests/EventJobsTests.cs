@@ -32,7 +32,7 @@ namespace Game.Tests {
         [Fact]
         public void TheDailyBonusIsTakenOnceADay() {
             Boot();
-            Run("tap 2 14", "frames 3");
+            Run("tap 2 13", "frames 3");
             Assert.True(Shown("GUI/UIDailyBonus/Take/TakeButton"));
             Assert.Equal("Take your daily bonus!", Text("GUI/UIDailyBonus/Description"));
 
@@ -41,7 +41,7 @@ namespace Game.Tests {
             Assert.Equal(560, (int)Player.Current.Items.Coins.Count);
             Assert.Equal("560", Text("GUI/HUD/Coins/Count"));
 
-            Run("tap 2 14", "frames 3");
+            Run("tap 2 13", "frames 3");
             Assert.False(Shown("GUI/UIDailyBonus/Take/TakeButton"));
             Run("click GUI/UIDailyBonus/closeButton", "wait 3");
             Assert.Equal(560, (int)Player.Current.Items.Coins.Count);
@@ -51,6 +51,13 @@ namespace Game.Tests {
         [Fact]
         public void TheGrotEatsWhatItAskedForAndPays() {
             Boot();
+            // The grot's quest comes at level 2: it hands the grot its first premade order.
+            Assert.False(Player.Current.Quests.IsPlaying(QuestDatabase.Instance[500]));
+            Run("tap 4 14", "frames 3");
+            Assert.False(Shown("GUI/UIFeedGrot"));
+            Player.Current.Items.AddItem(2, 20, null, Mimenia.SDK.Plugins.StatisticTag.QUEST);
+            Run("wait 3", "click GUI/UIDialog/Buttons/Button 0", "wait 2");
+            Assert.Equal(2, Player.Current.level);
             Assert.True(Player.Current.Quests.IsPlaying(QuestDatabase.Instance[500]));
             Run("tap 4 14", "frames 3");
             Assert.Equal("6/2", Text("GUI/UIFeedGrot/Item/Count"));
@@ -58,8 +65,8 @@ namespace Game.Tests {
             Run("drag GUI/UIFeedGrot/Item 4 14", "wait 10");
             Assert.False(Shown("GUI/UIFeedGrot"));
             Assert.Equal(4, Player.Current.Items.ItemCount(5));
-            Assert.Equal(600, (int)Player.Current.Items.Coins.Count);
-            Assert.Equal("600", Text("GUI/HUD/Coins/Count"));
+            Assert.Equal(700, (int)Player.Current.Items.Coins.Count);   // 500, the level-2 reward 100, the grot 100
+            Assert.Equal("700", Text("GUI/HUD/Coins/Count"));
             Assert.Null(Player.Current.Entities.GetEntity<EntityGrot>().Quest);
             Engine.Quit();
         }
@@ -93,9 +100,9 @@ namespace Game.Tests {
             Boot();
             var ruins = (EntityRepairable)Player.Current.Entities.GetEntityByID(507);
             Run("tap 11 14", "frames 3");
-            Assert.Equal("Repair it with these materials?", Text("GUI/UIRepairBoatInterface/Question"));
+            Assert.Equal("Repair it with these goods?", Text("GUI/UIRepairBoatInterface/Question"));
 
-            Run("click GUI/UIRepairBoatInterface/upgradeButton", "frames 3");
+            Run("click GUI/UIRepairBoatInterface/Upgrade", "frames 3");
             Assert.False(Shown("GUI/UIRepairBoatInterface"));
             Assert.Equal(6, Player.Current.Items.ItemCount(3));
             Assert.Equal(7, Player.Current.Items.ItemCount(4));
@@ -105,7 +112,7 @@ namespace Game.Tests {
             Assert.True(ruins.IsRepaired);
             Run("tap 11 14", "wait 3");
             Assert.False(ruins.IsRepairing);
-            Assert.Equal("8", Text("GUI/HUD/Experience/Count"));
+            Assert.Equal("12", Text("GUI/HUD/Experience/Count"));
 
             // A repaired building takes taps as any other: no repair window again.
             Run("tap 11 14", "frames 3");

@@ -14,8 +14,8 @@ namespace Game.Tests {
 
         /// <summary>Restarts the engine with an empty data folder and returns that folder.</summary>
         public static string Engine() {
-            // The previous test's game ends as a process ends (OnDisable and OnDestroy drop its handlers on the
-            // game's static events), on its own data folder.
+            // The former test's game ends as the game ends (into its own data folder), so its scripts unhook from the
+            // game's static events and do not hear this test's game.
             UnityEngine.Engine.Quit();
             var data = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
@@ -35,6 +35,11 @@ namespace Game.Tests {
             MapObject.objectList.Clear();
             Forget(typeof(MapObject), "routine");
             GameCamera.Block(GameCamera.Restrictions.None);
+            // Windows of the last run that were open when it ended stay subscribed to the static drag events.
+            UIEventManager.onReciepeDragStart = null;
+            UIEventManager.onReciepeDragEnd = null;
+            UIEventManager.onAfterReciepeDragEnd = null;
+            UIFeedBase.CurrentFeedWindow = null;
             Forget(typeof(Population), "infos");
             Forget(typeof(EntitiesController), "defaultsSearch");
             Forget(typeof(QuestDatabase), "instance");
