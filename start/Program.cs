@@ -145,7 +145,7 @@ namespace Start {
                 position = Camera.main.WorldToScreenPoint(new Vector3(x, 0, z));
                 path = string.Join(" ", words, 0, words.Length - 2);
             }
-            var go = Engine.Find(path);
+            var go = Find(path);
             if (go == null || !go.activeInHierarchy) {
                 output.WriteLine("no active object " + path);
                 return;
@@ -171,6 +171,31 @@ namespace Start {
             Frame(output);
         }
 
+        /// <summary>The object at a path of names from a root, active or not; a name "NAME[N]" picks the N-th
+        /// child of that name (from 1), as a list's rows share their name.</summary>
+        public static GameObject Find(string path) {
+            if (path.IndexOf('[') < 0)
+                return Engine.Find(path);
+            GameObject go = null;
+            foreach (var name in path.Split('/')) {
+                var open = name.LastIndexOf('[');
+                var plain = open > 0 && name.EndsWith("]") ? name.Substring(0, open) : name;
+                var n = plain == name ? 1 : int.Parse(name.Substring(open + 1, name.Length - open - 2), CultureInfo.InvariantCulture);
+                GameObject found = null;
+                if (go == null) {
+                    foreach (var root in Engine.Roots)
+                        if (root.name == plain && --n == 0) { found = root; break; }
+                } else {
+                    foreach (Transform child in go.transform)
+                        if (child.gameObject.name == plain && --n == 0) { found = child.gameObject; break; }
+                }
+                if (found == null)
+                    return null;
+                go = found;
+            }
+            return go;
+        }
+
         static float Number(string s) {
             return float.Parse(s, CultureInfo.InvariantCulture);
         }
@@ -192,7 +217,7 @@ namespace Start {
         /// <summary>A UI object is dragged by the finger from its own point to the screen point: pointer down,
         /// begin drag, a drag event a frame over ten frames, end drag, pointer up.</summary>
         static void DragUI(string path, Vector2 to, TextWriter output) {
-            var go = Engine.Find(path);
+            var go = Find(path);
             if (go == null || !go.activeInHierarchy) {
                 output.WriteLine("no active object " + path);
                 return;
@@ -220,7 +245,7 @@ namespace Start {
             }
             GameObject target = null;
             if (toPath != null) {
-                target = Engine.Find(toPath);
+                target = Find(toPath);
                 if (target == null || !target.activeInHierarchy) {
                     output.WriteLine("no active object " + toPath);
                     return;
@@ -338,7 +363,7 @@ namespace Start {
                     Show(root, 0, output);
                 return;
             }
-            var go = Engine.Find(path);
+            var go = Find(path);
             if (go == null)
                 output.WriteLine("no object " + path);
             else

@@ -27,12 +27,12 @@ namespace Game.Tests {
         }
 
         static string Text(string path) {
-            var go = Engine.Find(path);
+            var go = Start.Program.Find(path);
             return go != null && go.activeInHierarchy ? go.GetComponent<Text>().text : null;
         }
 
         static bool Active(string path) {
-            var go = Engine.Find(path);
+            var go = Start.Program.Find(path);
             return go != null && go.activeInHierarchy;
         }
 
@@ -40,8 +40,8 @@ namespace Game.Tests {
             player.Entities.GetEntities().FirstOrDefault(e => e.ViewObject != null
                 && e.ViewObject.transform.position == new Vector3(x, 0, z));
 
-        static GraphNode Node(float x, float z) =>
-            AstarPath.active.astarData.gridGraph.GetNearest(new Vector3(x, 0, z)).node;
+        static GraphNode Node(double x, double z) =>
+            AstarPath.active.astarData.gridGraph.GetNearest(new Vector3((float)x, 0, (float)z)).node;
 
         const string ShopItem = "GUI/ShopWindow/Scroll/Content/Item(Clone)";
 
@@ -145,15 +145,15 @@ namespace Game.Tests {
             Assert.Equal("5", Text("GUI/UIRoadEditInterface/Price/Text"));
 
             // A tap on the map runs the road from its nearest cell to the tapped one.
-            Run("click GUI/WindowBackground 10 12", "wait 1");
+            Run("click GUI/WindowBackground 3.5 12.5", "wait 1");
             int cells = road.Points.Count;
-            Assert.True(cells > 5);
+            Assert.True(cells > 2);
             Assert.Equal((cells * 5).ToString(), Text("GUI/UIRoadEditInterface/Price/Text"));
-            Assert.Equal(0u, Node(10, 12).Tag);
+            Assert.Equal(0u, Node(3.5, 12.5).Tag);
             Run("click GUI/UIRoadEditInterface/ConfirmButton");
             Assert.False(Active("GUI/UIRoadEditInterface"));
             Assert.Equal(500 - cells * 5, player.Items.ItemCount(0));
-            Assert.Equal(1u, Node(10, 12).Tag);
+            Assert.Equal(1u, Node(3.5, 12.5).Tag);
 
             Run("click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 4", "drag " + ShopItem + " 800 300",
                 "click GUI/WindowBackground 10 3", "wait 1", "click GUI/UIRoadEditInterface/CancelButton");
@@ -166,7 +166,39 @@ namespace Game.Tests {
             Start.Program.Boot();
             Run("wait 5");
             Assert.Equal(cells, TheRoad.Instance.Points.Count);
-            Assert.Equal(1u, Node(10, 12).Tag);
+            Assert.Equal(1u, Node(3.5, 12.5).Tag);
+        }
+
+        [Fact]
+        public void AFootpathIsLaidToTheRoadAndALineOfItDeleted() {
+            var player = Boot();
+            Run("click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 4", "drag " + ShopItem + " 800 300", "wait 1",
+                "click GUI/WindowBackground 3.5 12.5", "wait 1", "click GUI/UIRoadEditInterface/ConfirmButton");
+            int coins = player.Items.ItemCount(0);
+
+            var path = Mimenia.SDK.Road.Path.Instance;
+            Run("click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 4");
+            Assert.Equal("Footpath", Text(ShopItem + "[2]/Dragger/Name"));
+            Run("drag " + ShopItem + "[2] 800 300", "wait 1", "click GUI/WindowBackground 3.5 3.5", "wait 1");
+            // Cells on the road are free, the others cost 2 each.
+            int paid = path.UnconfirmedPoints.Count(p => !TheRoad.Instance.Points.Values.Any(r => r.NodesContainPoint(p)));
+            Assert.True(paid > 5);
+            Assert.Equal((paid * 2).ToString(), Text("GUI/UIRoadEditInterface/Price/Text"));
+            Run("click GUI/UIRoadEditInterface/ConfirmButton");
+            Assert.Equal(coins - paid * 2, player.Items.ItemCount(0));
+            Assert.Equal(3u, Node(3.5, 3.5).Tag);
+            int cells = path.Points.Count;
+
+            // A tap on the footpath offers to delete its line.
+            Run("tap 3.5 3.5");
+            Assert.True(Active("Path/DeleteButton"));
+            Run("click Path/DeleteButton/Delete");
+            Assert.Equal("Delete this road?", Text("GUI/UIConfirmAction/Question"));
+            Run("click GUI/UIConfirmAction/ConfirmButton");
+            Assert.False(Active("Path/DeleteButton"));
+            Assert.True(path.Points.Count < cells);
+            Assert.False(path.HavePoint(new RoadPoint(new Vector3(3.5f, 0, 3.5f), path).Point));
+            Assert.Equal(0u, Node(3.5, 3.5).Tag);
         }
     }
 }
