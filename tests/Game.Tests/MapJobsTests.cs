@@ -200,5 +200,38 @@ namespace Game.Tests {
             Assert.False(path.HavePoint(new RoadPoint(new Vector3(3.5f, 0, 3.5f), path).Point));
             Assert.Equal(0u, Node(3.5, 3.5).Tag);
         }
+
+        [Fact]
+        public void ZonesAreBoughtInOrderOneOnATimerThenOneAtOnce() {
+            var player = Boot();
+            var areas = AreaManager.instance;
+            Assert.Equal("100", Text("AreaManager/Area2/Tag/Price"));
+
+            // The first zone bought takes a minute.
+            Run("tap 24 8");
+            Assert.Equal("100", Text("GUI/UIExtendBigAreaInterface/Items/Item(Clone)/Count"));
+            Run("click GUI/UIExtendBigAreaInterface/OkButton");
+            Assert.Equal(400, player.Items.ItemCount(0));
+            Assert.False(areas[1].Unlocked);
+            Run("wait 61", "tap 24 8");
+            Assert.True(areas[1].Unlocked);
+            // The reward is read from the step the zone completes in (the next one).
+            Assert.Equal(15, player.Items.ItemCount(2));
+            Assert.Null(Text("AreaManager/Area1/Tag/Price"));
+
+            // The next one costs the next step's price and opens at once.
+            Assert.Equal("300", Text("AreaManager/Area2/Tag/Price"));
+            Run("tap 8 24");
+            Assert.Equal("400/300", Text("GUI/UIExtendAreaInterface/Items/Item(Clone)/Count"));
+            Run("click GUI/UIExtendAreaInterface/OkButton");
+            Assert.True(areas[2].Unlocked);
+            Assert.Equal(100, player.Items.ItemCount(0));
+            Assert.True(Map.NodeIsAvailable(player.Entities.GetEntities(EntityCategory.House)[0].GetData<ComponentMapObjectData>().mapObject,
+                Node(8.5, 24.5)));
+
+            Run("tap 24 24");
+            Assert.Equal("Level 2 is needed", Text("GUI/SoaringText/Label"));
+            Assert.False(areas[3].Unlocked);
+        }
     }
 }
