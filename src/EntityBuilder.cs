@@ -271,6 +271,11 @@ public class EntityBuilder : EntityBase, TentGenerator.ITent {
 
         Destroy(false, true);
 
+        if (entity.Category == EntityCategory.Fence) {
+            BuildFence(entity, position, player);
+            return;
+        }
+
         var built = Create(entity, position, null, controller);
         if (built == null) {
             return;
@@ -290,6 +295,26 @@ public class EntityBuilder : EntityBase, TentGenerator.ITent {
             player.Items.AddItem(ItemDatabase.instance.expId, reward, built.ViewGameObject, StatisticTag.BUY);
         }
         OnGlobalBuilt.Execute(built, true);
+    }
+
+    /// <summary>
+    /// A fence is no entity of its own: it goes round the house it was dropped on (the house on
+    /// that cell, or the one whose border the cell is), as the map allows a fence there.
+    /// </summary>
+    private static void BuildFence(EntityData _fence, Vector3 _position, Player _player) {
+        var node = AstarPath.active.astarData.gridGraph.GetNearest(_position).node;
+        var house = node == null ? null : node.mapObject;
+        if (house == null || house.data.Entity.EntityData.Category != EntityCategory.House) {
+            house = node == null ? null : node.GetMapObjectBySafetyNode();
+        }
+        if (house == null || Mimenia.SDK.Fences.HouseFenceBuilder.Instance == null) {
+            return;
+        }
+        Mimenia.SDK.Fences.HouseFenceBuilder.Instance.AddFence(_fence, house.data.Entity.ID);
+        int reward = _fence.GetBuildReward(_player);
+        if (reward > 0) {
+            _player.Items.AddItem(ItemDatabase.instance.expId, reward, house.gameObject, StatisticTag.BUY);
+        }
     }
 
     #endregion

@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
+using Mimenia.SDK.Fences;
 using Mimenia.SDK.Road;
 using Pathfinding;
 using UnityEngine;
@@ -232,6 +233,36 @@ namespace Game.Tests {
             Run("tap 24 24");
             Assert.Equal("Level 2 is needed", Text("GUI/SoaringText/Label"));
             Assert.False(areas[3].Unlocked);
+        }
+
+        [Fact]
+        public void AFenceDroppedOnAHouseGoesRoundItStaysOverASaveAndIsDeleted() {
+            var player = Boot();
+            var house = At(player, 6, 6);
+            Run("click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 3");
+            Assert.Equal("Fence", Text(ShopItem + "[2]/Dragger/Name"));
+            Run("drag " + ShopItem + "[2] 800 300", "drag 15.5 15.5 6 6", "wait 1", "click GUI/ShopWindow/CloseButton");
+            Assert.Equal(460, player.Items.ItemCount(0));
+            Assert.True(HouseFenceBuilder.Instance.FenceExists(house.ID, 101));
+            Assert.Empty(player.Entities.GetEntities<EntityBuilder>());
+            int tiles = HouseFenceBuilder.Instance.transform.childCount - 1;
+            Assert.True(tiles >= 16);
+
+            Engine.Quit();
+            Setup.NewRun(Setup.Assets);
+            TabItem.onClick = null;
+            Start.Program.Boot();
+            Run("wait 5");
+            player = Player.Current;
+            Assert.True(HouseFenceBuilder.Instance.FenceExists(house.ID, 101));
+            Assert.Equal(tiles + 1, HouseFenceBuilder.Instance.transform.childCount);
+
+            // A tap on a fence tile offers to delete the fence.
+            Run("tap 3.5 6.5");
+            Assert.True(Active("HouseFenceBuilder/DeleteButton"));
+            Run("click HouseFenceBuilder/DeleteButton/Delete", "click GUI/UIConfirmAction/ConfirmButton", "frames 2");
+            Assert.False(HouseFenceBuilder.Instance.FenceExists(house.ID));
+            Assert.Equal(1, HouseFenceBuilder.Instance.transform.childCount);
         }
     }
 }
