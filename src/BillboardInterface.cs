@@ -13,6 +13,7 @@ public class BillboardInterface : WindowBase {
 
 	private void RenameCity() {
 		string inputName = inputField.text;
+		CityBillboard.Instance.SetCityName(inputName);
 		Close();
 	}
 

@@ -121,6 +121,15 @@ namespace Start {
                     var lp = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
                     LongPress(Point(lp[0], lp[1]), lp.Length > 2 ? Number(lp[2]) : 1.5f, output);
                     break;
+                case "type":
+                    var t = arg.Split(new[] { ' ' }, 2);
+                    var field = Find(t[0]);
+                    var input = field != null && field.activeInHierarchy ? field.GetComponent<UnityEngine.UI.InputField>() : null;
+                    if (input == null)
+                        output.WriteLine("no active input field " + t[0]);
+                    else
+                        input.text = t.Length > 1 ? t[1] : "";
+                    break;
                 case "show":
                     Show(arg, output);
                     break;

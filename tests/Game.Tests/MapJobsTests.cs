@@ -264,5 +264,49 @@ namespace Game.Tests {
             Assert.False(HouseFenceBuilder.Instance.FenceExists(house.ID));
             Assert.Equal(1, HouseFenceBuilder.Instance.transform.childCount);
         }
+
+        [Fact]
+        public void HousesFillTheTownUpToItsLimitAndTheTownIsRenamed() {
+            var player = Boot();
+            Run("click GUI/HUD/Population");
+            Assert.Equal("30", Text("GUI/UIHintInterface/People/Current"));
+            Assert.Equal("100", Text("GUI/UIHintInterface/People/Max"));
+            Run("click GUI/UIHintInterface/CloseButton");
+
+            // Houses under construction count: a third new one would make 120 of 100.
+            for (int i = 0; i < 2; i++)
+                Run("click GUI/HUD/ShopButton", "drag " + ShopItem + " 800 300", "click GUI/UIConfirmBuyEntity/Ok",
+                    "click GUI/ShopWindow/CloseButton");
+            Assert.Equal(2, player.Entities.GetEntities<EntityBuilder>().Count);
+            Run("click GUI/HUD/ShopButton");
+            Assert.Equal("Not enough room for citizens ", Text(ShopItem + "/Dragger/Description"));
+            Run("drag " + ShopItem + " 800 300");
+            Assert.Equal(2, player.Entities.GetEntities<EntityBuilder>().Count);
+
+            // A fountain makes room for 20 more.
+            Run("click GUI/ShopWindow/Tabs/Tab 3", "drag " + ShopItem + " 800 300", "click GUI/UIConfirmBuyEntity/Ok",
+                "click GUI/ShopWindow/Tabs/Tab 0", "wait 11");
+            Assert.Equal(120, player.Population.Limit);
+            Run("drag " + ShopItem + " 800 300", "click GUI/UIConfirmBuyEntity/Ok", "click GUI/ShopWindow/CloseButton", "wait 11");
+            Assert.Equal(3, player.Entities.GetEntities<EntityBuilder>().Count);
+            foreach (var site in player.Entities.GetEntities<EntityBuilder>())
+                Run("tap " + site.ViewObject.transform.position.x + " " + site.ViewObject.transform.position.z);
+            Assert.Equal(120, player.Population.Value);
+            Run("click GUI/HUD/Population");
+            Assert.Equal("120", Text("GUI/UIHintInterface/People/Current"));
+            Assert.Equal("The town is full: build more room for citizens", Text("GUI/UIHintInterface/Attention"));
+            Run("click GUI/UIHintInterface/CloseButton");
+
+            // The town's sign is renamed through its window; the name is kept in the save.
+            Run("tap 13.5 2.5", "type GUI/BillboardInterface/Input Sunnyvale", "click GUI/BillboardInterface/OkButton");
+            Assert.False(Active("GUI/BillboardInterface"));
+            Assert.Equal("Sunnyvale", Start.Program.Find("Group/Player/Entities/Billboard/Sign").GetComponent<TextMesh>().text);
+            Engine.Quit();
+            Setup.NewRun(Setup.Assets);
+            TabItem.onClick = null;
+            Start.Program.Boot();
+            Run("wait 5", "click GUI/HUD/Population");
+            Assert.Equal("Sunnyvale", Text("GUI/UIHintInterface/Title"));
+        }
     }
 }

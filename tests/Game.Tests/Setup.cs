@@ -30,6 +30,7 @@ namespace Game.Tests {
             Forget(typeof(MapObject), "routine");
             GameCamera.Block(GameCamera.Restrictions.None);
             Forget(typeof(Population), "infos");
+            Forget(typeof(Population), "incompleteInfo");
             Forget(typeof(EntitiesController), "defaultsSearch");
             ((System.Collections.IDictionary)Static(typeof(Mimenia.SDK.Networking.ServerDataTransfer), "cache")).Clear();
             ((System.Collections.IDictionary)Static(typeof(Player), "param")).Clear();
