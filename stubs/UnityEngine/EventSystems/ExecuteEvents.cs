@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.EventSystems.ExecuteEvents (Unity UI): sends an event to the handlers on a GameObject.
-// The host sends its pointer and drag events through Execute (e.g. `click PATH`: pointerDown, pointerUp, pointerClick).
+// The host sends its pointer and drag events through Execute (e.g. `click PATH`: pointerDown, pointerUp, pointerClick;
+// `drag PATH X Z`: pointerDown, beginDrag, drag, endDrag, pointerUp).
 using System;
 using System.Collections.Generic;
 
@@ -44,6 +45,10 @@ namespace UnityEngine.EventSystems
         {
             if (target == null || !target.activeInHierarchy)
                 return false;
+            if ((object)functor == pointerDownHandler)
+                EventSystem.pressed = target;
+            else if ((object)functor == pointerUpHandler)
+                EventSystem.pressed = null;
 
             List<T> handlers = new List<T>();
             foreach (Component component in target.GetComponents<Component>())
