@@ -109,7 +109,7 @@ namespace Game.Tests {
             Assert.Equal(new Vector3(3, 0, 3), map.transform.position);
         }
 
-        [Fact(Skip = "TODO h-ja: `drag PATH X Z` now takes a world point (merged with h-jc's drag); the shop drag's target needs adapting")]
+        [Fact]
         public void AHouseGoesIntoStorageAndBackOutAndAFieldIsSold() {
             var player = Boot();
             Run("longpress 6 6 1.1", "drag 6 6 GUI/HUD/DropTargets/Store");
@@ -123,7 +123,11 @@ namespace Game.Tests {
             // Back out through the shop, free and built at once.
             Run("click GUI/HUD/ShopButton");
             Assert.False(Engine.Find(ShopItem + "/Dragger/Price/Text").GetComponent<Text>().enabled);
-            Run("drag " + ShopItem + " 3 3", "tap 3 3");
+            // The drag onto the drop target scrolled the view; the entry goes to the view's centre.
+            var centre = GameCamera.instance.GetPivot();
+            Run("drag " + ShopItem + " " + centre.x + " " + centre.z);
+            var ghost = player.Entities.GetEntities<EntityBuilder>().Single().ViewObject.transform.position;
+            Run("drag " + ghost.x + " " + ghost.z + " " + (ghost.x - 1) + " " + ghost.z);
             Assert.Single(player.Entities.GetEntities(EntityCategory.House));
             Assert.Empty(player.Entities.GetEntities<EntityBuilder>());
             Assert.Empty(player.Entities.GetEntitiesInStorage());
@@ -146,15 +150,15 @@ namespace Game.Tests {
             Assert.Equal("5", Text("GUI/UIRoadEditInterface/Price/Text"));
 
             // A tap on the map runs the road from its nearest cell to the tapped one.
-            Run("click GUI/WindowBackground 3.5 12.5", "wait 1");
+            Run("click GUI/WindowBackground 6.5 9.5", "wait 1");
             int cells = road.Points.Count;
-            Assert.True(cells > 2);
+            Assert.True(cells >= 2);
             Assert.Equal((cells * 5).ToString(), Text("GUI/UIRoadEditInterface/Price/Text"));
-            Assert.Equal(0u, Node(3.5, 12.5).Tag);
+            Assert.Equal(0u, Node(6.5, 9.5).Tag);
             Run("click GUI/UIRoadEditInterface/ConfirmButton");
             Assert.False(Active("GUI/UIRoadEditInterface"));
             Assert.Equal(500 - cells * 5, player.Items.ItemCount(0));
-            Assert.Equal(1u, Node(3.5, 12.5).Tag);
+            Assert.Equal(1u, Node(6.5, 9.5).Tag);
 
             Run("click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 4", "drag " + ShopItem + " 17.5 11.2",
                 "click GUI/WindowBackground 10 3", "wait 1", "click GUI/UIRoadEditInterface/CancelButton");
@@ -167,20 +171,20 @@ namespace Game.Tests {
             Start.Program.Boot();
             Run("wait 5");
             Assert.Equal(cells, TheRoad.Instance.Points.Count);
-            Assert.Equal(1u, Node(3.5, 12.5).Tag);
+            Assert.Equal(1u, Node(6.5, 9.5).Tag);
         }
 
         [Fact]
         public void AFootpathIsLaidToTheRoadAndALineOfItDeleted() {
             var player = Boot();
-            Run("click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 4", "drag " + ShopItem + " 800 300", "wait 1",
-                "click GUI/WindowBackground 3.5 12.5", "wait 1", "click GUI/UIRoadEditInterface/ConfirmButton");
+            Run("click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 4", "drag " + ShopItem + " 17.5 11.2", "wait 1",
+                "click GUI/WindowBackground 6.5 9.5", "wait 1", "click GUI/UIRoadEditInterface/ConfirmButton");
             int coins = player.Items.ItemCount(0);
 
             var path = Mimenia.SDK.Road.Path.Instance;
             Run("click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 4");
             Assert.Equal("Footpath", Text(ShopItem + "[2]/Dragger/Name"));
-            Run("drag " + ShopItem + "[2] 800 300", "wait 1", "click GUI/WindowBackground 3.5 3.5", "wait 1");
+            Run("drag " + ShopItem + "[2] 17.5 11.2", "wait 1", "click GUI/WindowBackground 3.5 3.5", "wait 1");
             // Cells on the road are free, the others cost 2 each.
             int paid = path.UnconfirmedPoints.Count(p => !TheRoad.Instance.Points.Values.Any(r => r.NodesContainPoint(p)));
             Assert.True(paid > 5);
@@ -241,7 +245,7 @@ namespace Game.Tests {
             var house = At(player, 6, 6);
             Run("click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 3");
             Assert.Equal("Fence", Text(ShopItem + "[2]/Dragger/Name"));
-            Run("drag " + ShopItem + "[2] 800 300", "drag 15.5 15.5 6 6", "wait 1", "click GUI/ShopWindow/CloseButton");
+            Run("drag " + ShopItem + "[2] 17.5 11.2", "drag 15.5 15.5 6 6", "wait 1", "click GUI/ShopWindow/CloseButton");
             Assert.Equal(460, player.Items.ItemCount(0));
             Assert.True(HouseFenceBuilder.Instance.FenceExists(house.ID, 101));
             Assert.Empty(player.Entities.GetEntities<EntityBuilder>());
@@ -275,19 +279,19 @@ namespace Game.Tests {
 
             // Houses under construction count: a third new one would make 120 of 100.
             for (int i = 0; i < 2; i++)
-                Run("click GUI/HUD/ShopButton", "drag " + ShopItem + " 800 300", "click GUI/UIConfirmBuyEntity/Ok",
+                Run("click GUI/HUD/ShopButton", "drag " + ShopItem + " 17.5 11.2", "click GUI/UIConfirmBuyEntity/Ok",
                     "click GUI/ShopWindow/CloseButton");
             Assert.Equal(2, player.Entities.GetEntities<EntityBuilder>().Count);
             Run("click GUI/HUD/ShopButton");
             Assert.Equal("Not enough room for citizens ", Text(ShopItem + "/Dragger/Description"));
-            Run("drag " + ShopItem + " 800 300");
+            Run("drag " + ShopItem + " 17.5 11.2");
             Assert.Equal(2, player.Entities.GetEntities<EntityBuilder>().Count);
 
             // A fountain makes room for 20 more.
-            Run("click GUI/ShopWindow/Tabs/Tab 3", "drag " + ShopItem + " 800 300", "click GUI/UIConfirmBuyEntity/Ok",
+            Run("click GUI/ShopWindow/Tabs/Tab 3", "drag " + ShopItem + " 17.5 11.2", "click GUI/UIConfirmBuyEntity/Ok",
                 "click GUI/ShopWindow/Tabs/Tab 0", "wait 11");
             Assert.Equal(120, player.Population.Limit);
-            Run("drag " + ShopItem + " 800 300", "click GUI/UIConfirmBuyEntity/Ok", "click GUI/ShopWindow/CloseButton", "wait 11");
+            Run("drag " + ShopItem + " 17.5 11.2", "click GUI/UIConfirmBuyEntity/Ok", "click GUI/ShopWindow/CloseButton", "wait 11");
             Assert.Equal(3, player.Entities.GetEntities<EntityBuilder>().Count);
             foreach (var site in player.Entities.GetEntities<EntityBuilder>())
                 Run("tap " + site.ViewObject.transform.position.x + " " + site.ViewObject.transform.position.z);

@@ -43,12 +43,13 @@ namespace UnityEngine.EventSystems
         // behaviours only when enabled. True when at least one handler was called.
         public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
         {
+            // The finger lifted releases the press even when the object pressed has gone meanwhile.
+            if ((object)functor == pointerUpHandler)
+                EventSystem.pressed = null;
             if (target == null || !target.activeInHierarchy)
                 return false;
             if ((object)functor == pointerDownHandler)
                 EventSystem.pressed = target;
-            else if ((object)functor == pointerUpHandler)
-                EventSystem.pressed = null;
 
             List<T> handlers = new List<T>();
             foreach (Component component in target.GetComponents<Component>())
