@@ -183,8 +183,8 @@ namespace Game.Tests {
 
             var path = Mimenia.SDK.Road.Path.Instance;
             Run("click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 4");
-            Assert.Equal("Footpath", Text(ShopItem + "[2]/Dragger/Name"));
-            Run("drag " + ShopItem + "[2] 17.5 11.2", "wait 1", "click GUI/WindowBackground 3.5 3.5", "wait 1");
+            Assert.Equal("Footpath", Text(ShopItem + "#1/Dragger/Name"));
+            Run("drag " + ShopItem + "#1 17.5 11.2", "wait 1", "click GUI/WindowBackground 3.5 3.5", "wait 1");
             // Cells on the road are free, the others cost 2 each.
             int paid = path.UnconfirmedPoints.Count(p => !TheRoad.Instance.Points.Values.Any(r => r.NodesContainPoint(p)));
             Assert.True(paid > 5);
@@ -244,8 +244,8 @@ namespace Game.Tests {
             var player = Boot();
             var house = At(player, 6, 6);
             Run("click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 3");
-            Assert.Equal("Fence", Text(ShopItem + "[2]/Dragger/Name"));
-            Run("drag " + ShopItem + "[2] 17.5 11.2", "drag 15.5 15.5 6 6", "wait 1", "click GUI/ShopWindow/CloseButton");
+            Assert.Equal("Fence", Text(ShopItem + "#1/Dragger/Name"));
+            Run("drag " + ShopItem + "#1 17.5 11.2", "drag 15.5 15.5 6 6", "wait 1", "click GUI/ShopWindow/CloseButton");
             Assert.Equal(460, player.Items.ItemCount(0));
             Assert.True(HouseFenceBuilder.Instance.FenceExists(house.ID, 101));
             Assert.Empty(player.Entities.GetEntities<EntityBuilder>());
@@ -302,7 +302,7 @@ namespace Game.Tests {
             Run("click GUI/UIHintInterface/CloseButton");
 
             // The town's sign is renamed through its window; the name is kept in the save.
-            Run("tap 13.5 2.5", "type GUI/BillboardInterface/Input Sunnyvale", "click GUI/BillboardInterface/OkButton");
+            Run("tap 11.5 14.5", "type GUI/BillboardInterface/Input Sunnyvale", "click GUI/BillboardInterface/OkButton");
             Assert.False(Active("GUI/BillboardInterface"));
             Assert.Equal("Sunnyvale", Start.Program.Find("Group/Player/Entities/Billboard/Sign").GetComponent<TextMesh>().text);
             Engine.Quit();

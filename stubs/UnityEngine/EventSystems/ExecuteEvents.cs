@@ -43,7 +43,7 @@ namespace UnityEngine.EventSystems
         // behaviours only when enabled. True when at least one handler was called.
         public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
         {
-            // The finger lifted releases the press even when the object pressed has gone meanwhile.
+            // A pointer held down on a UI object is over it until it goes up, also when that object was hidden meanwhile.
             if ((object)functor == pointerUpHandler)
                 EventSystem.pressed = null;
             if (target == null || !target.activeInHierarchy)
