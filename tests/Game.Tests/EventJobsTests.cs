@@ -99,7 +99,7 @@ namespace Game.Tests {
         public void RuinsAreRepairedForTheirMaterialsAndTheRepairIsCollected() {
             Boot();
             var ruins = (EntityRepairable)Player.Current.Entities.GetEntityByID(507);
-            Run("tap 11 14", "frames 3");
+            Run("tap 4 9", "frames 3");
             Assert.Equal("Repair it with these goods?", Text("GUI/UIRepairBoatInterface/Question"));
 
             Run("click GUI/UIRepairBoatInterface/Upgrade", "frames 3");
@@ -110,12 +110,12 @@ namespace Game.Tests {
 
             Run("wait 20");
             Assert.True(ruins.IsRepaired);
-            Run("tap 11 14", "wait 3");
+            Run("tap 4 9", "wait 3");
             Assert.False(ruins.IsRepairing);
             Assert.Equal("12", Text("GUI/HUD/Experience/Count"));
 
             // A repaired building takes taps as any other: no repair window again.
-            Run("tap 11 14", "frames 3");
+            Run("tap 4 9", "frames 3");
             Assert.False(Shown("GUI/UIRepairBoatInterface"));
             Engine.Quit();
         }
@@ -123,7 +123,7 @@ namespace Game.Tests {
         [Fact]
         public void TheTraderSellsItsStockAndPaysForLoadedGoodsWhenBack() {
             Boot();
-            Run("tap 9 9", "frames 3");
+            Run("tap 9 7", "frames 3");
             Assert.Equal("Buy goods from the trader", Text("GUI/UINewFestivalInterface/Header"));
             Assert.Equal("40", Text("GUI/UINewFestivalInterface/Items/Box(Clone)/Price"));
             Run("click GUI/UINewFestivalInterface/Items/Box(Clone)", "frames 2");
@@ -146,7 +146,7 @@ namespace Game.Tests {
             Assert.False(Shown("GUI/UINewFestivalInterface"));
             Assert.Equal(7, Player.Current.Items.ItemCount(3));
 
-            Run("wait 185", "tap 9 9", "frames 3", "click GUI/UINewFestivalInterface/Items/Box(Clone)", "frames 2");
+            Run("wait 185", "tap 9 7", "frames 3", "click GUI/UINewFestivalInterface/Items/Box(Clone)", "frames 2");
             Assert.Equal(475, (int)Player.Current.Items.Coins.Count);
             Engine.Quit();
         }

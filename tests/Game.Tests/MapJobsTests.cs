@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
+using Mimenia.SDK.Fences;
 using Mimenia.SDK.Road;
 using Pathfinding;
 using UnityEngine;
@@ -27,12 +28,12 @@ namespace Game.Tests {
         }
 
         static string Text(string path) {
-            var go = Engine.Find(path);
+            var go = Start.Program.Find(path);
             return go != null && go.activeInHierarchy ? go.GetComponent<Text>().text : null;
         }
 
         static bool Active(string path) {
-            var go = Engine.Find(path);
+            var go = Start.Program.Find(path);
             return go != null && go.activeInHierarchy;
         }
 
@@ -40,8 +41,8 @@ namespace Game.Tests {
             player.Entities.GetEntities().FirstOrDefault(e => e.ViewObject != null
                 && e.ViewObject.transform.position == new Vector3(x, 0, z));
 
-        static GraphNode Node(float x, float z) =>
-            AstarPath.active.astarData.gridGraph.GetNearest(new Vector3(x, 0, z)).node;
+        static GraphNode Node(double x, double z) =>
+            AstarPath.active.astarData.gridGraph.GetNearest(new Vector3((float)x, 0, (float)z)).node;
 
         const string ShopItem = "GUI/ShopWindow/Scroll/Content/Item(Clone)";
 
@@ -108,7 +109,7 @@ namespace Game.Tests {
             Assert.Equal(new Vector3(3, 0, 3), map.transform.position);
         }
 
-        [Fact(Skip = "TODO h-ja: `drag PATH X Z` now takes a world point (merged with h-jc's drag); the shop drag's target needs adapting")]
+        [Fact]
         public void AHouseGoesIntoStorageAndBackOutAndAFieldIsSold() {
             var player = Boot();
             Run("longpress 6 6 1.1", "drag 6 6 GUI/HUD/DropTargets/Store");
@@ -122,7 +123,11 @@ namespace Game.Tests {
             // Back out through the shop, free and built at once.
             Run("click GUI/HUD/ShopButton");
             Assert.False(Engine.Find(ShopItem + "/Dragger/Price/Text").GetComponent<Text>().enabled);
-            Run("drag " + ShopItem + " 3 3", "tap 3 3");
+            // The drag onto the drop target scrolled the view; the entry goes to the view's centre.
+            var centre = GameCamera.instance.GetPivot();
+            Run("drag " + ShopItem + " " + centre.x + " " + centre.z);
+            var ghost = player.Entities.GetEntities<EntityBuilder>().Single().ViewObject.transform.position;
+            Run("drag " + ghost.x + " " + ghost.z + " " + (ghost.x - 1) + " " + ghost.z);
             Assert.Single(player.Entities.GetEntities(EntityCategory.House));
             Assert.Empty(player.Entities.GetEntities<EntityBuilder>());
             Assert.Empty(player.Entities.GetEntitiesInStorage());
@@ -145,15 +150,15 @@ namespace Game.Tests {
             Assert.Equal("5", Text("GUI/UIRoadEditInterface/Price/Text"));
 
             // A tap on the map runs the road from its nearest cell to the tapped one.
-            Run("click GUI/WindowBackground 10 12", "wait 1");
+            Run("click GUI/WindowBackground 6.5 9.5", "wait 1");
             int cells = road.Points.Count;
-            Assert.True(cells > 5);
+            Assert.True(cells >= 2);
             Assert.Equal((cells * 5).ToString(), Text("GUI/UIRoadEditInterface/Price/Text"));
-            Assert.Equal(0u, Node(10, 12).Tag);
+            Assert.Equal(0u, Node(6.5, 9.5).Tag);
             Run("click GUI/UIRoadEditInterface/ConfirmButton");
             Assert.False(Active("GUI/UIRoadEditInterface"));
             Assert.Equal(500 - cells * 5, player.Items.ItemCount(0));
-            Assert.Equal(1u, Node(10, 12).Tag);
+            Assert.Equal(1u, Node(6.5, 9.5).Tag);
 
             Run("click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 4", "drag " + ShopItem + " 17.5 11.2",
                 "click GUI/WindowBackground 10 3", "wait 1", "click GUI/UIRoadEditInterface/CancelButton");
@@ -166,7 +171,146 @@ namespace Game.Tests {
             Start.Program.Boot();
             Run("wait 5");
             Assert.Equal(cells, TheRoad.Instance.Points.Count);
-            Assert.Equal(1u, Node(10, 12).Tag);
+            Assert.Equal(1u, Node(6.5, 9.5).Tag);
+        }
+
+        [Fact]
+        public void AFootpathIsLaidToTheRoadAndALineOfItDeleted() {
+            var player = Boot();
+            Run("click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 4", "drag " + ShopItem + " 17.5 11.2", "wait 1",
+                "click GUI/WindowBackground 6.5 9.5", "wait 1", "click GUI/UIRoadEditInterface/ConfirmButton");
+            int coins = player.Items.ItemCount(0);
+
+            var path = Mimenia.SDK.Road.Path.Instance;
+            Run("click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 4");
+            Assert.Equal("Footpath", Text(ShopItem + "#1/Dragger/Name"));
+            Run("drag " + ShopItem + "#1 17.5 11.2", "wait 1", "click GUI/WindowBackground 3.5 3.5", "wait 1");
+            // Cells on the road are free, the others cost 2 each.
+            int paid = path.UnconfirmedPoints.Count(p => !TheRoad.Instance.Points.Values.Any(r => r.NodesContainPoint(p)));
+            Assert.True(paid > 5);
+            Assert.Equal((paid * 2).ToString(), Text("GUI/UIRoadEditInterface/Price/Text"));
+            Run("click GUI/UIRoadEditInterface/ConfirmButton");
+            Assert.Equal(coins - paid * 2, player.Items.ItemCount(0));
+            Assert.Equal(3u, Node(3.5, 3.5).Tag);
+            int cells = path.Points.Count;
+
+            // A tap on the footpath offers to delete its line.
+            Run("tap 3.5 3.5");
+            Assert.True(Active("Path/DeleteButton"));
+            Run("click Path/DeleteButton/Delete");
+            Assert.Equal("Delete this road?", Text("GUI/UIConfirmAction/Question"));
+            Run("click GUI/UIConfirmAction/ConfirmButton");
+            Assert.False(Active("Path/DeleteButton"));
+            Assert.True(path.Points.Count < cells);
+            Assert.False(path.HavePoint(new RoadPoint(new Vector3(3.5f, 0, 3.5f), path).Point));
+            Assert.Equal(0u, Node(3.5, 3.5).Tag);
+        }
+
+        [Fact]
+        public void ZonesAreBoughtInOrderOneOnATimerThenOneAtOnce() {
+            var player = Boot();
+            var areas = AreaManager.instance;
+            Assert.Equal("100", Text("AreaManager/Area2/Tag/Price"));
+
+            // The first zone bought takes a minute.
+            Run("tap 24 8");
+            Assert.Equal("100", Text("GUI/UIExtendBigAreaInterface/Items/Item(Clone)/Count"));
+            Run("click GUI/UIExtendBigAreaInterface/OkButton");
+            Assert.Equal(400, player.Items.ItemCount(0));
+            Assert.False(areas[1].Unlocked);
+            Run("wait 61", "tap 24 8");
+            Assert.True(areas[1].Unlocked);
+            // The reward is read from the step the zone completes in (the next one).
+            Assert.Equal(15, player.Items.ItemCount(2));
+            Assert.Null(Text("AreaManager/Area1/Tag/Price"));
+
+            // The next one costs the next step's price and opens at once.
+            Assert.Equal("300", Text("AreaManager/Area2/Tag/Price"));
+            Run("tap 8 24");
+            Assert.Equal("400/300", Text("GUI/UIExtendAreaInterface/Items/Item(Clone)/Count"));
+            Run("click GUI/UIExtendAreaInterface/OkButton");
+            Assert.True(areas[2].Unlocked);
+            Assert.Equal(100, player.Items.ItemCount(0));
+            Assert.True(Map.NodeIsAvailable(player.Entities.GetEntities(EntityCategory.House)[0].GetData<ComponentMapObjectData>().mapObject,
+                Node(8.5, 24.5)));
+
+            Run("tap 24 24");
+            Assert.Equal("Level 2 is needed", Text("GUI/SoaringText/Label"));
+            Assert.False(areas[3].Unlocked);
+        }
+
+        [Fact]
+        public void AFenceDroppedOnAHouseGoesRoundItStaysOverASaveAndIsDeleted() {
+            var player = Boot();
+            var house = At(player, 6, 6);
+            Run("click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 3");
+            Assert.Equal("Fence", Text(ShopItem + "#1/Dragger/Name"));
+            Run("drag " + ShopItem + "#1 17.5 11.2", "drag 15.5 15.5 6 6", "wait 1", "click GUI/ShopWindow/CloseButton");
+            Assert.Equal(460, player.Items.ItemCount(0));
+            Assert.True(HouseFenceBuilder.Instance.FenceExists(house.ID, 101));
+            Assert.Empty(player.Entities.GetEntities<EntityBuilder>());
+            int tiles = HouseFenceBuilder.Instance.transform.childCount - 1;
+            Assert.True(tiles >= 16);
+
+            Engine.Quit();
+            Setup.NewRun(Setup.Assets);
+            TabItem.onClick = null;
+            Start.Program.Boot();
+            Run("wait 5");
+            player = Player.Current;
+            Assert.True(HouseFenceBuilder.Instance.FenceExists(house.ID, 101));
+            Assert.Equal(tiles + 1, HouseFenceBuilder.Instance.transform.childCount);
+
+            // A tap on a fence tile offers to delete the fence.
+            Run("tap 3.5 6.5");
+            Assert.True(Active("HouseFenceBuilder/DeleteButton"));
+            Run("click HouseFenceBuilder/DeleteButton/Delete", "click GUI/UIConfirmAction/ConfirmButton", "frames 2");
+            Assert.False(HouseFenceBuilder.Instance.FenceExists(house.ID));
+            Assert.Equal(1, HouseFenceBuilder.Instance.transform.childCount);
+        }
+
+        [Fact]
+        public void HousesFillTheTownUpToItsLimitAndTheTownIsRenamed() {
+            var player = Boot();
+            Run("click GUI/HUD/Population");
+            Assert.Equal("30", Text("GUI/UIHintInterface/People/Current"));
+            Assert.Equal("100", Text("GUI/UIHintInterface/People/Max"));
+            Run("click GUI/UIHintInterface/CloseButton");
+
+            // Houses under construction count: a third new one would make 120 of 100.
+            for (int i = 0; i < 2; i++)
+                Run("click GUI/HUD/ShopButton", "drag " + ShopItem + " 17.5 11.2", "click GUI/UIConfirmBuyEntity/Ok",
+                    "click GUI/ShopWindow/CloseButton");
+            Assert.Equal(2, player.Entities.GetEntities<EntityBuilder>().Count);
+            Run("click GUI/HUD/ShopButton");
+            Assert.Equal("Not enough room for citizens ", Text(ShopItem + "/Dragger/Description"));
+            Run("drag " + ShopItem + " 17.5 11.2");
+            Assert.Equal(2, player.Entities.GetEntities<EntityBuilder>().Count);
+
+            // A fountain makes room for 20 more.
+            Run("click GUI/ShopWindow/Tabs/Tab 3", "drag " + ShopItem + " 17.5 11.2", "click GUI/UIConfirmBuyEntity/Ok",
+                "click GUI/ShopWindow/Tabs/Tab 0", "wait 11");
+            Assert.Equal(120, player.Population.Limit);
+            Run("drag " + ShopItem + " 17.5 11.2", "click GUI/UIConfirmBuyEntity/Ok", "click GUI/ShopWindow/CloseButton", "wait 11");
+            Assert.Equal(3, player.Entities.GetEntities<EntityBuilder>().Count);
+            foreach (var site in player.Entities.GetEntities<EntityBuilder>())
+                Run("tap " + site.ViewObject.transform.position.x + " " + site.ViewObject.transform.position.z);
+            Assert.Equal(120, player.Population.Value);
+            Run("click GUI/HUD/Population");
+            Assert.Equal("120", Text("GUI/UIHintInterface/People/Current"));
+            Assert.Equal("The town is full: build more room for citizens", Text("GUI/UIHintInterface/Attention"));
+            Run("click GUI/UIHintInterface/CloseButton");
+
+            // The town's sign is renamed through its window; the name is kept in the save.
+            Run("tap 11.5 14.5", "type GUI/BillboardInterface/Input Sunnyvale", "click GUI/BillboardInterface/OkButton");
+            Assert.False(Active("GUI/BillboardInterface"));
+            Assert.Equal("Sunnyvale", Start.Program.Find("Group/Player/Entities/Billboard/Sign").GetComponent<TextMesh>().text);
+            Engine.Quit();
+            Setup.NewRun(Setup.Assets);
+            TabItem.onClick = null;
+            Start.Program.Boot();
+            Run("wait 5", "click GUI/HUD/Population");
+            Assert.Equal("Sunnyvale", Text("GUI/UIHintInterface/Title"));
         }
     }
 }

@@ -41,6 +41,7 @@ namespace Game.Tests {
             UIEventManager.onAfterReciepeDragEnd = null;
             UIFeedBase.CurrentFeedWindow = null;
             Forget(typeof(Population), "infos");
+            Forget(typeof(Population), "incompleteInfo");
             Forget(typeof(EntitiesController), "defaultsSearch");
             Forget(typeof(QuestDatabase), "instance");
             Mimenia.SDK.Tutorial.TutorialBase.Active.Clear();
