@@ -25,7 +25,7 @@ namespace Start {
                 "Game/Bubbles", "Game/Statistics", "Game/Tapjoy",
                 "Game/AreaManager", "Game/AreaHighlight", "Game/MapSimple", "Game/Map", "Game/TheRoad", "Game/Path",
                 "Game/RoadHighlight", "Game/SelectionHighlight", "Game/CollisionHighlight", "Game/HouseFenceBuilder", "Game/VersionChanges",
-                "Game/Group", "Game/Players", "Game/Store", "Game/BannerRouter", "Game/SoundManager", "Game/CitizenSpawner",
+                "Game/Group", "Game/Players", "Game/Store", "Game/BannerRouter", "Game/SoundManager", "Game/CitizenSpawner", "Game/TouristSpawner",
             } },
         };
 

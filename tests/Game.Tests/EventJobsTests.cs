@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Mimenia.SDK;
 using UnityEngine;
@@ -56,7 +57,7 @@ namespace Game.Tests {
             Run("tap 4 14", "frames 3");
             Assert.False(Shown("GUI/UIFeedGrot"));
             Player.Current.Items.AddItem(2, 20, null, Mimenia.SDK.Plugins.StatisticTag.QUEST);
-            Run("wait 3", "click GUI/UIDialog/Buttons/Button 0", "wait 2");
+            Run("wait 3", "click GUI/UIDialog/Buttons/Button 0", "frames 3");
             Assert.Equal(2, Player.Current.level);
             Assert.True(Player.Current.Quests.IsPlaying(QuestDatabase.Instance[500]));
             Run("tap 4 14", "frames 3");
@@ -148,6 +149,31 @@ namespace Game.Tests {
 
             Run("wait 185", "tap 9 7", "frames 3", "click GUI/UINewFestivalInterface/Items/Box(Clone)", "frames 2");
             Assert.Equal(475, (int)Player.Current.Items.Coins.Count);
+            Engine.Quit();
+        }
+
+        [Fact]
+        public void ATouristAsksAtTheTradeZoneAndPaysForWhatItGets() {
+            Boot();
+            // Tourists come from level 2.
+            Assert.Null(Player.Current.Entities.GetEntity<EntityTourist>());
+            Player.Current.Items.AddItem(2, 20, null, Mimenia.SDK.Plugins.StatisticTag.QUEST);
+            Run("wait 3", "click GUI/UIDialog/Buttons/Button 0", "wait 10");
+            var tourist = Player.Current.Entities.GetEntity<EntityTourist>();
+            Assert.NotNull(tourist);
+            Assert.Equal(5, tourist.Quest.tasks[0].itemID);
+            Assert.True(tourist.IsWaitingForQuest);
+            Assert.True(Vector3.Distance(new Vector3(12, 0, 9), tourist.ViewObjectTransform.position) < 1.5f);
+
+            Run("tap Group/Player/Entities/Tourist", "frames 3");
+            int need = tourist.Quest.tasks[0].itemCount;
+            Assert.Equal("6/" + need, Text("GUI/UIMobsInterface/Needs/Items/Item 0/Count"));
+            var at = tourist.ViewObjectTransform.position;
+            Run(FormattableString.Invariant($"drag GUI/UIMobsInterface/Needs/Items/Item 0 {at.x} {at.z}"), "wait 2");
+            Assert.False(Shown("GUI/UIMobsInterface"));
+            Assert.Equal(6 - need, Player.Current.Items.ItemCount(5));
+            Assert.Equal(1, tourist.QuestsComplete);
+            Assert.True((int)Player.Current.Items.Coins.Count > 600);   // 500, the level-2 reward 100, the tourist's pay
             Engine.Quit();
         }
     }
