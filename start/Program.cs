@@ -105,15 +105,19 @@ namespace Start {
                         float.Parse(xz[1], CultureInfo.InvariantCulture)), output);
                     break;
                 case "drag":
-                    var parts = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                    if (parts.Length < 3) {
-                        output.WriteLine("drag PATH X Z");
+                    // PATH X Z [X Z ...]: the path may hold spaces ("Recipe 1"); the points are the trailing numbers.
+                    var parts = new List<string>(arg.Split(' ', StringSplitOptions.RemoveEmptyEntries));
+                    var points = new List<Vector3>();
+                    while (parts.Count >= 3 && float.TryParse(parts[parts.Count - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out var z)
+                        && float.TryParse(parts[parts.Count - 2], NumberStyles.Float, CultureInfo.InvariantCulture, out var x)) {
+                        points.Insert(0, new Vector3(x, 0, z));
+                        parts.RemoveRange(parts.Count - 2, 2);
+                    }
+                    if (points.Count == 0) {
+                        output.WriteLine("drag PATH X Z [X Z ...]");
                         break;
                     }
-                    // The path may hold spaces ("Recipe 1"): X and Z are the last two words.
-                    Drag(string.Join(" ", parts, 0, parts.Length - 2), new Vector3(
-                        float.Parse(parts[parts.Length - 2], CultureInfo.InvariantCulture), 0,
-                        float.Parse(parts[parts.Length - 1], CultureInfo.InvariantCulture)), output);
+                    Drag(string.Join(" ", parts), points, output);
                     break;
                 case "show":
                     Show(arg, output);
@@ -157,9 +161,10 @@ namespace Start {
         }
 
         /// <summary>A drag out of the UI onto the map: the finger goes down on the UI object (pointer down, begin
-        /// drag), moves in a few frames to the screen point of the world point X,Z (drag events; Input follows, so
-        /// the game's code that looks under the finger sees the map there), and is lifted there (end drag, up).</summary>
-        static void Drag(string path, Vector3 world, TextWriter output) {
+        /// drag), moves in a few frames to the screen point of each world point X,Z in turn (drag events; Input
+        /// follows, so the game's code that looks under the finger sees the map there), and is lifted at the last
+        /// (end drag, up).</summary>
+        static void Drag(string path, List<Vector3> points, TextWriter output) {
             var go = Engine.Find(path);
             if (go == null || !go.activeInHierarchy) {
                 output.WriteLine("no active object " + path);
@@ -176,14 +181,17 @@ namespace Start {
             ExecuteEvents.Execute(go, data, ExecuteEvents.beginDragHandler);
             Frame(output);
             const int steps = 5;
-            for (int i = 1; i <= steps; i++) {
-                // The camera may move while the finger does, so the target's screen point is taken anew.
-                var to = Camera.main.WorldToScreenPoint(world);
-                Input.SetMouse(Vector3.Lerp(from, to, i / (float)steps), true);
-                ExecuteEvents.Execute(go, data, ExecuteEvents.dragHandler);
-                Frame(output);
+            foreach (var world in points) {
+                for (int i = 1; i <= steps; i++) {
+                    // The camera may move while the finger does, so the target's screen point is taken anew.
+                    var to = Camera.main.WorldToScreenPoint(world);
+                    Input.SetMouse(Vector3.Lerp(from, to, i / (float)steps), true);
+                    ExecuteEvents.Execute(go, data, ExecuteEvents.dragHandler);
+                    Frame(output);
+                }
+                from = Camera.main.WorldToScreenPoint(world);
             }
-            Input.SetMouse(Camera.main.WorldToScreenPoint(world), false);
+            Input.SetMouse(from, false);
             ExecuteEvents.Execute(go, data, ExecuteEvents.endDragHandler);
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
             Frame(output);

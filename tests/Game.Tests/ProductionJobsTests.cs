@@ -8,10 +8,11 @@ using Xunit;
 namespace Game.Tests {
     /// <summary>The production jobs run from the start as a player runs them: taps on buildings, recipes
     /// dragged out of the windows, waits, and the items and texts that result. The new game's map holds a
-    /// house (6,6), a field (11,6) and a mill (2,11; 3x3: wheat x2 into flour in 20 s, 2 queue slots, a third
-    /// for 10 gems).</summary>
+    /// house (6,6), a field (11,6), a mill (2,11; 3x3: wheat x2 into flour in 20 s, 2 queue slots, a third
+    /// for 10 gems), a cherry tree (13,12: 2 cherries every 30 s, two crops, cleared for a wood) and a pen (12,1)
+    /// with two cows (a wheat into a milk in 30 s).</summary>
     public class ProductionJobsTests {
-        const int Wood = 3, Wheat = 5, Flour = 300, Cherry = 301;
+        const int Wood = 3, Wheat = 5, Milk = 7, Flour = 300, Cherry = 301;
 
         static void Run(params string[] lines) {
             foreach (var line in lines)
@@ -143,6 +144,29 @@ namespace Game.Tests {
             Assert.Equal(9, Count(Wood));
             Assert.Empty(Player.Current.Entities.GetEntities(EntityCategory.Plant));
             Assert.Null(Engine.Find("Group/Player/Entities/CherryTree"));
+            Engine.Quit();
+        }
+
+        [Fact]
+        public void CowsInThePenAreFedWheatAndGiveMilkToTheBasket() {
+            NewGame();
+            var pen = (EntityYard)Player.Current.Entities.GetEntities(EntityCategory.Yard)[0];
+            Assert.Equal(2, pen.Units.Count);
+            const string spots = " 10.8 2.2 11.6 1.4 12.4 0.6 13.2 -0.2";
+            Run("tap 13.3 2.3", "frames 5");
+            Assert.Equal("Cow", Text("GUI/UIFeedAnimalInterface/Name"));
+            Assert.Equal("6", Text("GUI/UIFeedAnimalInterface/Recipes/Item 1/Badge/Count"));
+            // The wheat swiped over the pen's resting spots feeds both cows, a wheat each.
+            Run("drag GUI/UIFeedAnimalInterface/Recipes/Item 1" + spots, "frames 5");
+            Assert.Equal(4, Count(Wheat));
+            Assert.All(pen.Units, cow => Assert.True(cow.GetData<ComponentJobQueueData>().GotJob()));
+
+            // After 30 s the basket swiped over them takes a milk from each.
+            Run("wait 31", "tap 13.3 2.3", "frames 5");
+            Assert.All(pen.Units, cow => Assert.True(cow.GetData<ComponentJobQueueData>().GotDrop()));
+            Run("drag GUI/UIFeedAnimalInterface/Recipes/Item 0" + spots, "frames 5");
+            Assert.Equal(2, Count(Milk));
+            Assert.All(pen.Units, cow => Assert.False(cow.GetData<ComponentJobQueueData>().GotDrop()));
             Engine.Quit();
         }
     }
