@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.EventSystems.ExecuteEvents (Unity UI): sends an event to the handlers on a GameObject.
 // The host sends its pointer and drag events through Execute (e.g. `click PATH`: pointerDown, pointerUp, pointerClick;
-// `drag PATH X Z`: pointerDown, beginDrag, drag, endDrag, pointerUp).
+// `drag PATH X Y`, `swipe PATH X Z ...`: pointerDown, beginDrag, drag, endDrag, pointerUp).
 using System;
 using System.Collections.Generic;
 
@@ -18,6 +18,9 @@ namespace UnityEngine.EventSystems
 
         public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } =
             (handler, data) => handler.OnPointerClick(ValidateEventData<PointerEventData>(data));
+
+        public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } =
+            (handler, data) => handler.OnPointerEnter(ValidateEventData<PointerEventData>(data));
 
         public static EventFunction<IBeginDragHandler> beginDragHandler { get; } =
             (handler, data) => handler.OnBeginDrag(ValidateEventData<PointerEventData>(data));
@@ -40,12 +43,13 @@ namespace UnityEngine.EventSystems
         // behaviours only when enabled. True when at least one handler was called.
         public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
         {
+            // The pointer goes up wherever the object it went down on has gone.
+            if ((object)functor == pointerUpHandler)
+                EventSystem.pressed = null;
             if (target == null || !target.activeInHierarchy)
                 return false;
             if ((object)functor == pointerDownHandler)
                 EventSystem.pressed = target;
-            else if ((object)functor == pointerUpHandler)
-                EventSystem.pressed = null;
 
             List<T> handlers = new List<T>();
             foreach (Component component in target.GetComponents<Component>())
