@@ -21,7 +21,8 @@ namespace Start {
         public static readonly Dictionary<string, string[]> Scenes = new Dictionary<string, string[]> {
             { BootScene, new[] { "Preloader" } },
             { GameScene, new[] {
-                "Game/DataManager", "Game/AstarPath", "Game/GameCamera", "Game/EventSystem", "Game/GUI", "Game/Bubbles",
+                "Game/DataManager", "Game/AstarPath", "Game/GameCamera", "Game/EventSystem", "Game/IAPUnityWrapper", "Game/GUI",
+                "Game/Bubbles",
                 "Game/AreaManager", "Game/AreaHighlight", "Game/MapSimple", "Game/Map", "Game/TheRoad", "Game/Path",
                 "Game/RoadHighlight", "Game/SelectionHighlight", "Game/CollisionHighlight", "Game/HouseFenceBuilder",
                 "Game/Group", "Game/Players", "Game/Store",
@@ -112,24 +113,19 @@ namespace Start {
                         else
                             DragMap(Point(d[0], d[1]), Vector3.zero, string.Join(" ", d, 2, d.Length - 2), output);
                     }
-                    else if (d.Length >= 3)
-                        DragUI(string.Join(" ", d, 0, d.Length - 2), new Vector2(Number(d[d.Length - 2]), Number(d[d.Length - 1])), output);
-                    else
-                        output.WriteLine("drag PATH X Y | drag X1 Z1 X2 Z2 | drag X Z PATH");
-                    break;
-                case "swipe":
-                    // PATH X Z [X Z ...]: the path may hold spaces ("Recipe 1"); the points are the trailing numbers.
-                    var parts = new List<string>(arg.Split(' ', StringSplitOptions.RemoveEmptyEntries));
-                    var points = new List<Vector3>();
-                    while (parts.Count >= 3 && float.TryParse(parts[parts.Count - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out var sz)
-                        && float.TryParse(parts[parts.Count - 2], NumberStyles.Float, CultureInfo.InvariantCulture, out var sx)) {
-                        points.Insert(0, new Vector3(sx, 0, sz));
-                        parts.RemoveRange(parts.Count - 2, 2);
+                    else if (d.Length >= 3) {
+                        // The path may hold spaces ("Recipe 1"): the points are the trailing pairs of numbers.
+                        var points = new List<Vector3>();
+                        int n = d.Length;
+                        while (n >= 3 && float.TryParse(d[n - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out _)
+                            && float.TryParse(d[n - 2], NumberStyles.Float, CultureInfo.InvariantCulture, out _)) {
+                            points.Insert(0, Point(d[n - 2], d[n - 1]));
+                            n -= 2;
+                        }
+                        DragUI(string.Join(" ", d, 0, n), points, output);
                     }
-                    if (points.Count == 0)
-                        output.WriteLine("swipe PATH X Z [X Z ...]");
                     else
-                        Swipe(string.Join(" ", parts), points, output);
+                        output.WriteLine("drag PATH X Z [X Z ...] | drag X1 Z1 X2 Z2 | drag X Z PATH");
                     break;
                 case "longpress":
                     var lp = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -203,23 +199,39 @@ namespace Start {
             return p;
         }
 
-        /// <summary>A UI object is dragged by the finger from its own point to the screen point: pointer down,
-        /// begin drag, a drag event a frame over ten frames, end drag, pointer up.</summary>
-        static void DragUI(string path, Vector2 to, TextWriter output) {
+        /// <summary>A drag out of the UI onto the map: the finger goes down on the UI object (pointer down, begin
+        /// drag), moves to the screen point of the world point and stays there ten frames (a drag event a frame; Input
+        /// follows, so the game's code that looks under the finger sees the map there), then to each further point in
+        /// turn (a swipe), and is lifted at the last (end drag, up).</summary>
+        static void DragUI(string path, List<Vector3> worlds, TextWriter output) {
             var go = Engine.Find(path);
             if (go == null || !go.activeInHierarchy) {
                 output.WriteLine("no active object " + path);
                 return;
             }
+            if (Camera.main == null) {
+                output.WriteLine("no camera");
+                return;
+            }
             var from = ScreenPoint(go);
             var data = new PointerEventData(EventSystem.current) { position = from, pressPosition = from };
+            Input.SetMouse(from, true);
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler);
             ExecuteEvents.Execute(go, data, ExecuteEvents.beginDragHandler);
-            for (int i = 1; i <= 10; i++) {
-                data.position = Vector2.Lerp(from, to, i / 10f);
-                ExecuteEvents.Execute(go, data, ExecuteEvents.dragHandler);
-                Frame(output);
+            Frame(output);
+            Vector2 to = from;
+            foreach (var world in worlds) {
+                for (int i = 1; i <= 10; i++) {
+                    // The finger is at the target from the first move on, for ten frames; the camera may move
+                    // meanwhile, so the target's screen point is taken anew.
+                    to = Camera.main.WorldToScreenPoint(world);
+                    data.position = to;
+                    Input.SetMouse(to, true);
+                    ExecuteEvents.Execute(go, data, ExecuteEvents.dragHandler);
+                    Frame(output);
+                }
             }
+            Input.SetMouse(to, false);
             ExecuteEvents.Execute(go, data, ExecuteEvents.endDragHandler);
             ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
             Frame(output);
@@ -253,45 +265,6 @@ namespace Start {
                 Frame(output);
             }
             Input.SetMouse(b, false);
-            Frame(output);
-        }
-
-        /// <summary>A swipe out of the UI over the map: the finger goes down on the UI object (pointer down, begin
-        /// drag), moves in a few frames to the screen point of each world point X,Z in turn (drag events; Input
-        /// follows, so the game's code that looks under the finger sees the map there), and is lifted at the last
-        /// (end drag, up).</summary>
-        static void Swipe(string path, List<Vector3> points, TextWriter output) {
-            var go = Engine.Find(path);
-            if (go == null || !go.activeInHierarchy) {
-                output.WriteLine("no active object " + path);
-                return;
-            }
-            if (Camera.main == null) {
-                output.WriteLine("no camera");
-                return;
-            }
-            Vector3 from = ScreenPoint(go);
-            var data = new PointerEventData(EventSystem.current) { position = from, pressPosition = from };
-            Input.SetMouse(from, true);
-            ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler);
-            ExecuteEvents.Execute(go, data, ExecuteEvents.beginDragHandler);
-            Frame(output);
-            const int steps = 5;
-            foreach (var world in points) {
-                for (int i = 1; i <= steps; i++) {
-                    // The camera may move while the finger does, so the target's screen point is taken anew.
-                    var to = Camera.main.WorldToScreenPoint(world);
-                    var at = Vector3.Lerp(from, to, i / (float)steps);
-                    Input.SetMouse(at, true);
-                    data.position = at;
-                    ExecuteEvents.Execute(go, data, ExecuteEvents.dragHandler);
-                    Frame(output);
-                }
-                from = Camera.main.WorldToScreenPoint(world);
-            }
-            Input.SetMouse(from, false);
-            ExecuteEvents.Execute(go, data, ExecuteEvents.endDragHandler);
-            ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
             Frame(output);
         }
 

@@ -8,8 +8,8 @@ using Xunit;
 namespace Game.Tests {
     /// <summary>The production jobs run from the start as a player runs them: taps on buildings, recipes
     /// dragged out of the windows, waits, and the items and texts that result. The new game's map holds a
-    /// house (6,6), a field (11,6), a mill (14,2; 3x3: wheat x2 into flour in 20 s, 2 queue slots, a third
-    /// for 10 gems), a cherry tree (1,1: 2 cherries every 30 s, two crops, cleared for a wood) and a pen (2,8)
+    /// house (6,6), a field (11,6), a mill (2,11; 3x3: wheat x2 into flour in 20 s, 2 queue slots, a third
+    /// for 10 gems), a cherry tree (13,12: 2 cherries every 30 s, two crops, cleared for a wood) and a pen (2,8)
     /// with two cows (a wheat into a milk in 30 s).</summary>
     public class ProductionJobsTests {
         const int Wood = 3, Wheat = 5, Milk = 7, Flour = 300, Cherry = 301;
@@ -35,12 +35,12 @@ namespace Game.Tests {
         [Fact]
         public void FactoryProducesQueuesBuysASlotAndCollects() {
             NewGame();
-            Run("tap 14 2", "frames 5");
+            Run("tap 2 11", "frames 5");
             Assert.Equal("Mill", Text("GUI/UIFactory/TaskPanel/Title"));
             Assert.Equal("10", Text("GUI/UIFactory/TaskPanel/Slots/Slot3/Buy/Price"));
 
             // Two recipes dragged out: both start (one runs, one waits), each takes 2 wheat.
-            Run("swipe GUI/UIFactory/Recipes/Recipe 1 14 2", "swipe GUI/UIFactory/Recipes/Recipe 1 14 2");
+            Run("drag GUI/UIFactory/Recipes/Recipe 1 2 11", "drag GUI/UIFactory/Recipes/Recipe 1 2 11");
             Assert.Equal(6 - 4, Count(Wheat));
             var mill = (EntityBusiness)Player.Current.Entities.GetEntities(EntityCategory.Factory)[0];
             Assert.Equal(2, mill.jobs.GetJobs().Count);
@@ -56,7 +56,7 @@ namespace Game.Tests {
             Run("wait 41");
             Assert.Equal(0, Count(Flour));
             Assert.Equal(2, mill.GetDrop().Length);
-            Run("tap 14 2", "frames 30");
+            Run("tap 2 11", "frames 30");
             Assert.Equal(2, Count(Flour));
             Assert.False(mill.IsReady());
             Engine.Quit();
@@ -65,11 +65,11 @@ namespace Game.Tests {
         [Fact]
         public void FactoryWithoutTheIngredientsStartsNoJob() {
             NewGame();
-            Run("tap 14 2", "frames 5");
+            Run("tap 2 11", "frames 5");
             var mill = (EntityBusiness)Player.Current.Entities.GetEntities(EntityCategory.Factory)[0];
             Player.Current.Items.RemoveItem(Wheat, Count(Wheat), null, Mimenia.SDK.Plugins.StatisticTag.RECIPE);
             // The wheat is asked for (paid in gems only if the player agrees), so no job starts now.
-            Run("swipe GUI/UIFactory/Recipes/Recipe 1 14 2");
+            Run("drag GUI/UIFactory/Recipes/Recipe 1 2 11");
             Assert.False(mill.jobs.GotJob());
             Assert.Equal(0, Count(Wheat));
             Assert.Equal(20, Count(Player.Current.Items.Gems.id));
@@ -84,7 +84,7 @@ namespace Game.Tests {
             Run("tap 11 6", "frames 5");
             Assert.Equal("6", Text("GUI/UIFarm/Recipes/Recipe 1/Count"));
             // The wheat dragged onto the field: one seed sown, the window goes.
-            Run("swipe GUI/UIFarm/Recipes/Recipe 1 11 6");
+            Run("drag GUI/UIFarm/Recipes/Recipe 1 11 6");
             Assert.Equal(5, Count(Wheat));
             Assert.True(field.IsWorking());
             Assert.False(Engine.Find("GUI/UIFarm").activeInHierarchy);
@@ -98,7 +98,7 @@ namespace Game.Tests {
             // Ripe after 60 s: the window offers the basket, and the basket dragged over the field harvests 2.
             Run("wait 31");
             Assert.True(crop.GetCurrentAnimatorStateInfo(0).shortNameHash == Animator.StringToHash("ready"));
-            Run("tap 11 6", "frames 5", "swipe GUI/UIFarm/Recipes/Recipe 0 11 6", "frames 30");
+            Run("tap 11 6", "frames 5", "drag GUI/UIFarm/Recipes/Recipe 0 11 6", "frames 30");
             Assert.Equal(5 + 2, Count(Wheat));
             Assert.True(field.IsIdle());
             Engine.Quit();
@@ -128,19 +128,19 @@ namespace Game.Tests {
             NewGame();
             var tree = (EntityPlant)Player.Current.Entities.GetEntities(EntityCategory.Plant)[0];
             // Ripe after 30 s: each tap picks one cherry; the last one starts the second (and last) crop.
-            Run("wait 5", "tap 1 1");
+            Run("wait 5", "tap 13 12");
             Assert.Equal(1, Count(Cherry));
-            Run("tap 1 1");
+            Run("tap 13 12");
             Assert.Equal(2, Count(Cherry));
             Assert.False(tree.IsDead);
-            Run("wait 31", "tap 1 1", "tap 1 1", "frames 5");
+            Run("wait 31", "tap 13 12", "tap 13 12", "frames 5");
             Assert.Equal(4, Count(Cherry));
             Assert.True(tree.IsDead);
 
             // A tap on the dead tree offers the wood it takes to clear it; dragged onto the tree, it goes.
-            Run("tap 1 1", "frames 5");
+            Run("tap 13 12", "frames 5");
             Assert.Equal("10", Text("GUI/UIPlantsInterface/Recipes/Recipe 0/Count"));
-            Run("swipe GUI/UIPlantsInterface/Recipes/Recipe 0 1 1", "frames 30");
+            Run("drag GUI/UIPlantsInterface/Recipes/Recipe 0 13 12", "frames 30");
             Assert.Equal(9, Count(Wood));
             Assert.Empty(Player.Current.Entities.GetEntities(EntityCategory.Plant));
             Assert.Null(Engine.Find("Group/Player/Entities/CherryTree"));
@@ -152,19 +152,20 @@ namespace Game.Tests {
             NewGame();
             var pen = (EntityYard)Player.Current.Entities.GetEntities(EntityCategory.Yard)[0];
             Assert.Equal(2, pen.Units.Count);
-            const string spots = " 0.8 9.2 1.6 8.4 2.4 7.6 3.2 6.8";
+            // The pen's resting spots, twice over: a fed cow walking about may stand in front of a hungry one for a moment.
+            const string spots = " 0.8 9.2 1.6 8.4 2.4 7.6 3.2 6.8 0.8 9.2 1.6 8.4 2.4 7.6 3.2 6.8";
             Run("tap 3.3 9.3", "frames 5");
             Assert.Equal("Cow", Text("GUI/UIFeedAnimalInterface/Name"));
             Assert.Equal("6", Text("GUI/UIFeedAnimalInterface/Recipes/Item 1/Badge/Count"));
             // The wheat swiped over the pen's resting spots feeds both cows, a wheat each.
-            Run("swipe GUI/UIFeedAnimalInterface/Recipes/Item 1" + spots, "frames 5");
+            Run("drag GUI/UIFeedAnimalInterface/Recipes/Item 1" + spots, "frames 5");
             Assert.Equal(4, Count(Wheat));
             Assert.All(pen.Units, cow => Assert.True(cow.GetData<ComponentJobQueueData>().GotJob()));
 
             // After 30 s the basket swiped over them takes a milk from each.
             Run("wait 31", "tap 3.3 9.3", "frames 5");
             Assert.All(pen.Units, cow => Assert.True(cow.GetData<ComponentJobQueueData>().GotDrop()));
-            Run("swipe GUI/UIFeedAnimalInterface/Recipes/Item 0" + spots, "frames 5");
+            Run("drag GUI/UIFeedAnimalInterface/Recipes/Item 0" + spots, "frames 5");
             Assert.Equal(2, Count(Milk));
             Assert.All(pen.Units, cow => Assert.False(cow.GetData<ComponentJobQueueData>().GotDrop()));
             Engine.Quit();

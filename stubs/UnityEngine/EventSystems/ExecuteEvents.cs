@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.EventSystems.ExecuteEvents (Unity UI): sends an event to the handlers on a GameObject.
 // The host sends its pointer and drag events through Execute (e.g. `click PATH`: pointerDown, pointerUp, pointerClick;
-// `drag PATH X Y`, `swipe PATH X Z ...`: pointerDown, beginDrag, drag, endDrag, pointerUp).
+// `drag PATH X Z ...`: pointerDown, beginDrag, drag, endDrag, pointerUp).
 using System;
 using System.Collections.Generic;
 
