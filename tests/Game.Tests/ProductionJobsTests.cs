@@ -26,8 +26,10 @@ namespace Game.Tests {
             return go != null && go.activeInHierarchy && go.GetComponent<Text>().enabled ? go.GetComponent<Text>().text : null;
         }
 
-        static void NewGame() {
+        static void NewGame(int seed = 0) {
             Setup.Engine();
+            if (seed != 0)
+                UnityEngine.Random.InitState(seed);
             Start.Program.Boot();
             Engine.Wait(30);
         }
@@ -149,11 +151,13 @@ namespace Game.Tests {
 
         [Fact]
         public void CowsInThePenAreFedWheatAndGiveMilkToTheBasket() {
-            NewGame();
+            // Cows rest on random spots, and a fed cow jumps to a random point of the pen and walks about: the seed
+            // keeps it from standing in the way of the hungry one when the swipe reaches it.
+            NewGame(7);
             var pen = (EntityYard)Player.Current.Entities.GetEntities(EntityCategory.Yard)[0];
             Assert.Equal(2, pen.Units.Count);
-            // The pen's resting spots, twice over: a fed cow walking about may stand in front of a hungry one for a moment.
-            const string spots = " 0.8 9.2 1.6 8.4 2.4 7.6 3.2 6.8 0.8 9.2 1.6 8.4 2.4 7.6 3.2 6.8";
+            // The pen's resting spots (side by side as the camera sees them; a fed cow walks about behind them).
+            const string spots = " 0.8 9.2 1.6 8.4 2.4 7.6 3.2 6.8";
             Run("tap 3.3 9.3", "frames 5");
             Assert.Equal("Cow", Text("GUI/UIFeedAnimalInterface/Name"));
             Assert.Equal("6", Text("GUI/UIFeedAnimalInterface/Recipes/Item 1/Badge/Count"));
