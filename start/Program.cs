@@ -25,7 +25,7 @@ namespace Start {
                 "Game/Bubbles",
                 "Game/AreaManager", "Game/AreaHighlight", "Game/MapSimple", "Game/Map", "Game/TheRoad", "Game/Path",
                 "Game/RoadHighlight", "Game/SelectionHighlight", "Game/CollisionHighlight", "Game/HouseFenceBuilder",
-                "Game/Group", "Game/Players", "Game/Store",
+                "Game/Group", "Game/Players", "Game/Store", "Game/ClickerManager", "Game/ToolsDropper",
             } },
         };
 

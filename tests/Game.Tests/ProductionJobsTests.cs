@@ -10,7 +10,8 @@ namespace Game.Tests {
     /// dragged out of the windows, waits, and the items and texts that result. The new game's map holds a
     /// house (6,6), a field (11,6), a mill (2,11; 3x3: wheat x2 into flour in 20 s, 2 queue slots, a third
     /// for 10 gems), a cherry tree (13,12: 2 cherries every 30 s, two crops, cleared for a wood) and a pen (2,8)
-    /// with two cows (a wheat into a milk in 30 s).</summary>
+    /// with two cows (a wheat into a milk in 30 s), and a bush clicker (9,2); the scene's ToolsDropper drops a
+    /// wood from the mill, and 5 coins from the bush.</summary>
     public class ProductionJobsTests {
         const int Wood = 3, Wheat = 5, Milk = 7, Flour = 300, Cherry = 301;
 
@@ -60,6 +61,8 @@ namespace Game.Tests {
             Assert.Equal(2, mill.GetDrop().Length);
             Run("tap 2 11", "frames 30");
             Assert.Equal(2, Count(Flour));
+            // Collecting from the mill drops a wood besides (the scene's ToolsDropper, 100% for the mill).
+            Assert.Equal(10 + 1, Count(Wood));
             Assert.False(mill.IsReady());
             Engine.Quit();
         }
@@ -172,6 +175,22 @@ namespace Game.Tests {
             Run("drag GUI/UIFeedAnimalInterface/Recipes/Item 0" + spots, "frames 5");
             Assert.Equal(2, Count(Milk));
             Assert.All(pen.Units, cow => Assert.False(cow.GetData<ComponentJobQueueData>().GotDrop()));
+            Engine.Quit();
+        }
+
+        [Fact]
+        public void BushClickerGivesCoinsAndExperienceOnceAMinute() {
+            NewGame();
+            // A tap on the active bush: its group's drop (5 coins) and the clicker experience (1).
+            Run("tap 9 2", "frames 10");
+            Assert.Equal(505, Count(0));
+            Assert.Equal("1/20", Text("GUI/HUD/Experience/Progress"));
+            // Tapped again at once, it gives nothing; after its minute it is back.
+            Run("tap 9 2", "frames 10");
+            Assert.Equal(505, Count(0));
+            Run("wait 61", "tap 9 2", "frames 10");
+            Assert.Equal(510, Count(0));
+            Assert.Equal("2/20", Text("GUI/HUD/Experience/Progress"));
             Engine.Quit();
         }
     }

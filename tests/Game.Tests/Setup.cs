@@ -34,6 +34,10 @@ namespace Game.Tests {
             ((System.Collections.IDictionary)Static(typeof(Mimenia.SDK.Networking.ServerDataTransfer), "cache")).Clear();
             ((System.Collections.IDictionary)Static(typeof(Player), "param")).Clear();
             ((System.Collections.IDictionary)Static(typeof(PlayerData), "CustomSerializers")).Clear();
+            // The collect and click events the last run's scene hooked (ToolsDropper, quests) and never unhooks.
+            Forget(typeof(Mimenia.SDK.Entities.EntityProducer), "OnCollect");
+            Forget(typeof(Mimenia.SDK.Entities.EntityCollectable), "OnCollect");
+            Forget(typeof(ClickerManager), "OnClicked");
         }
 
         static object Static(Type type, string field) =>
