@@ -9,8 +9,8 @@ namespace Game.Tests {
     /// <summary>The production jobs run from the start as a player runs them: taps on buildings, recipes
     /// dragged out of the windows, waits, and the items and texts that result. The new game's map holds a
     /// house (6,6), a field (11,6), a mill (2,11; 3x3: wheat x2 into flour in 20 s, 2 queue slots, a third
-    /// for 10 gems), a cherry tree (13,12: 2 cherries every 30 s, two crops, cleared for a wood) and a pen (2,8)
-    /// with two cows (a wheat into a milk in 30 s), and a bush clicker (9,2); the scene's ToolsDropper drops a
+    /// for 10 gems), a cherry tree (13,12: 2 cherries every 30 s, two crops, cleared for a wood) and a pen (6,1)
+    /// with two cows (a wheat into a milk in 30 s), and a berry bush clicker (9,8); the scene's ToolsDropper drops a
     /// wood from the mill, and 5 coins from the bush.</summary>
     public class ProductionJobsTests {
         const int Wood = 3, Wheat = 5, Milk = 7, Flour = 300, Cherry = 301;
@@ -160,8 +160,8 @@ namespace Game.Tests {
             var pen = (EntityYard)Player.Current.Entities.GetEntities(EntityCategory.Yard)[0];
             Assert.Equal(2, pen.Units.Count);
             // The pen's resting spots (side by side as the camera sees them; a fed cow walks about behind them).
-            const string spots = " 0.8 9.2 1.6 8.4 2.4 7.6 3.2 6.8";
-            Run("tap 3.3 9.3", "frames 5");
+            const string spots = " 4.8 2.2 5.6 1.4 6.4 0.6 7.2 -0.2";
+            Run("tap 7.3 2.3", "frames 5");
             Assert.Equal("Cow", Text("GUI/UIFeedAnimalInterface/Name"));
             Assert.Equal("6", Text("GUI/UIFeedAnimalInterface/Recipes/Item 1/Badge/Count"));
             // The wheat swiped over the pen's resting spots feeds both cows, a wheat each.
@@ -170,7 +170,7 @@ namespace Game.Tests {
             Assert.All(pen.Units, cow => Assert.True(cow.GetData<ComponentJobQueueData>().GotJob()));
 
             // After 30 s the basket swiped over them takes a milk from each.
-            Run("wait 31", "tap 3.3 9.3", "frames 5");
+            Run("wait 31", "tap 7.3 2.3", "frames 5");
             Assert.All(pen.Units, cow => Assert.True(cow.GetData<ComponentJobQueueData>().GotDrop()));
             Run("drag GUI/UIFeedAnimalInterface/Recipes/Item 0" + spots, "frames 5");
             Assert.Equal(2, Count(Milk));
@@ -182,13 +182,13 @@ namespace Game.Tests {
         public void BushClickerGivesCoinsAndExperienceOnceAMinute() {
             NewGame();
             // A tap on the active bush: its group's drop (5 coins) and the clicker experience (1).
-            Run("tap 9 2", "frames 10");
+            Run("tap 9 8", "frames 10");
             Assert.Equal(505, Count(0));
             Assert.Equal("1/20", Text("GUI/HUD/Experience/Progress"));
             // Tapped again at once, it gives nothing; after its minute it is back.
-            Run("tap 9 2", "frames 10");
+            Run("tap 9 8", "frames 10");
             Assert.Equal(505, Count(0));
-            Run("wait 61", "tap 9 2", "frames 10");
+            Run("wait 61", "tap 9 8", "frames 10");
             Assert.Equal(510, Count(0));
             Assert.Equal("2/20", Text("GUI/HUD/Experience/Progress"));
             Engine.Quit();

@@ -14,6 +14,9 @@ namespace Game.Tests {
 
         /// <summary>Restarts the engine with an empty data folder and returns that folder.</summary>
         public static string Engine() {
+            // The former test's game ends as the game ends (into its own data folder), so its scripts unhook from the
+            // game's static events and do not hear this test's game.
+            UnityEngine.Engine.Quit();
             var data = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(data);
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
@@ -25,11 +28,20 @@ namespace Game.Tests {
         /// the game keeps in static memory for the whole run (the profile last saved or read, caches built once
         /// from its one database and presets, the live map objects).</summary>
         public static void NewRun(string assets) {
+            // The last run's objects end as at a process's end: their OnDestroy leaves the game's static events.
+            foreach (var root in new System.Collections.Generic.List<GameObject>(UnityEngine.Engine.Roots))
+                UnityEngine.Object.DestroyImmediate(root);
             UnityEngine.Engine.Start(assets);
             MapObject.objectList.Clear();
             Forget(typeof(MapObject), "routine");
             GameCamera.Block(GameCamera.Restrictions.None);
+            // Windows of the last run that were open when it ended stay subscribed to the static drag events.
+            UIEventManager.onReciepeDragStart = null;
+            UIEventManager.onReciepeDragEnd = null;
+            UIEventManager.onAfterReciepeDragEnd = null;
+            UIFeedBase.CurrentFeedWindow = null;
             Forget(typeof(Population), "infos");
+            Forget(typeof(Population), "incompleteInfo");
             Forget(typeof(EntitiesController), "defaultsSearch");
             ((System.Collections.IDictionary)Static(typeof(Mimenia.SDK.Networking.ServerDataTransfer), "cache")).Clear();
             ((System.Collections.IDictionary)Static(typeof(Player), "param")).Clear();

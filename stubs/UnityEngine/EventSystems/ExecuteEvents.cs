@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.EventSystems.ExecuteEvents (Unity UI): sends an event to the handlers on a GameObject.
 // The host sends its pointer and drag events through Execute (e.g. `click PATH`: pointerDown, pointerUp, pointerClick;
-// `drag PATH X Z ...`: pointerDown, beginDrag, drag, endDrag, pointerUp).
+// `drag PATH X Z`: pointerDown, beginDrag, drag, endDrag, pointerUp).
 using System;
 using System.Collections.Generic;
 
@@ -43,7 +43,7 @@ namespace UnityEngine.EventSystems
         // behaviours only when enabled. True when at least one handler was called.
         public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
         {
-            // The pointer goes up wherever the object it went down on has gone.
+            // A pointer held down on a UI object is over it until it goes up, also when that object was hidden meanwhile.
             if ((object)functor == pointerUpHandler)
                 EventSystem.pressed = null;
             if (target == null || !target.activeInHierarchy)
