@@ -36,7 +36,8 @@ namespace Mimenia.SDK.Tools
                 if (!started)
                 {
                     started = true;
-                    startUnixTime = (DateTime.UtcNow - Epoch1970).TotalSeconds;
+                    // Whole seconds, so that timers fall on the same frames from run to run.
+                    startUnixTime = Math.Floor((DateTime.UtcNow - Epoch1970).TotalSeconds);
                     startRealtime = realtime;
                 }
                 else if (realtime < lastRealtime)
