@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using Firebase.Database;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.SocialPlatforms;
 using UnityEngine;
@@ -15,10 +17,35 @@ public class UIFriendsInterface : WindowBase
     [SerializeField] private Texture jamesTexture;
     [SerializeField] private GUIList friendsList;
 
+    private readonly HashSet<SocialManager.SocialData> attached = new HashSet<SocialManager.SocialData>();
+
     protected override void Awake()
     {
         base.Awake();
         JamesTexture = jamesTexture;
+        SocialManager.OnFriendsLoaded += AttachFriends;
+    }
+
+    private void OnDestroy()
+    {
+        SocialManager.OnFriendsLoaded -= AttachFriends;
+    }
+
+    /// <summary>
+    /// Each friend's node in the database (by their Facebook id) brings their level, gifts and likes from
+    /// the first time the friend is known.
+    /// </summary>
+    private void AttachFriends(List<SocialManager.SocialData> _friends)
+    {
+        foreach (SocialManager.SocialData friend in _friends)
+        {
+            if (!attached.Add(friend))
+                continue;
+            DatabaseReference node = FirebaseDatabase.DefaultInstance.GetReference(friend.FaceBookID);
+            node.ChildAdded += friend.FriendAdded;
+            node.ChildChanged += friend.FriendChanges;
+            node.ChildRemoved += friend.FriendRemoved;
+        }
     }
 
     public override void OnOpen()
