@@ -9,7 +9,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The main screen's interface: the canvas the dragged icons live on, the house button that
-/// takes a dragged building into storage, the special offer button and the Facebook button.
+/// takes a dragged building into storage, the special offer button, the Facebook button and the
+/// button home from a friend's town.
 /// </summary>
 public class UIMainInterface : MonoBehaviour
 {
@@ -23,6 +24,7 @@ public class UIMainInterface : MonoBehaviour
     /// </summary>
     [SerializeField] private GameObject houseButton;
     [SerializeField] private GameObject fbButton;
+    [SerializeField] private Button homeButton;
 
     /// <summary>
     /// False while a level-up is waiting to be shown.
@@ -48,13 +50,27 @@ public class UIMainInterface : MonoBehaviour
     {
         MainInterface = this;
         if (houseButton != null) houseButton.SetActive(false);
+        homeButton.onClick.AddListener(Players.ReturnHome);
         Player.OnLevelUpAnimation += ShowLevelUp;
+        Player.OnAfterLoaded += OnAfterLoaded;
     }
 
     private void OnDestroy()
     {
         Player.OnLevelUpAnimation -= ShowLevelUp;
+        Player.OnAfterLoaded -= OnAfterLoaded;
         if (MainInterface == this) MainInterface = null;
+    }
+
+    /// <summary>
+    /// A friend's town shows the button home; the home town shows the Facebook button while its
+    /// quests are not all done (their stage is loaded with the town).
+    /// </summary>
+    private void OnAfterLoaded(Player _player, bool _firstLoad)
+    {
+        homeButton.gameObject.SetActive(!_player.IsCurrent());
+        if (_player.IsCurrent())
+            ShowFBButton(!UISuperFriendly.QuestDone);
     }
 
     /// <summary>
