@@ -52,6 +52,10 @@ namespace Game.Tests {
             Forget(typeof(Mimenia.SDK.Entities.EntityProducer), "OnCollect");
             Forget(typeof(Mimenia.SDK.Entities.EntityCollectable), "OnCollect");
             Forget(typeof(ClickerManager), "OnClicked");
+            // The Tapjoy connection a test made, and the placements the game made on it.
+            typeof(TapjoyUnity.Tapjoy).GetField("connected", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            Forget(typeof(Mimenia.SDK.Plugins.TapjoyMimenia), "place");
+            Forget(typeof(Mimenia.SDK.Plugins.TapjoyMimenia), "banner");
         }
 
         static object Static(Type type, string field) =>
