@@ -207,10 +207,11 @@ namespace Game.Tests {
             Assert.Equal(1, Time.timeScale);
         }
 
-        /// <summary>Job 48: Tapjoy never connects: the offers button tells that there is no connection, and no currency
-        /// comes (no grant window, no gems).</summary>
+        /// <summary>Job 48: Tapjoy is not connected: the offers button tells that there is no connection, and no currency
+        /// comes (no grant window, no gems). Connected with a balance (the test's switch), the balance shows in the Tapjoy
+        /// window, and taking it adds it to the gems, once.</summary>
         [Fact]
-        public void OffersButtonTellsThatTapjoyIsNotConnected() {
+        public void OffersButtonTellsThatTapjoyIsNotConnectedAndABalanceComesAsGems() {
             Boot();
             var gems = Count(1);
             Run("click GUI/OffersButton");
@@ -218,6 +219,18 @@ namespace Game.Tests {
             Run("wait 5");
             Assert.Null(Engine.Find("GUI/UITapJoy"));
             Assert.Equal(gems, Count(1));
+
+            TapjoyUnity.Tapjoy.TestConnect(30);
+            Run("frames 1");
+            Assert.Equal("Free gems", Text("GUI/UITapJoy/Title"));
+            Assert.Equal("30", Text("GUI/UITapJoy/Count"));
+            Run("click GUI/UITapJoy/GetRewardButton", "wait 1");
+            Assert.False(Shown("GUI/UITapJoy"));
+            Assert.Equal(gems + 30, Count(1));
+            TapjoyUnity.Tapjoy.GetCurrencyBalance();         // all spent: nothing more comes
+            Run("wait 1");
+            Assert.False(Shown("GUI/UITapJoy"));
+            Assert.Equal(gems + 30, Count(1));
         }
 
         /// <summary>Job 47: the banner router asks its server (on this machine, not there) and gets no banners, so none is
@@ -248,43 +261,70 @@ namespace Game.Tests {
             UnityEngine.EventSystems.ExecuteEvents.Execute(go, new UnityEngine.EventSystems.PointerEventData(
                 UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
 
-        /// <summary>Job 45: before logging in the friends bar holds only the bot; the Facebook quest's login signs in as
-        /// the local user and brings their friends; a friend whose town is unknown can't be visited; a visit to the bot's
-        /// town fails offline, tells so, and the Home button leaves the player at home with the friend's town gone.</summary>
+        /// <summary>Bob's Facebook user, and his node in Ann's database: level 3, one gift request.</summary>
+        const string Bob = "{\"id\":\"101\",\"name\":\"Bob Local\",\"friends\":[{\"id\":\"100\",\"name\":\"Ann Local\"}]}";
+        const string BobNode = "{\"101\":{\"level\":3,\"gifts\":{\"g1\":{\"entity\":\"g1\",\"sender\":\"101\",\"date\":0,\"state\":\"1\"}}}}";
+
+        /// <summary>Job 45: Bob, signed in, sends his town to the game's server (its stand-in) as his game loads. Ann sees
+        /// only the bot in her friends bar before logging in; the Facebook quest's login brings her friends; Cid, with no
+        /// level, can't be visited; Bob, at level 3 in the database, can: his town shows, and the HUD's Home button brings
+        /// hers back. The bot's town is not on the server: its visit tells so, and Ann stays home.</summary>
         [Fact]
-        public void FacebookLoginBringsFriendsAndAFailedVisitReturnsHome() {
-            Boot(("facebook.json", Ann + "]}"));
-            Run("click GUI/FriendsButton", "wait 1");
-            var icons = Engine.Find("GUI/UIFriendsInterface/List").GetComponent<GUIList>();
-            Assert.Equal(new[] { "James Salevan" }, icons.Select(i => i.transform.Find("Name").GetComponent<UnityEngine.UI.Text>().text));
+        public void FriendsTownComesFromTheServerAndHomeBringsTheOwnBack() {
+            var server = ProfileServer.Program.Start(Path.Combine(Path.GetTempPath(), "game-tests-" + System.Guid.NewGuid().ToString("N")), "http://127.0.0.1:0");
+            System.Environment.SetEnvironmentVariable("GAME_SERVER", server.Urls.First() + "/");
+            try {
+                Boot(("facebook.json", Bob));
+                Run("click GUI/FacebookButton", "click GUI/UISuperFriendly/Quest1", "wait 1");
+                Restart();                                          // signed in as the game loads: it sends the town
 
-            Run("click GUI/FacebookButton", "click GUI/UISuperFriendly/Quest1", "wait 1");
-            Assert.True(Mimenia.SDK.SocialPlatforms.SocialManager.facebookLoggedIn);
-            Assert.Equal("Ann Local", Mimenia.SDK.SocialPlatforms.SocialManager.player.name);
-            Run("click GUI/FriendsButton", "wait 1");
-            Assert.Equal(new[] { "James Salevan", "Bob Local" },
-                icons.Select(i => i.transform.Find("Name").GetComponent<UnityEngine.UI.Text>().text));
+                Boot(("facebook.json", Ann + ",{\"id\":\"102\",\"name\":\"Cid\"}]}"), ("firebase.json", BobNode));
+                Run("click GUI/FriendsButton", "wait 1");
+                var icons = Engine.Find("GUI/UIFriendsInterface/List").GetComponent<GUIList>();
+                Assert.Equal(new[] { "James Salevan" }, icons.Select(i => i.transform.Find("Name").GetComponent<UnityEngine.UI.Text>().text));
 
-            ClickObject(icons[1].transform.Find("VisitButton").gameObject);
-            Run("frames 1");
-            Assert.Equal("This friend's town can't be visited yet.", Text("GUI/SoaringText/Label"));
+                Run("click GUI/FacebookButton", "click GUI/UISuperFriendly/Quest1", "wait 1");
+                Assert.True(Mimenia.SDK.SocialPlatforms.SocialManager.facebookLoggedIn);
+                Assert.Equal("Ann Local", Mimenia.SDK.SocialPlatforms.SocialManager.player.name);
+                Run("click GUI/FriendsButton", "wait 1");
+                Assert.Equal(new[] { "James Salevan", "Bob Local", "Cid" },
+                    icons.Select(i => i.transform.Find("Name").GetComponent<UnityEngine.UI.Text>().text));
 
-            var home = Player.Current;
-            Run("click GUI/UIFriendsInterface/List/Friend(Clone)/VisitButton", "wait 5");
-            Assert.Equal("Your friend's town could not be loaded.", Text("GUI/UIDialog/Message"));
-            Run("click GUI/UIDialog/Buttons/Button 0", "wait 2");
-            Assert.False(Shown("GUI/UIDialog"));
-            Assert.Null(Engine.Find("Group/James Salevan"));
-            Assert.Same(home, Player.Active);
-            Assert.True(home.Loaded);
-            Assert.Equal("500", Text("GUI/HUD/Coins/Count"));
+                ClickObject(icons[2].transform.Find("VisitButton").gameObject);
+                Run("frames 1");
+                Assert.Equal("This friend's town can't be visited yet.", Text("GUI/SoaringText/Label"));
+
+                var home = Player.Current;
+                Run("click GUI/UIFriendsInterface/List/Friend(Clone)#1/VisitButton", "wait 5");
+                Assert.True(Shown("Group/Bob Local/Entities/House"));
+                Assert.False(Shown("Group/Player/Entities/House"));
+                Run("click GUI/HomeButton", "wait 5");
+                Assert.Null(Engine.Find("Group/Bob Local"));
+                Assert.True(Shown("Group/Player/Entities/House"));
+                Assert.False(Shown("GUI/HomeButton"));
+                Assert.Same(home, Player.Active);
+                Assert.Equal("500", Text("GUI/HUD/Coins/Count"));
+
+                Run("click GUI/FriendsButton", "wait 1", "click GUI/UIFriendsInterface/List/Friend(Clone)/VisitButton", "wait 5");
+                Assert.Equal("Your friend's town could not be loaded.", Text("GUI/UIDialog/Message"));
+                Run("click GUI/UIDialog/Buttons/Button 0", "wait 2");
+                Assert.False(Shown("GUI/UIDialog"));
+                Assert.Null(Engine.Find("Group/James Salevan"));
+                Assert.Same(home, Player.Active);
+                Assert.True(home.Loaded);
+                Assert.Equal("500", Text("GUI/HUD/Coins/Count"));
+            } finally {
+                System.Environment.SetEnvironmentVariable("GAME_SERVER", null);
+                ((System.IDisposable)server).Dispose();
+            }
         }
 
         /// <summary>Job 46: the Facebook quests go in order (login, forum, friends), each one paying its gems through the
-        /// gift window; the friends' quest wants three friends; all done, the Facebook button goes, and the stage is saved.</summary>
+        /// gift window; the friends' quest wants three friends; all done, the Facebook button goes, and the stage is saved:
+        /// after a restart the button stays gone. A friend's gift request in the database shows on their icon.</summary>
         [Fact]
         public void FacebookQuestsPayTheirGemsInOrderOnce() {
-            Boot(("facebook.json", Ann + ",{\"id\":\"102\",\"name\":\"Cid\"}]}"));
+            Boot(("facebook.json", Ann + ",{\"id\":\"102\",\"name\":\"Cid\"}]}"), ("firebase.json", BobNode));
             var gems = Count(1);
             Run("click GUI/FacebookButton", "click GUI/UISuperFriendly/Quest2", "wait 1");
             Assert.False(Shown("GUI/UIGemsGift"));                  // the forum before the login: nothing
@@ -304,9 +344,15 @@ namespace Game.Tests {
             Assert.Equal(gems + 18, Count(1));
             Assert.False(Shown("GUI/FacebookButton"));
 
+            Run("click GUI/FriendsButton", "wait 1");
+            var bob = Engine.Find("GUI/UIFriendsInterface/List").GetComponent<GUIList>()[1].transform;
+            Assert.Equal("1", bob.Find("Requests/Count").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.True(bob.Find("Requests").gameObject.activeInHierarchy && bob.Find("Mode/Gift").gameObject.activeInHierarchy);
+
             Restart();
             Assert.Equal(3, UISuperFriendly.QuestStage);
             Assert.Equal(gems + 18, Count(1));
+            Assert.False(Shown("GUI/FacebookButton"));
         }
 
         /// <summary>Job 52: the sawmill's next queue slot costs 6, which the game sells for a rewarded ad; the ad closes
