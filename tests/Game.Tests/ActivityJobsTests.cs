@@ -135,8 +135,9 @@ namespace Game.Tests {
             Engine.Quit();
         }
 
-        /// <summary>Job 30: a tap on the board opens the orders; Send hands over the asked wheat for the rewards and a
-        /// new order takes the slot; Delete puts the order on a cooldown (the timer shows) after which a new one comes.</summary>
+        /// <summary>Job 30: a tap on the board opens the orders; Send hands over the asked wheat, the Grifon flies off
+        /// with it and a new order takes the slot; while it is away Send is refused; back, a tap takes the rewards.
+        /// Delete puts the order on a cooldown (the timer shows) after which a new one comes.</summary>
         [Fact]
         public void OrderBoardTradesAndRejectsOrders() {
             Setup.Engine();
@@ -154,9 +155,19 @@ namespace Game.Tests {
                 Engine.Find("GUI/UIOrdersInterface/Detail/Needs/Item(Clone)/Count").GetComponent<UnityEngine.UI.Text>().text);
             Run("click GUI/UIOrdersInterface/Detail/Send", "wait 1");
             Assert.Equal(wheat - order.tasks[0].itemCount, items.ItemCount(5));
-            Assert.True((int)items.Coins.Count > coins);
+            Assert.Equal(coins, (int)items.Coins.Count);
             Assert.DoesNotContain(order, board.Tasks);
             Assert.DoesNotContain(null, board.Tasks);
+            Assert.False(Shown("GUI/UIOrdersInterface"));
+            Assert.False(board.Vehicle.available);
+
+            wheat = items.ItemCount(5);
+            Run("tap 1 7", "wait 1", "click GUI/UIOrdersInterface/Detail/Send");
+            Assert.Equal("The delivery is on its way.", Engine.Find("GUI/SoaringText/Label").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Equal(wheat, items.ItemCount(5));
+            Run("click GUI/UIOrdersInterface/Close", "wait 10", "tap 1 7", "wait 5");
+            Assert.True(board.Vehicle.available);
+            Assert.True((int)items.Coins.Count > coins);
             Assert.False(Shown("GUI/UIOrdersInterface"));
 
             order = board.Tasks[0];
