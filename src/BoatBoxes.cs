@@ -2,16 +2,19 @@ using UnityEngine;
 
 /// <summary>
 /// A crate on the port's desk standing for one delivery request: the requested item's icon, and a
-/// mark once the request is complete. Rewards for the request fly out of it.
+/// mark once the request is complete. A tap loads the request; rewards for it fly out of it.
 /// </summary>
-public class BoatBoxes : MonoBehaviour {
+public class BoatBoxes : MonoBehaviour, IClickable {
     public SpriteRenderer Icon;
     public GameObject CompleteMark;
+
+    private EntityPort.Request request;
 
     /// <summary>
     /// Shows the request, or hides the crate for none.
     /// </summary>
     public void Show(EntityPort.Request _request) {
+        request = _request;
         gameObject.SetActive(_request != null);
         if (_request == null) {
             return;
@@ -22,5 +25,9 @@ public class BoatBoxes : MonoBehaviour {
         if (CompleteMark != null) {
             CompleteMark.SetActive(_request.IsComplete);
         }
+    }
+
+    public void OnTap() {
+        GetComponentInParent<DeskShipController>().Load(request);
     }
 }

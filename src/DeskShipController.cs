@@ -1,10 +1,11 @@
 using System;
 using Mimenia.SDK.Entities;
+using Mimenia.SDK.Plugins;
 using UnityEngine;
 
 /// <summary>
 /// The port's desk: one crate (BoatBoxes) per delivery request, kept in step with the port's
-/// requests.
+/// requests; the crates are loaded here.
 /// </summary>
 public class DeskShipController : MonoBehaviour, IEntityView {
     public BoatBoxes[] Boxes = new BoatBoxes[0];
@@ -46,6 +47,22 @@ public class DeskShipController : MonoBehaviour, IEntityView {
             return null;
         }
         return Boxes.Get(Array.IndexOf(port.Requests, _request), null);
+    }
+
+    /// <summary>
+    /// Loads the request's item from the barn: the request and its quest are complete, and with
+    /// every request loaded the ship is sent.
+    /// </summary>
+    public void Load(EntityPort.Request _request) {
+        if (_request.IsComplete) {
+            return;
+        }
+        Payment.Pay(_request.Item, StatisticTag.QUEST, () => {
+            _request.IsComplete = true;
+            port.Player.Tasks.QuestComplete(_request.BaseQuest);
+            Refresh();
+            port.TrySendShip();
+        }, null, gameObject);
     }
 
     private void Refresh() {

@@ -184,8 +184,9 @@ namespace Game.Tests {
         static EntityPort Port() => Player.Current.Entities.GetEntities(e => e is EntityPort).OfType<EntityPort>().First();
 
         /// <summary>Job 31: the port is repaired (stone, a job, a tap); the ship then comes in with its first load of
-        /// three done requests shown on the desk's boxes; a tap takes their rewards, and new requests come. The new
-        /// requests stay over a save and load.</summary>
+        /// three done requests shown on the desk's boxes; a tap takes their rewards, and new requests come. A tap on
+        /// a box loads its goods from the barn; with all three loaded the ship sails, a tap on the port shows the time
+        /// it needs, and once it is back a tap takes the rewards. The new requests stay over a save and load.</summary>
         [Fact]
         public void PortShipDeliversAndTakesNewRequests() {
             Setup.Engine();
@@ -206,6 +207,19 @@ namespace Game.Tests {
             Assert.Equal(3, Port().Requests.Length);
             Assert.False(Port().HaveCompleteQuests());
             Assert.False(Shown("Group/Player/Entities/Port/Box0/Done"));
+
+            foreach (var r in Port().Requests)
+                items.AddItem(r.Item.id, (int)r.Item.Count, null, Mimenia.SDK.Plugins.StatisticTag.SYSTEM);
+            Run("tap Group/Player/Entities/Port/Box0", "tap Group/Player/Entities/Port/Box1");
+            Assert.True(Shown("Group/Player/Entities/Port/Box1/Done"));
+            Assert.True(Port().Ship.available);
+            Run("tap Group/Player/Entities/Port/Box2", "wait 3", "tap 14 4");
+            Assert.False(Port().Ship.available);
+            Assert.True(Shown("GUI/UISpeedUpShip"));
+            coins = (int)items.Coins.Count;
+            Run("click GUI/UISpeedUpShip/Close", "wait " + (Port().SecondsTillArrival + 10), "tap 14 4", "wait 3");
+            Assert.True((int)items.Coins.Count > coins);
+            Assert.False(Port().HaveCompleteQuests());
             var asked = Port().Requests.Select(r => r.Item.id).ToArray();
 
             Engine.Quit();
