@@ -169,7 +169,11 @@ namespace Game.Tests {
             int need = tourist.Quest.tasks[0].itemCount;
             Assert.Equal("6/" + need, Text("GUI/UIMobsInterface/Needs/Items/Item 0/Count"));
             var at = tourist.ViewObjectTransform.position;
-            Run(FormattableString.Invariant($"drag GUI/UIMobsInterface/Needs/Items/Item 0 {at.x} {at.z}"), "wait 2");
+            Run(FormattableString.Invariant($"drag GUI/UIMobsInterface/Needs/Items/Item 0 {at.x} {at.z}"), "frames 3");
+            // The tourist shows its joy.
+            var joy = Engine.Find("Group/Player/Entities/Tourist/Sprite").GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).shortNameHash;
+            Assert.Contains(joy, new[] { Animator.StringToHash("Joy1"), Animator.StringToHash("Joy2") });
+            Run("wait 2");
             Assert.False(Shown("GUI/UIMobsInterface"));
             Assert.Equal(6 - need, Player.Current.Items.ItemCount(5));
             Assert.Equal(1, tourist.QuestsComplete);
