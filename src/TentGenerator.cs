@@ -86,6 +86,13 @@ public class TentGenerator : MonoBehaviour {
     private bool isOpening;
 
     /// <summary>
+    /// The tent is built for the view in play as the Size setter builds it in the editor.
+    /// </summary>
+    void Awake() {
+        Size = size;
+    }
+
+    /// <summary>
     /// Hooks up only when the entity implements ITent. OnDisable unsubscribes the same handlers, so
     /// re-enabling does not double them.
     /// </summary>

@@ -40,7 +40,6 @@ public class UITamePets : UINeedQuestItem
         items = new List<Item>();
         items.AddRange(_items);
         RefreshItems();
-        CheckButtonActive(items);
     }
 	
 	/// <summary>
@@ -55,6 +54,7 @@ public class UITamePets : UINeedQuestItem
         foreach (var elem in itemsForEditing)
             ((BuyItemPrefab)itemsList.getElement(prefabIndex++))
                 .Init(itemsForEditing[itemIndex++], RefreshItems, this.myTag, this.myObj);
+        CheckButtonActive(items);
     }
 
     public override void OkButtonClick()

@@ -76,13 +76,19 @@ namespace Game.Tests {
         public void APetIsTamedForItsFoodAndGivesItsDropWhenTamed() {
             Boot();
             var pet = Player.Current.Entities.GetEntity<EntityPet>();
+            Assert.True(Shown("Group/Player/Entities/Pet/BBoard/holder"));
+            Player.Current.Items.RemoveItem(5, 5, null, Mimenia.SDK.Plugins.StatisticTag.SYSTEM);
             Run("tap 9 14", "frames 3");
             Assert.Equal("Fox", Text("GUI/UITamePets/PetName"));
-            Assert.Equal("6/2", Text("GUI/UITamePets/Items/Item(Clone)/Count"));
+            Assert.Equal("1/2", Text("GUI/UITamePets/Items/Item(Clone)/Count"));
+            Assert.False(Engine.Find("GUI/UITamePets/okButton").GetComponent<Button>().enabled);
 
+            Run("click GUI/UITamePets/Items/Item(Clone)/Buy", "frames 3");
+            Assert.Equal("2/2", Text("GUI/UITamePets/Items/Item(Clone)/Count"));
+            Assert.True(Engine.Find("GUI/UITamePets/okButton").GetComponent<Button>().enabled);
             Run("click GUI/UITamePets/okButton", "frames 3");
             Assert.False(Shown("GUI/UITamePets"));
-            Assert.Equal(4, Player.Current.Items.ItemCount(5));
+            Assert.Equal(0, Player.Current.Items.ItemCount(5));
             Assert.True(pet.IsRepairing);
             Assert.False(pet.IsRepaired);
 
