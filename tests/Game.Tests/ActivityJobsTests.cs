@@ -135,8 +135,9 @@ namespace Game.Tests {
             Engine.Quit();
         }
 
-        /// <summary>Job 30: a tap on the board opens the orders; Send hands over the asked wheat for the rewards and a
-        /// new order takes the slot; Delete puts the order on a cooldown (the timer shows) after which a new one comes.</summary>
+        /// <summary>Job 30: a tap on the board opens the orders; Send hands over the asked wheat, the Grifon flies off
+        /// with it and a new order takes the slot; while it is away Send is refused; back, a tap takes the rewards.
+        /// Delete puts the order on a cooldown (the timer shows) after which a new one comes.</summary>
         [Fact]
         public void OrderBoardTradesAndRejectsOrders() {
             Setup.Engine();
@@ -154,9 +155,19 @@ namespace Game.Tests {
                 Engine.Find("GUI/UIOrdersInterface/Detail/Needs/Item(Clone)/Count").GetComponent<UnityEngine.UI.Text>().text);
             Run("click GUI/UIOrdersInterface/Detail/Send", "wait 1");
             Assert.Equal(wheat - order.tasks[0].itemCount, items.ItemCount(5));
-            Assert.True((int)items.Coins.Count > coins);
+            Assert.Equal(coins, (int)items.Coins.Count);
             Assert.DoesNotContain(order, board.Tasks);
             Assert.DoesNotContain(null, board.Tasks);
+            Assert.False(Shown("GUI/UIOrdersInterface"));
+            Assert.False(board.Vehicle.available);
+
+            wheat = items.ItemCount(5);
+            Run("tap 1 7", "wait 1", "click GUI/UIOrdersInterface/Detail/Send");
+            Assert.Equal("The delivery is on its way.", Engine.Find("GUI/SoaringText/Label").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Equal(wheat, items.ItemCount(5));
+            Run("click GUI/UIOrdersInterface/Close", "wait 10", "tap 1 7", "wait 5");
+            Assert.True(board.Vehicle.available);
+            Assert.True((int)items.Coins.Count > coins);
             Assert.False(Shown("GUI/UIOrdersInterface"));
 
             order = board.Tasks[0];
@@ -173,8 +184,9 @@ namespace Game.Tests {
         static EntityPort Port() => Player.Current.Entities.GetEntities(e => e is EntityPort).OfType<EntityPort>().First();
 
         /// <summary>Job 31: the port is repaired (stone, a job, a tap); the ship then comes in with its first load of
-        /// three done requests shown on the desk's boxes; a tap takes their rewards, and new requests come. The new
-        /// requests stay over a save and load.</summary>
+        /// three done requests shown on the desk's boxes; a tap takes their rewards, and new requests come. A tap on
+        /// a box loads its goods from the barn; with all three loaded the ship sails, a tap on the port shows the time
+        /// it needs, and once it is back a tap takes the rewards. The new requests stay over a save and load.</summary>
         [Fact]
         public void PortShipDeliversAndTakesNewRequests() {
             Setup.Engine();
@@ -195,6 +207,19 @@ namespace Game.Tests {
             Assert.Equal(3, Port().Requests.Length);
             Assert.False(Port().HaveCompleteQuests());
             Assert.False(Shown("Group/Player/Entities/Port/Box0/Done"));
+
+            foreach (var r in Port().Requests)
+                items.AddItem(r.Item.id, (int)r.Item.Count, null, Mimenia.SDK.Plugins.StatisticTag.SYSTEM);
+            Run("tap Group/Player/Entities/Port/Box0", "tap Group/Player/Entities/Port/Box1");
+            Assert.True(Shown("Group/Player/Entities/Port/Box1/Done"));
+            Assert.True(Port().Ship.available);
+            Run("tap Group/Player/Entities/Port/Box2", "wait 3", "tap 14 4");
+            Assert.False(Port().Ship.available);
+            Assert.True(Shown("GUI/UISpeedUpShip"));
+            coins = (int)items.Coins.Count;
+            Run("click GUI/UISpeedUpShip/Close", "wait " + (Port().SecondsTillArrival + 10), "tap 14 4", "wait 3");
+            Assert.True((int)items.Coins.Count > coins);
+            Assert.False(Port().HaveCompleteQuests());
             var asked = Port().Requests.Select(r => r.Item.id).ToArray();
 
             Engine.Quit();

@@ -76,13 +76,19 @@ namespace Game.Tests {
         public void APetIsTamedForItsFoodAndGivesItsDropWhenTamed() {
             Boot();
             var pet = Player.Current.Entities.GetEntity<EntityPet>();
+            Assert.True(Shown("Group/Player/Entities/Pet/BBoard/holder"));
+            Player.Current.Items.RemoveItem(5, 5, null, Mimenia.SDK.Plugins.StatisticTag.SYSTEM);
             Run("tap 9 14", "frames 3");
             Assert.Equal("Fox", Text("GUI/UITamePets/PetName"));
-            Assert.Equal("6/2", Text("GUI/UITamePets/Items/Item(Clone)/Count"));
+            Assert.Equal("1/2", Text("GUI/UITamePets/Items/Item(Clone)/Count"));
+            Assert.False(Engine.Find("GUI/UITamePets/okButton").GetComponent<Button>().enabled);
 
+            Run("click GUI/UITamePets/Items/Item(Clone)/Buy", "frames 3");
+            Assert.Equal("2/2", Text("GUI/UITamePets/Items/Item(Clone)/Count"));
+            Assert.True(Engine.Find("GUI/UITamePets/okButton").GetComponent<Button>().enabled);
             Run("click GUI/UITamePets/okButton", "frames 3");
             Assert.False(Shown("GUI/UITamePets"));
-            Assert.Equal(4, Player.Current.Items.ItemCount(5));
+            Assert.Equal(0, Player.Current.Items.ItemCount(5));
             Assert.True(pet.IsRepairing);
             Assert.False(pet.IsRepaired);
 
@@ -169,7 +175,11 @@ namespace Game.Tests {
             int need = tourist.Quest.tasks[0].itemCount;
             Assert.Equal("6/" + need, Text("GUI/UIMobsInterface/Needs/Items/Item 0/Count"));
             var at = tourist.ViewObjectTransform.position;
-            Run(FormattableString.Invariant($"drag GUI/UIMobsInterface/Needs/Items/Item 0 {at.x} {at.z}"), "wait 2");
+            Run(FormattableString.Invariant($"drag GUI/UIMobsInterface/Needs/Items/Item 0 {at.x} {at.z}"), "frames 3");
+            // The tourist shows its joy.
+            var joy = Engine.Find("Group/Player/Entities/Tourist/Sprite").GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).shortNameHash;
+            Assert.Contains(joy, new[] { Animator.StringToHash("Joy1"), Animator.StringToHash("Joy2") });
+            Run("wait 2");
             Assert.False(Shown("GUI/UIMobsInterface"));
             Assert.Equal(6 - need, Player.Current.Items.ItemCount(5));
             Assert.Equal(1, tourist.QuestsComplete);
