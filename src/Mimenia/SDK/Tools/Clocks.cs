@@ -36,16 +36,17 @@ namespace Mimenia.SDK.Tools
                 if (!started)
                 {
                     started = true;
-                    // Whole seconds, so that timers fall on the same frames from run to run.
+                    // Whole seconds, on the engine's whole seconds, so that timers fall on the same
+                    // frames from run to run.
                     startUnixTime = Math.Floor((DateTime.UtcNow - Epoch1970).TotalSeconds);
-                    startRealtime = realtime;
+                    startRealtime = Mathf.Floor(realtime);
                 }
                 else if (realtime < lastRealtime)
                 {
                     // The engine was restarted (its realtime began again at zero): the clock goes on
-                    // from where it was.
-                    startUnixTime += lastRealtime - startRealtime;
-                    startRealtime = realtime;
+                    // from where it was, in whole seconds as at the start.
+                    startUnixTime += Math.Ceiling(lastRealtime - startRealtime);
+                    startRealtime = Mathf.Floor(realtime);
                 }
                 lastRealtime = realtime;
                 return (long) (startUnixTime + (realtime - startRealtime));
