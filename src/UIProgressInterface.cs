@@ -412,9 +412,9 @@ public class UIProgressInterface : WindowBase, ITargetedWindow
 
                 // The clone carries the gem button's listeners, so they are removed before the ad
                 // handler is added.
-                SpeedUPAds.GetComponentInChildren<Button>().onClick.RemoveAllListeners();
-                SpeedUPAds.GetComponentInChildren<Button>().onClick.AddListener(SpeedAds);
-                Transform[] SB = SpeedUPAds.transform.GetComponentsInChildren<Transform>();
+                SpeedUPAds.GetComponentInChildren<Button>(true).onClick.RemoveAllListeners();
+                SpeedUPAds.GetComponentInChildren<Button>(true).onClick.AddListener(SpeedAds);
+                Transform[] SB = SpeedUPAds.transform.GetComponentsInChildren<Transform>(true);
                 for (int i = 0; i < SB.Length; i++)
                 {
                     if (SB[i].name == "priceCount")

@@ -218,7 +218,26 @@ namespace Game.Tests {
             Run("click GUI/UIExtendBigAreaInterface/OkButton");
             Assert.Equal(400, player.Items.ItemCount(0));
             Assert.False(areas[1].Unlocked);
-            Run("wait 61", "tap 24 8");
+            // A tap shows its timer, its price (the last minute is free) and the ad button; an ad closed unrewarded
+            // leaves it locked.
+            Run("tap 24 8");
+            var window = "GUI/UIProgressInterface";
+            Assert.Equal("01:00", Text(window + "/Time"));
+            Assert.Equal("Free", Text(window + "/SpeedUpButton/priceCount"));
+            Assert.Equal("广告", Text(window + "/SpeedUpButton(Clone)/priceCount"));
+            Assert.False(Active(window + "/SpeedUpButton(Clone)/Diamond"));
+            Run("click " + window + "/SpeedUpButton(Clone)");
+            Assert.False(areas[1].Unlocked);
+            Assert.True(Active(window));
+            // A rewarded ad (the test's switch) ends the wait.
+            GarleTraSDK.ChannelAds.Common.ChannelAdsClient.TestAdsRewarded = true;
+            try {
+                Run("click " + window + "/SpeedUpButton(Clone)");
+            } finally {
+                GarleTraSDK.ChannelAds.Common.ChannelAdsClient.TestAdsRewarded = false;
+            }
+            Assert.False(Active(window));
+            Run("tap 24 8");
             Assert.True(areas[1].Unlocked);
             // The reward is read from the step the zone completes in (the next one).
             Assert.Equal(15, player.Items.ItemCount(2));
