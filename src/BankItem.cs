@@ -29,7 +29,9 @@ public class BankItem : GUIItem
         itemImage.sprite = itemSprite;
         itemImage.transform.localPosition = Vector3.zero;
 
-        // The badge is optional; a null prefab places nothing.
+        // A row reused by its list drops the badge of its last load. The badge is optional; a null
+        // prefab places nothing.
+        Destroy(badge);
         if (badgePrefab != null)
         {
             badge = (GameObject)Instantiate(badgePrefab);

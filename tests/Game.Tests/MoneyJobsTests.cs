@@ -246,6 +246,10 @@ namespace Game.Tests {
             Assert.True(Engine.Find("GUI/UIBank").activeSelf);
             Assert.Equal("Gems", Text("GUI/UIBank/Title"));
             Assert.Equal(20, (int)items.Gems.Count);
+            // Loaded again into the same rows, the 600-gem bundle still carries its one badge.
+            var badge = Start.Program.Find("GUI/UIBank/GemsItems/Item(Clone)#2/Badge").transform;
+            Assert.Equal(1, badge.childCount);
+            Assert.Equal("Hot", badge.GetChild(0).Find("Text").GetComponent<Text>().text);
             Engine.Quit();
         }
 
