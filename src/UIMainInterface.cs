@@ -54,7 +54,6 @@ public class UIMainInterface : MonoBehaviour
     private void OnDestroy()
     {
         Player.OnLevelUpAnimation -= ShowLevelUp;
-        if (MainInterface == this) MainInterface = null;
     }
 
     /// <summary>
