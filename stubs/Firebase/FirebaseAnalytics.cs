@@ -1,5 +1,6 @@
-// Stand-in for Firebase Analytics (Firebase.Analytics), offline: every event and user property is kept in memory and
-// written to the engine's log; nothing is sent.
+// Stand-in for Firebase Analytics (Firebase.Analytics), offline: every event and user property is kept in memory; an
+// event is written to standard error (the game may switch the engine's log off), a user property to the engine's log;
+// nothing is sent.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -13,7 +14,7 @@ namespace Firebase.Analytics {
         public static void LogEvent(string name, params Parameter[] parameters) {
             var line = name + (parameters.Length == 0 ? "" : " {" + string.Join(", ", parameters.Select(p => p.ToString())) + "}");
             events.Add(line);
-            UnityEngine.Debug.Log("Analytics event: " + line);
+            System.Console.Error.WriteLine("Analytics event: " + line);
         }
 
         public static void SetUserProperty(string name, string property) {

@@ -137,20 +137,23 @@ namespace Game.Tests {
         }
 
         /// <summary>Job 49: the analytics hear the game: a finished load and each quest stage ended go to Firebase (the
-        /// stand-in logs them), with the player's level, coins and gems.</summary>
+        /// stand-in writes them to standard error), with the player's level, coins and gems.</summary>
         [Fact]
         public void AnalyticsLogTheLoadAndTheQuestStagesEnded() {
-            // What the Firebase stand-in keeps (the game may switch the engine's log off).
-            var events = (System.Collections.Generic.List<string>)typeof(Firebase.Analytics.FirebaseAnalytics)
-                .GetField("events", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
-            events.Clear();
-            Boot();
-            TakeWoodpileReward();
+            var error = System.Console.Error;
+            var log = new StringWriter();
+            System.Console.SetError(log);
+            try {
+                Boot();
+                TakeWoodpileReward();
+            } finally {
+                System.Console.SetError(error);
+            }
             Assert.Equal(new[] {
-                "load_complete {level=1, Coins=500, Gems=20}",
-                "end_Woodpile_0",       // the tutorial stage
-                "end_Woodpile_1",       // the objective and its reward
-            }, events);
+                "Analytics event: load_complete {level=1, Coins=500, Gems=20}",
+                "Analytics event: end_Woodpile_0",       // the tutorial stage
+                "Analytics event: end_Woodpile_1",       // the objective and its reward
+            }, log.ToString().Split(System.Environment.NewLine).Where(l => l.StartsWith("Analytics event: ")));
         }
 
         /// <summary>Job 50: a save made by build 1.0 and loaded by build 1.1 frees the area that 1.1 needs: the field inside
