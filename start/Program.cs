@@ -146,6 +146,10 @@ namespace Start {
                     var parts = arg.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
                     Message(parts[0], parts.Length > 1 ? parts[1] : "", parts.Length > 2 ? parts[2] : null, output);
                     break;
+                case "pause":
+                case "resume":
+                    Engine.Pause(words[0] == "pause");
+                    break;
                 case "quit":
                     Engine.Quit();
                     return false;

@@ -122,6 +122,13 @@ namespace UnityEngine {
             quit = true;
         }
 
+        /// <summary>What the app going to the background (`paused`) or coming back does: OnApplicationPause(paused) on
+        /// every script.</summary>
+        public static void Pause(bool paused) {
+            foreach (var mb in behaviours.ToArray())
+                if (!mb.destroyed && mb.gameObjectRef.live) Lifecycle.Call(mb, "OnApplicationPause", paused);
+        }
+
         // ---- internal bookkeeping ----
 
         internal static List<GameObject> RootsAlive() => roots.FindAll(g => !g.destroyed);

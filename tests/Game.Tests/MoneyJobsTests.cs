@@ -25,6 +25,29 @@ namespace Game.Tests {
             Engine.Wait(5);
         }
 
+        /// <summary>Job 2: the game sent to the background saves; a save whose entry is not JSON loads with the
+        /// load-error dialog.</summary>
+        [Fact]
+        public void PauseSavesAndABrokenSaveShowsTheLoadError() {
+            var prefs = Path.Combine(Setup.Engine(), "prefs.json");
+            Start.Program.Boot();
+            Engine.Wait(5);
+            Assert.False(File.Exists(prefs) && File.ReadAllText(prefs).Contains("data_0"));
+            Start.Program.Run("pause", TextWriter.Null);
+            Assert.Contains("data_0", File.ReadAllText(prefs));
+            Start.Program.Run("resume", TextWriter.Null);
+
+            Engine.Quit();
+            Setup.NewRun(Setup.Assets);
+            new zipLoader().saveToPref("CityBuilderFile", new System.Collections.Generic.Dictionary<string, string> { { "it", "not json" } }, "data_0");
+            PlayerPrefs.Save();
+            Start.Program.Boot();
+            Engine.Wait(5);
+            Assert.Equal("There was an error during loading. Do you wish to disable saving so your savegames won't get broken?",
+                Text("GUI/UIDialog/Message"));
+            Engine.Quit();
+        }
+
         [Fact]
         public void ExperienceRaisesTheLevelPaysItsRewardAndAnnouncesNewBuildings() {
             Boot();

@@ -656,10 +656,10 @@ namespace Mimenia.SDK {
 				JsonObject jsonObject = null;
 				string id = _comp.GetNameShort();
 				json = ServerDataTransfer.getCachedString(name, id);
-				if (!string.IsNullOrEmpty(json)) {
-					jsonObject = JsonObject.FromJson(json);
-				}
 				try {
+					if (!string.IsNullOrEmpty(json)) {
+						jsonObject = JsonObject.FromJson(json);
+					}
 					_comp.Deserialize(jsonObject);
 				} catch (Exception ex) {
 					Debug.LogError("Deserialization error for component " + _comp.GetNameFull() + ": " + ex);
