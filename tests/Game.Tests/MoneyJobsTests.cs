@@ -10,7 +10,11 @@ namespace Game.Tests {
     /// <summary>The jobs of progress, settings, storage and money, run from the start as a player runs them:
     /// clicks on UI paths, taps on the map and waits, checking what the screen shows.</summary>
     public class MoneyJobsTests {
-        static string Text(string path) => Engine.Find(path).GetComponent<Text>().text;
+        static string Text(string path) {
+            var go = Engine.Find(path);
+            Assert.True(go.activeInHierarchy, path + " is not shown");
+            return go.GetComponent<Text>().text;
+        }
 
         static string Click(string path) {
             var output = new StringWriter();
@@ -72,12 +76,12 @@ namespace Game.Tests {
         }
 
         [Fact]
-        public void SettingsWindowTogglesSoundAndMusicKeepsThemAndShowsTheBuild() {
+        public void SettingsWindowTogglesSoundAndMusicAndKeepsThem() {
             Boot();
             Click("GUI/SettingsButton");
             Assert.True(Engine.Find("GUI/UISettingsInterface").activeInHierarchy);
             Assert.Equal("Settings", Text("GUI/UISettingsInterface/Title"));
-            Assert.StartsWith(CurrentBundle.identifier + " v." + CurrentBundle.version, Text("GUI/UISettingsInterface/InfoText"));
+            Assert.False(Engine.Find("GUI/UISettingsInterface/InfoText").activeInHierarchy);   // the window hides the build info
             Assert.False(Engine.Find("GUI/UISettingsInterface/Languages/engButton").activeSelf);
 
             Click("GUI/UISettingsInterface/SoundButton");
