@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
+using Mimenia.SDK.Networking;
 using UnityEngine;
 using Xunit;
 
@@ -25,10 +26,12 @@ namespace Game.Tests {
             return data;
         }
 
-        /// <summary>The game quits and starts again on the same data folder, as a new process.</summary>
-        static void Restart() {
+        /// <summary>The game quits and starts again on the same data folder, as a new process (after `between`, run on the
+        /// saved prefs).</summary>
+        static void Restart(System.Action between = null) {
             Engine.Quit();
             Setup.NewRun(Setup.Assets);
+            between?.Invoke();
             Forget();
             Start.Program.Boot();
             Engine.Wait(10);
@@ -156,33 +159,31 @@ namespace Game.Tests {
             }, log.ToString().Split(System.Environment.NewLine).Where(l => l.StartsWith("Analytics event: ")));
         }
 
-        /// <summary>Job 50: a save made by build 1.0 and loaded by build 1.1 frees the area that 1.1 needs: the field inside
-        /// it goes to storage, the house outside stays, and a notice tells the player. A save of build 1.1 is left alone.</summary>
+        /// <summary>Job 50: a save made by build 0.9 and loaded by this build (1.0) frees the area that 1.0 needs: the field
+        /// inside it goes to storage, the house outside stays, and a notice tells the player. A save of 1.0 is left alone.</summary>
         [Fact]
         public void NewerBuildMovesTheBuildingsInItsAreaToStorageOnce() {
             Boot();
             var field = Player.Current.Entities.GetEntities().Find(e => e.EntityData.name == "Field");
             Assert.NotNull(field);
-            Engine.Quit();                                  // saved by build 1.0
-            var build = GameVersion.Current;
-            try {
-                GameVersion.Current = new GameVersion(1, 1);
-                Restart();
-                var entities = Player.Current.Entities;
-                Assert.Null(entities.GetEntities().Find(e => e.EntityData.name == "Field"));
-                Assert.Single(entities.GetEntitiesInStorage(), d => d.name == "Field");
-                Assert.NotNull(entities.GetEntities().Find(e => e.EntityData.name == "House"));
-                Assert.Equal("The town was rebuilt: buildings in the way were moved to your storage.",
-                    Text("GUI/UITutorialInterface/Panel/Text"));
-                Run("click GUI/UITutorialInterface/Panel/NextButton");
-                Assert.False(Shown("GUI/UITutorialInterface"));
+            Restart(() => {                                 // the save as build 0.9 wrote it
+                ServerDataTransfer.getDataFromPref("CityBuilderFile", "data_0");
+                var save = new System.Collections.Generic.Dictionary<string, string>(ServerDataTransfer.GetCachedString("CityBuilderFile")) { ["ver"] = "0.9" };
+                ServerDataTransfer.SaveDataOnPref("CityBuilderFile", save, "data_0");
+                PlayerPrefs.Save();
+            });
+            var entities = Player.Current.Entities;
+            Assert.Null(entities.GetEntities().Find(e => e.EntityData.name == "Field"));
+            Assert.Single(entities.GetEntitiesInStorage(), d => d.name == "Field");
+            Assert.NotNull(entities.GetEntities().Find(e => e.EntityData.name == "House"));
+            Assert.Equal("The town was rebuilt: buildings in the way were moved to your storage.",
+                Text("GUI/UITutorialInterface/Panel/Text"));
+            Run("click GUI/UITutorialInterface/Panel/NextButton");
+            Assert.False(Shown("GUI/UITutorialInterface"));
 
-                Restart();                                  // saved by build 1.1: nothing more happens
-                Assert.Single(Player.Current.Entities.GetEntitiesInStorage(), d => d.name == "Field");
-                Assert.False(Shown("GUI/UITutorialInterface"));
-            } finally {
-                GameVersion.Current = build;
-            }
+            Restart();                                      // saved by build 1.0: nothing more happens
+            Assert.Single(Player.Current.Entities.GetEntitiesInStorage(), d => d.name == "Field");
+            Assert.False(Shown("GUI/UITutorialInterface"));
         }
 
         /// <summary>Job 51: the page's messages reach the gateway, which lives through the scene change: "pause" saves the
