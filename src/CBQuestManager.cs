@@ -183,11 +183,12 @@ public class CBQuestManager : PlayerStored
 	}
 
 	/// <summary>
-	/// How many quests wait for their reward to be claimed with every objective done.
+	/// 1 while a quest waits for its reward to be claimed with every objective done, else 0: on 1 the quest window
+	/// shows its take button, which takes the shown quest's reward.
 	/// </summary>
 	public int AllDone()
 	{
-		return pendingReward.FindAll(t => t != null && t.Active != null && t.Active.IsComplete()).Count;
+		return pendingReward.Exists(t => t != null && t.Active != null && t.Active.IsComplete()) ? 1 : 0;
 	}
 
 	public bool IsPlaying(QuestData _quest)

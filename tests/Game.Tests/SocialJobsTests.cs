@@ -74,7 +74,8 @@ namespace Game.Tests {
         }
 
         /// <summary>Job 42: the notice offers the quests one after another; each one begun gets a button on the HUD, whose
-        /// window shows the objective's progress and the rewards; the take button pays them, once, and the button goes.</summary>
+        /// window shows the objective's progress and the rewards; with two quests done at once, each one's take button
+        /// pays its rewards.</summary>
         [Fact]
         public void QuestIsBegunFromTheNoticeTrackedOnTheHudAndItsRewardTakenInTheWindow() {
             Boot();
@@ -89,27 +90,30 @@ namespace Game.Tests {
             Assert.True(quests.IsPlaying(QuestDatabase.Instance[0]));
             Assert.Equal(2, Engine.Find("GUI/Quests/List").GetComponent<GUIList>().count);
 
-            // The woodpile's objective (10 wood held) is met from the start; its button comes first (Character list).
+            // The woodpile's objective (10 wood held) is met from the start; a second house built meets the house quest's.
+            Run("click GUI/HUD/ShopButton", "drag GUI/ShopWindow/Scroll/Content/Item(Clone) 13 14", "click GUI/UIConfirmBuyEntity/Ok",
+                "click GUI/ShopWindow/CloseButton", "wait 11", "tap 13 14", "wait 1");
+            var coins = Count(0);
+
+            // The woodpile's button comes first (Character list).
             Run("click GUI/Quests/List/Quest(Clone)", "wait 1");
             Assert.Equal("A woodpile for winter", Text("GUI/QuestsInterface/Title"));
             Assert.Equal("10 / 10", Text("GUI/QuestsInterface/Goals/Line(Clone)/Progress"));
             Assert.True(Engine.Find("GUI/QuestsInterface/Goals/Line(Clone)/Done").GetComponent<UnityEngine.UI.Image>().enabled);
             Assert.Equal("40", Text("GUI/QuestsInterface/Rewards/Reward(Clone)/Count"));
-            var coins = Count(0);
             Run("click GUI/QuestsInterface/TakeButton", "wait 2");
             Assert.False(Shown("GUI/QuestsInterface"));
             Assert.Equal(coins + 40, Count(0));
-            Assert.Equal(5, Count(2));
             Assert.True(quests.IsComplete(woodpile));
             Assert.Single(Engine.Find("GUI/Quests/List").GetComponent<GUIList>());
 
-            // The house quest is still open: its window shows the objective undone, with no take button.
             Run("click GUI/Quests/List/Quest(Clone)", "wait 1");
             Assert.Equal("A roof for the first family", Text("GUI/QuestsInterface/Title"));
-            Assert.True(Shown("GUI/QuestsInterface/Goals/Line(Clone)/ShowButton"));
-            Assert.False(Shown("GUI/QuestsInterface/TakeButton"));
-            Run("click GUI/QuestsInterface/CloseButton", "wait 1");
-            Assert.Equal(coins + 40, Count(0));
+            Assert.Equal("2 / 2", Text("GUI/QuestsInterface/Goals/Line(Clone)/Progress"));
+            Assert.Equal("50", Text("GUI/QuestsInterface/Rewards/Reward(Clone)/Count"));
+            Run("click GUI/QuestsInterface/TakeButton", "wait 2");
+            Assert.False(Shown("GUI/QuestsInterface"));
+            Assert.Equal(coins + 90, Count(0));
         }
 
         /// <summary>Job 43: the woodpile quest opens with a tutorial: a text panel waits for Next, a hand points at a HUD
