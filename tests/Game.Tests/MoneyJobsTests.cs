@@ -124,6 +124,19 @@ namespace Game.Tests {
                 Click("GUI/UISettingsInterface/CloseButton");
                 Click("GUI/SettingsButton");
                 Assert.Equal("Настройки", Text(title));
+
+                // The next start is in Russian: the quest notice, and the quest's objective in its window.
+                Engine.Quit();
+                Setup.NewRun(Setup.Assets);
+                Start.Program.Boot();
+                Engine.Wait(5);
+                Assert.Equal("Крыша для первой семьи", Text("GUI/QuestNotice/Panel/Title"));
+                Click("GUI/QuestNotice/Panel/AcceptButton");
+                Click("GUI/Quests/List/Quest(Clone)");
+                Engine.Wait(1);
+                Assert.Equal("Построить: Дом", Text("GUI/QuestsInterface/Goals/Line(Clone)/Text"));
+                Click("GUI/QuestsInterface/CloseButton");
+                Click("GUI/SettingsButton");
             } finally {
                 Language.SwitchLanguage(LanguageCode.EN);
             }

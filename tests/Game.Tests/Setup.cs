@@ -44,6 +44,7 @@ namespace Game.Tests {
             Forget(typeof(Population), "incompleteInfo");
             Forget(typeof(EntitiesController), "defaultsSearch");
             Forget(typeof(QuestDatabase), "instance");
+            typeof(Language).GetField("loaded", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
             Mimenia.SDK.Tutorial.TutorialBase.Active.Clear();
             ((System.Collections.IDictionary)Static(typeof(Mimenia.SDK.Networking.ServerDataTransfer), "cache")).Clear();
             ((System.Collections.IDictionary)Static(typeof(Player), "param")).Clear();

@@ -109,6 +109,7 @@ namespace Game.Tests {
 
             Run("click GUI/Quests/List/Quest(Clone)", "wait 1");
             Assert.Equal("A roof for the first family", Text("GUI/QuestsInterface/Title"));
+            Assert.Equal("Build: House", Text("GUI/QuestsInterface/Goals/Line(Clone)/Text"));
             Assert.Equal("2 / 2", Text("GUI/QuestsInterface/Goals/Line(Clone)/Progress"));
             Assert.Equal("50", Text("GUI/QuestsInterface/Rewards/Reward(Clone)/Count"));
             Run("click GUI/QuestsInterface/TakeButton", "wait 2");
