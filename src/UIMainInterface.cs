@@ -59,7 +59,6 @@ public class UIMainInterface : MonoBehaviour
     {
         Player.OnLevelUpAnimation -= ShowLevelUp;
         Player.OnAfterLoaded -= OnAfterLoaded;
-        if (MainInterface == this) MainInterface = null;
     }
 
     /// <summary>

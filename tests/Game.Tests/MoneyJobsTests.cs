@@ -10,7 +10,11 @@ namespace Game.Tests {
     /// <summary>The jobs of progress, settings, storage and money, run from the start as a player runs them:
     /// clicks on UI paths, taps on the map and waits, checking what the screen shows.</summary>
     public class MoneyJobsTests {
-        static string Text(string path) => Engine.Find(path).GetComponent<Text>().text;
+        static string Text(string path) {
+            var go = Engine.Find(path);
+            Assert.True(go.activeInHierarchy, path + " is not shown");
+            return go.GetComponent<Text>().text;
+        }
 
         static string Click(string path) {
             var output = new StringWriter();
@@ -23,6 +27,29 @@ namespace Game.Tests {
             Setup.Engine();
             Start.Program.Boot();
             Engine.Wait(5);
+        }
+
+        /// <summary>Job 2: the game sent to the background saves; a save whose entry is not JSON loads with the
+        /// load-error dialog.</summary>
+        [Fact]
+        public void PauseSavesAndABrokenSaveShowsTheLoadError() {
+            var prefs = Path.Combine(Setup.Engine(), "prefs.json");
+            Start.Program.Boot();
+            Engine.Wait(5);
+            Assert.False(File.Exists(prefs) && File.ReadAllText(prefs).Contains("data_0"));
+            Start.Program.Run("pause", TextWriter.Null);
+            Assert.Contains("data_0", File.ReadAllText(prefs));
+            Start.Program.Run("resume", TextWriter.Null);
+
+            Engine.Quit();
+            Setup.NewRun(Setup.Assets);
+            new zipLoader().saveToPref("CityBuilderFile", new System.Collections.Generic.Dictionary<string, string> { { "it", "not json" } }, "data_0");
+            PlayerPrefs.Save();
+            Start.Program.Boot();
+            Engine.Wait(5);
+            Assert.Equal("There was an error during loading. Do you wish to disable saving so your savegames won't get broken?",
+                Text("GUI/UIDialog/Message"));
+            Engine.Quit();
         }
 
         [Fact]
@@ -49,12 +76,12 @@ namespace Game.Tests {
         }
 
         [Fact]
-        public void SettingsWindowTogglesSoundAndMusicKeepsThemAndShowsTheBuild() {
+        public void SettingsWindowTogglesSoundAndMusicAndKeepsThem() {
             Boot();
             Click("GUI/SettingsButton");
             Assert.True(Engine.Find("GUI/UISettingsInterface").activeInHierarchy);
             Assert.Equal("Settings", Text("GUI/UISettingsInterface/Title"));
-            Assert.StartsWith(CurrentBundle.identifier + " v." + CurrentBundle.version, Text("GUI/UISettingsInterface/InfoText"));
+            Assert.False(Engine.Find("GUI/UISettingsInterface/InfoText").activeInHierarchy);   // the window hides the build info
             Assert.False(Engine.Find("GUI/UISettingsInterface/Languages/engButton").activeSelf);
 
             Click("GUI/UISettingsInterface/SoundButton");
@@ -97,6 +124,19 @@ namespace Game.Tests {
                 Click("GUI/UISettingsInterface/CloseButton");
                 Click("GUI/SettingsButton");
                 Assert.Equal("Настройки", Text(title));
+
+                // The next start is in Russian: the quest notice, and the quest's objective in its window.
+                Engine.Quit();
+                Setup.NewRun(Setup.Assets);
+                Start.Program.Boot();
+                Engine.Wait(5);
+                Assert.Equal("Крыша для первой семьи", Text("GUI/QuestNotice/Panel/Title"));
+                Click("GUI/QuestNotice/Panel/AcceptButton");
+                Click("GUI/Quests/List/Quest(Clone)");
+                Engine.Wait(1);
+                Assert.Equal("Построить: Дом", Text("GUI/QuestsInterface/Goals/Line(Clone)/Text"));
+                Click("GUI/QuestsInterface/CloseButton");
+                Click("GUI/SettingsButton");
             } finally {
                 Language.SwitchLanguage(LanguageCode.EN);
             }

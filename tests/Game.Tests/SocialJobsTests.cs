@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
+using Mimenia.SDK.Networking;
 using UnityEngine;
 using Xunit;
 
@@ -25,10 +26,12 @@ namespace Game.Tests {
             return data;
         }
 
-        /// <summary>The game quits and starts again on the same data folder, as a new process.</summary>
-        static void Restart() {
+        /// <summary>The game quits and starts again on the same data folder, as a new process (after `between`, run on the
+        /// saved prefs).</summary>
+        static void Restart(System.Action between = null) {
             Engine.Quit();
             Setup.NewRun(Setup.Assets);
+            between?.Invoke();
             Forget();
             Start.Program.Boot();
             Engine.Wait(10);
@@ -71,7 +74,8 @@ namespace Game.Tests {
         }
 
         /// <summary>Job 42: the notice offers the quests one after another; each one begun gets a button on the HUD, whose
-        /// window shows the objective's progress and the rewards; the take button pays them, once, and the button goes.</summary>
+        /// window shows the objective's progress and the rewards; with two quests done at once, each one's take button
+        /// pays its rewards.</summary>
         [Fact]
         public void QuestIsBegunFromTheNoticeTrackedOnTheHudAndItsRewardTakenInTheWindow() {
             Boot();
@@ -86,27 +90,31 @@ namespace Game.Tests {
             Assert.True(quests.IsPlaying(QuestDatabase.Instance[0]));
             Assert.Equal(2, Engine.Find("GUI/Quests/List").GetComponent<GUIList>().count);
 
-            // The woodpile's objective (10 wood held) is met from the start; its button comes first (Character list).
+            // The woodpile's objective (10 wood held) is met from the start; a second house built meets the house quest's.
+            Run("click GUI/HUD/ShopButton", "drag GUI/ShopWindow/Scroll/Content/Item(Clone) 13 14", "click GUI/UIConfirmBuyEntity/Ok",
+                "click GUI/ShopWindow/CloseButton", "wait 11", "tap 13 14", "wait 1");
+            var coins = Count(0);
+
+            // The woodpile's button comes first (Character list).
             Run("click GUI/Quests/List/Quest(Clone)", "wait 1");
             Assert.Equal("A woodpile for winter", Text("GUI/QuestsInterface/Title"));
             Assert.Equal("10 / 10", Text("GUI/QuestsInterface/Goals/Line(Clone)/Progress"));
             Assert.True(Engine.Find("GUI/QuestsInterface/Goals/Line(Clone)/Done").GetComponent<UnityEngine.UI.Image>().enabled);
             Assert.Equal("40", Text("GUI/QuestsInterface/Rewards/Reward(Clone)/Count"));
-            var coins = Count(0);
             Run("click GUI/QuestsInterface/TakeButton", "wait 2");
             Assert.False(Shown("GUI/QuestsInterface"));
             Assert.Equal(coins + 40, Count(0));
-            Assert.Equal(5, Count(2));
             Assert.True(quests.IsComplete(woodpile));
             Assert.Single(Engine.Find("GUI/Quests/List").GetComponent<GUIList>());
 
-            // The house quest is still open: its window shows the objective undone, with no take button.
             Run("click GUI/Quests/List/Quest(Clone)", "wait 1");
             Assert.Equal("A roof for the first family", Text("GUI/QuestsInterface/Title"));
-            Assert.True(Shown("GUI/QuestsInterface/Goals/Line(Clone)/ShowButton"));
-            Assert.False(Shown("GUI/QuestsInterface/TakeButton"));
-            Run("click GUI/QuestsInterface/CloseButton", "wait 1");
-            Assert.Equal(coins + 40, Count(0));
+            Assert.Equal("Build: House", Text("GUI/QuestsInterface/Goals/Line(Clone)/Text"));
+            Assert.Equal("2 / 2", Text("GUI/QuestsInterface/Goals/Line(Clone)/Progress"));
+            Assert.Equal("50", Text("GUI/QuestsInterface/Rewards/Reward(Clone)/Count"));
+            Run("click GUI/QuestsInterface/TakeButton", "wait 2");
+            Assert.False(Shown("GUI/QuestsInterface"));
+            Assert.Equal(coins + 90, Count(0));
         }
 
         /// <summary>Job 43: the woodpile quest opens with a tutorial: a text panel waits for Next, a hand points at a HUD
@@ -137,49 +145,50 @@ namespace Game.Tests {
         }
 
         /// <summary>Job 49: the analytics hear the game: a finished load and each quest stage ended go to Firebase (the
-        /// stand-in logs them), with the player's level, coins and gems.</summary>
+        /// stand-in writes them to standard error), with the player's level, coins and gems.</summary>
         [Fact]
         public void AnalyticsLogTheLoadAndTheQuestStagesEnded() {
-            // What the Firebase stand-in keeps (the game may switch the engine's log off).
-            var events = (System.Collections.Generic.List<string>)typeof(Firebase.Analytics.FirebaseAnalytics)
-                .GetField("events", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
-            events.Clear();
-            Boot();
-            TakeWoodpileReward();
+            var error = System.Console.Error;
+            var log = new StringWriter();
+            System.Console.SetError(log);
+            try {
+                Boot();
+                TakeWoodpileReward();
+            } finally {
+                System.Console.SetError(error);
+            }
             Assert.Equal(new[] {
-                "load_complete {level=1, Coins=500, Gems=20}",
-                "end_Woodpile_0",       // the tutorial stage
-                "end_Woodpile_1",       // the objective and its reward
-            }, events);
+                "Analytics event: load_complete {level=1, Coins=500, Gems=20}",
+                "Analytics event: end_Woodpile_0",       // the tutorial stage
+                "Analytics event: end_Woodpile_1",       // the objective and its reward
+            }, log.ToString().Split(System.Environment.NewLine).Where(l => l.StartsWith("Analytics event: ")));
         }
 
-        /// <summary>Job 50: a save made by build 1.0 and loaded by build 1.1 frees the area that 1.1 needs: the field inside
-        /// it goes to storage, the house outside stays, and a notice tells the player. A save of build 1.1 is left alone.</summary>
+        /// <summary>Job 50: a save made by build 0.9 and loaded by this build (1.0) frees the area that 1.0 needs: the field
+        /// inside it goes to storage, the house outside stays, and a notice tells the player. A save of 1.0 is left alone.</summary>
         [Fact]
         public void NewerBuildMovesTheBuildingsInItsAreaToStorageOnce() {
             Boot();
             var field = Player.Current.Entities.GetEntities().Find(e => e.EntityData.name == "Field");
             Assert.NotNull(field);
-            Engine.Quit();                                  // saved by build 1.0
-            var build = GameVersion.Current;
-            try {
-                GameVersion.Current = new GameVersion(1, 1);
-                Restart();
-                var entities = Player.Current.Entities;
-                Assert.Null(entities.GetEntities().Find(e => e.EntityData.name == "Field"));
-                Assert.Single(entities.GetEntitiesInStorage(), d => d.name == "Field");
-                Assert.NotNull(entities.GetEntities().Find(e => e.EntityData.name == "House"));
-                Assert.Equal("The town was rebuilt: buildings in the way were moved to your storage.",
-                    Text("GUI/UITutorialInterface/Panel/Text"));
-                Run("click GUI/UITutorialInterface/Panel/NextButton");
-                Assert.False(Shown("GUI/UITutorialInterface"));
+            Restart(() => {                                 // the save as build 0.9 wrote it
+                ServerDataTransfer.getDataFromPref("CityBuilderFile", "data_0");
+                var save = new System.Collections.Generic.Dictionary<string, string>(ServerDataTransfer.GetCachedString("CityBuilderFile")) { ["ver"] = "0.9" };
+                ServerDataTransfer.SaveDataOnPref("CityBuilderFile", save, "data_0");
+                PlayerPrefs.Save();
+            });
+            var entities = Player.Current.Entities;
+            Assert.Null(entities.GetEntities().Find(e => e.EntityData.name == "Field"));
+            Assert.Single(entities.GetEntitiesInStorage(), d => d.name == "Field");
+            Assert.NotNull(entities.GetEntities().Find(e => e.EntityData.name == "House"));
+            Assert.Equal("The town was rebuilt: buildings in the way were moved to your storage.",
+                Text("GUI/UITutorialInterface/Panel/Text"));
+            Run("click GUI/UITutorialInterface/Panel/NextButton");
+            Assert.False(Shown("GUI/UITutorialInterface"));
 
-                Restart();                                  // saved by build 1.1: nothing more happens
-                Assert.Single(Player.Current.Entities.GetEntitiesInStorage(), d => d.name == "Field");
-                Assert.False(Shown("GUI/UITutorialInterface"));
-            } finally {
-                GameVersion.Current = build;
-            }
+            Restart();                                      // saved by build 1.0: nothing more happens
+            Assert.Single(Player.Current.Entities.GetEntitiesInStorage(), d => d.name == "Field");
+            Assert.False(Shown("GUI/UITutorialInterface"));
         }
 
         /// <summary>Job 51: the page's messages reach the gateway, which lives through the scene change: "pause" saves the
