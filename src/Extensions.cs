@@ -624,7 +624,7 @@ public static class Extensions
     /// </summary>
     public static long ToTime(this DateTime _date)
     {
-        return Clocks.time + (long) (_date - DateTime.Now).TotalSeconds;
+        return Clocks.time + (long) Math.Round((_date - DateTime.Now).TotalSeconds);
     }
 
     #endregion

@@ -152,11 +152,10 @@ namespace Game.Tests {
             Run("click GUI/UINewFestivalInterface/ActionButton", "frames 2");
             Assert.False(Shown("GUI/UINewFestivalInterface"));
             Assert.Equal(7, Player.Current.Items.ItemCount(3));
-            // Away, a tap shows its trip's time left (the trip's end goes through the device clock and back, a second
-            // less as a rule).
+            // Away, a tap shows its trip's time left.
             Run("tap 9 7", "frames 3");
             Assert.Equal("Trader", Text("GUI/UIProgressInterface/Title"));
-            Assert.Contains(Text("GUI/UIProgressInterface/Time"), new[] { "02:58", "02:59" });
+            Assert.Equal("02:59", Text("GUI/UIProgressInterface/Time"));
             Assert.True(Shown("GUI/UIProgressInterface/SpeedUpButton(Clone)"));
 
             Run("wait 185", "tap 9 7", "frames 3", "click GUI/UINewFestivalInterface/Items/Box(Clone)", "frames 2");
