@@ -134,7 +134,14 @@ public class EntityRepairable : EntityStatic, EntityDatabase.IUnlockable, TentGe
             return true;
         }
 
-        UIRepairBoatInterface.Show(RepairInfo.Components, () => TryRepair(false));
+        // The entry's data names the repair window of its kind (the port's ship); others take the boat's.
+        if (EntityData.GetValue<string>("repairWindow") == nameof(UIRepairShip)) {
+            GUIManager.Instance.OpenWindow<UIRepairShip>();
+            UIRepairShip.Show(RepairInfo.Components, () => TryRepair(false), StatisticTag.RECIPE, ViewGameObject);
+        }
+        else {
+            UIRepairBoatInterface.Show(RepairInfo.Components, () => TryRepair(false));
+        }
         return true;
     }
 

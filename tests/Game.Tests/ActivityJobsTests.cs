@@ -181,7 +181,7 @@ namespace Game.Tests {
             Start.Program.Boot();
             Engine.Wait(5);
             var items = Player.Current.Items;
-            Run("tap 14 4", "click GUI/UIRepairBoatInterface/Upgrade", "wait 12", "tap 14 4", "wait 3");
+            Run("tap 14 4", "click GUI/UIRepairShip/OkButton", "wait 12", "tap 14 4", "wait 3");
             Assert.Equal(5, items.ItemCount(4));
             Assert.True(Port().IsRepaired);
             Assert.True(Port().Ship.available);

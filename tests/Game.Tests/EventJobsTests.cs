@@ -118,6 +118,12 @@ namespace Game.Tests {
             // A repaired building takes taps as any other: no repair window again.
             Run("tap 4 9", "frames 3");
             Assert.False(Shown("GUI/UIRepairBoatInterface"));
+
+            // The port's data names its own repair window.
+            Run("tap 14 4", "frames 3");
+            Assert.False(Shown("GUI/UIRepairBoatInterface"));
+            Assert.Equal("Repair the port", Text("GUI/UIRepairShip/Title"));
+            Assert.Equal("7/5", Text("GUI/UIRepairShip/Items/Item(Clone)/Count"));
             Engine.Quit();
         }
 
