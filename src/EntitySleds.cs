@@ -25,7 +25,7 @@ public class EntitySleds : EntityBoard
     {
         if (santa == null)
         {
-            EntityBase.Create((EntityData)EntityDatabase.instance.GetByBehaviour<EntitySanta>().First(), Vector3.zero, null, Controller);
+            santa = (EntitySanta)EntityBase.Create((EntityData)EntityDatabase.instance.GetByBehaviour<EntitySanta>().First(), Vector3.zero, null, Controller);
         }
         if (santa != null && santa.ViewObject == null)
         {

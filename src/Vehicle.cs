@@ -7,7 +7,8 @@ using UnityEngine;
 /// Something that travels a BezierPath to its station and away again (the port's ship, the order
 /// board's griffin, sleds, scenery boats and planes). Summon brings it along the path to the
 /// station, where it is available and reports its return; Send takes it back along the path,
-/// and with a ReturnTime set it comes again by itself at that time.
+/// and with a ReturnTime set it comes again by itself at that time; without one it turns back
+/// at once.
 /// </summary>
 public class Vehicle : ClickerObjectBase {
     public delegate void EventHandler();
@@ -36,7 +37,7 @@ public class Vehicle : ClickerObjectBase {
     /// </summary>
     [NonSerialized] public bool IsPathReversed;
     /// <summary>
-    /// Clocks time at which a sent vehicle comes back by itself; zero or below for never.
+    /// Clocks time at which a sent vehicle comes back by itself; zero or below for at once.
     /// </summary>
     [NonSerialized] public long ReturnTime = -1;
 
@@ -175,7 +176,7 @@ public class Vehicle : ClickerObjectBase {
 
     /// <summary>
     /// At the end of a trip: at the station the vehicle is available and reports its return;
-    /// away from it, it waits for its ReturnTime if one is set.
+    /// away from it, it waits for its ReturnTime if one is set, else it turns back at once.
     /// </summary>
     protected virtual void PathDone() {
         if (!IsGoingBack) {
@@ -185,7 +186,10 @@ public class Vehicle : ClickerObjectBase {
         }
         IsGoingBack = false;
         IsPathReversed = false;
-        if (ReturnTime > 0 && gameObject.activeInHierarchy) {
+        if (ReturnTime <= 0) {
+            Summon();
+        }
+        else if (gameObject.activeInHierarchy) {
             StartCoroutine("ReturnTimeRoutine");
         }
     }

@@ -213,6 +213,10 @@ namespace Game.Tests {
         }
 
 
+        // The town's own citizens, not the event's walkers of that kind (the snowman, Santa).
+        static System.Collections.Generic.List<EntityCitizen> Citizens() =>
+            Player.Current.Entities.GetEntities<EntityCitizen>().FindAll(c => c.GetType() == typeof(EntityCitizen));
+
         /// <summary>Job 32: from level 2 citizens walk in and ask for goods; a tap on one opens its request, the asked goods dragged
         /// out of the window pay for the rewards and end its request; No turns another citizen's request down.</summary>
         [Fact]
@@ -221,11 +225,11 @@ namespace Game.Tests {
             Start.Program.Boot();
             Engine.Wait(5);
             var items = Player.Current.Items;
-            Assert.Empty(Player.Current.Entities.GetEntities<EntityCitizen>());
+            Assert.Empty(Citizens());
             items.AddItem(2, 20, null, Mimenia.SDK.Plugins.StatisticTag.SYSTEM);
             Engine.Wait(15);
             Assert.Equal(2, Player.Current.level);
-            var citizens = Player.Current.Entities.GetEntities<EntityCitizen>();
+            var citizens = Citizens();
             Assert.Equal(2, citizens.Count);
             Assert.All(citizens, c => Assert.NotNull(c.Quest));
 

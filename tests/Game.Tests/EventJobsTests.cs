@@ -158,6 +158,36 @@ namespace Game.Tests {
             Engine.Quit();
         }
 
+        /// <summary>Job 38: the sleds take an order's goods and come back with its rewards, paid on a tap; then Santa
+        /// comes by the sleds with the first order of his list and pays for it. The snowman stands by.</summary>
+        [Fact]
+        public void TheSledsAndSantaTakeAndPayAnOrder() {
+            Boot();
+            var items = Player.Current.Items;
+            Assert.True(Shown("Group/Player/Entities/Snowman"));
+            Assert.Null(Player.Current.Entities.GetEntity<EntitySanta>());
+            int need = Player.Current.Entities.GetEntity<EntitySleds>().Tasks[0].tasks[0].itemCount;
+            Run("tap 1 1", "wait 1");
+            Assert.Equal("6/" + need, Text("GUI/UIOrdersInterface/Detail/Needs/Item(Clone)/Count"));
+            Run("click GUI/UIOrdersInterface/Detail/Send", "wait 1");
+            Assert.Equal(6 - need, items.ItemCount(5));
+            Assert.Equal(500, (int)items.Coins.Count);
+
+            Run("wait 10", "tap 1 1", "wait 3");
+            Assert.True((int)items.Coins.Count > 500);
+            var coins = (int)items.Coins.Count;
+            var santa = Player.Current.Entities.GetEntity<EntitySanta>();
+            Assert.NotNull(santa.Quest);
+            Run("tap Group/Player/Entities/Santa", "frames 3");
+            Assert.Equal($"{6 - need}/2", Text("GUI/UIMobsInterface/Needs/Items/Item 0/Count"));
+            var at = santa.ViewObjectTransform.position;
+            Run(FormattableString.Invariant($"drag GUI/UIMobsInterface/Needs/Items/Item 0 {at.x} {at.z}"), "wait 2");
+            Assert.Equal(coins + 50, (int)items.Coins.Count);
+            Assert.Equal(4 - need, items.ItemCount(5));
+            Assert.Null(santa.Quest);
+            Engine.Quit();
+        }
+
         [Fact]
         public void ATouristAsksAtTheTradeZoneAndPaysForWhatItGets() {
             Boot();
