@@ -320,7 +320,7 @@ public class EntityBigfoot : EntityNPC
 		Player.StopCoroutine(doTimer());
 		// Marks the cooldown as spent; -1 is also the default read back from save data.
 		nextTimer = -1;
-		Player.Entities.StopCoroutine(ref timer);
+		Player.StopCoroutine(ref timer);
 	}
 
 	protected QuestInfo MakeQuest()
@@ -458,7 +458,7 @@ public class EntityBigfoot : EntityNPC
 	{
 		// Unsubscribes from camera events so the camera no longer calls a destroyed entity.
 		GameCamera.instance.onDragCellProgress -= CancelMoving;
-		Player.Entities.StopCoroutine(ref timer);
+		Player.StopCoroutine(ref timer);
 		base.Destroy(_isClearing, _removeViewObject);
 	}
 

@@ -188,6 +188,27 @@ namespace Game.Tests {
             Engine.Quit();
         }
 
+        /// <summary>Job 41: Bigfoot stands on the map from the start. Its first session gives no quest (only a load
+        /// starts its day's cooldown), so a tap opens no request; after a restart it stands there once more, still
+        /// waiting out its day.</summary>
+        [Fact]
+        public void BigfootStandsOnTheMapAndWaitsItsDayForAQuest() {
+            Boot();
+            Assert.True(Shown("Group/Player/Entities/Bigfoot"));
+            Run("tap 0.5 3.5", "frames 3");
+            Assert.False(Shown("GUI/UIMobsInterface"));
+
+            Engine.Quit();
+            Setup.NewRun(Setup.Assets);
+            Start.Program.Boot();
+            Engine.Wait(20);
+            Assert.Single(Player.Current.Entities.GetEntities<EntityBigfoot>());
+            Run("tap 0.5 3.5", "frames 3");
+            Assert.False(Shown("GUI/UIMobsInterface"));
+            Assert.Null(Player.Current.Entities.GetEntity<EntityBigfoot>().Quest);
+            Engine.Quit();
+        }
+
         [Fact]
         public void ATouristAsksAtTheTradeZoneAndPaysForWhatItGets() {
             Boot();
