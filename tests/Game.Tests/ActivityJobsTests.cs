@@ -193,7 +193,7 @@ namespace Game.Tests {
             Start.Program.Boot();
             Engine.Wait(5);
             var items = Player.Current.Items;
-            Run("tap 14 4", "click GUI/UIRepairBoatInterface/Upgrade", "wait 12", "tap 14 4", "wait 3");
+            Run("tap 14 4", "click GUI/UIRepairShip/OkButton", "wait 12", "tap 14 4", "wait 3");
             Assert.Equal(5, items.ItemCount(4));
             Assert.True(Port().IsRepaired);
             Assert.True(Port().Ship.available);
@@ -238,6 +238,10 @@ namespace Game.Tests {
         }
 
 
+        // The town's own citizens, not the event's walkers of that kind (the snowman, Santa).
+        static System.Collections.Generic.List<EntityCitizen> Citizens() =>
+            Player.Current.Entities.GetEntities<EntityCitizen>().FindAll(c => c.GetType() == typeof(EntityCitizen));
+
         /// <summary>Job 32: from level 2 citizens walk in and ask for goods; a tap on one opens its request, the asked goods dragged
         /// out of the window pay for the rewards and end its request; No turns another citizen's request down.</summary>
         [Fact]
@@ -246,11 +250,11 @@ namespace Game.Tests {
             Start.Program.Boot();
             Engine.Wait(5);
             var items = Player.Current.Items;
-            Assert.Empty(Player.Current.Entities.GetEntities<EntityCitizen>());
+            Assert.Empty(Citizens());
             items.AddItem(2, 20, null, Mimenia.SDK.Plugins.StatisticTag.SYSTEM);
             Engine.Wait(15);
             Assert.Equal(2, Player.Current.level);
-            var citizens = Player.Current.Entities.GetEntities<EntityCitizen>();
+            var citizens = Citizens();
             Assert.Equal(2, citizens.Count);
             Assert.All(citizens, c => Assert.NotNull(c.Quest));
 

@@ -124,6 +124,12 @@ namespace Game.Tests {
             // A repaired building takes taps as any other: no repair window again.
             Run("tap 4 9", "frames 3");
             Assert.False(Shown("GUI/UIRepairBoatInterface"));
+
+            // The port's data names its own repair window.
+            Run("tap 14 4", "frames 3");
+            Assert.False(Shown("GUI/UIRepairBoatInterface"));
+            Assert.Equal("Repair the port", Text("GUI/UIRepairShip/Title"));
+            Assert.Equal("7/5", Text("GUI/UIRepairShip/Items/Item(Clone)/Count"));
             Engine.Quit();
         }
 
@@ -160,6 +166,57 @@ namespace Game.Tests {
 
             Run("wait 185", "tap 9 7", "frames 3", "click GUI/UINewFestivalInterface/Items/Box(Clone)", "frames 2");
             Assert.Equal(475, (int)Player.Current.Items.Coins.Count);
+            Engine.Quit();
+        }
+
+        /// <summary>Job 38: the sleds take an order's goods and come back with its rewards, paid on a tap; then Santa
+        /// comes by the sleds with the first order of his list and pays for it. The snowman stands by.</summary>
+        [Fact]
+        public void TheSledsAndSantaTakeAndPayAnOrder() {
+            Boot();
+            var items = Player.Current.Items;
+            Assert.True(Shown("Group/Player/Entities/Snowman"));
+            Assert.Null(Player.Current.Entities.GetEntity<EntitySanta>());
+            int need = Player.Current.Entities.GetEntity<EntitySleds>().Tasks[0].tasks[0].itemCount;
+            Run("tap 1 1", "wait 1");
+            Assert.Equal("6/" + need, Text("GUI/UIOrdersInterface/Detail/Needs/Item(Clone)/Count"));
+            Run("click GUI/UIOrdersInterface/Detail/Send", "wait 1");
+            Assert.Equal(6 - need, items.ItemCount(5));
+            Assert.Equal(500, (int)items.Coins.Count);
+
+            Run("wait 10", "tap 1 1", "wait 3");
+            Assert.True((int)items.Coins.Count > 500);
+            var coins = (int)items.Coins.Count;
+            var santa = Player.Current.Entities.GetEntity<EntitySanta>();
+            Assert.NotNull(santa.Quest);
+            Run("tap Group/Player/Entities/Santa", "frames 3");
+            Assert.Equal($"{6 - need}/2", Text("GUI/UIMobsInterface/Needs/Items/Item 0/Count"));
+            var at = santa.ViewObjectTransform.position;
+            Run(FormattableString.Invariant($"drag GUI/UIMobsInterface/Needs/Items/Item 0 {at.x} {at.z}"), "wait 2");
+            Assert.Equal(coins + 50, (int)items.Coins.Count);
+            Assert.Equal(4 - need, items.ItemCount(5));
+            Assert.Null(santa.Quest);
+            Engine.Quit();
+        }
+
+        /// <summary>Job 41: Bigfoot stands on the map from the start. Its first session gives no quest (only a load
+        /// starts its day's cooldown), so a tap opens no request; after a restart it stands there once more, still
+        /// waiting out its day.</summary>
+        [Fact]
+        public void BigfootStandsOnTheMapAndWaitsItsDayForAQuest() {
+            Boot();
+            Assert.True(Shown("Group/Player/Entities/Bigfoot"));
+            Run("tap 0.5 3.5", "frames 3");
+            Assert.False(Shown("GUI/UIMobsInterface"));
+
+            Engine.Quit();
+            Setup.NewRun(Setup.Assets);
+            Start.Program.Boot();
+            Engine.Wait(20);
+            Assert.Single(Player.Current.Entities.GetEntities<EntityBigfoot>());
+            Run("tap 0.5 3.5", "frames 3");
+            Assert.False(Shown("GUI/UIMobsInterface"));
+            Assert.Null(Player.Current.Entities.GetEntity<EntityBigfoot>().Quest);
             Engine.Quit();
         }
 
