@@ -137,6 +137,9 @@ public class EntityBuilder : EntityBase, TentGenerator.ITent {
             creating = null;
         }
         builder.takeMoney = _takeMoney;
+        // A ghost is none of the player's buildings until it is placed, so its price and limits
+        // are counted without it.
+        builder.Controller.RemoveEntity(builder, true);
         builder.fromStorage = !_takeMoney && builder.Player.Entities.GetEntitiesInStorage(_entity.id).Count > 0;
         builder.Pack = _entity.GetPack(builder.Player);
         return builder;
@@ -186,6 +189,7 @@ public class EntityBuilder : EntityBase, TentGenerator.ITent {
             return;
         }
         IsSet = true;
+        Controller.AddEntity(this);
         takeMoney = false;
 
         int time = Pack != null ? Pack.time : Entity.GetBuildTime(Player);
@@ -276,6 +280,7 @@ public class EntityBuilder : EntityBase, TentGenerator.ITent {
             return;
         }
 
+        int reward = fromStorage ? 0 : entity.GetBuildReward(player);
         var built = Create(entity, position, null, controller);
         if (built == null) {
             return;
@@ -290,7 +295,6 @@ public class EntityBuilder : EntityBase, TentGenerator.ITent {
         built.ViewObjectCreate();
         built.OnBuilt();
 
-        int reward = fromStorage ? 0 : entity.GetBuildReward(player);
         if (reward > 0) {
             player.Items.AddItem(ItemDatabase.instance.expId, reward, built.ViewGameObject, StatisticTag.BUY);
         }

@@ -126,7 +126,7 @@ namespace Game.Tests {
             // The drag onto the drop target scrolled the view; the entry goes to the view's centre.
             var centre = GameCamera.instance.GetPivot();
             Run("drag " + ShopItem + " " + centre.x + " " + centre.z);
-            var ghost = player.Entities.GetEntities<EntityBuilder>().Single().ViewObject.transform.position;
+            var ghost = Map.instance.CurrenltyDragged.transform.position;
             Run("drag " + ghost.x + " " + ghost.z + " " + (ghost.x - 1) + " " + ghost.z);
             Assert.Single(player.Entities.GetEntities(EntityCategory.House));
             Assert.Empty(player.Entities.GetEntities<EntityBuilder>());

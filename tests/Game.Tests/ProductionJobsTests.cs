@@ -13,7 +13,7 @@ namespace Game.Tests {
     /// with two cows (a wheat into a milk in 30 s), and a berry bush clicker (9,8); the scene's ToolsDropper drops a
     /// wood from the mill, and 5 coins from the bush.</summary>
     public class ProductionJobsTests {
-        const int Wood = 3, Wheat = 5, Milk = 7, Flour = 300, Cherry = 301;
+        const int Wood = 3, Wheat = 5, Bread = 6, Milk = 7, Flour = 300, Cherry = 301;
 
         static void Run(params string[] lines) {
             foreach (var line in lines)
@@ -64,6 +64,32 @@ namespace Game.Tests {
             // Collecting from the mill drops a wood besides (the scene's ToolsDropper, 100% for the mill).
             Assert.Equal(10 + 1, Count(Wood));
             Assert.False(mill.IsReady());
+            Engine.Quit();
+        }
+
+        [Fact]
+        public void BakeryIsBoughtAtLevelTwoForItsPriceAndBakesFromItsWindow() {
+            NewGame();
+            Player.Current.Items.AddItem(2, 20, null, Mimenia.SDK.Plugins.StatisticTag.QUEST);
+            Run("wait 3", "click GUI/UIDialog/Buttons/Button 0", "click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 1");
+            const string item = "GUI/ShopWindow/Scroll/Content/Item(Clone)/Dragger/";
+            Assert.Equal("Bakery", Text(item + "Name"));
+            Assert.Equal("300", Text(item + "Price/Text"));
+            Run("drag GUI/ShopWindow/Scroll/Content/Item(Clone) 17.5 11.2");
+            Assert.Equal("300", Text("GUI/UIConfirmBuyEntity/PricePanel/Text"));
+            Run("click GUI/UIConfirmBuyEntity/Ok");
+            Assert.Equal(600 - 300, Count(0));
+
+            // Built in 30 s: a tap opens the site and pays the bakery's 10 experience.
+            var spot = Player.Current.Entities.GetEntity<EntityBuilder>().ViewObject.transform.position;
+            var at = " " + spot.x + " " + spot.z;
+            Run("wait 31", "tap" + at, "wait 3");
+            Assert.Equal("10/50", Text("GUI/HUD/Experience/Progress"));
+            Run("tap" + at, "frames 5");
+            Assert.Equal("Bakery", Text("GUI/UIFactory/TaskPanel/Title"));
+            Run("drag GUI/UIFactory/Recipes/Recipe 1" + at, "drag 9 11 9 10", "wait 31", "tap" + at, "frames 30");
+            Assert.Equal(6 - 2, Count(Wheat));
+            Assert.Equal(1, Count(Bread));
             Engine.Quit();
         }
 
