@@ -211,12 +211,6 @@ public class GameCamera : MonoBehaviour {
         GraphicRaycasterEx.OnRaycast -= FilterUIRaycast;
     }
 
-    private void OnDestroy() {
-        if (instance == this) {
-            instance = null;
-        }
-    }
-
     private void Update() {
         if (camera == null) {
             return;

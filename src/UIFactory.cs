@@ -61,8 +61,8 @@ public class UIFactory : UIFarm
         target = _entity;
         ComponentJobQueueData jobData = target.GetData<ComponentJobQueueData>();
 
-        // Handlers are added on every call and never removed here, so targeting the same entity
-        // twice runs each handler twice.
+        // Handlers are added on every call and removed in OnClose, so a closed window hears no
+        // job of its last target.
         jobData.OnDropUpdate += JobOnOnDropUpdate;
         jobData.OnProduceBegin += JobOnOnProduceBegin;
         // Finishing a job rebuilds the task panel the same way a new job does.
@@ -135,6 +135,9 @@ public class UIFactory : UIFarm
         TaskPanel.Close();
         // Cleared so the next SetTargets or drop event caches the entity afresh.
         _factory = null;
+        targetJob.OnDropUpdate -= JobOnOnDropUpdate;
+        targetJob.OnProduceBegin -= JobOnOnProduceBegin;
+        targetJob.OnProduceFinish -= JobOnOnProduceBegin;
         base.OnClose();
     }
 }

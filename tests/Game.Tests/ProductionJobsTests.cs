@@ -55,7 +55,10 @@ namespace Game.Tests {
             Assert.Equal(3, mill.jobs.GetQueueSlots());
             Assert.True(mill.IsIdle());
 
-            // Both jobs done in 40 s: the flour waits in the mill until a tap collects it.
+            // A swipe over the map closes the window; both jobs are done in 40 s all the same, and the flour waits
+            // in the mill until a tap collects it.
+            Run("drag 9 11 9 10", "frames 5");
+            Assert.False(Engine.Find("GUI/UIFactory").activeInHierarchy);
             Run("wait 41");
             Assert.Equal(0, Count(Flour));
             Assert.Equal(2, mill.GetDrop().Length);
