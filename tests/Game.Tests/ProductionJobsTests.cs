@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using UnityEngine;
@@ -10,10 +12,10 @@ namespace Game.Tests {
     /// dragged out of the windows, waits, and the items and texts that result. The new game's map holds a
     /// house (6,6), a field (11,6), a mill (2,11; 3x3: wheat x2 into flour in 20 s, 2 queue slots, a third
     /// for 10 gems), a cherry tree (13,12: 2 cherries every 30 s, two crops, cleared for a wood) and a pen (6,1)
-    /// with two cows (a wheat into a milk in 30 s), and a berry bush clicker (9,8); the scene's ToolsDropper drops a
-    /// wood from the mill, and 5 coins from the bush.</summary>
+    /// with two cows (a wheat into a milk in 30 s), a berry bush clicker (9,8) and a workshop crafter (15.5,11.5: 2 wood
+    /// into an axe in 20 s); the scene's ToolsDropper drops a wood from the mill, and 5 coins from the bush.</summary>
     public class ProductionJobsTests {
-        const int Wood = 3, Wheat = 5, Bread = 6, Milk = 7, Flour = 300, Cherry = 301;
+        const int Wood = 3, Wheat = 5, Bread = 6, Milk = 7, Flour = 300, Cherry = 301, Axe = 400;
 
         static void Run(params string[] lines) {
             foreach (var line in lines)
@@ -49,23 +51,33 @@ namespace Game.Tests {
             Assert.Equal(2, mill.jobs.GetJobs().Count);
             Assert.False(mill.IsIdle());
 
-            // A third slot for 10 gems makes the mill take one more job.
+            // The workshop's window takes the mill's place. While the mill ends its first job and starts the next
+            // behind its closed window, the workshop's timer goes on counting every second to its end.
+            Run("tap 15.5 11.5", "frames 5", "drag GUI/UIFeedAnimalInterface/Recipes/Item 1 15.5 11.5");
+            Assert.False(Engine.Find("GUI/UIFactory").activeInHierarchy);
+            var seconds = new List<int>();
+            for (string time; (time = Text("GUI/UIFeedAnimalInterface/Timer/Time")) != null; Engine.Frame())
+                if (seconds.Count == 0 || seconds[^1] != int.Parse(time.Substring(3)))
+                    seconds.Add(int.Parse(time.Substring(3)));
+            Assert.Equal(Enumerable.Range(1, seconds[0]).Reverse(), seconds);
+
+            // The first flour waits in the mill until a tap collects it, with a wood besides (the scene's
+            // ToolsDropper, 100% for the mill).
+            Assert.Single(mill.GetDrop());
+            Run("tap 2 11", "frames 30");
+            Assert.Equal(1, Count(Flour));
+            Assert.Equal(10 - 2 + 1, Count(Wood));
+
+            // With a recipe waiting again, a third slot for 10 gems makes the mill take one more job.
+            Run("tap 2 11", "frames 5", "drag GUI/UIFactory/Recipes/Recipe 1 2 11");
+            Assert.False(mill.IsIdle());
             Run("click GUI/UIFactory/TaskPanel/Slots/Slot3/Buy");
             Assert.Equal(10, Count(Player.Current.Items.Gems.id));
             Assert.Equal(3, mill.jobs.GetQueueSlots());
             Assert.True(mill.IsIdle());
 
-            // A swipe over the map closes the window; both jobs are done in 40 s all the same, and the flour waits
-            // in the mill until a tap collects it.
-            Run("drag 9 11 9 10", "frames 5");
-            Assert.False(Engine.Find("GUI/UIFactory").activeInHierarchy);
-            Run("wait 41");
-            Assert.Equal(0, Count(Flour));
-            Assert.Equal(2, mill.GetDrop().Length);
-            Run("tap 2 11", "frames 30");
-            Assert.Equal(2, Count(Flour));
-            // Collecting from the mill drops a wood besides (the scene's ToolsDropper, 100% for the mill).
-            Assert.Equal(10 + 1, Count(Wood));
+            Run("wait 41", "tap 2 11", "frames 30");
+            Assert.Equal(3, Count(Flour));
             Assert.False(mill.IsReady());
             Engine.Quit();
         }
@@ -154,6 +166,23 @@ namespace Game.Tests {
             Assert.Equal("520", Text("GUI/HUD/Coins/Count"));
             Assert.True(house.IsWorking());
             Assert.False(house.IsReady());
+            Engine.Quit();
+        }
+
+        [Fact]
+        public void WorkshopCraftsAnAxeFromItsWindowAndATapCollectsIt() {
+            NewGame();
+            Run("tap 15.5 11.5", "frames 5");
+            Assert.Equal("Workshop", Text("GUI/UIFeedAnimalInterface/Name"));
+            Assert.Equal("0", Text("GUI/UIFeedAnimalInterface/Recipes/Item 1/Badge/Count"));
+            // The axe dragged onto the workshop takes its 2 wood; the window shows the time left.
+            Run("drag GUI/UIFeedAnimalInterface/Recipes/Item 1 15.5 11.5", "frames 5");
+            Assert.Equal(10 - 2, Count(Wood));
+            Assert.Contains(Text("GUI/UIFeedAnimalInterface/Timer/Time"), new[] { "00:19", "00:20" });
+            // Done in 20 s: a tap collects the axe.
+            Run("wait 21", "tap 15.5 11.5", "frames 10");
+            Assert.Equal(1, Count(Axe));
+            Assert.False(Engine.Find("GUI/UIFeedAnimalInterface").activeInHierarchy);
             Engine.Quit();
         }
 
