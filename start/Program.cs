@@ -26,7 +26,7 @@ namespace Start {
                 "Game/AreaManager", "Game/AreaHighlight", "Game/MapSimple", "Game/Map", "Game/TheRoad", "Game/Path",
                 "Game/RoadHighlight", "Game/SelectionHighlight", "Game/CollisionHighlight", "Game/HouseFenceBuilder", "Game/VersionChanges",
                 "Game/Group", "Game/Players", "Game/Store", "Game/BannerRouter", "Game/SoundManager", "Game/CitizenSpawner",
-                "Game/ClickerManager", "Game/ToolsDropper", "Game/TouristSpawner",
+                "Game/ClickerManager", "Game/ToolsDropper", "Game/TouristSpawner", "Game/BuyableClickersManager",
             } },
         };
 

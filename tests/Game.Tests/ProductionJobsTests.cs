@@ -25,7 +25,7 @@ namespace Game.Tests {
         static int Count(int id) => Player.Current.Items.ItemCount(id);
 
         static string Text(string path) {
-            var go = Engine.Find(path);
+            var go = Start.Program.Find(path);
             return go != null && go.activeInHierarchy && go.GetComponent<Text>().enabled ? go.GetComponent<Text>().text : null;
         }
 
@@ -183,6 +183,31 @@ namespace Game.Tests {
             Run("wait 21", "tap 15.5 11.5", "frames 10");
             Assert.Equal(1, Count(Axe));
             Assert.False(Engine.Find("GUI/UIFeedAnimalInterface").activeInHierarchy);
+            Engine.Quit();
+        }
+
+        [Fact]
+        public void GoatIsBoughtFedAndMilkedWhileTheMillsCollectLeavesItBe() {
+            NewGame();
+            Run("tap 2 11", "frames 5", "drag GUI/UIFactory/Recipes/Recipe 1 2 11");
+            // The goat (a moving producer) is bought in the shop's farm tab and waits, hungry, in its meadow.
+            Run("click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 2");
+            Assert.Equal("Goat", Text("GUI/ShopWindow/Scroll/Content/Item(Clone)#1/Dragger/Name"));
+            Run("drag GUI/ShopWindow/Scroll/Content/Item(Clone)#1 17.5 11.2", "click GUI/UIConfirmBuyEntity/Ok", "wait 1");
+            Assert.Equal(500 - 100, Count(0));
+            // A tap offers the wheat; dragged onto the goat, it feeds it. The first milk comes in 3 s and a tap takes it.
+            var goat = Engine.Find("Group/Player/Entities/Goat").transform;
+            Run("tap Group/Player/Entities/Goat", "frames 5",
+                "drag GUI/UIProduceInterface/Recipes/Recipe 0 " + goat.position.x + " " + goat.position.z);
+            Assert.Equal(6 - 2 - 1, Count(Wheat));
+            Run("wait 4", "tap Group/Player/Entities/Goat", "frames 10");
+            Assert.Equal(1, Count(Milk));
+            // Fed, it walks about and gives a milk every 20 s. The mill's flour collected meanwhile leaves the ready
+            // goat as it is, a wide target: a tap beside it takes the milk.
+            Run("wait 25", "tap 2 11", "frames 30");
+            Assert.Equal(1, Count(Flour));
+            Run("tap " + (goat.position.x + 0.75f) + " " + (goat.position.z - 0.75f), "frames 10");
+            Assert.Equal(2, Count(Milk));
             Engine.Quit();
         }
 

@@ -69,6 +69,8 @@ namespace Mimenia.SDK.Entities
 		}
 
         private void EntityMovingProducer_OnCollect(EntityProducer obj) {
+            if(obj != this)
+                return;
             if(Unit != null){
 				Unit.StopWalking();
                 if (anim != null) {
@@ -89,6 +91,8 @@ namespace Mimenia.SDK.Entities
 
         private void EntityProducer_OnReady(EntityProducer obj)
         {
+            if (obj != this)
+                return;
             UpdateFocus();
 
             if (map != null && map.mapObject != null)
