@@ -13,7 +13,8 @@ namespace Game.Tests {
     /// house (6,6), a field (11,6), a mill (2,11; 3x3: wheat x2 into flour in 20 s, 2 queue slots, a third
     /// for 10 gems), a cherry tree (13,12: 2 cherries every 30 s, two crops, cleared for a wood) and a pen (6,1)
     /// with two cows (a wheat into a milk in 30 s), a berry bush clicker (9,8) and a workshop crafter (15.5,11.5: 2 wood
-    /// into an axe in 20 s); the scene's ToolsDropper drops a wood from the mill, and 5 coins from the bush.</summary>
+    /// into an axe in 20 s); the scene's ToolsDropper drops a wood from the mill, and 5 coins from the bush and from
+    /// the coin clickers of the clicker area (15-16, 8-10).</summary>
     public class ProductionJobsTests {
         const int Wood = 3, Wheat = 5, Bread = 6, Milk = 7, Flour = 300, Cherry = 301, Axe = 400;
 
@@ -274,6 +275,24 @@ namespace Game.Tests {
             Run("wait 61", "tap 15 15", "frames 10");
             Assert.Equal(510, Count(0));
             Assert.Equal("2/20", Text("GUI/HUD/Experience/Progress"));
+            Engine.Quit();
+        }
+
+        [Fact]
+        public void ClickerAppearsInItsAreaOfTheOpenZoneAndPaysOnATap() {
+            NewGame();
+            var clicker = Engine.Find("ClickerManager/Area").transform.GetChild(0);
+            Assert.True(clicker.gameObject.activeInHierarchy);
+            Assert.InRange(clicker.position.x, 15f, 16f);
+            Assert.InRange(clicker.position.z, 8f, 10f);
+            // A tap: the coins' drop (5) and the clicker experience (1); the clicker goes.
+            Run("tap ClickerManager/Area/" + clicker.name, "frames 10");
+            Assert.Equal(505, Count(0));
+            Assert.Equal("1/20", Text("GUI/HUD/Experience/Progress"));
+            Assert.Equal(0, Engine.Find("ClickerManager/Area").transform.childCount);
+            // Another one comes within half a minute.
+            Run("wait 30");
+            Assert.Equal(1, Engine.Find("ClickerManager/Area").transform.childCount);
             Engine.Quit();
         }
     }
