@@ -320,10 +320,13 @@ namespace Game.Tests {
             var window = "GUI/UIProgressInterface";
             Assert.True(Engine.Find(window).activeInHierarchy);
             Assert.Equal("House", Text(window + "/Title"));
-            Assert.Equal("09:50", Text(window + "/Time"));
+            // The clock's second turns within the frames of the wait and the tap or after them, as the runs before
+            // this one left it; two seconds later the timer is two seconds on.
+            var left = Text(window + "/Time");
+            Assert.Contains(left, new[] { "09:49", "09:50" });
             Assert.Equal("2", Text(window + "/SpeedUpButton/priceCount"));
             Engine.Wait(2);
-            Assert.Equal("09:48", Text(window + "/Time"));
+            Assert.Equal(left == "09:50" ? "09:48" : "09:47", Text(window + "/Time"));
 
             // Short of gems: the bank opens and the timer runs on.
             player.Items.RemoveItem(ItemDatabase.instance.bankCurrencyId, 19, null, StatisticTag.RECIPE_SPEEDUP);

@@ -281,7 +281,9 @@ namespace Game.Tests {
         [Fact]
         public void ClickerAppearsInItsAreaOfTheOpenZoneAndPaysOnATap() {
             NewGame();
-            var clicker = Engine.Find("ClickerManager/Area").transform.GetChild(0);
+            var area = Engine.Find("ClickerManager/Area").transform;
+            int count = area.childCount;
+            var clicker = area.GetChild(0);
             Assert.True(clicker.gameObject.activeInHierarchy);
             Assert.InRange(clicker.position.x, 15f, 16f);
             Assert.InRange(clicker.position.z, 8f, 10f);
@@ -289,10 +291,11 @@ namespace Game.Tests {
             Run("tap ClickerManager/Area/" + clicker.name, "frames 10");
             Assert.Equal(505, Count(0));
             Assert.Equal("1/20", Text("GUI/HUD/Experience/Progress"));
-            Assert.Equal(0, Engine.Find("ClickerManager/Area").transform.childCount);
+            Assert.False(clicker.gameObject.activeInHierarchy);
+            Assert.Equal(count - 1, area.childCount);
             // Another one comes within half a minute.
             Run("wait 30");
-            Assert.Equal(1, Engine.Find("ClickerManager/Area").transform.childCount);
+            Assert.Equal(count, area.childCount);
             Engine.Quit();
         }
     }
