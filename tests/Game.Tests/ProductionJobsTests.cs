@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using UnityEngine;
@@ -10,10 +12,11 @@ namespace Game.Tests {
     /// dragged out of the windows, waits, and the items and texts that result. The new game's map holds a
     /// house (6,6), a field (11,6), a mill (2,11; 3x3: wheat x2 into flour in 20 s, 2 queue slots, a third
     /// for 10 gems), a cherry tree (13,12: 2 cherries every 30 s, two crops, cleared for a wood) and a pen (6,1)
-    /// with two cows (a wheat into a milk in 30 s), and a berry bush clicker (9,8); the scene's ToolsDropper drops a
-    /// wood from the mill, and 5 coins from the bush.</summary>
+    /// with two cows (a wheat into a milk in 30 s), a berry bush clicker (9,8) and a workshop crafter (15.5,11.5: 2 wood
+    /// into an axe in 20 s); the scene's ToolsDropper drops a wood from the mill, and 5 coins from the bush and from
+    /// the coin clickers of the clicker area (15-16, 8-10).</summary>
     public class ProductionJobsTests {
-        const int Wood = 3, Wheat = 5, Milk = 7, Flour = 300, Cherry = 301;
+        const int Wood = 3, Wheat = 5, Bread = 6, Milk = 7, Flour = 300, Cherry = 301, Axe = 400;
 
         static void Run(params string[] lines) {
             foreach (var line in lines)
@@ -23,7 +26,7 @@ namespace Game.Tests {
         static int Count(int id) => Player.Current.Items.ItemCount(id);
 
         static string Text(string path) {
-            var go = Engine.Find(path);
+            var go = Start.Program.Find(path);
             return go != null && go.activeInHierarchy && go.GetComponent<Text>().enabled ? go.GetComponent<Text>().text : null;
         }
 
@@ -49,21 +52,60 @@ namespace Game.Tests {
             Assert.Equal(2, mill.jobs.GetJobs().Count);
             Assert.False(mill.IsIdle());
 
-            // A third slot for 10 gems makes the mill take one more job.
+            // The workshop's window takes the mill's place. While the mill ends its first job and starts the next
+            // behind its closed window, the workshop's timer goes on counting every second to its end.
+            Run("tap 15.5 11.5", "frames 5", "drag GUI/UIFeedAnimalInterface/Recipes/Item 1 15.5 11.5");
+            Assert.False(Engine.Find("GUI/UIFactory").activeInHierarchy);
+            var seconds = new List<int>();
+            for (string time; (time = Text("GUI/UIFeedAnimalInterface/Timer/Time")) != null; Engine.Frame())
+                if (seconds.Count == 0 || seconds[^1] != int.Parse(time.Substring(3)))
+                    seconds.Add(int.Parse(time.Substring(3)));
+            Assert.Equal(Enumerable.Range(1, seconds[0]).Reverse(), seconds);
+
+            // The first flour waits in the mill until a tap collects it, with a wood besides (the scene's
+            // ToolsDropper, 100% for the mill).
+            Assert.Single(mill.GetDrop());
+            Run("tap 2 11", "frames 30");
+            Assert.Equal(1, Count(Flour));
+            Assert.Equal(10 - 2 + 1, Count(Wood));
+
+            // With a recipe waiting again, a third slot for 10 gems makes the mill take one more job.
+            Run("tap 2 11", "frames 5", "drag GUI/UIFactory/Recipes/Recipe 1 2 11");
+            Assert.False(mill.IsIdle());
             Run("click GUI/UIFactory/TaskPanel/Slots/Slot3/Buy");
             Assert.Equal(10, Count(Player.Current.Items.Gems.id));
             Assert.Equal(3, mill.jobs.GetQueueSlots());
             Assert.True(mill.IsIdle());
 
-            // Both jobs done in 40 s: the flour waits in the mill until a tap collects it.
-            Run("wait 41");
-            Assert.Equal(0, Count(Flour));
-            Assert.Equal(2, mill.GetDrop().Length);
-            Run("tap 2 11", "frames 30");
-            Assert.Equal(2, Count(Flour));
-            // Collecting from the mill drops a wood besides (the scene's ToolsDropper, 100% for the mill).
-            Assert.Equal(10 + 1, Count(Wood));
+            Run("wait 41", "tap 2 11", "frames 30");
+            Assert.Equal(3, Count(Flour));
             Assert.False(mill.IsReady());
+            Engine.Quit();
+        }
+
+        [Fact]
+        public void BakeryIsBoughtAtLevelTwoForItsPriceAndBakesFromItsWindow() {
+            NewGame();
+            Player.Current.Items.AddItem(2, 20, null, Mimenia.SDK.Plugins.StatisticTag.QUEST);
+            Run("wait 3", "click GUI/UIDialog/Buttons/Button 0", "click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 1");
+            const string item = "GUI/ShopWindow/Scroll/Content/Item(Clone)/Dragger/";
+            Assert.Equal("Bakery", Text(item + "Name"));
+            Assert.Equal("300", Text(item + "Price/Text"));
+            Run("drag GUI/ShopWindow/Scroll/Content/Item(Clone) 17.5 11.2");
+            Assert.Equal("300", Text("GUI/UIConfirmBuyEntity/PricePanel/Text"));
+            Run("click GUI/UIConfirmBuyEntity/Ok");
+            Assert.Equal(600 - 300, Count(0));
+
+            // Built in 30 s: a tap opens the site and pays the bakery's 10 experience.
+            var spot = Player.Current.Entities.GetEntity<EntityBuilder>().ViewObject.transform.position;
+            var at = " " + spot.x + " " + spot.z;
+            Run("wait 31", "tap" + at, "wait 3");
+            Assert.Equal("10/50", Text("GUI/HUD/Experience/Progress"));
+            Run("tap" + at, "frames 5");
+            Assert.Equal("Bakery", Text("GUI/UIFactory/TaskPanel/Title"));
+            Run("drag GUI/UIFactory/Recipes/Recipe 1" + at, "drag 9 11 9 10", "wait 31", "tap" + at, "frames 30");
+            Assert.Equal(6 - 2, Count(Wheat));
+            Assert.Equal(1, Count(Bread));
             Engine.Quit();
         }
 
@@ -125,6 +167,48 @@ namespace Game.Tests {
             Assert.Equal("520", Text("GUI/HUD/Coins/Count"));
             Assert.True(house.IsWorking());
             Assert.False(house.IsReady());
+            Engine.Quit();
+        }
+
+        [Fact]
+        public void WorkshopCraftsAnAxeFromItsWindowAndATapCollectsIt() {
+            NewGame();
+            Run("tap 15.5 11.5", "frames 5");
+            Assert.Equal("Workshop", Text("GUI/UIFeedAnimalInterface/Name"));
+            Assert.Equal("0", Text("GUI/UIFeedAnimalInterface/Recipes/Item 1/Badge/Count"));
+            // The axe dragged onto the workshop takes its 2 wood; the window shows the time left.
+            Run("drag GUI/UIFeedAnimalInterface/Recipes/Item 1 15.5 11.5", "frames 5");
+            Assert.Equal(10 - 2, Count(Wood));
+            Assert.Contains(Text("GUI/UIFeedAnimalInterface/Timer/Time"), new[] { "00:19", "00:20" });
+            // Done in 20 s: a tap collects the axe.
+            Run("wait 21", "tap 15.5 11.5", "frames 10");
+            Assert.Equal(1, Count(Axe));
+            Assert.False(Engine.Find("GUI/UIFeedAnimalInterface").activeInHierarchy);
+            Engine.Quit();
+        }
+
+        [Fact]
+        public void GoatIsBoughtFedAndMilkedWhileTheMillsCollectLeavesItBe() {
+            NewGame();
+            Run("tap 2 11", "frames 5", "drag GUI/UIFactory/Recipes/Recipe 1 2 11");
+            // The goat (a moving producer) is bought in the shop's farm tab and waits, hungry, in its meadow.
+            Run("click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 2");
+            Assert.Equal("Goat", Text("GUI/ShopWindow/Scroll/Content/Item(Clone)#1/Dragger/Name"));
+            Run("drag GUI/ShopWindow/Scroll/Content/Item(Clone)#1 17.5 11.2", "click GUI/UIConfirmBuyEntity/Ok", "wait 1");
+            Assert.Equal(500 - 100, Count(0));
+            // A tap offers the wheat; dragged onto the goat, it feeds it. The first milk comes in 3 s and a tap takes it.
+            var goat = Engine.Find("Group/Player/Entities/Goat").transform;
+            Run("tap Group/Player/Entities/Goat", "frames 5",
+                "drag GUI/UIProduceInterface/Recipes/Recipe 0 " + goat.position.x + " " + goat.position.z);
+            Assert.Equal(6 - 2 - 1, Count(Wheat));
+            Run("wait 4", "tap Group/Player/Entities/Goat", "frames 10");
+            Assert.Equal(1, Count(Milk));
+            // Fed, it walks about and gives a milk every 20 s. The mill's flour collected meanwhile leaves the ready
+            // goat as it is, a wide target: a tap beside it takes the milk.
+            Run("wait 25", "tap 2 11", "frames 30");
+            Assert.Equal(1, Count(Flour));
+            Run("tap " + (goat.position.x + 0.75f) + " " + (goat.position.z - 0.75f), "frames 10");
+            Assert.Equal(2, Count(Milk));
             Engine.Quit();
         }
 
@@ -191,6 +275,27 @@ namespace Game.Tests {
             Run("wait 61", "tap 15 15", "frames 10");
             Assert.Equal(510, Count(0));
             Assert.Equal("2/20", Text("GUI/HUD/Experience/Progress"));
+            Engine.Quit();
+        }
+
+        [Fact]
+        public void ClickerAppearsInItsAreaOfTheOpenZoneAndPaysOnATap() {
+            NewGame();
+            var area = Engine.Find("ClickerManager/Area").transform;
+            int count = area.childCount;
+            var clicker = area.GetChild(0);
+            Assert.True(clicker.gameObject.activeInHierarchy);
+            Assert.InRange(clicker.position.x, 15f, 16f);
+            Assert.InRange(clicker.position.z, 8f, 10f);
+            // A tap: the coins' drop (5) and the clicker experience (1); the clicker goes.
+            Run("tap ClickerManager/Area/" + clicker.name, "frames 10");
+            Assert.Equal(505, Count(0));
+            Assert.Equal("1/20", Text("GUI/HUD/Experience/Progress"));
+            Assert.False(clicker.gameObject.activeInHierarchy);
+            Assert.Equal(count - 1, area.childCount);
+            // Another one comes within half a minute.
+            Run("wait 30");
+            Assert.Equal(count, area.childCount);
             Engine.Quit();
         }
     }
