@@ -36,12 +36,12 @@ namespace Game.Tests {
             Engine.Wait(5);
             const int axe = 400;
             Player.Current.Items.AddItem(axe, 2, null, Mimenia.SDK.Plugins.StatisticTag.SYSTEM);
-            Assert.Equal(2, GarbageAt(1).Lives);
-            Run("tap 1 15");
+            Assert.Equal(2, GarbageAt(1.5f).Lives);
+            Run("tap 1.5 15.5");
             Assert.True(Shown("GUI/UIGarbageInterface"));
             Assert.Equal("2", Engine.Find("GUI/UIGarbageInterface/Items/Item 0/Count").GetComponent<UnityEngine.UI.Text>().text);
-            Run("drag GUI/UIGarbageInterface/Items/Item 0 1 15", "wait 1");
-            Assert.Equal(1, GarbageAt(1).Lives);
+            Run("drag GUI/UIGarbageInterface/Items/Item 0 1.5 15.5", "wait 1");
+            Assert.Equal(1, GarbageAt(1.5f).Lives);
             Assert.Equal(1, Player.Current.Items.ItemCount(axe));
             Assert.False(Shown("GUI/UIGarbageInterface"));
 
@@ -49,11 +49,11 @@ namespace Game.Tests {
             Setup.NewRun(Setup.Assets);
             Start.Program.Boot();
             Engine.Wait(5);
-            Assert.Equal(1, GarbageAt(1).Lives);
-            Assert.Equal(2, GarbageAt(3).Lives);
+            Assert.Equal(1, GarbageAt(1.5f).Lives);
+            Assert.Equal(2, GarbageAt(3.5f).Lives);
 
-            Run("tap 1 15", "drag GUI/UIGarbageInterface/Items/Item 0 1 15", "wait 1");
-            Assert.Null(GarbageAt(1));
+            Run("tap 1.5 15.5", "drag GUI/UIGarbageInterface/Items/Item 0 1.5 15.5", "wait 1");
+            Assert.Null(GarbageAt(1.5f));
             Assert.Equal(0, Player.Current.Items.ItemCount(axe));
             Engine.Quit();
         }
@@ -66,7 +66,7 @@ namespace Game.Tests {
             Start.Program.Boot();
             Engine.Wait(5);
             var items = Player.Current.Items;
-            Run("tap 7 15");
+            Run("tap 7.5 15.5");
             Assert.True(Shown("GUI/UIClearableObject"));
 
             Run("drag GUI/UIClearableObject/Items/Item 0 4 9", "wait 1");
@@ -74,7 +74,7 @@ namespace Game.Tests {
             Assert.NotNull(Player.Current.Entities.GetEntities(e => e is EntityClearable).FirstOrDefault());
             Assert.Equal(0, items.ItemCount(400));
 
-            Run("drag GUI/UIClearableObject/Items/Item 0 6 15 7 15 8 15", "wait 1");
+            Run("drag GUI/UIClearableObject/Items/Item 0 6.5 15.5 7.5 15.5 8.5 15.5", "wait 1");
             Assert.Null(Player.Current.Entities.GetEntities(e => e is EntityClearable).FirstOrDefault());
             Assert.Equal(2, items.ItemCount(400));
             Assert.Equal(3, items.ItemCount(401));

@@ -33,7 +33,7 @@ namespace Game.Tests {
         [Fact]
         public void TheDailyBonusIsTakenOnceADay() {
             Boot();
-            Run("tap 2 13", "frames 3");
+            Run("tap 2.5 13.5", "frames 3");
             Assert.True(Shown("GUI/UIDailyBonus/Take/TakeButton"));
             Assert.Equal("Take your daily bonus!", Text("GUI/UIDailyBonus/Description"));
 
@@ -42,7 +42,7 @@ namespace Game.Tests {
             Assert.Equal(560, (int)Player.Current.Items.Coins.Count);
             Assert.Equal("560", Text("GUI/HUD/Coins/Count"));
 
-            Run("tap 2 13", "frames 3");
+            Run("tap 2.5 13.5", "frames 3");
             Assert.False(Shown("GUI/UIDailyBonus/Take/TakeButton"));
             Run("click GUI/UIDailyBonus/closeButton", "wait 3");
             Assert.Equal(560, (int)Player.Current.Items.Coins.Count);
@@ -54,16 +54,16 @@ namespace Game.Tests {
             Boot();
             // The grot's quest comes at level 2: it hands the grot its first premade order.
             Assert.False(Player.Current.Quests.IsPlaying(QuestDatabase.Instance[500]));
-            Run("tap 4 14", "frames 3");
+            Run("tap 4.5 14.5", "frames 3");
             Assert.False(Shown("GUI/UIFeedGrot"));
             Player.Current.Items.AddItem(2, 20, null, Mimenia.SDK.Plugins.StatisticTag.QUEST);
             Run("wait 3", "click GUI/UIDialog/Buttons/Button 0", "frames 3");
             Assert.Equal(2, Player.Current.level);
             Assert.True(Player.Current.Quests.IsPlaying(QuestDatabase.Instance[500]));
-            Run("tap 4 14", "frames 3");
+            Run("tap 4.5 14.5", "frames 3");
             Assert.Equal("6/2", Text("GUI/UIFeedGrot/Item/Count"));
 
-            Run("drag GUI/UIFeedGrot/Item 4 14", "wait 10");
+            Run("drag GUI/UIFeedGrot/Item 4.5 14.5", "wait 10");
             Assert.False(Shown("GUI/UIFeedGrot"));
             Assert.Equal(4, Player.Current.Items.ItemCount(5));
             Assert.Equal(700, (int)Player.Current.Items.Coins.Count);   // 500, the level-2 reward 100, the grot 100
@@ -76,7 +76,7 @@ namespace Game.Tests {
         public void APetIsTamedForItsFoodAndGivesItsDropWhenTamed() {
             Boot();
             var pet = Player.Current.Entities.GetEntity<EntityPet>();
-            Run("tap 9 14", "frames 3");
+            Run("tap 9.5 14.5", "frames 3");
             Assert.Equal("Fox", Text("GUI/UITamePets/PetName"));
             Assert.Equal("6/2", Text("GUI/UITamePets/Items/Item(Clone)/Count"));
 
@@ -89,7 +89,7 @@ namespace Game.Tests {
             Run("wait 25");
             Assert.True(pet.IsRepaired);
             Assert.Equal(0, (int)Player.Current.Items.Experience.Count);
-            Run("tap 9 14", "wait 3");
+            Run("tap 9.5 14.5", "wait 3");
             Assert.False(pet.IsRepairing);
             Assert.Equal(10, (int)Player.Current.Items.Experience.Count);
             Assert.Equal("10", Text("GUI/HUD/Experience/Count"));
@@ -100,7 +100,7 @@ namespace Game.Tests {
         public void RuinsAreRepairedForTheirMaterialsAndTheRepairIsCollected() {
             Boot();
             var ruins = (EntityRepairable)Player.Current.Entities.GetEntityByID(507);
-            Run("tap 4 9", "frames 3");
+            Run("tap 4.5 9.5", "frames 3");
             Assert.Equal("Repair it with these goods?", Text("GUI/UIRepairBoatInterface/Question"));
 
             Run("click GUI/UIRepairBoatInterface/Upgrade", "frames 3");
@@ -111,12 +111,12 @@ namespace Game.Tests {
 
             Run("wait 20");
             Assert.True(ruins.IsRepaired);
-            Run("tap 4 9", "wait 3");
+            Run("tap 4.5 9.5", "wait 3");
             Assert.False(ruins.IsRepairing);
             Assert.Equal("12", Text("GUI/HUD/Experience/Count"));
 
             // A repaired building takes taps as any other: no repair window again.
-            Run("tap 4 9", "frames 3");
+            Run("tap 4.5 9.5", "frames 3");
             Assert.False(Shown("GUI/UIRepairBoatInterface"));
             Engine.Quit();
         }
@@ -124,7 +124,7 @@ namespace Game.Tests {
         [Fact]
         public void TheTraderSellsItsStockAndPaysForLoadedGoodsWhenBack() {
             Boot();
-            Run("tap 9 7", "frames 3");
+            Run("tap 9.5 7.5", "frames 3");
             Assert.Equal("Buy goods from the trader", Text("GUI/UINewFestivalInterface/Header"));
             Assert.Equal("40", Text("GUI/UINewFestivalInterface/Items/Box(Clone)/Price"));
             Run("click GUI/UINewFestivalInterface/Items/Box(Clone)", "frames 2");
@@ -147,7 +147,7 @@ namespace Game.Tests {
             Assert.False(Shown("GUI/UINewFestivalInterface"));
             Assert.Equal(7, Player.Current.Items.ItemCount(3));
 
-            Run("wait 185", "tap 9 7", "frames 3", "click GUI/UINewFestivalInterface/Items/Box(Clone)", "frames 2");
+            Run("wait 185", "tap 9.5 7.5", "frames 3", "click GUI/UINewFestivalInterface/Items/Box(Clone)", "frames 2");
             Assert.Equal(475, (int)Player.Current.Items.Coins.Count);
             Engine.Quit();
         }
@@ -163,7 +163,7 @@ namespace Game.Tests {
             Assert.NotNull(tourist);
             Assert.Equal(5, tourist.Quest.tasks[0].itemID);
             Assert.True(tourist.IsWaitingForQuest);
-            Assert.True(Vector3.Distance(new Vector3(12, 0, 9), tourist.ViewObjectTransform.position) < 1.5f);
+            Assert.True(Vector3.Distance(new Vector3(12.5f, 0, 9.5f), tourist.ViewObjectTransform.position) < 1.5f);
 
             Run("tap Group/Player/Entities/Tourist", "frames 3");
             int need = tourist.Quest.tasks[0].itemCount;

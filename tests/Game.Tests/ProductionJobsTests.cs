@@ -8,9 +8,9 @@ using Xunit;
 namespace Game.Tests {
     /// <summary>The production jobs run from the start as a player runs them: taps on buildings, recipes
     /// dragged out of the windows, waits, and the items and texts that result. The new game's map holds a
-    /// house (6,6), a field (11,6), a mill (2,11; 3x3: wheat x2 into flour in 20 s, 2 queue slots, a third
-    /// for 10 gems), a cherry tree (13,12: 2 cherries every 30 s, two crops, cleared for a wood) and a pen (6,1)
-    /// with two cows (a wheat into a milk in 30 s), and a berry bush clicker (9,8); the scene's ToolsDropper drops a
+    /// house (6,6), a field (11,6), a mill (2.5,11.5; 3x3: wheat x2 into flour in 20 s, 2 queue slots, a third
+    /// for 10 gems), a cherry tree (13.5,12.5: 2 cherries every 30 s, two crops, cleared for a wood) and a pen (6.5,1.5)
+    /// with two cows (a wheat into a milk in 30 s), and a berry bush clicker (15.5,15.5); the scene's ToolsDropper drops a
     /// wood from the mill, and 5 coins from the bush.</summary>
     public class ProductionJobsTests {
         const int Wood = 3, Wheat = 5, Milk = 7, Flour = 300, Cherry = 301;
@@ -38,12 +38,12 @@ namespace Game.Tests {
         [Fact]
         public void FactoryProducesQueuesBuysASlotAndCollects() {
             NewGame();
-            Run("tap 2 11", "frames 5");
+            Run("tap 2.5 11.5", "frames 5");
             Assert.Equal("Mill", Text("GUI/UIFactory/TaskPanel/Title"));
             Assert.Equal("10", Text("GUI/UIFactory/TaskPanel/Slots/Slot3/Buy/Price"));
 
             // Two recipes dragged out: both start (one runs, one waits), each takes 2 wheat.
-            Run("drag GUI/UIFactory/Recipes/Recipe 1 2 11", "drag GUI/UIFactory/Recipes/Recipe 1 2 11");
+            Run("drag GUI/UIFactory/Recipes/Recipe 1 2.5 11.5", "drag GUI/UIFactory/Recipes/Recipe 1 2.5 11.5");
             Assert.Equal(6 - 4, Count(Wheat));
             var mill = (EntityBusiness)Player.Current.Entities.GetEntities(EntityCategory.Factory)[0];
             Assert.Equal(2, mill.jobs.GetJobs().Count);
@@ -59,7 +59,7 @@ namespace Game.Tests {
             Run("wait 41");
             Assert.Equal(0, Count(Flour));
             Assert.Equal(2, mill.GetDrop().Length);
-            Run("tap 2 11", "frames 30");
+            Run("tap 2.5 11.5", "frames 30");
             Assert.Equal(2, Count(Flour));
             // Collecting from the mill drops a wood besides (the scene's ToolsDropper, 100% for the mill).
             Assert.Equal(10 + 1, Count(Wood));
@@ -70,11 +70,11 @@ namespace Game.Tests {
         [Fact]
         public void FactoryWithoutTheIngredientsStartsNoJob() {
             NewGame();
-            Run("tap 2 11", "frames 5");
+            Run("tap 2.5 11.5", "frames 5");
             var mill = (EntityBusiness)Player.Current.Entities.GetEntities(EntityCategory.Factory)[0];
             Player.Current.Items.RemoveItem(Wheat, Count(Wheat), null, Mimenia.SDK.Plugins.StatisticTag.RECIPE);
             // The wheat is asked for (paid in gems only if the player agrees), so no job starts now.
-            Run("drag GUI/UIFactory/Recipes/Recipe 1 2 11");
+            Run("drag GUI/UIFactory/Recipes/Recipe 1 2.5 11.5");
             Assert.False(mill.jobs.GotJob());
             Assert.Equal(0, Count(Wheat));
             Assert.Equal(20, Count(Player.Current.Items.Gems.id));
@@ -133,19 +133,19 @@ namespace Game.Tests {
             NewGame();
             var tree = (EntityPlant)Player.Current.Entities.GetEntities(EntityCategory.Plant)[0];
             // Ripe after 30 s: each tap picks one cherry; the last one starts the second (and last) crop.
-            Run("wait 5", "tap 13 12");
+            Run("wait 5", "tap 13.5 12.5");
             Assert.Equal(1, Count(Cherry));
-            Run("tap 13 12");
+            Run("tap 13.5 12.5");
             Assert.Equal(2, Count(Cherry));
             Assert.False(tree.IsDead);
-            Run("wait 31", "tap 13 12", "tap 13 12", "frames 5");
+            Run("wait 31", "tap 13.5 12.5", "tap 13.5 12.5", "frames 5");
             Assert.Equal(4, Count(Cherry));
             Assert.True(tree.IsDead);
 
             // A tap on the dead tree offers the wood it takes to clear it; dragged onto the tree, it goes.
-            Run("tap 13 12", "frames 5");
+            Run("tap 13.5 12.5", "frames 5");
             Assert.Equal("10", Text("GUI/UIPlantsInterface/Recipes/Recipe 0/Count"));
-            Run("drag GUI/UIPlantsInterface/Recipes/Recipe 0 13 12", "frames 30");
+            Run("drag GUI/UIPlantsInterface/Recipes/Recipe 0 13.5 12.5", "frames 30");
             Assert.Equal(9, Count(Wood));
             Assert.Empty(Player.Current.Entities.GetEntities(EntityCategory.Plant));
             Assert.Null(Engine.Find("Group/Player/Entities/CherryTree"));
@@ -160,8 +160,8 @@ namespace Game.Tests {
             var pen = (EntityYard)Player.Current.Entities.GetEntities(EntityCategory.Yard)[0];
             Assert.Equal(2, pen.Units.Count);
             // The pen's resting spots (side by side as the camera sees them; a fed cow walks about behind them).
-            const string spots = " 4.8 2.2 5.6 1.4 6.4 0.6 7.2 -0.2";
-            Run("tap 7.3 2.3", "frames 5");
+            const string spots = " 5.3 2.7 6.1 1.9 6.9 1.1 7.7 0.3";
+            Run("tap 7.8 2.8", "frames 5");
             Assert.Equal("Cow", Text("GUI/UIFeedAnimalInterface/Name"));
             Assert.Equal("6", Text("GUI/UIFeedAnimalInterface/Recipes/Item 1/Badge/Count"));
             // The wheat swiped over the pen's resting spots feeds both cows, a wheat each.
@@ -170,7 +170,7 @@ namespace Game.Tests {
             Assert.All(pen.Units, cow => Assert.True(cow.GetData<ComponentJobQueueData>().GotJob()));
 
             // After 30 s the basket swiped over them takes a milk from each.
-            Run("wait 31", "tap 7.3 2.3", "frames 5");
+            Run("wait 31", "tap 7.8 2.8", "frames 5");
             Assert.All(pen.Units, cow => Assert.True(cow.GetData<ComponentJobQueueData>().GotDrop()));
             Run("drag GUI/UIFeedAnimalInterface/Recipes/Item 0" + spots, "frames 5");
             Assert.Equal(2, Count(Milk));
@@ -182,13 +182,13 @@ namespace Game.Tests {
         public void BushClickerGivesCoinsAndExperienceOnceAMinute() {
             NewGame();
             // A tap on the active bush: its group's drop (5 coins) and the clicker experience (1).
-            Run("tap 15 15", "frames 10");
+            Run("tap 15.5 15.5", "frames 10");
             Assert.Equal(505, Count(0));
             Assert.Equal("1/20", Text("GUI/HUD/Experience/Progress"));
             // Tapped again at once, it gives nothing; after its minute it is back.
-            Run("tap 15 15", "frames 10");
+            Run("tap 15.5 15.5", "frames 10");
             Assert.Equal(505, Count(0));
-            Run("wait 61", "tap 15 15", "frames 10");
+            Run("wait 61", "tap 15.5 15.5", "frames 10");
             Assert.Equal(510, Count(0));
             Assert.Equal("2/20", Text("GUI/HUD/Experience/Progress"));
             Engine.Quit();

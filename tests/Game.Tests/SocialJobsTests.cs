@@ -314,7 +314,7 @@ namespace Game.Tests {
         [Fact]
         public void RewardedAdClosesUnrewardedAndBuysNoSlot() {
             Boot();
-            Run("tap 10 2", "frames 5");
+            Run("tap 10.5 2.5", "frames 5");
             Assert.Equal("Sawmill", Text("GUI/UIFactory/TaskPanel/Title"));
             Assert.Equal("广告", Text("GUI/UIFactory/TaskPanel/Slots/Slot3/Buy/Price"));
             var sawmill = (EntityBusiness)Player.Current.Entities.GetEntities().Find(e => e.EntityData.id == 601);
