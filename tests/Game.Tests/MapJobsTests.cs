@@ -52,10 +52,10 @@ namespace Game.Tests {
             Run("click GUI/HUD/ShopButton");
             Assert.Equal("House", Text("GUI/ShopWindow/Title"));
             Assert.Equal("100", Text(ShopItem + "/Dragger/Price/Text"));
-            // The mill stands on the map already (one at most); the bakery comes at level 2.
+            // The mill and the sawmill stand on the map already (one each at most); the bakery comes at level 2.
             Run("click GUI/ShopWindow/Tabs/Tab 1");
             Assert.Equal("Limit reached", Text(ShopItem + "/Dragger/Saled"));
-            Assert.Equal("Opens at level 2", Text(ShopItem + "#1/Dragger/Description"));
+            Assert.Equal("Opens at level 2", Text(ShopItem + "#2/Dragger/Description"));
 
             Run("click GUI/ShopWindow/Tabs/Tab 3");
             Assert.Equal("Fountain", Text(ShopItem + "/Dragger/Name"));
