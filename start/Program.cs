@@ -118,10 +118,11 @@ namespace Start {
                 case "drag":
                     var d = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
                     if (d.Length >= 3 && float.TryParse(d[0], NumberStyles.Float, CultureInfo.InvariantCulture, out _)) {
-                        if (d.Length == 4 && float.TryParse(d[2], NumberStyles.Float, CultureInfo.InvariantCulture, out _))
-                            DragMap(Point(d[0], d[1]), Point(d[2], d[3]), null, output);
-                        else
-                            DragMap(Point(d[0], d[1]), Vector3.zero, string.Join(" ", d, 2, d.Length - 2), output);
+                        var points = new List<Vector3>();
+                        int n = 0;
+                        for (; n + 1 < d.Length && float.TryParse(d[n + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out _); n += 2)
+                            points.Add(Point(d[n], d[n + 1]));
+                        DragMap(points, n < d.Length ? string.Join(" ", d, n, d.Length - n) : null, output);
                     }
                     else
                         DragUI(d, output);
@@ -266,7 +267,7 @@ namespace Start {
                         onto = null;
                 }
                 if (onto == null) {
-                    output.WriteLine("drag PATH X Z [X Z ...] | drag PATH TOPATH | drag X1 Z1 X2 Z2 | drag X Z PATH");
+                    output.WriteLine("drag PATH X Z [X Z ...] | drag PATH TOPATH | drag X1 Z1 X2 Z2 [X Z ...] | drag X Z [X Z ...] PATH");
                     return;
                 }
             } else {
@@ -318,9 +319,9 @@ namespace Start {
             Frame(output);
         }
 
-        /// <summary>The finger goes down on the map at one world point, moves over ten frames to the other (or to
-        /// a UI object, which the finger then enters) and is lifted there.</summary>
-        static void DragMap(Vector3 from, Vector3 to, string toPath, TextWriter output) {
+        /// <summary>The finger goes down on the map at the first world point, moves over ten frames to each further
+        /// one in turn (and last to a UI object, which the finger then enters) and is lifted there.</summary>
+        static void DragMap(List<Vector3> points, string toPath, TextWriter output) {
             if (Camera.main == null) {
                 output.WriteLine("no camera");
                 return;
@@ -333,13 +334,16 @@ namespace Start {
                     return;
                 }
             }
-            var a = Camera.main.WorldToScreenPoint(from);
-            var b = target != null ? (Vector3)ScreenPoint(target) : Camera.main.WorldToScreenPoint(to);
-            Input.SetMouse(a, true);
+            var b = Camera.main.WorldToScreenPoint(points[0]);
+            Input.SetMouse(b, true);
             Frame(output);
-            for (int i = 1; i <= 10; i++) {
-                Input.SetMouse(Vector3.Lerp(a, b, i / 10f), true);
-                Frame(output);
+            for (int p = 1; p < points.Count || (p == points.Count && target != null); p++) {
+                var a = b;
+                b = p < points.Count ? Camera.main.WorldToScreenPoint(points[p]) : (Vector3)ScreenPoint(target);
+                for (int i = 1; i <= 10; i++) {
+                    Input.SetMouse(Vector3.Lerp(a, b, i / 10f), true);
+                    Frame(output);
+                }
             }
             if (target != null) {
                 ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current) { position = b }, ExecuteEvents.pointerEnterHandler);
