@@ -642,7 +642,9 @@ public class GameCamera : MonoBehaviour {
             scrolling = false;
             draggedObject = null;
             draggedMapObject = null;
-            onDragEnd.Execute();
+            // A building lifted over a drop target (store, sell) stays in the map's drag: the target's window ends it.
+            if (!InStorageButton.imWork)
+                onDragEnd.Execute();
             return;
         }
 

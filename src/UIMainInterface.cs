@@ -101,14 +101,15 @@ public class UIMainInterface : MonoBehaviour
     }
 
     /// <summary>
-    /// Ends the drop of a building on the house button a frame later: a declined move puts the
-    /// dragged building back, a confirmed one only hides the button.
+    /// Ends the drop of a building on the house button, which left it in the map's drag: it goes
+    /// back where it stood at once, declined or before a confirmed move takes it off the map; the
+    /// button goes a frame later.
     /// </summary>
     public IEnumerator ResetObject(bool _cancel)
     {
-        yield return null;
-        if (_cancel && Map.instance != null && Map.instance.CurrenltyDragged != null)
+        if (Map.instance != null && Map.instance.CurrenltyDragged != null)
             Map.instance.DragCancel();
+        yield return null;
         ShowHouseButton(false);
     }
 

@@ -88,6 +88,7 @@ public class UISaleBuilding : UIMoveBuildingsInStorage
     public override void OnOpen()
     {
         closeButton.onClick.AddListener(() => {
+            StartCoroutine(UIMainInterface.MainInterface.ResetObject(true));
             Close();
         });
         base.OnOpen();

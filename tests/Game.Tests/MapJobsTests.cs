@@ -114,12 +114,16 @@ namespace Game.Tests {
         }
 
         [Fact]
-        public void AHouseGoesIntoStorageAndBackOutAndAFieldIsSold() {
+        public void AHouseGoesIntoStorageAndBackOutAndASawmillIsSold() {
             var player = Boot();
-            Run("longpress 6 6 1.1", "drag 6 6 GUI/HUD/DropTargets/Store");
+            var house = At(player, 6, 6);
+            // Picked up, carried onto the drop target and declined, the house goes back where it stood.
+            Run("longpress 6 6 1.1", "drag 6 6 6.5 6.5 GUI/HUD/DropTargets/Store");
+            Assert.Equal("Take this building off the map?", Text("GUI/UIMoveBuildingsInStorage/Question"));
             Run("click GUI/UIMoveBuildingsInStorage/NoButton");
-            Assert.Single(player.Entities.GetEntities(EntityCategory.House));
-            Run("longpress 6 6 1.1", "drag 6 6 GUI/HUD/DropTargets/Store", "click GUI/UIMoveBuildingsInStorage/OkButton", "frames 2");
+            Assert.Same(house, At(player, 6, 6));
+            Assert.Same(house.GetData<ComponentMapObjectData>().mapObject, Node(6.5, 6.5).mapObject);
+            Run("longpress 6 6 1.1", "drag 6 6 6.5 6.5 GUI/HUD/DropTargets/Store", "click GUI/UIMoveBuildingsInStorage/OkButton", "frames 2");
             Assert.Empty(player.Entities.GetEntities(EntityCategory.House));
             Assert.Single(player.Entities.GetEntitiesInStorage(EntityCategory.House));
             Assert.False(Active("GUI/HUD/DropTargets"));
@@ -138,11 +142,18 @@ namespace Game.Tests {
             Assert.Equal(500, player.Items.ItemCount(0));
             Assert.Equal(0, player.Items.ItemCount(2));
 
-            Run("longpress 11 6 1.1", "drag 11 6 GUI/HUD/DropTargets/Sell");
-            Assert.Equal("15", Text("GUI/UISaleBuilding/Price/Text"));
+            // The sale's No and its X leave the sawmill where it stood; sold, it pays three quarters of its price.
+            var sawmill = At(player, 10.5f, 2.5f);
+            foreach (var button in new[] { "NoButton", "CloseButton" }) {
+                Run("longpress 10.5 2.5 1.1", "drag 10.5 2.5 10 3 GUI/HUD/DropTargets/Sell", "click GUI/UISaleBuilding/" + button);
+                Assert.Same(sawmill, At(player, 10.5f, 2.5f));
+            }
+            Run("longpress 10.5 2.5 1.1", "drag 10.5 2.5 10 3 GUI/HUD/DropTargets/Sell");
+            Assert.Equal("Take this building off the map?", Text("GUI/UISaleBuilding/Question"));
+            Assert.Equal("150", Text("GUI/UISaleBuilding/Price/Text"));
             Run("click GUI/UISaleBuilding/OkButton");
-            Assert.Empty(player.Entities.GetEntities(EntityCategory.Farm));
-            Assert.Equal(515, player.Items.ItemCount(0));
+            Assert.Null(At(player, 10.5f, 2.5f));
+            Assert.Equal(650, player.Items.ItemCount(0));
         }
 
         [Fact]
