@@ -915,6 +915,9 @@ public partial class Map : MonoBehaviour
 
 		if (!showConfirm)
 		{
+			// A finger that never took the building (it scrolled the view) leaves no drag to
+			// finalize, and finalizing is what ends drag mode.
+			if (!dragInProgress) NormalMode();
 			DeselectCurrentMapObject(null);
 		}
 		else

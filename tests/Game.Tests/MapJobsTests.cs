@@ -22,9 +22,11 @@ namespace Game.Tests {
             return Player.Current;
         }
 
-        static void Run(params string[] lines) {
+        static string Run(params string[] lines) {
+            var output = new StringWriter();
             foreach (var line in lines)
-                Start.Program.Run(line, TextWriter.Null);
+                Start.Program.Run(line, output);
+            return output.ToString();
         }
 
         static string Text(string path) {
@@ -108,9 +110,15 @@ namespace Game.Tests {
             Assert.Same(map, Node(3, 3).mapObject);
             Assert.Null(Node(6, 6).mapObject);
 
-            // Onto a locked zone the house does not go.
-            Run("longpress 3 3 1.1", "drag 3 3 24 8");
-            Assert.Equal(new Vector3(3, 0, 3), map.transform.position);
+            // Picked up and carried onto a locked zone, the house is refused there; let go, it takes the nearest free room.
+            Assert.Contains("GUI/SoaringText/Label: The building can't be placed here", Run("longpress 3 3 1.1", "drag 3 3 3.5 3.5 24 8"));
+            Assert.Equal(new Vector3(15, 0, 6), map.transform.position);
+            Assert.Same(map, Node(15, 6).mapObject);
+
+            // A drag that does not start on the house scrolls the view and ends the move.
+            Run("longpress 15 6 1.1", "drag 15 6 -5 6");
+            Assert.Equal(Map.MapControlMode.Normal, Map.instance.currentMode);
+            Assert.Equal(new Vector3(15, 0, 6), map.transform.position);
         }
 
         [Fact]
