@@ -73,7 +73,8 @@ public class EntityRoadBuilder {
     }
 
     /// <summary>
-    /// The road cell nearest to the point, out to 10 cells, that a road may take.
+    /// The road cell nearest to the point, out to 10 cells, that a road may take (a cell off the
+    /// grid has no nodes and is not free); null when there is none.
     /// </summary>
     private static RoadPoint FindFreeCell(RoadBase _road, Vector3 _point) {
         float step = Mathf.Max(Mathf.Max(_road.CellWidth, _road.CellHeight), 1f);
@@ -84,7 +85,7 @@ public class EntityRoadBuilder {
                         continue;
                     }
                     var point = new RoadPoint(_point + new Vector3(dx * step, 0f, dz * step), _road);
-                    if (point.IsAvailible() && !_road.HavePoint(point.Point)) {
+                    if (point.GetPointNodes().Count > 0 && point.IsAvailible() && !_road.HavePoint(point.Point)) {
                         return point;
                     }
                 }

@@ -195,6 +195,17 @@ namespace Game.Tests {
             Run("wait 5");
             Assert.Equal(cells, TheRoad.Instance.Points.Count);
             Assert.Equal(1u, Node(6.5, 9.5).Tag);
+
+            // Roads bought until no free cell is left: the next one does not start, and none is laid off the map.
+            player = Player.Current;
+            int coins;
+            do {
+                coins = player.Items.ItemCount(0);
+                Run("click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 4", "drag " + ShopItem + " 17.5 11.2", "wait 1",
+                    "click GUI/UIRoadEditInterface/ConfirmButton");
+            } while (player.Items.ItemCount(0) < coins);
+            Assert.False(Active("GUI/UIRoadEditInterface"));
+            Assert.All(TheRoad.Instance.Points.Values, p => Assert.NotEmpty(p.GetPointNodes()));
         }
 
         [Fact]
