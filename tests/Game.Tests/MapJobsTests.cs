@@ -257,19 +257,23 @@ namespace Game.Tests {
             // The reward is read from the step the zone completes in (the next one).
             Assert.Equal(15, player.Items.ItemCount(2));
             Assert.Null(Text("AreaManager/Area1/Tag/Price"));
+            Run("tap 24 24");
+            Assert.Equal("Level 2 is needed", Text("GUI/SoaringText/Label"));
 
-            // The next one costs the next step's price and opens at once.
+            // The next one costs the next step's price and opens at once, with its step's reward.
             Assert.Equal("300", Text("AreaManager/Area2/Tag/Price"));
             Run("tap 8 24");
-            Assert.Equal("400/300", Text("GUI/UIExtendAreaInterface/Items/Item(Clone)/Count"));
-            Run("click GUI/UIExtendAreaInterface/OkButton");
+            Assert.Equal("300", Text("GUI/UIExtendBigAreaInterface/Items/Item(Clone)/Count"));
+            Run("click GUI/UIExtendBigAreaInterface/OkButton");
             Assert.True(areas[2].Unlocked);
             Assert.Equal(100, player.Items.ItemCount(0));
+            Assert.Equal(20, player.Items.ItemCount(2));
             Assert.True(Map.NodeIsAvailable(player.Entities.GetEntities(EntityCategory.House)[0].GetData<ComponentMapObjectData>().mapObject,
                 Node(8.5, 24.5)));
 
+            // Its reward made level 2, which the last zone needs.
             Run("tap 24 24");
-            Assert.Equal("Level 2 is needed", Text("GUI/SoaringText/Label"));
+            Assert.Equal("1000", Text("GUI/UIExtendBigAreaInterface/Items/Item(Clone)/Count"));
             Assert.False(areas[3].Unlocked);
         }
 

@@ -219,17 +219,14 @@ namespace Mimenia.SDK.GUI
         }
 
         /// <summary>
-        /// A locked area was tapped: an area that unlocks over time gets the big unlock window,
-        /// one bought at once the small one.
+        /// A locked area was tapped: the area unlock window, whose OK buys it through Area.DoUnlock
+        /// (opened at once with its reward, or on a timer).
         /// </summary>
         public void OnAreaSelect(Area _area)
         {
             if (_area == null)
                 return;
-            if (_area.UnlockTime > 0 || _area.UnlockFinishTime > 0)
-                UIExtendBigAreaInterface.Show(_area);
-            else
-                UIExtendAreaInterface.Show(_area);
+            UIExtendBigAreaInterface.Show(_area);
         }
 
         /// <summary>
