@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Mimenia.SDK;
@@ -278,32 +279,53 @@ namespace Game.Tests {
         }
 
         [Fact]
-        public void AFenceDroppedOnAHouseGoesRoundItStaysOverASaveAndIsDeleted() {
+        public void FencesDroppedOnTwoHousesGoRoundThemStayOverASaveAndAreDeleted() {
             var player = Boot();
+            // The fence appears on the map; picked up, it is dropped on the house and paid.
+            void Fence(EntityBase house) {
+                int coins = player.Items.ItemCount(0);
+                Run("click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 3");
+                Assert.Equal("Fence", Text(ShopItem + "#1/Dragger/Name"));
+                Run("drag " + ShopItem + "#1 17.5 11.2");
+                var ghost = player.Entities.GetEntities<EntityBuilder>().Single().ViewObject.transform.position;
+                var at = house.ViewObject.transform.position;
+                Run(FormattableString.Invariant($"drag {ghost.x} {ghost.z} {ghost.x - 0.3f} {ghost.z} {at.x} {at.z}"), "wait 1",
+                    "click GUI/ShopWindow/CloseButton");
+                Assert.Equal(coins - 40, player.Items.ItemCount(0));
+                Assert.True(HouseFenceBuilder.Instance.FenceExists(house.ID, 101));
+            }
+
+            // A footpath from a road to (3.5, 3.5) runs through the ring round the house: its fence gets a gate there.
+            Run("click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 4", "drag " + ShopItem + " 17.5 11.2", "wait 1",
+                "click GUI/WindowBackground 6.5 9.5", "wait 1", "click GUI/UIRoadEditInterface/ConfirmButton",
+                "click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 4", "drag " + ShopItem + "#1 17.5 11.2", "wait 1",
+                "click GUI/WindowBackground 3.5 3.5", "wait 1", "click GUI/UIRoadEditInterface/ConfirmButton");
             var house = At(player, 6, 6);
-            Run("click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 3");
-            Assert.Equal("Fence", Text(ShopItem + "#1/Dragger/Name"));
-            Run("drag " + ShopItem + "#1 17.5 11.2", "drag 15.5 15.5 6 6", "wait 1", "click GUI/ShopWindow/CloseButton");
-            Assert.Equal(460, player.Items.ItemCount(0));
-            Assert.True(HouseFenceBuilder.Instance.FenceExists(house.ID, 101));
+            Fence(house);
+            // A second house, and a fence for it.
+            Run("click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 0", "drag " + ShopItem + " 17.5 11.2",
+                "click GUI/UIConfirmBuyEntity/Ok", "click GUI/ShopWindow/CloseButton", "wait 11");
+            var site = player.Entities.GetEntities<EntityBuilder>().Single().ViewObject.transform.position;
+            Run(FormattableString.Invariant($"tap {site.x} {site.z}"));
+            var second = At(player, site.x, site.z);
+            Fence(second);
             Assert.Empty(player.Entities.GetEntities<EntityBuilder>());
-            int tiles = HouseFenceBuilder.Instance.transform.childCount - 1;
-            Assert.True(tiles >= 16);
+            Assert.True(HouseFenceBuilder.Instance.transform.childCount > 32);
 
             Engine.Quit();
             Setup.NewRun(Setup.Assets);
             TabItem.onClick = null;
             Start.Program.Boot();
             Run("wait 5");
-            player = Player.Current;
-            Assert.True(HouseFenceBuilder.Instance.FenceExists(house.ID, 101));
-            Assert.Equal(tiles + 1, HouseFenceBuilder.Instance.transform.childCount);
 
-            // A tap on a fence tile offers to delete the fence.
-            Run("tap 3.5 6.5");
-            Assert.True(Active("HouseFenceBuilder/DeleteButton"));
-            Run("click HouseFenceBuilder/DeleteButton/Delete", "click GUI/UIConfirmAction/ConfirmButton", "frames 2");
-            Assert.False(HouseFenceBuilder.Instance.FenceExists(house.ID));
+            // Both stay; a tap on a fence tile offers to delete that fence.
+            foreach (var (h, tile) in new[] { (house, "3.5 6.5"), (second, "15.5 13.5") }) {
+                Assert.True(HouseFenceBuilder.Instance.FenceExists(h.ID, 101));
+                Run("tap " + tile);
+                Assert.True(Active("HouseFenceBuilder/DeleteButton"));
+                Run("click HouseFenceBuilder/DeleteButton/Delete", "click GUI/UIConfirmAction/ConfirmButton", "frames 2");
+                Assert.False(HouseFenceBuilder.Instance.FenceExists(h.ID));
+            }
             Assert.Equal(1, HouseFenceBuilder.Instance.transform.childCount);
         }
 
