@@ -48,10 +48,12 @@ namespace Game.Tests {
             ((System.Collections.IDictionary)Static(typeof(Mimenia.SDK.Networking.ServerDataTransfer), "cache")).Clear();
             ((System.Collections.IDictionary)Static(typeof(Player), "param")).Clear();
             ((System.Collections.IDictionary)Static(typeof(PlayerData), "CustomSerializers")).Clear();
-            // The collect and click events the last run's scene hooked (ToolsDropper, quests) and never unhooks.
+            // The collect and click events the last run's scene hooked (ToolsDropper, quests, the footpath's map clicks)
+            // and never unhooks.
             Forget(typeof(Mimenia.SDK.Entities.EntityProducer), "OnCollect");
             Forget(typeof(Mimenia.SDK.Entities.EntityCollectable), "OnCollect");
             Forget(typeof(ClickerManager), "OnClicked");
+            Forget(typeof(GameCamera), "OnClick");
         }
 
         static object Static(Type type, string field) =>
