@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Mimenia.SDK;
@@ -22,9 +23,11 @@ namespace Game.Tests {
             return Player.Current;
         }
 
-        static void Run(params string[] lines) {
+        static string Run(params string[] lines) {
+            var output = new StringWriter();
             foreach (var line in lines)
-                Start.Program.Run(line, TextWriter.Null);
+                Start.Program.Run(line, output);
+            return output.ToString();
         }
 
         static string Text(string path) {
@@ -52,6 +55,10 @@ namespace Game.Tests {
             Run("click GUI/HUD/ShopButton");
             Assert.Equal("House", Text("GUI/ShopWindow/Title"));
             Assert.Equal("100", Text(ShopItem + "/Dragger/Price/Text"));
+            // The mill and the sawmill stand on the map already (one each at most); the bakery comes at level 2.
+            Run("click GUI/ShopWindow/Tabs/Tab 1");
+            Assert.Equal("Limit reached", Text(ShopItem + "/Dragger/Saled"));
+            Assert.Equal("Opens at level 2", Text(ShopItem + "#2/Dragger/Description"));
 
             Run("click GUI/ShopWindow/Tabs/Tab 3");
             Assert.Equal("Fountain", Text(ShopItem + "/Dragger/Name"));
@@ -104,18 +111,28 @@ namespace Game.Tests {
             Assert.Same(map, Node(3, 3).mapObject);
             Assert.Null(Node(6, 6).mapObject);
 
-            // Onto a locked zone the house does not go.
-            Run("longpress 3 3 1.1", "drag 3 3 24 8");
-            Assert.Equal(new Vector3(3, 0, 3), map.transform.position);
+            // Picked up and carried onto a locked zone, the house is refused there; let go, it takes the nearest free room.
+            Assert.Contains("GUI/SoaringText/Label: The building can't be placed here", Run("longpress 3 3 1.1", "drag 3 3 3.5 3.5 24 8"));
+            Assert.Equal(new Vector3(15, 0, 6), map.transform.position);
+            Assert.Same(map, Node(15, 6).mapObject);
+
+            // A drag that does not start on the house scrolls the view and ends the move.
+            Run("longpress 15 6 1.1", "drag 15 6 -5 6");
+            Assert.Equal(Map.MapControlMode.Normal, Map.instance.currentMode);
+            Assert.Equal(new Vector3(15, 0, 6), map.transform.position);
         }
 
         [Fact]
-        public void AHouseGoesIntoStorageAndBackOutAndAFieldIsSold() {
+        public void AHouseGoesIntoStorageAndBackOutAndASawmillIsSold() {
             var player = Boot();
-            Run("longpress 6 6 1.1", "drag 6 6 GUI/HUD/DropTargets/Store");
+            var house = At(player, 6, 6);
+            // Picked up, carried onto the drop target and declined, the house goes back where it stood.
+            Run("longpress 6 6 1.1", "drag 6 6 6.5 6.5 GUI/HUD/DropTargets/Store");
+            Assert.Equal("Take this building off the map?", Text("GUI/UIMoveBuildingsInStorage/Question"));
             Run("click GUI/UIMoveBuildingsInStorage/NoButton");
-            Assert.Single(player.Entities.GetEntities(EntityCategory.House));
-            Run("longpress 6 6 1.1", "drag 6 6 GUI/HUD/DropTargets/Store", "click GUI/UIMoveBuildingsInStorage/OkButton", "frames 2");
+            Assert.Same(house, At(player, 6, 6));
+            Assert.Same(house.GetData<ComponentMapObjectData>().mapObject, Node(6.5, 6.5).mapObject);
+            Run("longpress 6 6 1.1", "drag 6 6 6.5 6.5 GUI/HUD/DropTargets/Store", "click GUI/UIMoveBuildingsInStorage/OkButton", "frames 2");
             Assert.Empty(player.Entities.GetEntities(EntityCategory.House));
             Assert.Single(player.Entities.GetEntitiesInStorage(EntityCategory.House));
             Assert.False(Active("GUI/HUD/DropTargets"));
@@ -134,11 +151,18 @@ namespace Game.Tests {
             Assert.Equal(500, player.Items.ItemCount(0));
             Assert.Equal(0, player.Items.ItemCount(2));
 
-            Run("longpress 11 6 1.1", "drag 11 6 GUI/HUD/DropTargets/Sell");
-            Assert.Equal("15", Text("GUI/UISaleBuilding/Price/Text"));
+            // The sale's No and its X leave the sawmill where it stood; sold, it pays three quarters of its price.
+            var sawmill = At(player, 10.5f, 2.5f);
+            foreach (var button in new[] { "NoButton", "CloseButton" }) {
+                Run("longpress 10.5 2.5 1.1", "drag 10.5 2.5 10 3 GUI/HUD/DropTargets/Sell", "click GUI/UISaleBuilding/" + button);
+                Assert.Same(sawmill, At(player, 10.5f, 2.5f));
+            }
+            Run("longpress 10.5 2.5 1.1", "drag 10.5 2.5 10 3 GUI/HUD/DropTargets/Sell");
+            Assert.Equal("Take this building off the map?", Text("GUI/UISaleBuilding/Question"));
+            Assert.Equal("150", Text("GUI/UISaleBuilding/Price/Text"));
             Run("click GUI/UISaleBuilding/OkButton");
-            Assert.Empty(player.Entities.GetEntities(EntityCategory.Farm));
-            Assert.Equal(515, player.Items.ItemCount(0));
+            Assert.Null(At(player, 10.5f, 2.5f));
+            Assert.Equal(650, player.Items.ItemCount(0));
         }
 
         [Fact]
@@ -172,6 +196,17 @@ namespace Game.Tests {
             Run("wait 5");
             Assert.Equal(cells, TheRoad.Instance.Points.Count);
             Assert.Equal(1u, Node(6.5, 9.5).Tag);
+
+            // Roads bought until no free cell is left: the next one does not start, and none is laid off the map.
+            player = Player.Current;
+            int coins;
+            do {
+                coins = player.Items.ItemCount(0);
+                Run("click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 4", "drag " + ShopItem + " 17.5 11.2", "wait 1",
+                    "click GUI/UIRoadEditInterface/ConfirmButton");
+            } while (player.Items.ItemCount(0) < coins);
+            Assert.False(Active("GUI/UIRoadEditInterface"));
+            Assert.All(TheRoad.Instance.Points.Values, p => Assert.NotEmpty(p.GetPointNodes()));
         }
 
         [Fact]
@@ -242,49 +277,74 @@ namespace Game.Tests {
             // The reward is read from the step the zone completes in (the next one).
             Assert.Equal(15, player.Items.ItemCount(2));
             Assert.Null(Text("AreaManager/Area1/Tag/Price"));
+            Run("tap 24 24");
+            Assert.Equal("Level 2 is needed", Text("GUI/SoaringText/Label"));
 
-            // The next one costs the next step's price and opens at once.
+            // The next one costs the next step's price and opens at once, with its step's reward.
             Assert.Equal("300", Text("AreaManager/Area2/Tag/Price"));
             Run("tap 8 24");
-            Assert.Equal("400/300", Text("GUI/UIExtendAreaInterface/Items/Item(Clone)/Count"));
-            Run("click GUI/UIExtendAreaInterface/OkButton");
+            Assert.Equal("300", Text("GUI/UIExtendBigAreaInterface/Items/Item(Clone)/Count"));
+            Run("click GUI/UIExtendBigAreaInterface/OkButton");
             Assert.True(areas[2].Unlocked);
             Assert.Equal(100, player.Items.ItemCount(0));
+            Assert.Equal(20, player.Items.ItemCount(2));
             Assert.True(Map.NodeIsAvailable(player.Entities.GetEntities(EntityCategory.House)[0].GetData<ComponentMapObjectData>().mapObject,
                 Node(8.5, 24.5)));
 
+            // Its reward made level 2, which the last zone needs.
             Run("tap 24 24");
-            Assert.Equal("Level 2 is needed", Text("GUI/SoaringText/Label"));
+            Assert.Equal("1000", Text("GUI/UIExtendBigAreaInterface/Items/Item(Clone)/Count"));
             Assert.False(areas[3].Unlocked);
         }
 
         [Fact]
-        public void AFenceDroppedOnAHouseGoesRoundItStaysOverASaveAndIsDeleted() {
+        public void FencesDroppedOnTwoHousesGoRoundThemStayOverASaveAndAreDeleted() {
             var player = Boot();
+            // The fence appears on the map; picked up, it is dropped on the house and paid.
+            void Fence(EntityBase house) {
+                int coins = player.Items.ItemCount(0);
+                Run("click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 3");
+                Assert.Equal("Fence", Text(ShopItem + "#1/Dragger/Name"));
+                Run("drag " + ShopItem + "#1 17.5 11.2");
+                var ghost = Map.instance.CurrenltyDragged.transform.position;
+                var at = house.ViewObject.transform.position;
+                Run(FormattableString.Invariant($"drag {ghost.x} {ghost.z} {ghost.x - 0.3f} {ghost.z} {at.x} {at.z}"), "wait 1",
+                    "click GUI/ShopWindow/CloseButton");
+                Assert.Equal(coins - 40, player.Items.ItemCount(0));
+                Assert.True(HouseFenceBuilder.Instance.FenceExists(house.ID, 101));
+            }
+
+            // A footpath from a road to (3.5, 3.5) runs through the ring round the house: its fence gets a gate there.
+            Run("click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 4", "drag " + ShopItem + " 17.5 11.2", "wait 1",
+                "click GUI/WindowBackground 6.5 9.5", "wait 1", "click GUI/UIRoadEditInterface/ConfirmButton",
+                "click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 4", "drag " + ShopItem + "#1 17.5 11.2", "wait 1",
+                "click GUI/WindowBackground 3.5 3.5", "wait 1", "click GUI/UIRoadEditInterface/ConfirmButton");
             var house = At(player, 6, 6);
-            Run("click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 3");
-            Assert.Equal("Fence", Text(ShopItem + "#1/Dragger/Name"));
-            Run("drag " + ShopItem + "#1 17.5 11.2", "drag 15.5 15.5 6 6", "wait 1", "click GUI/ShopWindow/CloseButton");
-            Assert.Equal(460, player.Items.ItemCount(0));
-            Assert.True(HouseFenceBuilder.Instance.FenceExists(house.ID, 101));
+            Fence(house);
+            // A second house, and a fence for it.
+            Run("click GUI/HUD/ShopButton", "click GUI/ShopWindow/Tabs/Tab 0", "drag " + ShopItem + " 17.5 11.2",
+                "click GUI/UIConfirmBuyEntity/Ok", "click GUI/ShopWindow/CloseButton", "wait 11");
+            var site = player.Entities.GetEntities<EntityBuilder>().Single().ViewObject.transform.position;
+            Run(FormattableString.Invariant($"tap {site.x} {site.z}"));
+            var second = At(player, site.x, site.z);
+            Fence(second);
             Assert.Empty(player.Entities.GetEntities<EntityBuilder>());
-            int tiles = HouseFenceBuilder.Instance.transform.childCount - 1;
-            Assert.True(tiles >= 16);
+            Assert.True(HouseFenceBuilder.Instance.transform.childCount > 32);
 
             Engine.Quit();
             Setup.NewRun(Setup.Assets);
             TabItem.onClick = null;
             Start.Program.Boot();
             Run("wait 5");
-            player = Player.Current;
-            Assert.True(HouseFenceBuilder.Instance.FenceExists(house.ID, 101));
-            Assert.Equal(tiles + 1, HouseFenceBuilder.Instance.transform.childCount);
 
-            // A tap on a fence tile offers to delete the fence.
-            Run("tap 3.5 6.5");
-            Assert.True(Active("HouseFenceBuilder/DeleteButton"));
-            Run("click HouseFenceBuilder/DeleteButton/Delete", "click GUI/UIConfirmAction/ConfirmButton", "frames 2");
-            Assert.False(HouseFenceBuilder.Instance.FenceExists(house.ID));
+            // Both stay; a tap on a fence tile offers to delete that fence.
+            foreach (var (h, tile) in new[] { (house, "3.5 6.5"), (second, "15.5 13.5") }) {
+                Assert.True(HouseFenceBuilder.Instance.FenceExists(h.ID, 101));
+                Run("tap " + tile);
+                Assert.True(Active("HouseFenceBuilder/DeleteButton"));
+                Run("click HouseFenceBuilder/DeleteButton/Delete", "click GUI/UIConfirmAction/ConfirmButton", "frames 2");
+                Assert.False(HouseFenceBuilder.Instance.FenceExists(h.ID));
+            }
             Assert.Equal(1, HouseFenceBuilder.Instance.transform.childCount);
         }
 

@@ -52,10 +52,12 @@ namespace Game.Tests {
             // The citizens the last run left counted as customers: its teardown stops at the first citizen (the camera
             // is gone before the entities), so the others never leave the count.
             ((System.Collections.IList)Static(typeof(EntityCitizen), "CurrentCustomers")).Clear();
-            // The collect and click events the last run's scene hooked (ToolsDropper, quests) and never unhooks.
+            // The collect and click events the last run's scene hooked (ToolsDropper, quests, the footpath's map clicks)
+            // and never unhooks.
             Forget(typeof(Mimenia.SDK.Entities.EntityProducer), "OnCollect");
             Forget(typeof(Mimenia.SDK.Entities.EntityCollectable), "OnCollect");
             Forget(typeof(ClickerManager), "OnClicked");
+            Forget(typeof(GameCamera), "OnClick");
             // The Tapjoy connection a test made, and the placements the game made on it.
             typeof(TapjoyUnity.Tapjoy).GetField("connected", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
             Forget(typeof(Mimenia.SDK.Plugins.TapjoyMimenia), "place");
