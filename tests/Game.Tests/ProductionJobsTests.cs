@@ -139,7 +139,7 @@ namespace Game.Tests {
             // A tap while it grows shows the timer; the crop's frames follow the growth.
             Run("wait 30", "tap 11 6", "frames 5");
             Assert.Equal("Wheat", Text("GUI/UIProgressInterface/Title"));
-            Assert.Contains(Text("GUI/UIProgressInterface/Time"), new[] { "00:29", "00:30" });
+            Assert.Equal("00:30", Text("GUI/UIProgressInterface/Time"));
             Assert.True(crop.GetCurrentAnimatorStateInfo(0).shortNameHash == Animator.StringToHash("grow_2"));
 
             // Ripe after 60 s: the window offers the basket, and the basket dragged over the field harvests 2.
@@ -179,7 +179,7 @@ namespace Game.Tests {
             // The axe dragged onto the workshop takes its 2 wood; the window shows the time left.
             Run("drag GUI/UIFeedAnimalInterface/Recipes/Item 1 15.5 11.5", "frames 5");
             Assert.Equal(10 - 2, Count(Wood));
-            Assert.Contains(Text("GUI/UIFeedAnimalInterface/Timer/Time"), new[] { "00:19", "00:20" });
+            Assert.Equal("00:20", Text("GUI/UIFeedAnimalInterface/Timer/Time"));
             // Done in 20 s: a tap collects the axe.
             Run("wait 21", "tap 15.5 11.5", "frames 10");
             Assert.Equal(1, Count(Axe));

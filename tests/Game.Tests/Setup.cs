@@ -21,6 +21,8 @@ namespace Game.Tests {
             Directory.CreateDirectory(data);
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
             NewRun(Assets);
+            // The walking citizens' and drops' chances fall the same way in every run.
+            UnityEngine.Random.InitState(1);
             return data;
         }
 
@@ -49,9 +51,6 @@ namespace Game.Tests {
             ((System.Collections.IDictionary)Static(typeof(Mimenia.SDK.Networking.ServerDataTransfer), "cache")).Clear();
             ((System.Collections.IDictionary)Static(typeof(Player), "param")).Clear();
             ((System.Collections.IDictionary)Static(typeof(PlayerData), "CustomSerializers")).Clear();
-            // The citizens the last run left counted as customers: its teardown stops at the first citizen (the camera
-            // is gone before the entities), so the others never leave the count.
-            ((System.Collections.IList)Static(typeof(EntityCitizen), "CurrentCustomers")).Clear();
             // The collect and click events the last run's scene hooked (ToolsDropper, quests, the footpath's map clicks)
             // and never unhooks.
             Forget(typeof(Mimenia.SDK.Entities.EntityProducer), "OnCollect");
