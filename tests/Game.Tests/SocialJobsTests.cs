@@ -179,7 +179,7 @@ namespace Game.Tests {
             });
             var entities = Player.Current.Entities;
             Assert.Null(entities.GetEntities().Find(e => e.EntityData.name == "Field"));
-            Assert.Single(entities.GetEntitiesInStorage(), d => d.name == "Field");
+            Assert.Equal("Field", Assert.Single(entities.GetEntitiesInStorage()).name);   // the field alone
             Assert.NotNull(entities.GetEntities().Find(e => e.EntityData.name == "House"));
             Assert.Equal("The town was rebuilt: buildings in the way were moved to your storage.",
                 Text("GUI/UITutorialInterface/Panel/Text"));
@@ -187,7 +187,7 @@ namespace Game.Tests {
             Assert.False(Shown("GUI/UITutorialInterface"));
 
             Restart();                                      // saved by build 1.0: nothing more happens
-            Assert.Single(Player.Current.Entities.GetEntitiesInStorage(), d => d.name == "Field");
+            Assert.Equal("Field", Assert.Single(Player.Current.Entities.GetEntitiesInStorage()).name);
             Assert.False(Shown("GUI/UITutorialInterface"));
         }
 
