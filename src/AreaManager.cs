@@ -202,10 +202,11 @@ public class AreaManager : AreaInfoController
 
 	public void Activate(int areaIndex)
 	{
-		// A second click on the selected zone fires OnActivate; clicking another zone selects it
-		// instead.
+		// A second click on the selected zone fires OnActivate and shows its highlight again (a
+		// closed window hides it); clicking another zone selects it instead.
 		if (selectedArea == this[areaIndex])
 		{
+			selectedArea.ToggleHighlight(true);
 			if (OnActivate != null) OnActivate();
 		}
 		else Select(areaIndex);
@@ -236,7 +237,6 @@ public class AreaManager : AreaInfoController
 		// Only the local player's map reacts to clicks.
 		if (!Player.Active.IsCurrent())
 			return;
-		Deselect();
 		Vector3 _point = GameCamera.instance.ScreenPointToNavCoord();
 		int _area = MapSimple.Instance.AreaGet(_point);
 		var _areaId = this[_area];
@@ -245,6 +245,7 @@ public class AreaManager : AreaInfoController
 			Activate(_area);
 			GUIManager.Instance.OnAreaSelect(_areaId);
 		}
+		else Deselect();
 	}
 
 	public static Area FindArea(Vector3 _position)
