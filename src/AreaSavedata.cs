@@ -49,7 +49,11 @@ public class AreaSavedata : PlayerStored
 		}
 		// Returning null writes nothing when no zone has progress.
 		if (_json.Count == 0)
+		{
+			if (Player.Active.IsCurrent())
+				currentData = new JsonObject();
 			return null;
+		}
 		var _result = new JsonObject();
 		_result["o"] = _json;
 		if (Player.Active.IsCurrent())
