@@ -46,16 +46,19 @@ public class BatchReplacer : BatchAnimatorBase {
                 case StepKind.Disable:
                     // Shrinks the object through a squash to zero, then hides it once the tween
                     // finishes.
+                    var bb = s.TargetA.GetComponentInChildren<Billboard>();
+                    var rest = (bb != null ? bb.transform : s.TargetA).localScale;
                     var scl = DoScaling(s.TargetA, 0.5f, 
                         UnityEngine.Vector2.one, 
                         new UnityEngine.Vector2(0.9f, 1.1f), 
                         new UnityEngine.Vector2(0.7f, 1.2f), 
                         UnityEngine.Vector2.zero
                     );
-                    // scl is captured so the callback hides the object the tween actually scaled,
-                    // which is the Billboard child when one exists.
+                    // scl is captured so the callback restores the scale of the object the tween
+                    // actually scaled, which is the Billboard child when one exists.
                     scl.SetOnFinished(delegate {
-                        scl.cachedTransform.gameObject.SetActive(false);
+                        s.TargetA.gameObject.SetActive(false);
+                        scl.cachedTransform.localScale = rest;
                     });
                     break;
                 case StepKind.Enable:
