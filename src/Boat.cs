@@ -63,7 +63,7 @@ public class Boat : Vehicle
 		// Unity's Vector3 equality allows tiny differences, so only the last node counts.
 		bool atEnd = path.nodes[path.nodes.Length - 1].transform.position == transform.position;
 
-		if (atEnd == false && cooldown < 0)
+		if (atEnd == false && cooldown > 0)
 		{
 			StopCoroutine("PathDoneRoutine");
 			StartCoroutine("PathDoneRoutine");
