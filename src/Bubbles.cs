@@ -289,7 +289,7 @@ public class Bubbles : MonoBehaviour {
         // Pushes the shine slightly back along local forward so it renders behind the timer.
         shine.localPosition = Vector3.zero + Vector3.forward * 0.1f;
         shine.localScale = Vector3.one;
-        shine.rotation = new Quaternion(0f, 0f, 0f, 0f);
+        shine.rotation = Quaternion.identity;
 
     }
 
@@ -329,7 +329,7 @@ public class Bubbles : MonoBehaviour {
         // stack as a list with the visible one always first.
         Bubbles.DisableGroup(bubbleNode, 0);
         Transform groupRoot = new GameObject("__unnamed").transform;
-        Bubbles.BubbleSetParent(groupRoot, _root);
+        Bubbles.BubbleSetParent(groupRoot, bubbleNode);
         // Keeps the newest group at index 0; HideGroup and Hide rely on this order to re-enable
         // the next group under it.
         groupRoot.SetAsFirstSibling();
@@ -641,7 +641,7 @@ public class CoinsBubble : BubbleButton {
             _shine.SetParent(transform);
             _shine.localPosition = Vector3.zero;
             _shine.localScale = Vector3.one;
-            _shine.rotation = new Quaternion(0f, 0f, 0f, 0f);
+            _shine.rotation = Quaternion.identity;
         } else _shine.gameObject.SetActive(true);
     }
 }
