@@ -782,6 +782,7 @@ public class CBQuestManager : PlayerStored
 		public void Deserialize(JsonObject _data)
 		{
 			Stop();
+			timer = null;
 
 			var warr = _data.Get("c", (JsonArray) null);
 			complete.Clear();
@@ -817,6 +818,7 @@ public class CBQuestManager : PlayerStored
 			}
 
 			active.Clear();
+			queued.Clear();
 			__savegames.Clear();
 			warr = _data.Get("s", (JsonArray) null);
 			if (warr != null)
