@@ -60,7 +60,7 @@ public class CitizenSpawner : MonoBehaviour {
 
 	public static CitizenSpawner Instance;
 
-	private List<EntityBase> existing;
+	private List<EntityBase> existing = new List<EntityBase>();
 	private Coroutine loading;
 
 	private bool isEnabled = true;
@@ -104,10 +104,11 @@ public class CitizenSpawner : MonoBehaviour {
 			mob.Existing?.Clear();
 		}
 
-		// Spawned entities are never added to existing, so it holds none of them here.
+		// Every spawned entity is tracked in existing, so all of them are removed here.
 		foreach (var entity in existing) {
 			entity.Destroy(false, true);
 		}
+		existing.Clear();
 	}
 
 	void CreateMob(IList<MobKind> _kinds, Player _player) {
@@ -140,6 +141,7 @@ public class CitizenSpawner : MonoBehaviour {
 		}
 
 		var e = EntityBase.Create(mob.Entity, position, null, _player.Entities);
+		existing.Add(e);
 		if (mob.Existing == null) {
 			mob.Existing = new List<EntityBase>(mob.MaxCount);
 		}
@@ -152,6 +154,7 @@ public class CitizenSpawner : MonoBehaviour {
 	}
 
 	void DoSpawn(Player _player) {
+		if (!isEnabled) return;
 		// Restarting drops any earlier pass so level-ups do not run two passes at once.
 		if (loading != null) {
 			StopCoroutine(loading);
