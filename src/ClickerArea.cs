@@ -289,8 +289,8 @@ public class ClickerArea : MonoBehaviour, ISerializationCallbackReceiver
             return;
         }
 
-        // Shuffling varies which clickers spawn first; the routine walks every entry, so MaxCount
-        // can be exceeded.
+        // Shuffling varies which clickers spawn first; the routine stops once MaxCount is
+        // reached.
         info.Shuffle();
 
         // A restart stops the previous pass so two spawning passes never run together.
@@ -304,6 +304,11 @@ public class ClickerArea : MonoBehaviour, ISerializationCallbackReceiver
     {
         foreach (var pairInfo in info)
         {
+            if (objects.Count >= MaxCount)
+            {
+                yield break;
+            }
+
             Activate(pairInfo);
             // One spawn per frame spreads the pooling cost.
             yield return null;
