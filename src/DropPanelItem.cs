@@ -31,9 +31,10 @@ public class DropPanelItem : ItemPrefab, IPointerClickHandler, IEventSystemHandl
 
 	public void OnPointerClick(PointerEventData eventData)
 	{
-		onClick.Execute();
-		// Hides the item after the click, so the same item cannot be clicked twice.
+		Action click = onClick;
+		// Hides the item before the click runs, so the same item cannot be clicked twice.
 		PlayAnimation(active: false);
+		click.Execute();
 	}
 
 	private void PlayAnimation(bool active)
