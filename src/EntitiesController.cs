@@ -408,6 +408,7 @@ public class EntitiesController: PlayerStored {
 
     private void Awake () {
         Transform = transform;
+        defaultsSearch = null;
 
         components = EntityDatabase.instance.Components.GetComponents();
 
@@ -736,6 +737,7 @@ public class EntitiesController: PlayerStored {
 
         onDestroyEvent.Execute();
         onDestroyEvent = null;
+        defaultsSearch = null;
     }
 
     public override void OnDeactivated () {
@@ -854,6 +856,10 @@ public class EntitiesController: PlayerStored {
         FoundationsOn = true;
     }
 
+    /// <summary>
+    /// FoundationsOn is left as it is: UIConfirmBuyEntity reads it to show them again on its next
+    /// open, and clears it itself when edit mode is turned off.
+    /// </summary>
     public void HideFoundations () {
         foreach ( var _entityBase in GetEntities() ) {
             if ( _entityBase.ViewObject != null ) {
