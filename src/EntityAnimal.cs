@@ -230,7 +230,8 @@ public class EntityAnimal : EntityBase
     protected override GameObject ViewObjectInstantiate(EntityData _entity)
     {
         var view = Instantiate<GameObject>(_entity.prefab);
-        unit = view.GetComponent<YardUnit>() ?? view.gameObject.AddComponent<YardUnit>();
+        unit = view.GetComponent<YardUnit>();
+        if (unit == null) unit = view.gameObject.AddComponent<YardUnit>();
         unit.InitManual();
         return unit.gameObject;
     }
