@@ -287,7 +287,7 @@ public class EntityBigfoot : EntityNPC
 		while (true)
 		{
 			if (nextTimer <= Clocks.time)
-			{ TakeQuest(); yield break; }
+			{ timer = null; TakeQuest(); yield break; }
 
 			yield return wait;
 		}
