@@ -217,7 +217,7 @@ public class EntityBoard : EntityBase
                 var rQuest = Tasks[i];
                 // Only rejected quests have a positive time. An expired one is set to -1 and its
                 // slot is emptied so it can be refilled.
-                if (rQuest.time > 0)
+                if (rQuest != null && rQuest.time > 0)
                 {
                     if (Clocks.time < rQuest.time) has = true;
                     else
