@@ -145,7 +145,7 @@ public class EntityCitizen : EntityNPC, TutorialActionMoveReactor {
         CurrentCustomers.Remove(this);
         if(_quest != null || CanTakeQuest()) {
             Quest = _quest ?? Player.Current.Tasks.AddQuest(MainGenerator);
-            CurrentCustomers.Add(this);
+            if(Quest != null) CurrentCustomers.Add(this);
         }
         onQuestRemind.Execute(this, Quest, true);
     }
@@ -297,7 +297,7 @@ public class EntityCitizen : EntityNPC, TutorialActionMoveReactor {
         if(Target != null) {
             bool success = false;
             var targetMap = Target.GetData<ComponentMapObjectData>();
-            var settings = targetMap.Settings;
+            var settings = targetMap != null ? targetMap.Settings : null;
             // Without a quest the resident walks through the entrance and disappears inside; with
             // a quest it stops before the entrance or at a random point on the footprint edge.
             if(Quest == null) {
@@ -470,6 +470,7 @@ public class EntityCitizen : EntityNPC, TutorialActionMoveReactor {
             DisapplyOnStop();
             MoveStop();
             CancelQuest();
+            CurrentCustomers.Remove(this);
             return;
         }
         StartMoving();
