@@ -49,13 +49,13 @@ public class EntityFarm : EntityProducer {
     /// </summary>
     public override bool StartJob (ItemCraftData _recipe) {
         Player.Items.EffectDelayBegin();
-        base.StartJob(_recipe);
+        bool started = base.StartJob(_recipe);
         var stack = Player.Items.EffectDelayEnd();
         if (stack.Stack.Count > 0) {
             stack.Stack.Add(new PlayerItems.OnItemUpdateStack(_recipe.Item.id, -1, ViewGameObject, DisplayType.Normal, false));
             Player.Items.EffectDelayExecute(stack);
         }
-        // Returns true even when the base call failed or went to payment.
-        return true;
+        // Returns the result of the base call.
+        return started;
     }
 }
