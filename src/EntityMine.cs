@@ -435,6 +435,7 @@ public class EntityMine : EntityRepairable {
 				foreach (Item item in ore.Container) {
 					ItemObject.Create(item, ViewObjectPosition + Vector3.one.RandomXZ(-4f, +4f));
 				}
+				Ores.Remove(ore);
 			}
 		}
 
@@ -640,6 +641,9 @@ public class EntityMine : EntityRepairable {
 			return;
 		}
 		foreach (Tile tile in _tiles) {
+			if (tile == null) {
+				continue;
+			}
 			SetVisible(tile.X, tile.YLocal);
 		}
 		if (onTilesModified != null) {
