@@ -93,6 +93,12 @@ public class EntityTourist : EntityNPC
 
         if (!ReferenceEquals(target, null))
         {
+            EntityTourist holder = TargetConnections.GetOrDefault(target);
+            if (holder != null && ReferenceEquals(holder.currentTarget, target))
+            {
+                target.OnTaskChanged -= holder.OnTaskChanged;
+                holder.currentTarget = null;
+            }
             TargetConnections.Remove(target);
             freeTargets.Remove(target);
             allTargets.Remove(target);
@@ -133,6 +139,7 @@ public class EntityTourist : EntityNPC
         // waits and tries again when the timer runs out.
         if (currentTarget == null || TargetConnections.ContainsKey(_target))
         {
+            currentTarget = null;
             StartTimer();
             return;
         }
@@ -297,6 +304,9 @@ public class EntityTourist : EntityNPC
             Destroy();
             return;
         }
+        if (animRoutine != null)
+            ViewObject.StopCoroutine(animRoutine);
+        animRoutine = null;
         // Marked temporary so it is not kept once it walks out; ATTACK makes the arrival at the
         // exit destroy it.
         IsTemporary = true;
@@ -520,6 +530,8 @@ public class EntityTourist : EntityNPC
             Player.Tasks.AddQuest(Quest);
             freeTargets.Remove(currentTarget);
             TargetConnections.Replace(currentTarget, this);
+            currentTarget.OnTaskChanged -= OnTaskChanged;
+            currentTarget.OnTaskChanged += OnTaskChanged;
             if (anotherTourist != null)
                 anotherTourist.TakeQuest();
         }
