@@ -315,7 +315,7 @@ public class FarmBarnAnimator : MonoBehaviour
                 for (int i = 0; i < animators.Length; i++)
                 {
                     if (animators[i] == this) continue;
-                    Vector3 overlap = myTransform.localPosition - animators[i].gameObject.transform.position;
+                    Vector3 overlap = myTransform.localPosition - animators[i].gameObject.transform.localPosition;
 
                     minDistance = overlap.magnitude;
 
