@@ -68,7 +68,8 @@ public class FarmBarnAnimatorsController : MonoBehaviour
         if (JobData.GetCurrentJob() != null)
         {
             InProcessAll(FarmBarmAnimState.grow);
-            OnProduceUpdate(JobData, JobData.GetCurrentJob());
+            if (!IsAnimal)
+                OnProduceUpdate(JobData, JobData.GetCurrentJob());
         }
         else if (JobData.GotDrop())
         {
