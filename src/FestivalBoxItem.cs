@@ -67,6 +67,7 @@ public class FestivalBoxItem : GUIItem, IPointerClickHandler
     public void ShowLoaded(Mimenia.SDK.Items.Item _item)
     {
         currentMode = Mode.Selected;
+        unloadButton.gameObject.SetActive(true);
         _myItem = _item;
         itemIcon.sprite = _item.Data.icon;
         priceText.text = Owner.Trader.GetSellPrice(_item).Count.ToString();
