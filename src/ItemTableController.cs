@@ -122,6 +122,9 @@ public class ItemTableController : MonoBehaviour
 
 	private void OnEnable()
 	{
+		if (TimeoutRoutine != null)
+			TimeoutRoutine = StartCoroutine(Timeout());
+
 		if (Data == null || isSubscribed) return;
 		isSubscribed = true;
 
@@ -142,6 +145,9 @@ public class ItemTableController : MonoBehaviour
 
 	private void OnDisable()
 	{
+		if (TimeoutRoutine != null)
+			StopCoroutine(TimeoutRoutine);
+
 		if (Data == null || !isSubscribed) return;
 		isSubscribed = false;
 
@@ -494,6 +500,7 @@ public class ItemTableController : MonoBehaviour
 		if (AnimRoutine != null)
 		{
 			StopCoroutine(AnimRoutine);
+			AnimRoutine = null;
 			if (trans)
 			{
 				trans.localPosition = position;
