@@ -143,13 +143,17 @@ public partial class Map : MonoBehaviour
 			gameCamera.onTryObjectDrag += OnTryObjectDrag;
 			gameCamera.onDragCellProgress += OnObjectDragProgress;
 			gameCamera.onDragEnd += OnObjectDragEnd;
-			// This lambda is a new delegate, so the OnClick -= on the method group in Deselect
-			// does not remove it, and handlers accumulate per draggable selection.
-			GameCamera.OnClick += (_target) => { if ((GameCamera.GetRestrictions() & GameCamera.Restrictions.Clicks) != 0) return; DeselectCurrentMapObject(_target, true); };
+			// Removed again by the matching OnClick -= in Deselect.
+			GameCamera.OnClick += OnSelectionClick;
 		}
 
 		currentMapObject = mapObject;
 		ShowBubble(currentMapObject);
+	}
+	private void OnSelectionClick(Transform _target)
+	{
+		if ((GameCamera.GetRestrictions() & GameCamera.Restrictions.Clicks) != 0) return;
+		DeselectCurrentMapObject(_target, true);
 	}
 	public void DeselectCurrentMapObject(Transform _target)
 	{
@@ -161,7 +165,7 @@ public partial class Map : MonoBehaviour
 		// Clicks on the selected object or its children keep the selection. A drag that cannot be
 		// resolved also blocks deselection.
 		if (!currentMapObject || (_target != null && (_target == currentMapObject.transform || _target.IsChildOf(currentMapObject.transform)))) return;
-		if (!DragAccept(_forced)) return;
+		if (!DragAccept(_forced) || !currentMapObject) return;
 
 		if (currentMapObject) currentMapObject.Deselect();
 		if (this.onObjectDeselect != null)
@@ -169,7 +173,7 @@ public partial class Map : MonoBehaviour
 		gameCamera.onTryObjectDrag -= OnTryObjectDrag;
 		gameCamera.onDragCellProgress -= OnObjectDragProgress;
 		gameCamera.onDragEnd -= OnObjectDragEnd;
-		GameCamera.OnClick -= DeselectCurrentMapObject;
+		GameCamera.OnClick -= OnSelectionClick;
 		currentMapObject = null;
 	}
 
