@@ -404,7 +404,7 @@ public class MapObject : MonoBehaviour, IMapObject, IClickChargeable, IClickable
         {
             // Lazily builds colliders on first access, which also re-applies the object to the map
             // and fires OnInit.
-            if (collider == null)
+            if (colliders == null)
                 SetCollider();
             return collider;
         }
