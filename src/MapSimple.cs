@@ -379,6 +379,8 @@ public class MapSimple : MonoBehaviour
     private void SetArea(int _x, int _y, int _index)
     {
         Node _node = this[_x, _y, true];
+        if (_node == null)
+            return;
         _node.AreaIndex = _index;
     }
 
