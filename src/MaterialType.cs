@@ -10,7 +10,11 @@ public class Materials : MonoBehaviour
 
     public Materials()
     {
-        // Set in the constructor, so the last constructed instance answers Get.
+    }
+
+    void Awake()
+    {
+        // Set in Awake, so the last awakened instance answers Get.
         instance = this;
     }
 
