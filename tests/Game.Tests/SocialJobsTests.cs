@@ -38,13 +38,14 @@ namespace Game.Tests {
         }
 
         /// <summary>What a former run left in static memory: the tutorial roots it ran, the friends and Facebook login it
-        /// had, the quest database it read first.</summary>
+        /// had, the quest database it read first, the banner router's countdown.</summary>
         static void Forget() {
             Mimenia.SDK.Tutorial.TutorialBase.Active.Clear();
             Mimenia.SDK.SocialPlatforms.SocialManager.friends.Clear();
             Mimenia.SDK.SocialPlatforms.SocialManager.player = null;
             Facebook.Unity.FB.LogOut();
             typeof(QuestDatabase).GetField("instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+            typeof(Mimenia.SDK.BannerRouter.BannerRouter).GetField("_timer", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, float.MaxValue);
         }
 
         void Run(params string[] lines) {
@@ -243,7 +244,8 @@ namespace Game.Tests {
         }
 
         /// <summary>Job 47: the banner router asks its server (on this machine, not there) and gets no banners, so none is
-        /// shown; its timed banner slot still comes, once the player is at level 4, and saves the game.</summary>
+        /// shown; its timed banner slot still comes, at the end of a five-minute countdown that finds the player at level 4,
+        /// and saves the game.</summary>
         [Fact]
         public void BannerRouterGetsNoBannersOfflineAndItsTimedSlotSaves() {
             Boot();
@@ -256,7 +258,11 @@ namespace Game.Tests {
             try {
                 Player.Current.level = 4;
                 Run("frames 3");
-                Assert.Equal(1, saves);
+                Assert.Equal(0, saves);                     // a new countdown began at 300 s: the slot comes at its end
+                Run("wait 279");
+                saves = 0;
+                Run("wait 15");
+                Assert.Equal(2, saves);                     // the IAP wrapper's 20-second save and the slot's
                 Run("wait 10");
                 Assert.Empty(Mimenia.SDK.BannerRouter.BannerRouter.banners);
             } finally {

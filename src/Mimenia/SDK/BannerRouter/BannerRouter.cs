@@ -110,6 +110,7 @@ namespace Mimenia.SDK.BannerRouter
                 }
                 else
                 {
+                    _timer = float.MaxValue;
                     ResetTimer();
                 }
             }
@@ -289,12 +290,14 @@ namespace Mimenia.SDK.BannerRouter
         }
 
         /// <summary>
-        /// Adds each loaded picture to the banner list once and raises Updated only when something
-        /// was added; the parameter is not used.
+        /// Adds each loaded picture to the banner list once, drops banners no longer in the loader,
+        /// and raises Updated only when something was added or dropped; the parameter is not used.
         /// </summary>
         void CheckChangesWhenLoaded(bool isFinished)
         {
             bool haveNew = false;
+            if (_banners.RemoveAll(b => !files.files.Contains(b)) > 0)
+                haveNew = true;
             foreach (LoadedFile f in files.files)
             {
                 if (f.type == FileType.PICTURE && f.loaded && !_banners.Contains(f))
