@@ -84,6 +84,25 @@ namespace Game.Tests {
         }
 
         [Fact]
+        public void FactoryQueueReadFromTheSaveTakesANewJobBehindItsLast() {
+            NewGame();
+            // Two flours queued (ready at 20 s and 40 s), then the game starts again.
+            Run("tap 2.5 11.5", "frames 5", "drag GUI/UIFactory/Recipes/Recipe 1 2.5 11.5", "drag GUI/UIFactory/Recipes/Recipe 1 2.5 11.5");
+            Engine.Quit();
+            Setup.NewRun(Setup.Assets);
+            Start.Program.Boot();
+            Engine.Wait(5);
+            // The first flour taken, a new one waits behind the second: at about 42 s a tap takes only the second.
+            Run("wait 15", "tap 2.5 11.5", "frames 30", "tap 2.5 11.5", "frames 5", "drag GUI/UIFactory/Recipes/Recipe 1 2.5 11.5");
+            Assert.Equal(1, Count(Flour));
+            Run("wait 20", "tap 2.5 11.5", "frames 30");
+            Assert.Equal(2, Count(Flour));
+            Run("wait 20", "tap 2.5 11.5", "frames 30");
+            Assert.Equal(3, Count(Flour));
+            Engine.Quit();
+        }
+
+        [Fact]
         public void BakeryIsBoughtAtLevelTwoForItsPriceAndBakesFromItsWindow() {
             NewGame();
             Player.Current.Items.AddItem(2, 20, null, Mimenia.SDK.Plugins.StatisticTag.QUEST);

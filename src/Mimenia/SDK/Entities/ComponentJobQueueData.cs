@@ -462,9 +462,12 @@ namespace Mimenia.SDK.Entities
                 {
                     bonusTime = Clocks.time + Settings.BonusTime;
                     BonusActive = true;
-                    // The shared BonusDrop instance is added after each finished job while bonus
-                    // time is on, so one collection can hold the same object more than once, and
-                    // its Count is changed by partial claims.
+                    // The shared BonusDrop instance is refilled and added after each finished job
+                    // while bonus time is on, so one collection can hold the same object more than
+                    // once, and its Count is changed by partial claims.
+                    if (drop == null)
+                        drop = new List<EntityDrop>();
+                    BonusDrop.Count = (int)Settings.Bonus.Count;
                     drop.Add(BonusDrop);
                 }
                     
@@ -554,11 +557,10 @@ namespace Mimenia.SDK.Entities
             {
                 foreach (JsonObject jobData in jobsArray)
                 {
-                    // lastAddedJob is set to the first restored job, not the last. AddJob times
+                    // lastAddedJob is set to the last restored job. AddJob times
                     // new jobs from lastAddedJob.endingTime.
                     var job = new EntityJob(jobData);
-                    if (lastAddedJob == null)
-                        lastAddedJob = job;
+                    lastAddedJob = job;
                     jobs.Enqueue(job);
                 }
             }
