@@ -212,7 +212,7 @@ namespace Mimenia.SDK.Entities {
             }
 
             var _worldMatrix = _controller.Transform.worldToLocalMatrix;
-            _position = _worldMatrix.MultiplyVector(_position);
+            _position = _worldMatrix.MultiplyPoint3x4(_position);
             
             _base.ViewObjectPosition = _position;
 
@@ -277,7 +277,7 @@ namespace Mimenia.SDK.Entities {
                     return null;
                 }
 
-                _base = Create(_entityData, _position, _eID, _controller);
+                _base = Create(_entityData, _controller.Transform.TransformPoint(_position), _eID, _controller);
             }
             else {
                 _base.ViewObjectPosition = _position;
@@ -558,7 +558,7 @@ namespace Mimenia.SDK.Entities {
                 return;
             }
 
-            ViewObjectPosition = ViewObject.Transform.position;
+            ViewObjectPosition = ViewObject.Transform.localPosition;
 
             if (OnThisEntityVisibility != null) {
                 OnThisEntityVisibility(ViewObject, false);
