@@ -81,10 +81,12 @@ namespace Mimenia.SDK.Entities {
             // DoCollect, after any collect animation, at this object's view.
             Player.Items.EffectDelayBegin();
 
-            // Every OnCollect handler must return true; on refusal the method returns before
-            // EffectDelayEnd is called.
-            if (!OnCollect.Execute(this, _forced, Extensions.FuncMode.All, true))
+            // Every OnCollect handler must return true; on refusal buffering ends, effects of items
+            // already added play, and the method returns.
+            if (!OnCollect.Execute(this, _forced, Extensions.FuncMode.All, true)) {
+                Player.Items.EffectDelayExecute(Player.Items.EffectDelayEnd());
                 return false;
+            }
 
             var stack = Player.Items.EffectDelayEnd();
             if (takingNecessaryItem)
