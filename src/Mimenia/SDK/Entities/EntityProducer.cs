@@ -155,6 +155,7 @@ namespace Mimenia.SDK.Entities {
                 // With no drop given, all drops are claimed at once; on failure OnCollect still
                 // fires.
                 if (!jobs.ClaimDropAll(true, null, DisplayType.Drop)) {
+                    this.Player.Items.EffectDelayExecute(this.Player.Items.EffectDelayEnd());
                     Extensions.Execute(OnCollect, this);
                     return false;
                 }
@@ -162,6 +163,7 @@ namespace Mimenia.SDK.Entities {
                 // Claiming one specific drop that fails re-raises OnReady so the ready state is
                 // shown again.
                 if (!jobs.ClaimDrop(_drop, false, DisplayType.Drop, true)) {
+                    this.Player.Items.EffectDelayExecute(this.Player.Items.EffectDelayEnd());
                     Extensions.Execute(OnReady, this);
                     return false;
                 }
