@@ -78,6 +78,11 @@ namespace Mimenia.SDK.Fences
             UnSuscribe();
         }
 
+        void OnDestroy()
+        {
+            Destroy();
+        }
+
         void OnEmptyClick()
         {
             DeselectFence();
@@ -92,12 +97,10 @@ namespace Mimenia.SDK.Fences
             var houseFence = GetHouseFenceByTile(target);
             if (houseFence != null)
             {
-                DeleteButton.bubbles[0].GetComponent<BubbleButton>().onClick += () =>
-                {
-                    var window = GUIManager.Instance.OpenWindow<UIConfirmAction>();
-                    window.Init(() => DeleteFence(), null, DeleteTag);
-                    DeleteButton.gameObject.SetActive(false);
-                };
+                // Removed before it is added, so only one handler runs when the button is pressed.
+                var deleteBubble = DeleteButton.bubbles[0].GetComponent<BubbleButton>();
+                deleteBubble.onClick -= OnDeleteBubbleClick;
+                deleteBubble.onClick += OnDeleteBubbleClick;
 
                 // The bounds come from tile centres. The +1 in the highlight size adds half a tile
                 // on each edge. For example, tiles at x 0..4 give a width of 5.
@@ -191,6 +194,13 @@ namespace Mimenia.SDK.Fences
                 }
             }
             return count != 0 && count != noDgnodes.Count;
+        }
+
+        void OnDeleteBubbleClick()
+        {
+            var window = GUIManager.Instance.OpenWindow<UIConfirmAction>();
+            window.Init(() => DeleteFence(), null, DeleteTag);
+            DeleteButton.gameObject.SetActive(false);
         }
 
         public void DeselectFence()
