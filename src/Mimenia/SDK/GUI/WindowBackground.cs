@@ -68,8 +68,10 @@ namespace Mimenia.SDK.GUI
             // Reparents next to the window and places it one index below, so it draws just behind
             // the window.
             Instance.transform.SetParent(windowTransform.parent);
-            // For a window at index 0 this passes -1.
-            Instance.transform.SetSiblingIndex(windowTransform.GetSiblingIndex() - 1);
+            // Accounts for the backdrop's own slot when it already sits before the window.
+            int index = windowTransform.GetSiblingIndex();
+            if (Instance.transform.GetSiblingIndex() < index) index--;
+            Instance.transform.SetSiblingIndex(index);
         }
 
         public static void Show(bool show, WindowBase window)
