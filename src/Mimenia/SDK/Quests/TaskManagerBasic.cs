@@ -255,8 +255,8 @@ namespace Mimenia.SDK.Quests
                 return false;
             }
 
-            // A rejected premade counts as completed for availability and prerequisites. Unlike
-            // QuestComplete, the changed flag is not set here.
+            // A rejected premade counts as completed for availability and prerequisites. As in
+            // QuestComplete, the changed flag is set here.
             var premade = _quest as PremadeQuest;
             if (premade != null)
             {
@@ -266,6 +266,8 @@ namespace Mimenia.SDK.Quests
             _quest.state = QuestState.Complete;
             ActiveQuests.Remove(_quest);
             onQuestReject.Execute(_quest);
+
+            changed = true;
 
             return true;
         }
