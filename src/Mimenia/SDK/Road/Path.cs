@@ -101,23 +101,27 @@ namespace Mimenia.SDK.Road
                 {
                     DeleteButton.gameObject.SetActive(true);
                     DeleteButton.transform.position = new Vector3(CurrentPoint.PointToWorld.x, 2, CurrentPoint.PointToWorld.y);
-                    // A new handler is added on every open and is never removed, so earlier
-                    // handlers still run when the button is pressed.
-                    DeleteButton.bubbles[0].GetComponent<BubbleButton>().onClick += () =>
-                    {
-                        var confirm = GUIManager.Instance.OpenWindow<UIConfirmAction>();
-                        confirm.Init(delegate
-                        {
-                            StartCoroutine(Delete());
-                            DeleteButton.gameObject.SetActive(false);
-                        }, delegate
-                        {
-                            DeleteButton.gameObject.SetActive(false);
-                        }, DeleteRoadTag);
-                    };
+                    // The handler is removed before it is added, so only one runs when the button
+                    // is pressed.
+                    var deleteBubble = DeleteButton.bubbles[0].GetComponent<BubbleButton>();
+                    deleteBubble.onClick -= OnDeleteBubbleClick;
+                    deleteBubble.onClick += OnDeleteBubbleClick;
                 }
 
             }
+        }
+
+        private void OnDeleteBubbleClick()
+        {
+            var confirm = GUIManager.Instance.OpenWindow<UIConfirmAction>();
+            confirm.Init(delegate
+            {
+                StartCoroutine(Delete());
+                DeleteButton.gameObject.SetActive(false);
+            }, delegate
+            {
+                DeleteButton.gameObject.SetActive(false);
+            }, DeleteRoadTag);
         }
 
         /// <summary>
@@ -135,7 +139,9 @@ namespace Mimenia.SDK.Road
                 {
                     node.Walkable = false;
                 }
-            var pathfind = gameObject.GetComponent<Seeker>() ?? gameObject.AddComponent<Seeker>();
+            var pathfind = gameObject.GetComponent<Seeker>();
+            if (pathfind == null)
+                pathfind = gameObject.AddComponent<Seeker>();
             pathfind.StartPath(CurrentPoint.PointToWorld3D, destinationPoint.PointToWorld3D, delegate (Pathfinding.Path p)
             {
                 if (disabledNodes != null)
