@@ -106,16 +106,16 @@ namespace Mimenia.SDK.Road
                 HavePoint(roadPoint.Point + Vector2.right * CellWidth))
             {
                 
-                // Probe points are fresh objects, so their NotDeleted is always false; only the
-                // stored point's flag is tested.
+                // Probe points are fresh objects without the flag, so the stored point's NotDeleted
+                // is tested.
                 nextPoint = new RoadPoint(roadPoint.Point + Vector2.left * CellWidth, this);
-                while (HavePoint(nextPoint.Point) && !nextPoint.NotDeleted && !HavePoint(nextPoint.Point + Vector2.up * CellHeight) && !HavePoint(nextPoint.Point + Vector2.down * CellHeight))
+                while (HavePoint(nextPoint.Point) && !Points[PointAddress(nextPoint.Point)].NotDeleted && !HavePoint(nextPoint.Point + Vector2.up * CellHeight) && !HavePoint(nextPoint.Point + Vector2.down * CellHeight))
                 {
                     result.Add(nextPoint);
                     nextPoint = new RoadPoint(nextPoint.Point + Vector2.left * CellWidth, this);
                 }
                 nextPoint = new RoadPoint(roadPoint.Point + Vector2.right * CellWidth, this);
-                while (HavePoint(nextPoint.Point) && !nextPoint.NotDeleted && !HavePoint(nextPoint.Point + Vector2.up * CellHeight) && !HavePoint(nextPoint.Point + Vector2.down * CellHeight))
+                while (HavePoint(nextPoint.Point) && !Points[PointAddress(nextPoint.Point)].NotDeleted && !HavePoint(nextPoint.Point + Vector2.up * CellHeight) && !HavePoint(nextPoint.Point + Vector2.down * CellHeight))
                 {
                     result.Add(nextPoint);
                     nextPoint = new RoadPoint(nextPoint.Point + Vector2.right * CellWidth, this);
@@ -126,13 +126,13 @@ namespace Mimenia.SDK.Road
                 // Steps the first vertical probe by CellWidth and later ones by CellHeight; these
                 // match only on square cells.
                 nextPoint = new RoadPoint(roadPoint.Point + Vector2.up * CellWidth, this);
-                while (HavePoint(nextPoint.Point) && !nextPoint.NotDeleted && !HavePoint(nextPoint.Point + Vector2.right * CellHeight) && !HavePoint(nextPoint.Point + Vector2.left * CellHeight))
+                while (HavePoint(nextPoint.Point) && !Points[PointAddress(nextPoint.Point)].NotDeleted && !HavePoint(nextPoint.Point + Vector2.right * CellHeight) && !HavePoint(nextPoint.Point + Vector2.left * CellHeight))
                 {
                     result.Add(nextPoint);
                     nextPoint = new RoadPoint(nextPoint.Point + Vector2.up * CellHeight, this);
                 }
                 nextPoint = new RoadPoint(roadPoint.Point + Vector2.down * CellHeight, this);
-                while (HavePoint(nextPoint.Point) && !nextPoint.NotDeleted && !HavePoint(nextPoint.Point + Vector2.right * CellHeight) && !HavePoint(nextPoint.Point + Vector2.left * CellHeight))
+                while (HavePoint(nextPoint.Point) && !Points[PointAddress(nextPoint.Point)].NotDeleted && !HavePoint(nextPoint.Point + Vector2.right * CellHeight) && !HavePoint(nextPoint.Point + Vector2.left * CellHeight))
                 {
                     result.Add(nextPoint);
                     nextPoint = new RoadPoint(nextPoint.Point + Vector2.down * CellHeight, this);
