@@ -376,7 +376,8 @@ namespace Mimenia.SDK.Road
                 node.Tag = 0;
             }
 
-            // Uses Path.Instance without a null check, unlike the other methods here.
+            // Uses Path.Instance only when it exists, like the other methods here.
+            if (Path.Instance != null)
             foreach (var point in Path.Instance.Points.Values)
             {
                 // Cells where a track overlapped get tag 3 again after the road's tags are
@@ -434,6 +435,7 @@ namespace Mimenia.SDK.Road
             base.CancelChanges();
             // Track cells taken out by CheckCross go back to the track and are marked as crossings
             // when a road cell still covers them.
+            if (Path.Instance != null)
             foreach (var roadPoint in PathInside)
             {
                 ((RoadBase)Path.Instance).AddPoint(roadPoint);
@@ -446,7 +448,8 @@ namespace Mimenia.SDK.Road
                     }
                 }
             }
-            Path.Instance.ReBuild();
+            if (Path.Instance != null)
+                Path.Instance.ReBuild();
             EditModeOff();
             ReBuild();
         }
