@@ -43,7 +43,7 @@ namespace Facebook.Unity {
                 return;
             }
             var id = (string)user["id"];
-            AccessToken.CurrentAccessToken = new AccessToken(id, "local-" + id);
+            AccessToken.CurrentAccessToken = new AccessToken(id, "local-" + id, permissions ?? new List<string>());
             var raw = new JObject { ["user_id"] = id, ["access_token"] = AccessToken.CurrentAccessToken.TokenString };
             Answer(callback, null, raw.ToString(Newtonsoft.Json.Formatting.None));
         }

@@ -1,5 +1,7 @@
 // Stand-in for the Facebook SDK for Unity (Facebook.Unity): the answers of its calls, the access token of the logged-in
 // user, and the platform implementation's type.
+using System.Collections.Generic;
+
 namespace Facebook.Unity {
     /// <summary>An answer: Error is null on success; RawResult is the answer's JSON.</summary>
     public interface IResult {
@@ -20,9 +22,10 @@ namespace Facebook.Unity {
     }
 
     public class AccessToken {
-        internal AccessToken(string userId, string tokenString) {
+        internal AccessToken(string userId, string tokenString, IEnumerable<string> permissions) {
             UserId = userId;
             TokenString = tokenString;
+            Permissions = permissions;
         }
 
         /// <summary>The token of the logged-in user, or null.</summary>
@@ -30,6 +33,8 @@ namespace Facebook.Unity {
 
         public string UserId { get; private set; }
         public string TokenString { get; private set; }
+        /// <summary>The permissions granted at login: the read permissions asked for.</summary>
+        public IEnumerable<string> Permissions { get; private set; }
     }
 
     /// <summary>A platform's implementation of the SDK.</summary>

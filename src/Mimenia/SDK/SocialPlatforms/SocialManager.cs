@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Facebook.Unity;
 using Mimenia.SDK.BannerRouter;
@@ -304,20 +305,24 @@ namespace Mimenia.SDK.SocialPlatforms {
         }
 
         /// <summary>
-        /// On a share error, asks for publish permission and retries with the current level. Each
-        /// failing retry can ask again, so the loop stops only once the login response comes back
-        /// empty.
+        /// On a share error, asks for publish permission and retries with the current level. The
+        /// permission is asked only while it is not granted, and the retry runs only once it is.
         /// </summary>
         static FacebookDelegate<IShareResult> ShareResultCall = results => {
-            if (!String.IsNullOrEmpty(results.Error)) {
+            if (!String.IsNullOrEmpty(results.Error) && !HasPublishPermission()) {
                 List<string> publishPermissions = new List<string> { "publish_actions" };
                 FB.LogInWithPublishPermissions(publishPermissions, result => {
-                    if (!String.IsNullOrEmpty(result.RawResult)) {
+                    if (!String.IsNullOrEmpty(result.RawResult) && HasPublishPermission()) {
                         FacebookPostLevelUp(Player.Current.level);
                     }
                 });
             }
         };
+
+        static bool HasPublishPermission() {
+            AccessToken token = AccessToken.CurrentAccessToken;
+            return token != null && token.Permissions != null && token.Permissions.Contains("publish_actions");
+        }
 
         public static string UnicodeToCharacter(string inStr) {
             string returnString = inStr;
@@ -423,7 +428,7 @@ namespace Mimenia.SDK.SocialPlatforms {
             WWW picture = new WWW(url);
     
             yield return picture;
-            if (picture != null && picture.texture != null) {
+            if (picture != null && string.IsNullOrEmpty(picture.error) && picture.texture != null) {
                 try {
                     string path = string.Format("{0}/{1}.png", basePath, sd.FaceBookID);
                     if (!Directory.Exists(basePath))
@@ -611,12 +616,11 @@ namespace Mimenia.SDK.SocialPlatforms {
             }
             void UpdateData(object sender, Firebase.Database.DataSnapshot pSnapshot, ChangeState pChangeState) {
 
-                // A snapshot keyed by this friend's id is a whole-friend node, so each child that
-                // has children is handled on its own. Leaf children such as "level" are skipped on
-                // this path.
+                // A snapshot keyed by this friend's id is a whole-friend node, so each child is
+                // handled on its own.
                 if (FaceBookID.Equals(pSnapshot.Key)) {
                     foreach (Firebase.Database.DataSnapshot dataSnapshot in pSnapshot.Children) {
-                        if(dataSnapshot != null && dataSnapshot.HasChildren)
+                        if(dataSnapshot != null)
                             UpdateData(null, dataSnapshot, pChangeState);
                     }
                 } else {
