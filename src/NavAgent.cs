@@ -85,9 +85,9 @@ public class NavAgent : MonoBehaviour
 	private IEnumerator ConstructPathRoutine()
 	{
 		constructingPath = true;
-		// Waits while Map.IsGenerating is false, so path building starts only once that flag turns
-		// true.
-		while (!Map.IsGenerating)
+		// Waits while Map.IsGenerating is true, so path building starts only once that flag turns
+		// false.
+		while (Map.IsGenerating)
 		{
 			yield return null;
 		}
