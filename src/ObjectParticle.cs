@@ -53,7 +53,7 @@ public class ObjectParticle : MonoBehaviour
         {
             // Alpha 4 - 4t/Life stays at or above 1 until three quarters of Life, then fades to 0
             // at Life.
-            Spr[i].color = new Color(1, 1, 1, 4 - 4 * Time / Life);
+            Spr[i].color = new Color(1, 1, 1, Life != 0 ? 4 - 4 * Time / Life : 4);
         }
         // Non-positive Life means no timeout; only the motion component is removed once it rests
         // after a bounce.
