@@ -118,7 +118,7 @@ public class PlayerData : Mimenia.SDK.PlayerStored
 			// With _refresh, a registered hook is asked for a fresh value instead of reading what
 			// was last stored; keys without a hook fall back to the stored value.
 			Serializator serializator = CustomSerializers.ContainsKey(_key) ? CustomSerializers[_key] : null;
-			if (serializator == null)
+			if (serializator == null || serializator.Serialize == null)
 			{
 				return JSONHelper.Get<T>(pd.currentData, _key);
 			}
