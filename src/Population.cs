@@ -229,15 +229,11 @@ public class Population : PlayerStored
 			{
 				onLimitUp.Execute(populationInfo.Limit);
 			}
-			else
-			{
-				onValuesDown.Execute(populationInfo.Limit);
-			}
 			if (populationInfo.Value * _mlt > 0)
 			{
 				onValuesUp.Execute(populationInfo.Value);
 			}
-			else
+			else if (populationInfo.Value * _mlt < 0)
 			{
 				onValuesDown.Execute(populationInfo.Value);
 			}
