@@ -40,12 +40,14 @@ public class QuestActionsOrder : MonoBehaviour, ISerializable<JsonObject> {
 		}
 
 		Extensions.Execute(onGlobalActionBegin, name, stage, active.name);
+		QuestActions started = active;
 		// The handler is attached before Begin so that a stage which stops immediately still
 		// advances the order.
 		active.OnStopEvent += OnStop;
 		active.Orders = this;
 		active.Begin();
-		Extensions.Execute(OnStartEvent, active);
+		if(ReferenceEquals(active, started))
+			Extensions.Execute(OnStartEvent, started);
 	}
 
 	/// <summary>
