@@ -41,22 +41,29 @@ public class QuestFeedMobsQueue : QuestLogic {
         if (Progress >= MobQueue.Length) {
             Complete();
         } else {
+            EntityNPC.OnGlobalSold -= Refresh;
             EntityNPC.OnGlobalSold += Refresh;
 		}
     }
     protected override void OnEnd() {
         EntityNPC.OnGlobalSold -= Refresh;
     }
+    // OnEnable attaches it again through OnQuestBegin while the quest plays.
+    protected override void OnDisable() {
+        base.OnDisable();
+        EntityNPC.OnGlobalSold -= Refresh;
+    }
 
     /// <summary>
-    /// Any NPC sale in the game advances the queue. This assumes the current mob exists, because
-    /// GetEntity is not null-checked.
+    /// Any NPC sale in the game advances the queue. The current mob is destroyed only if it is
+    /// present on the map.
     /// </summary>
     private void Refresh(EntityNPC entityNPC, QuestInfo _questInfo) {
         EntityBase ms = Player.Current.Entities.GetEntity(MobQueue[Progress]);
         // The current mob is removed before the index moves on, so exactly one queued mob is on
         // the map at a time.
-        ms.Destroy(false, true);
+        if (ms != null)
+            ms.Destroy(false, true);
         Progress++;
         onProgressUpdate.Execute();
         if (Progress >= MobQueue.Length) 
@@ -73,14 +80,14 @@ public class QuestFeedMobsQueue : QuestLogic {
     }
 
     /// <summary>
-    /// Only the first mob is spawned, even when progress was restored above zero.
+    /// The mob at the current queue position is spawned, including when progress was restored.
     /// </summary>
     protected override void OnStart() {
         if (Progress >= MobQueue.Length) {
             Complete();
             return;
         }
-		var spawn = EntityBase.Create(MobQueue[0], Position) as EntityCitizen;
+		var spawn = EntityBase.Create(MobQueue[Progress], Position) as EntityCitizen;
 		if (spawn == null) 
 			return;
 		spawn.ViewObjectCreate();
