@@ -149,7 +149,7 @@ public class QuestLogicCollectMoney : QuestLogic<ObjectiveMoney>
 
 	public override QuestActions.Objective GetObjectivesInfo()
 	{
-		return new QuestActions.Objective(this, Language.Get("QuestMoneyCollect", ItemType.name.CapitalLocalize(), Obj.Required.ToString()), Language.Get(ItemType.name + "_info"), ItemType.icon, (Obj == null) ? 0 : Obj.Progress, (Obj == null) ? 500 : Obj.Required);
+		return new QuestActions.Objective(this, Language.Get("QuestMoneyCollect", ItemType.name.CapitalLocalize(), ((Obj == null) ? 500 : Obj.Required).ToString()), Language.Get(ItemType.name + "_info"), ItemType.icon, (Obj == null) ? 0 : Obj.Progress, (Obj == null) ? 500 : Obj.Required);
 	}
 
 	public override void Show()
