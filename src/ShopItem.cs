@@ -593,7 +593,7 @@ public class ShopItem : GUIItem, IDragHandler, IEndDragHandler, IBeginDragHandle
         {
             foreach (EntityBuildData pack in entity.shopPacks)
             {
-                if (Mimenia.SDK.Player.Current.Entities.GetEntities(curLevel).Count < pack.maxSelfCount)
+                if (Mimenia.SDK.Player.Current.Entities.GetEntities(entity).Count < pack.maxSelfCount)
                 {
                     curLevel = pack.level;
                     break;
