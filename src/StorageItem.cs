@@ -54,7 +54,7 @@ public class StorageItem : ClickableItemPrefab
     {
         // While the load-goods window is active, a press selects the item instead of the normal
         // click; this needs an item-backed cell.
-        if (UILoadGoods.Instance != null && UILoadGoods.Instance.isActiveAndEnabled)
+        if (_myItem != null && UILoadGoods.Instance != null && UILoadGoods.Instance.isActiveAndEnabled)
         {
             UILoadGoods.Instance.SelectItem(_myItem.Data);
         }
