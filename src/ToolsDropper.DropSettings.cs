@@ -111,15 +111,15 @@ public class DropSetting
     }
 
     /// <summary>
-    /// The seed runs from 0 to ChanceSum inclusive, and the first item whose running total reaches
-    /// it wins. Returns null for an empty list.
+    /// The seed runs from 0 up to but not including ChanceSum, and the first item whose running
+    /// total exceeds it wins. Returns null for an empty list.
     /// </summary>
     public Item GetRandomItem()
     {
-        int seed = Random.Range(0, ChanceSum + 1);
+        int seed = Random.Range(0, ChanceSum);
         for (int i = 0; i < Items.Length; i++)
         {
-            if (Items[i].ChanceSum >= seed)
+            if (Items[i].ChanceSum > seed)
             {
                 return Items[i].Item;
             }
@@ -246,9 +246,9 @@ public class DropSettings : ISerializationCallbackReceiver
                     };
                 }
                 
-                // An integer in [0, D+U) that is at most the default total D picks the default
+                // An integer in [0, D+U) that is below the default total D picks the default
                 // list.
-                if (Random.Range(0, DropChanceDefault.ChanceSum + _info.ChanceSum) <= DropChanceDefault.ChanceSum)
+                if (Random.Range(0, DropChanceDefault.ChanceSum + _info.ChanceSum) < DropChanceDefault.ChanceSum)
                 {
                     return Random.value * 100f > DropChanceDefault.Chance ? null : new[] { DropChanceDefault.GetRandomItem() };
                 }
