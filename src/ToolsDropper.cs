@@ -73,7 +73,7 @@ public class ToolsDropper : MonoBehaviour
             for (int i = 0; i < Info.Length; i++)
             {
                 Keys[i] = Info[i].Key;
-                TotalChance = Info[i].Chance;
+                TotalChance += Info[i].Chance;
                 EntityData de = EntityDatabase.instance[ Info[i].Key ];
 
                 if (de != null)
@@ -206,7 +206,7 @@ public class ToolsDropper : MonoBehaviour
         {
             foreach (ClickerManager.ClickerObjectInfo _clicker in _group.Clickers)
             {
-                if (_clicker.ObjectMode != ClickerManager.EClickMode.none || !(_clicker.Object is ItemData))
+                if (_clicker.ObjectMode == ClickerManager.EClickMode.none || !(_clicker.Object is ItemData))
                 {
                     continue;
                 }
@@ -313,13 +313,13 @@ public class ToolsDropper : MonoBehaviour
 
     /// <summary>
     /// Handlers read Instance when the event fires. The subscribed flag in OnEnable keeps them from
-    /// being added twice per component.
+    /// being added twice per component; OnDestroy removes them.
     /// </summary>
     private void Subscribe()
     {
         // The event's bool is passed as _forced, so these drops skip the storage check.
-        EntityCollectable.OnCollect += (_collectable, _b) => Drop(_collectable, Instance.GarbageDrops, _b);
-        EntityProducer.OnCollect += _collectable =>
+        EntityCollectable.OnCollect += collectableHandler = (_collectable, _b) => Drop(_collectable, Instance.GarbageDrops, _b);
+        EntityProducer.OnCollect += producerHandler = _collectable =>
         {
             DropSettings targetSettings;
             switch (_collectable.EntityData.Category)
@@ -350,6 +350,8 @@ public class ToolsDropper : MonoBehaviour
     }
 
     private bool subscribed;
+    private Func<EntityCollectable, bool, bool> collectableHandler;
+    private Action<EntityProducer> producerHandler;
     /// <summary>
     /// Falls back to a scene search when unset. Can still return null if no dropper exists.
     /// </summary>
@@ -449,6 +451,17 @@ public class ToolsDropper : MonoBehaviour
         {
             InitDrop();
             CacheData();
+        }
+    }
+
+    private void OnDestroy()
+    {
+        if (subscribed)
+        {
+            EntityCollectable.OnCollect -= collectableHandler;
+            EntityProducer.OnCollect -= producerHandler;
+            ClickerManager.OnClicked -= OnClick;
+            subscribed = false;
         }
     }
 
