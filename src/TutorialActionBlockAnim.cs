@@ -24,6 +24,10 @@ public class TutorialActionBlockAnim : TutorialAction
 	{
 		foreach (EntityBase entityBase in Owner.Targets)
 		{
+			if (entityBase == null)
+			{
+				continue;
+			}
 			// A target with a null view reaches PlayOn as null and is skipped there.
 			PlayOn(entityBase.ViewGameObject);
 		}

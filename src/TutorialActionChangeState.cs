@@ -15,7 +15,10 @@ public class TutorialActionChangeState : TutorialAction
 	{
 		foreach (EntityBase target in this.Owner.Targets)
 		{
-			// Every target is changed; a null entry in the list is not skipped here.
+			if (target == null)
+			{
+				continue;
+			}
 			target.CurrentEntityState = this.NewState;
 		}
 		this.Complete();

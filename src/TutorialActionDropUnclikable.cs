@@ -15,7 +15,7 @@ public class TutorialActionDropUnclikable : TutorialAction
 		// dropped as well.
 		for (int i = this.Owner.Targets.Count - 1; i >= 0; i--)
 		{
-			ComponentMapObjectData data = this.Owner.Targets[i].GetData<ComponentMapObjectData>();
+			ComponentMapObjectData data = this.Owner.Targets[i] == null ? null : this.Owner.Targets[i].GetData<ComponentMapObjectData>();
 			if (data == null || !data.IsClickable)
 			{
 				this.Owner.Targets.RemoveAt(i);

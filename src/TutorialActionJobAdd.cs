@@ -20,6 +20,7 @@ public class TutorialActionJobAdd : TutorialAction
         {
             foreach (EntityBase target in Owner.Targets)
             {
+                if (target == null) continue;
                 ComponentJobQueueData queueData = target.GetData<ComponentJobQueueData>();
                 if (queueData == null) continue;
 

@@ -13,6 +13,7 @@ public class TutorialActionJobComplete : TutorialAction
     {
         foreach (EntityBase target in Owner.Targets)
         {
+            if (target == null) continue;
             ComponentJobQueueData queueData = target.GetData<ComponentJobQueueData>();
             if (queueData == null) continue;
 

@@ -17,6 +17,7 @@ public class TutorialActionPackEntity : TutorialAction
     {
         foreach (EntityBase target in Owner.Targets)
         {
+            if (target == null) continue;
             PackEntity(target);
         }
 

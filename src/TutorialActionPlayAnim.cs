@@ -32,6 +32,7 @@ public class TutorialActionPlayAnim : TutorialAction
     {
         foreach (EntityBase target in Owner.Targets)
         {
+            if (target == null) continue;
             PlayOn(target.ViewGameObject);
         }
         foreach (GameObject target in Owner.UITargets)

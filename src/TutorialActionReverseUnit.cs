@@ -16,6 +16,7 @@ public class TutorialActionReverseUnit : TutorialAction
     {
         foreach (Mimenia.SDK.Entities.EntityBase target in Owner.Targets)
         {
+            if (target == null) continue;
             UnitAppearance appearance = target.GetViewComponent<UnitAppearance>();
             if (appearance != null)
             {

@@ -12,7 +12,7 @@ public class TutorialActionUnitNavigation : Mimenia.SDK.Tutorial.TutorialAction
 		// Both entity and UI targets are switched; entities without a view object are skipped.
 		foreach (var target in this.Owner.Targets)
 		{
-			if (target.ViewObject == null)
+			if (target == null || target.ViewObject == null)
 				continue;
 
 			var unit = target.ViewObject.GetComponent<TownUnit>();

@@ -12,6 +12,8 @@ public class TutorialActionUnitSpeed : Mimenia.SDK.Tutorial.TutorialAction
 		// Targets without a TownUnit component are ignored, and so are null objects.
 		foreach (var target in this.Owner.Targets)
 		{
+			if (target == null)
+				continue;
 			this.Apply(target.ViewGameObject);
 		}
 

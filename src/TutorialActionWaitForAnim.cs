@@ -10,6 +10,8 @@ public class TutorialActionWaitForAnim : Mimenia.SDK.Tutorial.TutorialAction
 		// if none is found, the action completes at once.
 		foreach (var target in this.Owner.Targets)
 		{
+			if (target == null)
+				continue;
 			var anim = target.GetViewComponentInChildren<Animator>();
 			if (anim != null)
 			{
