@@ -26,7 +26,7 @@ public class TutorialActionDestroy : TutorialAction
 		// Without animation, targets are destroyed immediately.
 		if (!this.UseAnimation)
 		{
-			this.DestroyTargets();
+			this.DestroyTargets(this.Owner.Targets, this.Owner.UITargets);
 			this.Complete();
 			return;
 		}
@@ -95,16 +95,26 @@ public class TutorialActionDestroy : TutorialAction
 
 	private IEnumerator routine(List<Transform> _targets)
 	{
+		// The targets are taken now: without WaitForAnimation the owner goes on and may change them.
+		List<EntityBase> targets = new List<EntityBase>(this.Owner.Targets);
+		List<GameObject> uiTargets = new List<GameObject>(this.Owner.UITargets);
 		foreach (Transform tg in _targets)
 		{
 			this.StartCoroutine(this.KillIt(tg));
 		}
-		yield break;
+		// Waits for KillIt's first frame and the 0.5 s scale animation before removing the targets.
+		yield return null;
+		yield return new WaitForSeconds(0.5f);
+		this.DestroyTargets(targets, uiTargets);
+		if (this.WaitForAnimation)
+		{
+			this.Complete();
+		}
 	}
 
-	private void DestroyTargets()
+	private void DestroyTargets(List<EntityBase> _targets, List<GameObject> _uiTargets)
 	{
-		foreach (EntityBase item in this.Owner.Targets)
+		foreach (EntityBase item in _targets)
 		{
 			if (item == null)
 			{
@@ -119,7 +129,7 @@ public class TutorialActionDestroy : TutorialAction
 			// touched.
 			return;
 		}
-		foreach (GameObject uITarget in this.Owner.UITargets)
+		foreach (GameObject uITarget in _uiTargets)
 		{
 			if (uITarget == null || uITarget.transform is RectTransform)
 			{
