@@ -29,7 +29,7 @@ public class TutorialActionMovePath : TutorialAction
         waitList.Clear();
         foreach (Mimenia.SDK.Entities.EntityBase target in Owner.Targets)
         {
-            if (Move(target.ViewGameObject) && FirstTargetOnly)
+            if (target != null && Move(target.ViewGameObject) && FirstTargetOnly)
             {
                 // When waiting, completion comes only from StopChecker after the last unit stops.
                 if(!WaitForComplete)
@@ -48,8 +48,8 @@ public class TutorialActionMovePath : TutorialAction
             }
         }
 
-        // If no target had a Unit and WaitForComplete is set, nothing completes this step.
-        if (!WaitForComplete)
+        // If no target had a Unit, nothing is left to wait for, so the step completes here.
+        if (!WaitForComplete || waitList.Count == 0)
             Complete();
     }
 
