@@ -27,6 +27,8 @@ public class TutorialActionSetTargetDynamic : TutorialAction
         Owner.UITargets.Clear();
         GameCamera.UpdateRestrictions();
 
+        DynamicTarget.OnEnabled -= CheckTargets;
+        DynamicTarget.OnDisabled -= ReCheckTargets;
         DynamicTarget.OnEnabled += CheckTargets;
         DynamicTarget.OnDisabled += ReCheckTargets;
 
