@@ -12,9 +12,12 @@ public class TutorialActionShowQuestITem : TutorialAction
             Complete();
             return;
         }
-        // When the list is empty the action returns without completing and stays pending.
+        // When the list is empty the action completes without adding a target.
         if (uiActiveQuest.QuestGuiList.entries.Count < 1)
+        {
+            Complete();
             return;
+        }
         ((UiActiveQuestButton) uiActiveQuest.QuestGuiList.getElement(0, true)).Init((Root as QuestActions).Orders, false);
         Owner.UITargets.Add(uiActiveQuest.QuestGuiList.entries[0].gameObject);
         GameCamera.UpdateRestrictions();
