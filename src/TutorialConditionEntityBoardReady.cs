@@ -55,7 +55,7 @@ public class TutorialConditionEntityBoardReady : TutorialCondition
         foreach (var q in mng.Tasks)
         {
             // Tasks may hold null slots here.
-            if (!q.ready) continue;
+            if (q == null || !q.ready) continue;
 
             Complete();
             return;
@@ -63,13 +63,13 @@ public class TutorialConditionEntityBoardReady : TutorialCondition
 
         if (addLacking)
         {
-            if (mng.Tasks.Length == 0)
+            var q = System.Array.Find(mng.Tasks, _q => _q != null);
+            if (q == null)
             {
                 Debug.LogError("No active quests for " + mng.name);
                 return;
             }
 
-            var q = mng.Tasks[0];
             var rArr = new Item[q.tasks.Count];
             for (var i = rArr.Length - 1; i >= 0; i--) rArr[i] = (Item) q.tasks[i];
             Mimenia.SDK.Player.Current.Items.AddItems(Mimenia.SDK.Player.Current.Items.NotEnought(rArr), null, StatisticTag.TUTORIAL,
