@@ -212,7 +212,6 @@ public class TutorialPrefab : TutorialBranch<TutorialStage>
       // call stack.
       if (this.currentStage.IsComplete)
       {
-        ++this.stageIndex;
         this.TryContinue();
       }
       else

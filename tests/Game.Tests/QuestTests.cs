@@ -241,6 +241,20 @@ namespace Game.Tests {
         }
 
         [Fact]
+        public void TutorialSkipsAStageDoneBeforeItsTurnAndRunsTheNext() {
+            var player = World();
+            var tutorial = new GameObject("Tutorial").AddComponent<Tutorial>();
+            var first = tutorial.AddStage<TutorialActionPause>();
+            var done = tutorial.AddStage<TutorialActionPause>();
+            tutorial.AddStage<TutorialActionGiveItem>().Items = new[] { new Item(Wood, 7) };
+            tutorial.Begin();
+            done.Complete();                                    // done before its turn
+            first.Complete();
+            Assert.Equal(7, Count(player, Wood));               // the stage after it still runs
+            Assert.False(tutorial.IsPlaying);
+        }
+
+        [Fact]
         public void AchievementLevelsUpAndPaysEachLevelOnce() {
             var achievement = new Achievement {
                 name = "lumberjack", actionType = AchievementType.Collect, itemIds = new List<int> { Wood },
