@@ -99,6 +99,8 @@ public class UIDailyBonus : WindowBase
 	public override void OnClose()
 	{
 		daysList.Clear();
+		if(entityDaily == null)
+			return;
 		// An uncollected reward brings the camera to the daily building before collection.
 		if(!entityDaily.IsCollected)
 		{
