@@ -55,7 +55,7 @@ public class UIEventManager  {
             return null;
         var list = _delegate.GetInvocationList();
         for (int i = 0; i < list.Length; i++) {
-            if (list[i].Target.Equals("null"))
+            if (list[i].Target != null && list[i].Target.Equals(null))
                 _delegate = System.Delegate.Remove(_delegate, list[i]);
         }
         return _delegate;
