@@ -31,6 +31,7 @@ public class UIFarm : UIProduceInterface
     private void SetList(List<ItemCraftData> _reciept)
     {
         recieptList.Clear();
+        currentPageNumber = 0;
         nextPageButton.transform.parent.gameObject.SetActive(true);
         int itemIndex = 0;
         List<ItemCraftData> tempList = new List<ItemCraftData>();
@@ -144,11 +145,17 @@ public class UIFarm : UIProduceInterface
 	{
 		foreach (var recieptItem in reciept)
 		{
+			if (recieptItem.Item.id == Player.Current.Items.Experience.id)
+			{
+				continue;
+			}
+
 			ReceipeItem item = getRecieptItems.getElement().GetComponent<ReceipeItem>();
 
-			item.transform.localRotation = new Quaternion(0f, 0f, 0f, 0);
+			item.transform.localRotation = Quaternion.identity;
 
-            item.Init(recieptItem.Item.Data.icon, target, recieptItem);
+            bool haveLevel = recieptItem.Level <= Player.Current.level;
+            item.Init(recieptItem.Item.Data.icon, target, recieptItem, haveLevel, haveLevel ? recieptItem.Item.id : recieptItem.Level, target is EntityProducer);
         }
         
         // The next button appears only when there is more than one page.
@@ -177,7 +184,7 @@ public class UIFarm : UIProduceInterface
                 }
                 
                 var item = getRecieptItems.getElement(index).GetComponent<ReceipeItem>();
-                item.transform.localRotation = new Quaternion(0f, 0f, 0f, 0);
+                item.transform.localRotation = Quaternion.identity;
 
                 Sprite itemSprite = recieptItem.Item.Data.icon;
                 bool haveLevel = recieptItem.Level <= Player.Current.level;
