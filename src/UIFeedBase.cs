@@ -283,6 +283,7 @@ public abstract class UIFeedBase : WindowBase, ITargetedWindow
         // targets without a job.
         foreach (var t in targetJobs)
         {
+            if (t == null) continue;
             if (collectDrop && t.GotDrop())
             {
                 unprocessedEncounteredTargets.Add(t.Entity);
