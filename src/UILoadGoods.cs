@@ -170,18 +170,18 @@ public class UILoadGoods : MonoBehaviour
         // leave out the slot being edited.
         int currentStorageItemInFestival = loadedCount(itemSelected, itemTarget);
         
+        // The cap is the lower of the limiter and the units still free, e.g. limit 999, 10
+        // owned and 4 in other slots gives 6. It may go below zero when other slots hold more
+        // than the player owns.
+        currentMax = Math.Min(itemLimiter(itemSelected), playerItems - currentStorageItemInFestival);
         if (selectedItemChanged)
         {
             itemNameText.text = itemSelected.name.CapitalLocalize();
             itemImage.enabled = true;
             itemImage.sprite = itemSelected.icon;
             
-            // The cap is the lower of the limiter and the units still free, e.g. limit 999, 10
-            // owned and 4 in other slots gives 6. It may go below zero when other slots hold more
-            // than the player owns.
-            currentMax = Math.Min(itemLimiter(itemSelected), playerItems - currentStorageItemInFestival);
             // A new type starts at least at 1 when any can be loaded, otherwise at 0.
-            currentCount = currentMax <= 0 ? 0 : Mathf.Max(1,currentCount);
+            currentCount = currentMax <= 0 ? 0 : Mathf.Clamp(currentCount, 1, currentMax);
         }
         SetProgress();
 
