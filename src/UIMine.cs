@@ -584,9 +584,11 @@ public class UIMine : WindowBase
     public void RefreshTiles(IList<EntityMine.Tile> _tiles)
     {
         var refreshTiles = new List<UIMineTile>();
-        int offset = Target.Global2Local(0);
+        int offset = -local2global;
         foreach (var tile in _tiles)
         {
+            if (tile == null)
+                continue;
             var y = tile.Y + offset;
             var thisTile = GetTile(tile.X, y);
             if (thisTile != null)
