@@ -278,6 +278,9 @@ public class UIMobsInterface : WindowBase {
             Init(entity);
             return true;
         }
+        // The entity already shown stays paused.
+        if (!IsOpened || entity != _entityCustomer)
+            entity.Unpause(true);
         return false;
     }
 
@@ -314,8 +317,8 @@ public class UIMobsInterface : WindowBase {
         bubbleText.text = Language.Get("mob_rewards");
         // Stops earlier fill routines so a reopened window is not filled twice.
         StopAllCoroutines();
-        StartCoroutine(InitTask(entity.Quest.tasks, isActive));
-        StartCoroutine(InitReward(entity.Quest.rewards));
+        StartCoroutine(InitTask(entity.Quest != null ? entity.Quest.tasks : new List<QuestTask>(), isActive));
+        StartCoroutine(InitReward(entity.Quest != null ? entity.Quest.rewards : new List<QuestReward>()));
         entity.MoveStop();
 
     }
