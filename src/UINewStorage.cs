@@ -51,6 +51,8 @@ public class UINewStorage : WindowBase {
     [CanBeNull] public static Storage TargetStorage;
     private StorageCategories currentCategory;
     private Coroutine loadItemRoutine;
+    private Coroutine loadEntityRoutine;
+    private int itemSlotOffset;
 
     protected override void Awake() {
         extendButton.onClick.AddListener(ExtendStorage);
@@ -207,11 +209,14 @@ public class UINewStorage : WindowBase {
 	        )
 	    );
 	    
-        // Entities start loading on their own coroutine, which is never stopped. The item
-        // coroutine below reuses the same list slots from index 0, so both can write into the same
-        // elements.
+        // Entities load on their own coroutine and take the first list slots. The item
+        // coroutine below starts after the last entity slot.
+        itemSlotOffset = 0;
         if (lEntities.Count > 0) { // load entities
-            StartCoroutine(LoadEntitiesCoroutine(lEntities));
+            this.StartCoroutine(LoadEntitiesCoroutine(lEntities), ref loadEntityRoutine);
+        } else if ( loadEntityRoutine != null ) {
+            StopCoroutine(loadEntityRoutine);
+            loadEntityRoutine = null;
         }
 	    
         var lItems = new List<Item>();
@@ -246,13 +251,14 @@ public class UINewStorage : WindowBase {
     }
 
     IEnumerator LoadItemCoroutine(IList<Item> itemsArray) {
+        int offset = itemSlotOffset;
         for( int i = 0; i < itemsArray.Count; ++i ) {
             var lItem = itemsArray[i];
             var lCount = (int)lItem.Count;
             // Items with zero count leave their slot index unfilled rather than compacting the
             // list.
             if ( lCount > 0 ) {
-                var guiItem = items.getElement(i, true) as StorageItem;
+                var guiItem = items.getElement(i + offset, true) as StorageItem;
                 guiItem.Init(lItem);
             }
 
@@ -269,6 +275,10 @@ public class UINewStorage : WindowBase {
             if (!lEntities.Contains(entity))
                 lEntities.Add(entity);
         }
+        itemSlotOffset = lEntities.Count;
+        // The list appends past its end, so the entity slots are made now, before items follow them.
+        for (int i = 0; i < lEntities.Count; ++i)
+            items.getElement(i, false);
 
         for (int i = 0; i < lEntities.Count; ++i) {
             EntityData lEntity = lEntities[i];
