@@ -291,7 +291,7 @@ public partial class QuestsInterface : WindowBase
         // Reset under the parent so the model sits at its origin with unit scale.
         gObject.transform.localPosition = Vector3.zero;
         gObject.transform.localScale = Vector3.one;
-        gObject.transform.rotation = new Quaternion(0, 0, 0, 0);
+        gObject.transform.rotation = Quaternion.identity;
         gObject.SetActive(true);
 
         allMobs.Add(gObject);

@@ -153,7 +153,7 @@ public class UIMobsInterface : WindowBase {
         newPrefab.transform.SetParent(mobParent.transform);
         newPrefab.transform.localPosition = Vector3.zero;
         newPrefab.transform.localScale = Vector3.one;
-        newPrefab.transform.rotation = new Quaternion(0f, 0f, 0f, 0f);
+        newPrefab.transform.rotation = Quaternion.identity;
         newPrefab.SetActive(true);
         allMobs.Add(newPrefab);
         StartClickerAnim(newPrefab);

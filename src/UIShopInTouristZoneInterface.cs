@@ -173,7 +173,7 @@ public class UIShopInTouristZoneInterface : WindowBase
         // Cancels out the animator child's scale; for example, a child scale of 2 gives the root a
         // scale of 0.5.
         spite.transform.localScale = Vector3.one * (1.0f / mesh.transform.localScale.x);
-        spite.transform.rotation = new Quaternion(0.0f, 0.0f, 0.0f, 0.0f);
+        spite.transform.rotation = Quaternion.identity;
         StartAnim(mesh.GetComponent<Animator>());
     }
 

@@ -454,7 +454,7 @@ namespace Mimenia.SDK.Quests
                     _shine.SetParent(AchievementBuilding.BubbleNode);
                     _shine.localScale = new Vector3(5f, 4f, 1f);
                     _shine.localPosition = new Vector3(0, -0.3f, 0);
-                    _shine.rotation = new Quaternion(0f, 0f, 0f, 0f);
+                    _shine.rotation = Quaternion.identity;
                 }
                 _shine.gameObject.SetActive(true);
                 var go = AchievementBuilding.gameObject;
