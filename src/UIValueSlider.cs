@@ -46,6 +46,7 @@ public class UIValueSlider : MonoBehaviour
 
     public void SetWithoutAnimation(int newCount, int maxValue)
     {
+        StopAllCoroutines();
         this.maxValue = maxValue;
         cCount = newCount;
         SetValue(newCount);
