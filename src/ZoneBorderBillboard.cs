@@ -22,8 +22,8 @@ public class ZoneBorderBillboard : ZoneBorderElement
 
     private static IEnumerator RChanceRoutine(GameObject _tempOwner, int _count)
     {
-        // Every variant starts with weight 1; weights stay shared by all billboards placed in the
-        // same frame and reset on the next.
+        // Every variant starts with weight 1; weights stay shared by billboards placed in the
+        // same frame, restart when the variant count changes, and reset on the next frame.
         variantChances      = new double[_count];
         for (int i = variantChances.Length-1; i >= 0; i--)
             variantChances[i] = 1.0;
@@ -44,6 +44,13 @@ public class ZoneBorderBillboard : ZoneBorderElement
         {
             var _tempOwner  = new GameObject();
             chanceRoutine   = _tempOwner.AddComponent<MonoBase>().StartCoroutine(RChanceRoutine(_tempOwner, Variants.Length));
+        }
+        else if (variantChances.Length != Variants.Length)
+        {
+            variantChances      = new double[Variants.Length];
+            for (int i = variantChances.Length-1; i >= 0; i--)
+                variantChances[i] = 1.0;
+            variantChancesSum   = Variants.Length;
         }
 
         int index   = 0;
