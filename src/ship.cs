@@ -30,6 +30,7 @@ public class EntityPort : EntityRepairable, ISender
     [NonSerialized] public long NextArriveTime;
     private Coroutine waitRoutine;
     private DeskShipController shipController;
+    private bool generatePending;
 
     /// <summary>
     /// Общее количество заказов в пак.
@@ -197,8 +198,9 @@ public class EntityPort : EntityRepairable, ISender
         this.IsCollected = true;
         this.OnRewardTaken?.Execute();
         
-        // Runs on the ship controller, so disabling the view stops it and the requests are not
-        // regenerated until the next collect.
+        // Runs on the ship controller, so disabling the view stops it; OnViewEnable starts it
+        // again while the regeneration is still pending.
+        this.generatePending = true;
         this.shipController.StartCoroutine(this.WaitAndGenerate());
         return true;
     }
@@ -208,6 +210,7 @@ public class EntityPort : EntityRepairable, ISender
         // The two second delay leaves the reward items spawned from the boxes on screen before the
         // requests, and so the boxes, are replaced.
         yield return new WaitForSeconds(2);
+        this.generatePending = false;
         this.Requests = null;
         this.Generate(false);
         this.OnGotReward?.Execute();
@@ -352,6 +355,8 @@ public class EntityPort : EntityRepairable, ISender
 
         shipController = this.GetViewComponentInChildren<DeskShipController>();
         Ship = this.GetViewComponentInChildren<FlyingShip>();
+        if (generatePending && shipController != null)
+            shipController.StartCoroutine(this.WaitAndGenerate());
         if (IsAvailible)
         {
             // Time passed while the view was gone: the ship is returned at once. A zero arrival
@@ -385,7 +390,10 @@ public class EntityPort : EntityRepairable, ISender
         JsonArray arr = new JsonArray(Requests.Length);
         foreach (Request order in Requests)
             arr.Add(order.Serialize());
-        obj["rew"] = arr;
+        // Collected requests still waiting for their regeneration are left out, so a load makes a
+        // new batch (as for an old save without requests) instead of paying them again.
+        if (!generatePending)
+            obj["rew"] = arr;
         obj["s"] = SendCount;
         // On the frame the date changes the daily count is not written, so loading falls back to 0
         // for the new day.
@@ -496,7 +504,8 @@ public class EntityPort : EntityRepairable, ISender
         public JsonObject Serialize()
         {
             JsonObject obj = new JsonObject();
-            obj["i"] = Item.Serialize();
+            if (Item != null)
+                obj["i"] = Item.Serialize();
             if (IsComplete)
                 obj["c"] = true;
             obj["e"] = ExpReward;
@@ -510,7 +519,7 @@ public class EntityPort : EntityRepairable, ISender
 
         public void Deserialize(JsonObject data)
         {
-            Item = new Item(data.Get("i", (JsonObject)null));
+            Item = data.ContainsKey("i") ? new Item(data.Get("i", (JsonObject)null)) : null;
             IsComplete = data.Get("c", false);
             ExpReward = data.Get("e", (short)0);
             JsonArray arr = data.Get("r", (JsonArray)null);

@@ -232,6 +232,25 @@ namespace Game.Tests {
             Engine.Quit();
         }
 
+        /// <summary>Job 31: the game quits while the port's rewards, just taken, fly out (before new requests come): after
+        /// the restart a tap pays nothing again, and the desk waits for new goods.</summary>
+        [Fact]
+        public void PortRewardsTakenRightBeforeQuittingAreNotPaidAgain() {
+            Setup.Engine();
+            Start.Program.Boot();
+            Engine.Wait(5);
+            Run("tap 14 4", "click GUI/UIRepairShip/OkButton", "wait 12", "tap 14 4", "wait 3", "tap 14 4", "frames 2");
+            Engine.Quit();
+            Setup.NewRun(Setup.Assets);
+            Start.Program.Boot();
+            Engine.Wait(5);
+            var coins = (int)Player.Current.Items.Coins.Count;
+            Run("tap 14 4", "wait 3");
+            Assert.Equal(coins, (int)Player.Current.Items.Coins.Count);
+            Assert.False(Shown("Group/Player/Entities/Port/Box0/Done"));
+            Engine.Quit();
+        }
+
         static string At(EntityBase e) {
             var p = e.ViewObjectTransform.position;
             return FormattableString.Invariant($"{p.x} {p.z}");
