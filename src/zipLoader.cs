@@ -82,6 +82,13 @@ public class zipLoader
 			}
 			
 			doneNorm=false;
+			if (!w.isDone) {
+				w.Dispose();
+				errorText="timeout";
+				loaded.Clear();
+				working=false;
+				yield break;
+			}
 			if (!string.IsNullOrEmpty(w.error)) {
 				errorText=w.error;
 				loaded.Clear();
@@ -94,8 +101,8 @@ public class zipLoader
 				} else {				
 					if (w.text!="+"){
 						doneNorm=LoadZip(w.bytes, FBID);
-						working=false;
 					}
+					working=false;
 				}
 			}
 		}
@@ -127,6 +134,7 @@ public class zipLoader
 			StreamUtils.Copy (ms2, zip, new byte[4096]);
 			ms2.Close ();
 
+			// The bytes are read before Close, as saves always were: the dummy last entry "_fix" and the directory stay out.
 			ms.Position = 0;
 			var binReader= new BinaryReader(ms);
 			var result=binReader.ReadBytes((int)ms.Length);

@@ -8,7 +8,7 @@ using System.Net.Http;
 
 namespace UnityEngine
 {
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         const string CannotConnect = "Cannot connect to destination host";
 
@@ -31,6 +31,9 @@ namespace UnityEngine
             Request(url, form);
             isDone = true;
         }
+
+        /// <summary>The request is over when the constructor returns; nothing is left to release.</summary>
+        public void Dispose() { }
 
         public byte[] bytes
         {
