@@ -26,7 +26,7 @@ namespace Game.Tests {
             Player.Current.Entities.GetEntities(e => e is EntityGarbage && System.Math.Abs(e.ViewObjectPosition.x - x) < 0.01f)
                 .OfType<EntityGarbage>().FirstOrDefault();
 
-        /// <summary>Job 27: with two axes, a tap on a bush opens the garbage window; the axe dragged onto the bush takes one axe and
+        /// <summary>With two axes, a tap on a bush opens the garbage window; the axe dragged onto the bush takes one axe and
         /// one life and closes the window; the last life removes the bush. A half-cleared bush keeps its lives over a
         /// save and load.</summary>
         [Fact]
@@ -58,7 +58,7 @@ namespace Game.Tests {
             Engine.Quit();
         }
 
-        /// <summary>Job 28: a tap on the rocks opens the clearing window; the pick swiped over the pieces clears them,
+        /// <summary>A tap on the rocks opens the clearing window; the pick swiped over the pieces clears them,
         /// gives the rocks' items (axes and picks) and removes them for good (also after a load); a swipe that misses leaves them.</summary>
         [Fact]
         public void ObstaclesAreClearedBySwiping() {
@@ -92,7 +92,7 @@ namespace Game.Tests {
 
         static EntityMine Mine() => Player.Current.Entities.GetEntities(e => e is EntityMine).OfType<EntityMine>().First();
 
-        /// <summary>Job 29: the mine is repaired first (its window takes the wood, the job runs, a tap claims it); then
+        /// <summary>The mine is repaired first (its window takes the wood, the job runs, a tap claims it); then
         /// a tap opens the mine, the pick dragged onto a visible block breaks it and frees its ore, a click on the
         /// ore gathers gold and experience. The dug mine, its ore and the repair stay over a save and load.</summary>
         [Fact]
@@ -135,7 +135,7 @@ namespace Game.Tests {
             Engine.Quit();
         }
 
-        /// <summary>Job 30: a tap on the board opens the orders; Send hands over the asked wheat, the Grifon flies off
+        /// <summary>A tap on the board opens the orders; Send hands over the asked wheat, the Grifon flies off
         /// with it and a new order takes the slot; while it is away Send is refused; back, a tap takes the rewards.
         /// Delete puts the order on a cooldown (the timer shows) after which a new one comes.</summary>
         [Fact]
@@ -183,7 +183,7 @@ namespace Game.Tests {
 
         static EntityPort Port() => Player.Current.Entities.GetEntities(e => e is EntityPort).OfType<EntityPort>().First();
 
-        /// <summary>Job 31: the port is repaired (stone, a job, a tap); the ship then comes in with its first load of
+        /// <summary>The port is repaired (stone, a job, a tap); the ship then comes in with its first load of
         /// three done requests shown on the desk's boxes; a tap takes their rewards, and new requests come. A tap on
         /// a box loads its goods from the barn; with all three loaded the ship sails, a tap on the port shows the time
         /// it needs, and once it is back a tap takes the rewards. The new requests stay over a save and load.</summary>
@@ -261,7 +261,7 @@ namespace Game.Tests {
         static System.Collections.Generic.List<EntityCitizen> Citizens() =>
             Player.Current.Entities.GetEntities<EntityCitizen>().FindAll(c => c.GetType() == typeof(EntityCitizen));
 
-        /// <summary>Job 32: from level 2 citizens walk in and ask for goods; a tap on one opens its request, the asked goods dragged
+        /// <summary>From level 2 citizens walk in and ask for goods; a tap on one opens its request, the asked goods dragged
         /// out of the window pay for the rewards and end its request; No turns another citizen's request down.</summary>
         [Fact]
         public void CitizensAskForGoodsAndPay() {

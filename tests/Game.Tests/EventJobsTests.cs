@@ -169,7 +169,7 @@ namespace Game.Tests {
             Engine.Quit();
         }
 
-        /// <summary>Job 38: the sleds take an order's goods and come back with its rewards, paid on a tap; then Santa
+        /// <summary>The sleds take an order's goods and come back with its rewards, paid on a tap; then Santa
         /// comes by the sleds with the first order of his list and pays for it. The snowman stands by.</summary>
         [Fact]
         public void TheSledsAndSantaTakeAndPayAnOrder() {
@@ -199,7 +199,7 @@ namespace Game.Tests {
             Engine.Quit();
         }
 
-        /// <summary>Job 41: Bigfoot stands on the map from the start. Its first session gives no quest (only a load
+        /// <summary>Bigfoot stands on the map from the start. Its first session gives no quest (only a load
         /// starts its day's cooldown), so a tap opens no request; after a restart it stands there once more, still
         /// waiting out its day.</summary>
         [Fact]

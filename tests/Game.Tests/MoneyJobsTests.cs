@@ -29,7 +29,7 @@ namespace Game.Tests {
             Engine.Wait(5);
         }
 
-        /// <summary>Job 2: the game sent to the background saves; a save whose entry is not JSON loads with the
+        /// <summary>The game sent to the background saves; a save whose entry is not JSON loads with the
         /// load-error dialog.</summary>
         [Fact]
         public void PauseSavesAndABrokenSaveShowsTheLoadError() {

@@ -74,7 +74,7 @@ namespace Game.Tests {
                 "click GUI/Quests/List/Quest(Clone)", "wait 1", "click GUI/QuestsInterface/TakeButton", "wait 2");
         }
 
-        /// <summary>Job 42: the notice offers the quests one after another; each one begun gets a button on the HUD, whose
+        /// <summary>The notice offers the quests one after another; each one begun gets a button on the HUD, whose
         /// window shows the objective's progress and the rewards; with two quests done at once, each one's take button
         /// pays its rewards.</summary>
         [Fact]
@@ -118,7 +118,7 @@ namespace Game.Tests {
             Assert.Equal(coins + 90, Count(0));
         }
 
-        /// <summary>Job 43: the woodpile quest opens with a tutorial: a text panel waits for Next, a hand points at a HUD
+        /// <summary>The woodpile quest opens with a tutorial: a text panel waits for Next, a hand points at a HUD
         /// object, the second text's Next ends the tutorial (hand gone, panel closed) and the quest goes on to its objective.</summary>
         [Fact]
         public void TutorialTalksPointsAndHandsOnToTheQuest() {
@@ -145,7 +145,7 @@ namespace Game.Tests {
             Assert.Equal(2, Engine.Find("GUI/Quests/List").GetComponent<GUIList>().Count());
         }
 
-        /// <summary>Job 49: the analytics hear the game: a finished load and each quest stage ended go to Firebase (the
+        /// <summary>The analytics hear the game: a finished load and each quest stage ended go to Firebase (the
         /// stand-in writes them to standard error), with the player's level, coins and gems.</summary>
         [Fact]
         public void AnalyticsLogTheLoadAndTheQuestStagesEnded() {
@@ -165,7 +165,7 @@ namespace Game.Tests {
             }, log.ToString().Split(System.Environment.NewLine).Where(l => l.StartsWith("Analytics event: ")));
         }
 
-        /// <summary>Job 50: a save made by build 0.9 and loaded by this build (1.0) frees the area that 1.0 needs: the field
+        /// <summary>A save made by build 0.9 and loaded by this build (1.0) frees the area that 1.0 needs: the field
         /// inside it goes to storage, the house outside stays, and a notice tells the player. A save of 1.0 is left alone.</summary>
         [Fact]
         public void NewerBuildMovesTheBuildingsInItsAreaToStorageOnce() {
@@ -192,7 +192,7 @@ namespace Game.Tests {
             Assert.False(Shown("GUI/UITutorialInterface"));
         }
 
-        /// <summary>Job 51: the page's messages reach the gateway, which lives through the scene change: "pause" saves the
+        /// <summary>The page's messages reach the gateway, which lives through the scene change: "pause" saves the
         /// game of a player above level 4 (not below, nor while the bank is open), "unpause" lets time run again.</summary>
         [Fact]
         public void PageMessagesPauseSaveAndUnpauseResumes() {
@@ -217,7 +217,7 @@ namespace Game.Tests {
             Assert.Equal(1, Time.timeScale);
         }
 
-        /// <summary>Job 48: Tapjoy is not connected: the offers button tells that there is no connection, and no currency
+        /// <summary>Tapjoy is not connected: the offers button tells that there is no connection, and no currency
         /// comes (no grant window, no gems). Connected with a balance (the test's switch), the balance shows in the Tapjoy
         /// window, and taking it adds it to the gems, once.</summary>
         [Fact]
@@ -243,7 +243,7 @@ namespace Game.Tests {
             Assert.Equal(gems + 30, Count(1));
         }
 
-        /// <summary>Job 47: the banner router asks its server (on this machine, not there) and gets no banners, so none is
+        /// <summary>The banner router asks its server (on this machine, not there) and gets no banners, so none is
         /// shown; its timed banner slot still comes, at the end of a five-minute countdown that finds the player at level 4,
         /// and saves the game.</summary>
         [Fact]
@@ -280,7 +280,7 @@ namespace Game.Tests {
         const string Bob = "{\"id\":\"101\",\"name\":\"Bob Local\",\"friends\":[{\"id\":\"100\",\"name\":\"Ann Local\"}]}";
         const string BobNode = "{\"101\":{\"level\":3,\"gifts\":{\"g1\":{\"entity\":\"g1\",\"sender\":\"101\",\"date\":0,\"state\":\"1\"}}}}";
 
-        /// <summary>Job 45: Bob, signed in, sends his town to the game's server (its stand-in) as his game loads. Ann sees
+        /// <summary>Bob, signed in, sends his town to the game's server (its stand-in) as his game loads. Ann sees
         /// only the bot in her friends bar before logging in; the Facebook quest's login brings her friends; Cid, with no
         /// level, can't be visited; Bob, at level 3 in the database, can: his town shows, and the HUD's Home button brings
         /// hers back. The bot's town is not on the server: its visit tells so, and Ann stays home.</summary>
@@ -334,7 +334,7 @@ namespace Game.Tests {
             }
         }
 
-        /// <summary>Job 46: the Facebook quests go in order (login, forum, friends), each one paying its gems through the
+        /// <summary>The Facebook quests go in order (login, forum, friends), each one paying its gems through the
         /// gift window; the friends' quest wants three friends; all done, the Facebook button goes, and the stage is saved:
         /// after a restart the button stays gone. A friend's gift request in the database shows on their icon.</summary>
         [Fact]
@@ -370,7 +370,7 @@ namespace Game.Tests {
             Assert.False(Shown("GUI/FacebookButton"));
         }
 
-        /// <summary>Job 52: the sawmill's next queue slot costs 6, which the game sells for a rewarded ad; the ad closes
+        /// <summary>The sawmill's next queue slot costs 6, which the game sells for a rewarded ad; the ad closes
         /// unrewarded, so no slot is added and nothing is paid; a rewarded view (the test's switch) adds the slot.</summary>
         [Fact]
         public void RewardedAdClosesUnrewardedAndBuysNoSlot() {
@@ -397,7 +397,7 @@ namespace Game.Tests {
 
         const string Hall = "Group/Player/Entities/HallOfFame/bubble node/__unnamed/AchievementBubble(Clone)";
 
-        /// <summary>Job 44: coins earned count for the treasurer; its first level reached puts a bubble on the hall of fame,
+        /// <summary>Coins earned count for the treasurer; its first level reached puts a bubble on the hall of fame,
         /// whose tap opens the achievements with the reward to take; taking pays it once and moves to the next level.</summary>
         [Fact]
         public void AchievementReachedIsShownOnTheHallAndItsRewardTakenInTheWindow() {
