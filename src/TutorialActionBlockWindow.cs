@@ -27,10 +27,10 @@ public class TutorialActionBlockWindow : TutorialAction
 		// Clears any blocks earlier made by the same Root before adding new ones, so repeated runs
 		// do not stack.
 		this.UnlockWindows();
-		if ((int)this.Types.Length > 0)
+		if (this.Types.Length > 0)
 		{
 			this.Root.OnStopEvent += new Action<ITutorialStageController>(this.OnTutorialEnd);
-			for (int i = (int)this.Types.Length - 1; i >= 0; i--)
+			for (int i = this.Types.Length - 1; i >= 0; i--)
 			{
 				WindowBase window = GUIManager.Instance.GetWindow((Type)this.Types[i]);
 				// Only the first blocker of a window subscribes CanOpen, so the handler is
@@ -52,7 +52,7 @@ public class TutorialActionBlockWindow : TutorialAction
 	{
 		// The first blocker's text is shown, and opening is always refused while the window
 		// remains in the map.
-		TutorialActionBlockWindow tutorialActionBlockWindow = (TutorialActionBlockWindow)TutorialActionBlockWindow.blockers[_wnd].First<TutorialActionBlockWindow>(null);
+		TutorialActionBlockWindow tutorialActionBlockWindow = TutorialActionBlockWindow.blockers[_wnd].First<TutorialActionBlockWindow>(null);
 		SoaringText.instance.Init((string)tutorialActionBlockWindow.BlockText);
 		return false;
 	}

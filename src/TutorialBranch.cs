@@ -30,7 +30,7 @@ public abstract class TutorialBranch<T> : TutorialAction, ITutorialStageControll
   {
     get
     {
-      return (Mimenia.SDK.Tutorial.TutorialStage) (this.stageIndex < 0 || this.stageIndex >= this.Stages.Count ? (object) default (T) : (object) this.Stages[this.stageIndex]);
+      return this.stageIndex < 0 || this.stageIndex >= this.Stages.Count ? default (T) : this.Stages[this.stageIndex];
     }
     protected set
     {
@@ -62,8 +62,8 @@ public abstract class TutorialBranch<T> : TutorialAction, ITutorialStageControll
       while (enumerator.MoveNext())
       {
         T current = enumerator.Current;
-        if ((UnityEngine.Object) current != (UnityEngine.Object) null)
-          num += ((Mimenia.SDK.Tutorial.TutorialStage) current).GetCost();
+        if (current != null)
+          num += current.GetCost();
       }
     }
     return num;
@@ -92,8 +92,8 @@ public abstract class TutorialBranch<T> : TutorialAction, ITutorialStageControll
   protected Mimenia.SDK.Tutorial.TutorialStage LastStage()
   {
     if (this.Stages.Count == 0)
-      return (Mimenia.SDK.Tutorial.TutorialStage) null;
-    return (Mimenia.SDK.Tutorial.TutorialStage) this.Stages[this.Stages.Count - 1];
+      return null;
+    return this.Stages[this.Stages.Count - 1];
   }
 
   public void RemoveStage(Mimenia.SDK.Tutorial.TutorialStage _stage)
@@ -107,7 +107,7 @@ public abstract class TutorialBranch<T> : TutorialAction, ITutorialStageControll
 
   public void RemoveStage(int _position)
   {
-    this.RemoveStage((Mimenia.SDK.Tutorial.TutorialStage) this.Stages[_position]);
+    this.RemoveStage(this.Stages[_position]);
   }
 
   public void UpdateFromObjects()
@@ -182,10 +182,10 @@ public abstract class TutorialBranch<T> : TutorialAction, ITutorialStageControll
     for (int index = this.Stages.Count - 1; index >= 0; --index)
     {
       T stage = this.Stages[index];
-      if ((UnityEngine.Object) stage == (UnityEngine.Object) null)
+      if (stage == null)
       {
         this.Stages.RemoveAt(index);
-        Debug.LogWarning((object) ("Empty link at pos " + index + " for " + (object) this));
+        Debug.LogWarning("Empty link at pos " + index + " for " + this);
       }
       else
       {
@@ -201,7 +201,7 @@ public abstract class TutorialBranch<T> : TutorialAction, ITutorialStageControll
   {
     List<ITutorialStage> tutorialStageList = new List<ITutorialStage>(this.Stages.Count);
     foreach (T stage in this.Stages)
-      tutorialStageList.Add((ITutorialStage) stage);
+      tutorialStageList.Add(stage);
     return tutorialStageList;
   }
 }

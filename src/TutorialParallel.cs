@@ -24,13 +24,13 @@ public sealed class TutorialParallel : TutorialBranch<TutorialPrefab>
   {
     get
     {
-      return (Mimenia.SDK.Tutorial.TutorialStage) null;
+      return null;
     }
   }
 
   protected override void Begin()
   {
-    this.OnStartEvent.Execute<ITutorialStageController>((ITutorialStageController) this);
+    this.OnStartEvent.Execute<ITutorialStageController>(this);
     // With no branches this completes immediately.
     if (this.Stages.Count == 0)
     {
@@ -55,7 +55,7 @@ public sealed class TutorialParallel : TutorialBranch<TutorialPrefab>
   protected override void End()
   {
     GameCamera.Disallow(this);
-    GameCamera.Unblock((UnityEngine.Object) this);
+    GameCamera.Unblock(this);
     using (List<TutorialPrefab>.Enumerator enumerator = this.Stages.GetEnumerator())
     {
       while (enumerator.MoveNext())
@@ -66,7 +66,7 @@ public sealed class TutorialParallel : TutorialBranch<TutorialPrefab>
           current.StageEnd();
       }
     }
-    this.OnStopEvent.Execute<ITutorialStageController>((ITutorialStageController) this);
+    this.OnStopEvent.Execute<ITutorialStageController>(this);
   }
 
   public override void StateChange(Mimenia.SDK.Tutorial.TutorialStage _stage)

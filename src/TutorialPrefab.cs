@@ -21,7 +21,7 @@ public class TutorialPrefab : TutorialBranch<TutorialStage>
     get
     {
       QuestActions questActions = this.Root as QuestActions;
-      if ((UnityEngine.Object) questActions != (UnityEngine.Object) null)
+      if (questActions != null)
       {
         string[] strArray = new string[5];
         int index1 = 0;
@@ -31,7 +31,7 @@ public class TutorialPrefab : TutorialBranch<TutorialStage>
         string str2 = "_";
         strArray[index2] = str2;
         int index3 = 2;
-        int num = !((UnityEngine.Object) questActions.Orders != (UnityEngine.Object) null) ? -1 : questActions.Orders.Acts.IndexOf(questActions);
+        int num = !(questActions.Orders != null) ? -1 : questActions.Orders.Acts.IndexOf(questActions);
         string str3 = num.ToString();
         strArray[index3] = str3;
         int index4 = 3;
@@ -43,7 +43,7 @@ public class TutorialPrefab : TutorialBranch<TutorialStage>
         return string.Concat(strArray);
       }
       TutorialBase tutorialBase = this.Root as TutorialBase;
-      if ((UnityEngine.Object) tutorialBase != (UnityEngine.Object) null)
+      if (tutorialBase != null)
         return tutorialBase.name.Substring(0, 4) + "_" + this.Autoname();
       return this.name;
     }
@@ -89,7 +89,7 @@ public class TutorialPrefab : TutorialBranch<TutorialStage>
     // The stage list is saved before OnBegin so that stages added by subclasses during the run can
     // be removed in End.
     this.sourceStages = new List<TutorialStage>(this.Stages);
-    this.OnStartEvent.Execute<ITutorialStageController>((ITutorialStageController) this);
+    this.OnStartEvent.Execute<ITutorialStageController>(this);
     this.OnBegin();
     // An empty branch finishes right away unless ContinueOnEmpty is overridden to return false.
     if (this.Stages.Count == 0 && this.ContinueOnEmpty())
@@ -100,7 +100,7 @@ public class TutorialPrefab : TutorialBranch<TutorialStage>
     {
       this.paused = false;
       this.stageIndex = 0;
-      if ((UnityEngine.Object) this.currentStage != (UnityEngine.Object) null)
+      if (this.currentStage != null)
         this.currentStage.StageBegin();
     }
   }
@@ -112,15 +112,15 @@ public class TutorialPrefab : TutorialBranch<TutorialStage>
 
   protected sealed override void End()
   {
-    if ((UnityEngine.Object) this.currentStage != (UnityEngine.Object) null)
+    if (this.currentStage != null)
       this.currentStage.StageEnd();
     GameCamera.Disallow(this);
-    GameCamera.Unblock((UnityEngine.Object) this);
+    GameCamera.Unblock(this);
     this.OnEnd();
-    this.OnStopEvent.Execute<ITutorialStageController>((ITutorialStageController) this);
+    this.OnStopEvent.Execute<ITutorialStageController>(this);
     // Clears the index to -1 before the list is restored, so no stale index points into the new
     // list.
-    this.currentStage = (TutorialStage) null;
+    this.currentStage = null;
     if (this.sourceStages == null)
       return;
     // Only stages created during the run are destroyed; the saved ones are put back in their
@@ -132,7 +132,7 @@ public class TutorialPrefab : TutorialBranch<TutorialStage>
     }
     this.Stages.Clear();
     this.Stages.AddRange(this.sourceStages);
-    this.sourceStages = (List<TutorialStage>) null;
+    this.sourceStages = null;
   }
 
   protected virtual void OnBegin()
@@ -154,7 +154,7 @@ public class TutorialPrefab : TutorialBranch<TutorialStage>
 
   public override void StateChange(TutorialStage _newStage)
   {
-    if ((UnityEngine.Object) this.currentStage != (UnityEngine.Object) null)
+    if (this.currentStage != null)
     {
       this.currentStage.StageEnd();
       this.OnStageChanged(this.currentStage);
@@ -163,13 +163,13 @@ public class TutorialPrefab : TutorialBranch<TutorialStage>
     // Every stage after the new one is reset so it can run again after a jump backwards.
     for (int index = this.stageIndex + 1; index < this.Stages.Count; ++index)
       this.Stages[index].ResetComplete();
-    if ((UnityEngine.Object) this.currentStage != (UnityEngine.Object) null)
+    if (this.currentStage != null)
     {
       this.currentStage.StageBegin();
     }
     else
     {
-      this.currentStage = (TutorialStage) null;
+      this.currentStage = null;
       this.Complete();
     }
   }
@@ -178,7 +178,7 @@ public class TutorialPrefab : TutorialBranch<TutorialStage>
   {
     if (!this.paused)
     {
-      if (!object.ReferenceEquals((object) this.currentStage, (object) null))
+      if (!object.ReferenceEquals(this.currentStage, null))
       {
         this.currentStage.StageEnd();
         this.OnStageChanged(this.currentStage);
@@ -219,7 +219,7 @@ public class TutorialPrefab : TutorialBranch<TutorialStage>
     }
     else
     {
-      this.currentStage = (TutorialStage) null;
+      this.currentStage = null;
       this.Complete();
     }
   }

@@ -30,7 +30,7 @@ namespace Mimenia.SDK.Tutorial
         {
             get
             {
-                if ((Object) this.owner == (Object) null)
+                if (this.owner == null)
                     return this as ITutorialStageController;
                 return this.owner.Root;
             }
@@ -56,7 +56,7 @@ namespace Mimenia.SDK.Tutorial
         {
             if (this.IsPlaying)
                 return;
-            if ((Object) this.owner != (Object) null && !this.owner.IsPlaying)
+            if (this.owner != null && !this.owner.IsPlaying)
                 return;
             this.IsComplete = false;
             this.IsPlaying = true;
