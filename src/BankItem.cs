@@ -34,7 +34,7 @@ public class BankItem : GUIItem
         Destroy(badge);
         if (badgePrefab != null)
         {
-            badge = (GameObject)Instantiate(badgePrefab);
+            badge = Instantiate(badgePrefab);
             badge.transform.SetParent(badgePlace.transform, false);
         }
 

@@ -201,7 +201,7 @@ public class Bubbles : MonoBehaviour {
     /// Создать Bubble с передаваемым префабом.
     /// </summary>
     public static Bubble BPrefab(GameObject _prefab) {
-        GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(_prefab);
+        GameObject gameObject = UnityEngine.Object.Instantiate(_prefab);
         // Prefabs without a Bubble component get a plain one, so the result is never null.
         return gameObject.GetComponent<Bubble>() ?? gameObject.AddComponent<Bubble>();
     }
@@ -284,7 +284,7 @@ public class Bubbles : MonoBehaviour {
     /// Показать свечение на месте таймера.
     /// </summary>
     public static void ShowShine([NotNull]Transform _root) {
-        Transform shine = (Transform)UnityEngine.Object.Instantiate(Bubbles.GetShine());
+        Transform shine = UnityEngine.Object.Instantiate(Bubbles.GetShine());
         shine.SetParent(_root);
         // Pushes the shine slightly back along local forward so it renders behind the timer.
         shine.localPosition = Vector3.zero + Vector3.forward * 0.1f;
@@ -607,7 +607,7 @@ public class Bubbles : MonoBehaviour {
     /// Создать иконку данного типа.
     /// </summary>
     private static T MakeBubble<T>(Transform _prefab) where T : Bubble {
-        Transform transform = (Transform)UnityEngine.Object.Instantiate(_prefab);
+        Transform transform = UnityEngine.Object.Instantiate(_prefab);
         return transform.GetComponent<T>();
     }
 

@@ -153,7 +153,7 @@ public class QuestLogicGetDrop : QuestLogic<QuestLogicGetDrop_Objective>
 	}
 
 	public override void Show() {
-		ToolsDropper.ItemKeys info = ToolsDropper.GetDropperInfo((int) Obj.Target.id);
+		ToolsDropper.ItemKeys info = ToolsDropper.GetDropperInfo(Obj.Target.id);
 		if (info.Entities.Length == 0) {
 			Debug.LogWarning("Not dropper entities found!");
 			return;

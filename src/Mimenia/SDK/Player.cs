@@ -355,7 +355,7 @@ namespace Mimenia.SDK {
 				player = new GameObject().AddComponent<Player>();
 			}
 			else {
-				player = (Instantiate(Current.PlayerPrefab) as GameObject).GetComponent<Player>();
+				player = Instantiate(Current.PlayerPrefab).GetComponent<Player>();
 			}
 			player.Transform.SetParent(Group);
 			return player;

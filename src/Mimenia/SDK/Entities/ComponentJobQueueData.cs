@@ -125,7 +125,7 @@ namespace Mimenia.SDK.Entities
             // value and the current queueSlots as the lower bound.
             queueSlots = (byte)Mathf.Clamp((int)Settings.queueSlotsBasic, queueSlots, (int)Settings.queueSlotsMax);
             BonusDrop = new EntityDrop(new ItemCraftData(Settings.Bonus.Data));
-            BonusDrop.Count = (int)Settings.Bonus.Count;
+            BonusDrop.Count = Settings.Bonus.Count;
         }
 
         public EntityJob AddJob(int jobDuration, int _itemID, int _count)
@@ -467,7 +467,7 @@ namespace Mimenia.SDK.Entities
                     // once, and its Count is changed by partial claims.
                     if (drop == null)
                         drop = new List<EntityDrop>();
-                    BonusDrop.Count = (int)Settings.Bonus.Count;
+                    BonusDrop.Count = Settings.Bonus.Count;
                     drop.Add(BonusDrop);
                 }
                     

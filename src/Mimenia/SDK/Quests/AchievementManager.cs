@@ -450,7 +450,7 @@ namespace Mimenia.SDK.Quests
                 if (_shine == null)
                 {
                     // The shine is created once and reused. Later calls only show or hide it.
-                    _shine = Instantiate(Bubbles.GetShine()) as Transform;
+                    _shine = Instantiate(Bubbles.GetShine());
                     _shine.SetParent(AchievementBuilding.BubbleNode);
                     _shine.localScale = new Vector3(5f, 4f, 1f);
                     _shine.localPosition = new Vector3(0, -0.3f, 0);
