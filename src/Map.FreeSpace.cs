@@ -12,7 +12,7 @@ public partial class Map
 	/// </summary>
 	public static bool IsGenerating
 	{
-		get { return instance != null && !a; }
+		get { return instance != null && !NavInitialized; }
 	}
 
 	/// <summary>

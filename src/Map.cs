@@ -96,7 +96,7 @@ public partial class Map : MonoBehaviour
 		RoadHighlight.instance.Hide();
 		deselectRoutione = null;
 	}
-	public	static bool a;
+	public	static bool NavInitialized;
 	/// <summary>
 	/// The two yielded frames let the pathfinding graph exist before the grid is read and objects
 	/// are stamped onto it.
@@ -106,7 +106,7 @@ public partial class Map : MonoBehaviour
 		yield return null;
 		InitNav();
 		yield return null;
-		a = true;
+		NavInitialized = true;
 		NormalMode();
 		ApplyTownUnitsToGrid();
 	}

@@ -26,7 +26,7 @@ public class UIRoulette : WindowBase
 	public Rigidbody2D rollerCircle;
 	public Text muxText;
     public UILocale extraBtnText;
-	private float f;
+	private float tickTimer;
 	int strt = 0;
 	public static bool rolling = true;
 	bool _roll;
@@ -69,11 +69,11 @@ public class UIRoulette : WindowBase
 	}
 	private void Update()
     {
-		f -= Time.deltaTime;
+		tickTimer -= Time.deltaTime;
 		// Runs the light and stop checks once every 0.25 seconds instead of every frame.
-		if (f < 0)
+		if (tickTimer < 0)
         {
-			f = 0.25f;
+			tickTimer = 0.25f;
         } else
         {
 			return;
