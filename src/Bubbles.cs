@@ -362,14 +362,14 @@ public class Bubbles : MonoBehaviour {
     /// Показать кастомный набор икон с передаваемыми именами. 
     /// </summary>
     public static BubbleGroup ShowCustom([NotNull]Transform _root, string _name, params Bubble[] _bubbles) {
-        return Bubbles.ShowCustom(_root, _name, 3f, _bubbles);
+        return Bubbles.ShowCustom(_root, _name, bubbleRadius, _bubbles);
     }
 
     /// <summary>
     /// Показать кастомный набор икон.
     /// </summary>
     public static BubbleGroup ShowCustom([NotNull]Transform _root, params Bubble[] _bubbles) {
-        return Bubbles.ShowCustom(_root, 3f, _bubbles);
+        return Bubbles.ShowCustom(_root, bubbleRadius, _bubbles);
     }
 
     /// <summary>

@@ -7,7 +7,7 @@ using UnityEngine;
 using Debug = UnityEngine.Debug;
 
 public class EntitiesController: PlayerStored {
-    [SerializeField, HideInInspector] private ushort maxId = 10;
+    [SerializeField, HideInInspector] private ushort maxId = START_ID;
     [SerializeField, HideInInspector] private ushort maxIdDef = 10;
 
     private readonly List<ushort> freeIDs = new List<ushort> (32);

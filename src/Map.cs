@@ -635,7 +635,7 @@ public partial class Map : MonoBehaviour
 						if (node.mapObject == mapObject)
 						{
 							node.mapObject = null;
-							node.Penalty = 0;
+							node.Penalty = basePenalty;
 						}
 					}
 					foreach (GridNode node in nodes)
@@ -667,7 +667,7 @@ public partial class Map : MonoBehaviour
 				if (node.mapObject == mapObject)
 				{
 					node.mapObject = null;
-					node.Penalty = 0;
+					node.Penalty = basePenalty;
 				}
 			}
 		}

@@ -160,7 +160,7 @@ public class TutorialActionArrow : TutorialAction
 				// The loop runs for i = 0, π, 2π, 3π, 4π, so five stops are appended. The offset's
 				// X and Z follow cos and sin of (i − π/4), and each component is scaled by Side. A
 				// zero Side puts every stop on the entity itself.
-				for (float i = 0f; i < 15.7079637f; i = i + 3.14159274f)
+				for (float i = 0f; i < 15.7079637f; i = i + Mathf.PI)
 				{
 					FloatingGUI.HandAppend(Root, viewObjectTransform, handEase7 ?? (handEase7 = Easing.easeInOutCirc), Vector3.Scale(new Vector3(Mathf.Cos(-0.7853982f + i), Mathf.Cos(i / 5f), Mathf.Sin(-0.7853982f + i)), Side));
 				}
