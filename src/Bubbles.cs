@@ -296,11 +296,11 @@ public class Bubbles : MonoBehaviour {
     /// <summary>
     /// Показать кастомный набор икон с передаваемыми именами. 
     /// </summary>
-    public static BubbleGroup ShowCustom(Transform _root, string _name, float _spacing, params Bubble[] _bubbles) {
+    public static BubbleGroup ShowCustom(Transform _root, string _name, float _radius, params Bubble[] _bubbles) {
         if (_root == null) {
             return null;
         }
-        BubbleGroup customGroup = Bubbles.ShowCustom(_root, _spacing, _bubbles);
+        BubbleGroup customGroup = Bubbles.ShowCustom(_root, _radius, _bubbles);
         if (customGroup == null) {
             return null;
         }
@@ -311,7 +311,7 @@ public class Bubbles : MonoBehaviour {
     /// <summary>
     /// Показать кастомный набор икон. 
     /// </summary>
-    public static BubbleGroup ShowCustom([NotNull]Transform _root, float _spacing, params Bubble[] _bubbles) {
+    public static BubbleGroup ShowCustom([NotNull]Transform _root, float _radius, params Bubble[] _bubbles) {
         if (_bubbles == null) {
             return null;
         }
@@ -341,10 +341,10 @@ public class Bubbles : MonoBehaviour {
             if (_bubbles[i] != null) {
                 Transform transform = _bubbles[i].transform;
                 Bubbles.BubbleSetParent(transform, groupRoot);
-                // Each bubble sits on a circle of radius _spacing whose top touches the group
+                // Each bubble sits on a circle of radius _radius whose top touches the group
                 // origin; the middle bubble (angle 0) lands at (0, 0), and side bubbles drop by (1
-                // - cos) * _spacing, e.g. about 0.18 at 3f.
-                transform.localPosition = new Vector2(Mathf.Sin(num), Mathf.Cos(num) - 1f) * _spacing;
+                // - cos) * _radius, e.g. about 0.18 at 3f.
+                transform.localPosition = new Vector2(Mathf.Sin(num), Mathf.Cos(num) - 1f) * _radius;
                 _bubbles[i].Owner = result;
                 // SetRotation takes degrees, so the radian angle is scaled by 180/pi to tilt each
                 // bubble along the fan.
