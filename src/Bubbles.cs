@@ -336,7 +336,7 @@ public class Bubbles : MonoBehaviour {
         BubbleGroup result = groupRoot.gameObject.AddComponent<BubbleGroup>();
         // Start angle centers the fan on zero: with 3 bubbles and 0.349 rad spacing it is -0.349,
         // so angles run -0.349, 0, +0.349.
-        float num = (float)(-(float)(_bubbles.Length - 1)) * 0.5f * Bubbles.bubbleSpacing;
+        float angle = (float)(-(float)(_bubbles.Length - 1)) * 0.5f * Bubbles.bubbleSpacing;
         for (int i = 0; i < _bubbles.Length; i++) {
             if (_bubbles[i] != null) {
                 Transform transform = _bubbles[i].transform;
@@ -344,15 +344,15 @@ public class Bubbles : MonoBehaviour {
                 // Each bubble sits on a circle of radius _radius whose top touches the group
                 // origin; the middle bubble (angle 0) lands at (0, 0), and side bubbles drop by (1
                 // - cos) * _radius, e.g. about 0.18 at 3f.
-                transform.localPosition = new Vector2(Mathf.Sin(num), Mathf.Cos(num) - 1f) * _radius;
+                transform.localPosition = new Vector2(Mathf.Sin(angle), Mathf.Cos(angle) - 1f) * _radius;
                 _bubbles[i].Owner = result;
                 // SetRotation takes degrees, so the radian angle is scaled by 180/pi to tilt each
                 // bubble along the fan.
-                _bubbles[i].SetRotation(57.29578f * num);
+                _bubbles[i].SetRotation(57.29578f * angle);
             }
             // The angle advances even for null slots, so a null entry leaves an empty position in
             // the fan instead of closing the gap.
-            num += Bubbles.bubbleSpacing;
+            angle += Bubbles.bubbleSpacing;
         }
         result.bubbles = _bubbles;
         return result;

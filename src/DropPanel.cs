@@ -23,10 +23,10 @@ public class DropPanel : MonoBehaviour
 		if (jobData.GotDrop())
 		{
 			EntityDrop[] arr = jobData.GetDrop();
-			int num = 0;
+			int index = 0;
 			foreach (EntityDrop item in arr)
 			{
-				DropPanelItem dropPanelItem = (DropPanelItem)DropItemsList.getElement(num, true);
+				DropPanelItem dropPanelItem = (DropPanelItem)DropItemsList.getElement(index, true);
 				dropPanelItem.Init(item.ID, item.Count, new System.Action(click));
 
                 void click()
@@ -49,7 +49,7 @@ public class DropPanel : MonoBehaviour
 				}
 
 
-				num++;
+				index++;
 			}
 
 

@@ -45,10 +45,10 @@ public class TaskItem : GUIItem
 	public void Init(Sprite currentSprite = null)
 	{
 		OpenClotButton.gameObject.SetActive(value: false);
-		bool flag = currentSprite == null;
-		emptyText.enabled = flag;
-		image.enabled = !flag;
-		if (!flag)
+		bool empty = currentSprite == null;
+		emptyText.enabled = empty;
+		image.enabled = !empty;
+		if (!empty)
 		{
 			image.sprite = currentSprite;
 		}

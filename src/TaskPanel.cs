@@ -48,15 +48,15 @@ public class TaskPanel : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Redraws the whole panel. num counts the queue slots other than the one held by the running
+	/// Redraws the whole panel. waitingSlots counts the queue slots other than the one held by the running
 	/// job.
 	/// </summary>
 	public void Init(ComponentJobQueueData jobData)
 	{
 		SlotItemsList.Clear();
 		_jobData = jobData;
-		// For example, 3 queue slots give num = 2 waiting slots.
-		int num = jobData.GetQueueSlots() - 1;
+		// For example, 3 queue slots give waitingSlots = 2.
+		int waitingSlots = jobData.GetQueueSlots() - 1;
 		EntityJob currentJob = jobData.GetCurrentJob();
 		if (currentJob != null)
 		{
@@ -74,23 +74,23 @@ public class TaskPanel : MonoBehaviour
 			{
 				CurrentJobCountText.enabled = false;
 			}
-			int num2 = 0;
+			int slot = 0;
 			Queue<EntityJob> queue = new Queue<EntityJob>(jobData.GetJobs());
 			// The first job in the queue is the running job, already shown above, so only the jobs
 			// behind it fill slot items.
 			queue.Dequeue();
 			foreach (EntityJob item in queue)
 			{
-				((TaskItem)SlotItemsList.getElement(num2, true)).Init(item.AsItem.icon);
-				num2++;
+				((TaskItem)SlotItemsList.getElement(slot, true)).Init(item.AsItem.icon);
+				slot++;
 			}
 			// Any waiting slots that are left over are drawn as empty.
-			if (num2 < num)
+			if (slot < waitingSlots)
 			{
-				while (num2 < num)
+				while (slot < waitingSlots)
 				{
-					((TaskItem)SlotItemsList.getElement(num2, true)).Init(null);
-					num2++;
+					((TaskItem)SlotItemsList.getElement(slot, true)).Init(null);
+					slot++;
 				}
 			}
 			if (base.gameObject.activeInHierarchy && _jobData != null)
@@ -111,14 +111,14 @@ public class TaskPanel : MonoBehaviour
 			EmptyText.enabled = true;
 			CurrentJobCountText.enabled = false;
 			TimerText.enabled = false;
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < waitingSlots; i++)
 			{
 				((TaskItem)SlotItemsList.getElement(i, true)).Init(null);
 			}
 		}
 		titleText.text = jobData.Entity.EntityData.name.Localize();
 		// The buy-slot item appears only while the next slot still has a price above zero.
-		if (_jobData.SlotPrice(num + 2) > 0)
+		if (_jobData.SlotPrice(waitingSlots + 2) > 0)
 		{
 			InitSlotUp();
 		}
@@ -175,9 +175,9 @@ public class TaskPanel : MonoBehaviour
 		// The buy item sits at list index GetQueueSlots()+1, which is past the waiting-slot items
 		// drawn before it.
 		int slots = _jobData.GetQueueSlots() + 1;
-		int num = _jobData.SlotPrice(slots);
+		int price = _jobData.SlotPrice(slots);
 		_taskItem = (TaskItem)SlotItemsList.getElement(slots, true);
-		_taskItem.Init(BuySlot, num);
+		_taskItem.Init(BuySlot, price);
 		// Looks for the child named "Diamond" next to the price text, so RefreshTaskItem can show
 		// or hide its icon.
 		Transform[] mm = _taskItem.priceText.transform.parent.GetComponentsInChildren<Transform>();
@@ -204,15 +204,15 @@ public class TaskPanel : MonoBehaviour
         {
             TimerText.enabled = false;
         }
-        int num = GamePricing.SpeedUpPrice(_jobData);
+        int price = GamePricing.SpeedUpPrice(_jobData);
         // The price text is rewritten only when the price changes. lastPrice is reset to -1 in
         // Open, which forces the first write.
-        if (num != lastPrice)
+        if (price != lastPrice)
         {
-            if (num > 0)
+            if (price > 0)
             {
                 SpeedupPriceIcon.gameObject.SetActive(true);
-                boostPrice.text = num.ToString();
+                boostPrice.text = price.ToString();
             }
             else
             {
@@ -221,7 +221,7 @@ public class TaskPanel : MonoBehaviour
                 boostPrice.text = "free".Get();
             }
         }
-        lastPrice = num;
+        lastPrice = price;
     }
 
     private IEnumerator UpdateTimer()
@@ -274,10 +274,10 @@ public class TaskPanel : MonoBehaviour
 
     {
         int slots = _jobData.GetQueueSlots() + 1;
-        int num = _jobData.SlotPrice(slots);
+        int price = _jobData.SlotPrice(slots);
         // A slot price of exactly 6 selects the rewarded-video purchase; any other price is paid
         // in gems.
-        _isAds = num!=6;
+        _isAds = price!=6;
 
      
         // The icon and label only change when jinke is 100 or more. Below that the gem price stays

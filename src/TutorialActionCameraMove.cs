@@ -25,7 +25,7 @@ public class TutorialActionCameraMove : TutorialAction
 		{
 			if (!this.Follow)
 			{
-				Vector3 vector3 = Vector3.zero;
+				Vector3 center = Vector3.zero;
 				// ShowAll aims at the mean of all targets, otherwise at the first only. For
 				// example, points at x=0 and x=10 give x=5.
 				int count = (!this.ShowAll ? 1 : this.Owner.Targets.Count);
@@ -37,10 +37,10 @@ public class TutorialActionCameraMove : TutorialAction
 					Vector3 viewObjectWorldPosition = item.ViewObjectWorldPosition;
 					// Each point is shifted by the map object's center offset when one exists.
 					Vector3 centerOffset = (!(mapObject != null) ? Vector3.zero : GameCamera.instance.GetCenterOffset(mapObject));
-					vector3 = vector3 + (viewObjectWorldPosition + centerOffset);
+					center = center + (viewObjectWorldPosition + centerOffset);
 				}
-				vector3 = vector3 / (float)count;
-				GameCamera.instance.Show(vector3, null, 0f);
+				center = center / (float)count;
+				GameCamera.instance.Show(center, null, 0f);
 			}
 			else
 			{

@@ -55,7 +55,7 @@ public abstract class TutorialBranch<T> : TutorialAction, ITutorialStageControll
 
   public override int GetCost()
   {
-    int num = 0;
+    int cost = 0;
     // Null entries add nothing; an empty list costs 0 here, and subclasses may override that.
     using (List<T>.Enumerator enumerator = this.Stages.GetEnumerator())
     {
@@ -63,10 +63,10 @@ public abstract class TutorialBranch<T> : TutorialAction, ITutorialStageControll
       {
         T current = enumerator.Current;
         if (current != null)
-          num += current.GetCost();
+          cost += current.GetCost();
       }
     }
-    return num;
+    return cost;
   }
 
   public virtual Mimenia.SDK.Tutorial.TutorialStage AddStage(Type _type, int _position = -1)

@@ -30,22 +30,22 @@ public class UIOrderItem : GUIItem, IPointerClickHandler, IEventSystemHandler
 	/// </summary>
 	public void Set(QuestInfo quest, string title = "")
 	{
-        bool flag = quest != null && quest.time <= 0;
-        activeFold.SetActive(flag);
-        inactiveFold.SetActive(!flag);
-		if (flag)
+        bool timeUp = quest != null && quest.time <= 0;
+        activeFold.SetActive(timeUp);
+        inactiveFold.SetActive(!timeUp);
+		if (timeUp)
 		{
 
             checkMark.SetActive(quest.ready);
             rewardList.Clear();
-            int num = 0;
+            int shown = 0;
 			foreach (QuestReward reward in quest.rewards)
 			{
-				// Rewards marked Hidden or above are skipped. num moves forward only for rewards
+				// Rewards marked Hidden or above are skipped. shown moves forward only for rewards
 				// that are shown, so the list has no gaps.
 				if (reward.visibility < QuestRewardVisibility.Hidden)
 				{
-					ItemPrefab itemPrefab = (ItemPrefab)rewardList.getElement(num++, true);
+					ItemPrefab itemPrefab = (ItemPrefab)rewardList.getElement(shown++, true);
 					itemPrefab.Init(reward.itemID, reward.itemCount.ToString());
 				}
 			}

@@ -15,13 +15,13 @@ public class UIOrderTaskItem : ClickableItemPrefab
 	{
 		// The item counts as complete when the amount on hand reaches the amount required, for
 		// example 5/5.
-		bool flag = availableAmount >= requiredAmount;
+		bool enough = availableAmount >= requiredAmount;
 		myId = id;
 		image.sprite = icon;
 		countText.text = $"{availableAmount}/{requiredAmount}";
-		countText.color = ((!flag) ? GUIItem.BadColor : GUIItem.GoodColor);
-		checkMarkScaleTweener.gameObject.SetActive(flag);
-		if (flag)
+		countText.color = ((!enough) ? GUIItem.BadColor : GUIItem.GoodColor);
+		checkMarkScaleTweener.gameObject.SetActive(enough);
+		if (enough)
 		{
 			// The check marks are staggered by index: item 0 starts after 0.15s and item 2 after
 			// 0.35s.
