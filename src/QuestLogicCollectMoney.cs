@@ -140,9 +140,9 @@ public class QuestLogicCollectMoney : QuestLogic<ObjectiveMoney>
 			return null;
 		}
 		Item[] array = new Item[RewardPerClick.Length];
-		for (int num = RewardPerClick.Length - 1; num >= 0; num--)
+		for (int i = RewardPerClick.Length - 1; i >= 0; i--)
 		{
-			array[num] = (RewardPerClick[num] * (float)Obj.ClickCount).Round();
+			array[i] = (RewardPerClick[i] * (float)Obj.ClickCount).Round();
 		}
 		return array;
 	}
@@ -162,12 +162,12 @@ public class QuestLogicCollectMoney : QuestLogic<ObjectiveMoney>
 		// first.
 		var list = Player.Current.Entities.GetEntities(typeof(EntityProducer));
 		var list2 = new System.Collections.Generic.List<EntityBase>(list.Count);
-		for (int num = list.Count - 1; num >= 0; num--)
+		for (int i = list.Count - 1; i >= 0; i--)
 		{
-			EntityProducer entityProducer = (EntityProducer)list[num];
+			EntityProducer entityProducer = (EntityProducer)list[i];
 			if (!entityProducer || !entityProducer.jobs.Settings.GotRecipe(ItemType.id))
 			{
-				list.RemoveAt(num);
+				list.RemoveAt(i);
 			}
 			else if (entityProducer.jobs.GotDrop())
 			{

@@ -21,7 +21,7 @@ public class VCFreeArea : VCReactor
 
 	protected override void OnVersionChanged(Player _player)
 	{
-		bool flag = false;
+		bool moved = false;
 		// Iterates a copy because moving to storage or destroying changes the player's entity
 		// list.
 		foreach (EntityBase item in _player.Entities.GetEntities().ToList())
@@ -34,7 +34,7 @@ public class VCFreeArea : VCReactor
 				// flag that starts the tutorial.
 				default:
 					_player.Entities.AddEntityInStorage(item, true);
-					flag = true;
+					moved = true;
 					break;
 				case EntityCategory.Clicker:
 				case EntityCategory.Garbage:
@@ -63,7 +63,7 @@ public class VCFreeArea : VCReactor
 			}
 		}
 		TheRoad.Instance.Delete(list);
-		if (flag && (bool)LaunchOnTrigger && _player.IsCurrent())
+		if (moved && (bool)LaunchOnTrigger && _player.IsCurrent())
 		{
 			LaunchOnTrigger.Begin();
 		}
