@@ -20,14 +20,22 @@ public class ZoneBorderBillboard : ZoneBorderElement
     private static double     variantChancesSum;
     private static Coroutine  chanceRoutine;
 
-    private static IEnumerator RChanceRoutine(GameObject _tempOwner, int _count)
+    /// <summary>
+    /// Every variant starts with weight 1.
+    /// </summary>
+    private static void ResetChances(int _count)
     {
-        // Every variant starts with weight 1; weights stay shared by billboards placed in the
-        // same frame, restart when the variant count changes, and reset on the next frame.
         variantChances      = new double[_count];
         for (int i = variantChances.Length-1; i >= 0; i--)
             variantChances[i] = 1.0;
         variantChancesSum   = _count;
+    }
+
+    private static IEnumerator RChanceRoutine(GameObject _tempOwner, int _count)
+    {
+        // Weights stay shared by billboards placed in the same frame, restart when the variant
+        // count changes, and reset on the next frame.
+        ResetChances(_count);
 
         yield return null;
 
@@ -47,10 +55,7 @@ public class ZoneBorderBillboard : ZoneBorderElement
         }
         else if (variantChances.Length != Variants.Length)
         {
-            variantChances      = new double[Variants.Length];
-            for (int i = variantChances.Length-1; i >= 0; i--)
-                variantChances[i] = 1.0;
-            variantChancesSum   = Variants.Length;
+            ResetChances(Variants.Length);
         }
 
         int index   = 0;
