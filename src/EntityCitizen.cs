@@ -470,7 +470,6 @@ public class EntityCitizen : EntityNPC, TutorialActionMoveReactor {
             DisapplyOnStop();
             MoveStop();
             CancelQuest();
-            CurrentCustomers.Remove(this);
             return;
         }
         StartMoving();
