@@ -295,9 +295,7 @@ namespace Mimenia.SDK.BannerRouter
         /// </summary>
         void CheckChangesWhenLoaded(bool isFinished)
         {
-            bool haveNew = false;
-            if (_banners.RemoveAll(b => !files.files.Contains(b)) > 0)
-                haveNew = true;
+            bool haveNew = _banners.RemoveAll(b => !files.files.Contains(b)) > 0;
             foreach (LoadedFile f in files.files)
             {
                 if (f.type == FileType.PICTURE && f.loaded && !_banners.Contains(f))
