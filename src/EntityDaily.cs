@@ -265,13 +265,13 @@ public class EntityDaily : EntityBase
 				reset = !_isDaily;
 				if (!reset && isCollected)
 				{
-					// Position stops at the last entry; reaching the end of the intro list
-					// switches to the default list from position 0.
-					BonusPosition = Math.Min(BonusList.Length - 1, BonusPosition + 1);
+					// Position stops at the last entry; once the last entry of the intro list is
+					// collected, the default list follows from position 0.
 					if (useIntroList && BonusPosition >= BonusList.Length - 1)
 					{
 						reset = true;
 					}
+					BonusPosition = Math.Min(BonusList.Length - 1, BonusPosition + 1);
 				}
 				break;
 			}

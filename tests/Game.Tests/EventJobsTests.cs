@@ -49,6 +49,30 @@ namespace Game.Tests {
             Engine.Quit();
         }
 
+        /// <summary>A daily that resets on a missed day and starts with an intro list (1, 2, 3 gems) gives each intro
+        /// bonus on its day, the last one too, and then goes on with the default list.</summary>
+        [Fact]
+        public void TheDailyIntroListGivesItsLastBonusBeforeTheDefaultList() {
+            Boot();
+            var daily = Player.Current.Entities.GetEntity<EntityDaily>();
+            daily.EditorDeserialize("{\"Logic\": 1, \"bonusListIntro\": [{\"id\": 1, \"Count\": {\"formula\": \"1\"}}, " +
+                "{\"id\": 1, \"Count\": {\"formula\": \"2\"}}, {\"id\": 1, \"Count\": {\"formula\": \"3\"}}]}");
+            // Its save read back on the day it was made, with the intro list in use.
+            var saved = daily.Serialize();
+            saved["in"] = true;
+            Player.Current.IsDateChanged = false;
+            daily.Deserialize(saved);
+
+            for (int day = 1; day <= 4; day++) {
+                if (day > 1) daily.SkipToNextDay(true);
+                Run("tap 2.5 13.5", "frames 3", "click GUI/UIDailyBonus/Take/TakeButton", "wait 3");
+            }
+            // 1 + 2 + 3 gems, then the default list's first bonus: 60 coins.
+            Assert.Equal("26", Text("GUI/HUD/Gems/Count"));
+            Assert.Equal("560", Text("GUI/HUD/Coins/Count"));
+            Engine.Quit();
+        }
+
         [Fact]
         public void TheGrotEatsWhatItAskedForAndPays() {
             Boot();
