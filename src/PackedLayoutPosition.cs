@@ -45,7 +45,7 @@ public struct PackedLayoutPosition_USHORT
 }
 
 /// <summary>
-/// The same layout for 32-bit packs. Set returns UInt16, so bits above 15 are cut from the result.
+/// The same layout for 32-bit packs.
 /// </summary>
 public struct PackedLayoutPosition_UINT
 {
@@ -61,14 +61,14 @@ public struct PackedLayoutPosition_UINT
         maskSelect = (~(UInt32.MaxValue << _bitSize)) << bitOffset;
     }
 
-    public UInt16 Set(UInt32 _pack, UInt32 _value)
+    public UInt32 Set(UInt32 _pack, UInt32 _value)
     {
         if (_value > maxValue)
             throw new ArgumentOutOfRangeException("_value", "Maximum value is " + maxValue);
-        return (UInt16)((_pack & ~maskSelect) | (_value << bitOffset));
+        return (_pack & ~maskSelect) | (_value << bitOffset);
     }
 
-    public UInt16 Set(UInt32 _pack, Boolean _value)
+    public UInt32 Set(UInt32 _pack, Boolean _value)
     {
         return Set(_pack, (UInt32)(_value ? 1 : 0));
     }
