@@ -392,7 +392,7 @@ public class TaskData : DatabaseEntry
 			if (sizeNew > taskSize)
 				continue;
 
-			taskItems.Add(new TempItem(randomWeightedTaskItem));
+			taskItems.Add(new TempItem(randomWeightedTaskItem, settings));
 			taskSizeFact = sizeNew;
 		}
 		

@@ -310,6 +310,10 @@ namespace Game.Tests {
                 TaskPositionPrice = new Expression("P * 2"),
                 TaskItemCount = new Expression("PF * S / (SF * P)"),
                 ItemDropProbability = new Expression("-1"),
+                RewardSize = new Expression("1"),
+                RewardPositionsMax = new Expression("1"),
+                RewardPositionPrice = new Expression("P * 3"),
+                RewardItemCount = new Expression("P"),
                 CurrencyRewards = new List<TaskDatabase.CurrencyReward> {
                     new TaskDatabase.CurrencyReward { Type = Coins, PriceFormula = new Expression("C * P") },
                     new TaskDatabase.CurrencyReward { Type = Exp, PriceFormula = new Expression("C") },
@@ -346,6 +350,12 @@ namespace Game.Tests {
                 worth += asked.itemCount * price;
             }
             Assert.Equal(worth, task.rewards.Find(r => r.itemID == Coins).itemCount);
+
+            // A certain drop adds a reward item, as many as its reward price: plank at 5 * 3.
+            tasks.Settings[0].ItemDropProbability = new Expression("1");
+            generator.RewardList.SourceList.Add(new TaskData.WeightedItems {
+                Items = new List<TaskData.TagItem> { new TaskData.TagItem { Item = ItemDatabase.instance[Plank] } } });
+            Assert.Equal(15, player.Tasks.AddQuest(generator).rewards.Find(r => r.itemID == Plank).itemCount);
         }
     }
 }
