@@ -177,11 +177,12 @@ public class Unit : MonoBehaviour {
 
     public virtual void StopWalking() {
         if (moveCoroutine == null) return;
+        var routine = moveCoroutine;
         IsMoving = false;
         MoveStop();
-        // MoveStop runs listeners that may start a new walk or stop this one, so moveCoroutine is
-        // checked again before it is stopped.
-        if (moveCoroutine == null) return;
+        // MoveStop runs listeners that may start a new walk or stop this one, so the walk is
+        // stopped only if it is still the one that was running.
+        if (moveCoroutine != routine) return;
         StopCoroutine(moveCoroutine);
         moveCoroutine = null;
     }
@@ -250,6 +251,8 @@ public class Unit : MonoBehaviour {
 
     IEnumerator MovingRoutine(BezierPath _path) {
         if (_path.count == 0) {
+            // One frame passes first, so the walk is set before StopWalking ends it.
+            yield return null;
             StopWalking();
         } else {
             var speed = GetSpeed();
@@ -292,6 +295,7 @@ public class Unit : MonoBehaviour {
 
     IEnumerator MovingRoutine(params Vector3[] _path) {
         if (_path.Length == 0) {
+            yield return null;
             StopWalking();
             yield break;
         }
@@ -385,18 +389,18 @@ public class Unit : MonoBehaviour {
     }
 
     protected bool CheckFree(Vector3 _destination, List<Unit> _others, float _size) {
-        // A null list counts as not occupied. A true result means some other unit lies within 0.75
-        // of size from the point.
-        if (_others == null) return false;
+        // A null list counts as free. A false result means some other unit lies within 0.75 of
+        // size from the point.
+        if (_others == null) return true;
         foreach (var o in _others) {
             // Only others that differ from View.Entity are tested. View is looked up lazily
             // through GetComponent, so it must exist here.
             if (o == null || o == View.Entity) continue;
             if (( _destination-o.Trans.localPosition ).magnitude < _size*0.75f) {
-                return true;
+                return false;
             }
         }
-        return false;
+        return true;
     }
 
     protected float? DoLocalAvoidance(List<Unit> _others, float _size) {
@@ -515,14 +519,14 @@ public class Unit : MonoBehaviour {
     protected virtual void MoveStop() {
         MoveVector = Vector3.zero;
         appearance.OnStop();
-        // The stop listeners are detached while they run, so a listener that calls StopWalking or
-        // Move re-entrantly finds onStop null and raises no second stop. The same delegate is then
-        // restored, and any handlers added meanwhile are lost.
-        var _onStop = onStop;
-        onStop = null;
-        _onStop.Execute(this);
-        onStop = _onStop;
+        // While the stop listeners run, a listener that calls StopWalking or Move re-entrantly
+        // raises no second stop. Handlers added or removed meanwhile count from the next stop.
+        if (isStopping) return;
+        isStopping = true;
+        onStop.Execute(this);
+        isStopping = false;
     }
+    private bool isStopping;
 
     protected virtual void OnDisable() {
         IsMoving = false;
