@@ -489,11 +489,6 @@ public class TaskData : DatabaseEntry
 		public float CalculatedPriceTask;
 		public float CalculatedPriceReward;
 
-		public TempItem(WeightedItem _source)
-		{
-			Source = _source;
-		}
-
 		public TempItem(WeightedItem _source, TaskDatabase.CategorySettings _settings)
 		{
 			Source = _source;
